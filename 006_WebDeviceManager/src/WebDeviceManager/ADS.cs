@@ -7,7 +7,7 @@
  */
 namespace WebDeviceManager
 {
-    using Common;
+    using global::Common;
     using System;
     using System.Collections.Generic;
     using System.DirectoryServices;

@@ -9,7 +9,7 @@
  */
 namespace WebDeviceManager
 {
-    using Common;
+    using global::Common;
     using System;
     using System.Collections.Generic;
     using System.DirectoryServices;
