@@ -1,0 +1,201 @@
+/*
+ * Stand-in for Excel's COM interop (Microsoft.Office.Interop.Excel), which needs Excel installed.
+ * It keeps workbooks, sheets and cell values in memory, with only the members the admin tool's
+ * ExportToExcel calls; Visible only records the flag, since there is no Excel window to show.
+ */
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    public class Application
+    {
+        public Workbooks Workbooks { get; } = new Workbooks();
+
+        public bool Visible { get; set; }
+    }
+
+    public class Workbooks
+    {
+        private readonly List<Workbook> books = new List<Workbook>();
+
+        /// <summary>
+        /// Adds a new workbook holding one empty sheet; Template is ignored.
+        /// </summary>
+        public Workbook Add(object Template)
+        {
+            Workbook book = new Workbook();
+            books.Add(book);
+            return book;
+        }
+    }
+
+    public interface _Workbook
+    {
+        Sheets Worksheets { get; }
+    }
+
+    public class Workbook : _Workbook
+    {
+        public Sheets Worksheets { get; } = new Sheets();
+    }
+
+    public class Sheets
+    {
+        private readonly List<Worksheet> sheets = new List<Worksheet> { new Worksheet() };
+
+        /// <summary>
+        /// Index is 1-based, as in Excel.
+        /// </summary>
+        public object get_Item(object Index)
+        {
+            return sheets[Convert.ToInt32(Index) - 1];
+        }
+    }
+
+    public interface _Worksheet
+    {
+        Range get_Range(object Cell1, object Cell2);
+    }
+
+    public class Worksheet : _Worksheet
+    {
+        /// <summary>
+        /// Cell values keyed by 1-based (row, column).
+        /// </summary>
+        internal readonly Dictionary<Tuple<int, int>, object> Cells = new Dictionary<Tuple<int, int>, object>();
+
+        internal readonly HashSet<Tuple<int, int>> BoldCells = new HashSet<Tuple<int, int>>();
+
+        /// <summary>
+        /// Column widths in characters, keyed by 1-based column, set by AutoFit.
+        /// </summary>
+        internal readonly Dictionary<int, double> ColumnWidths = new Dictionary<int, double>();
+
+        /// <summary>
+        /// The one-cell range at Cell1, an A1-style reference such as "B3"; Cell2 (Missing in
+        /// every call) is not read.
+        /// </summary>
+        public Range get_Range(object Cell1, object Cell2)
+        {
+            string cell = Cell1.ToString().ToUpperInvariant();
+            int column = 0;
+            int i = 0;
+            while (i < cell.Length && char.IsLetter(cell[i]))
+            {
+                column = column * 26 + (cell[i] - 'A' + 1);
+                i++;
+            }
+            return new Range(this, int.Parse(cell.Substring(i)), column, 1, 1);
+        }
+    }
+
+    public class Range
+    {
+        internal readonly Worksheet Sheet;
+        private readonly int row;
+        private readonly int column;
+        private readonly int rows;
+        private readonly int columns;
+
+        internal Range(Worksheet sheet, int row, int column, int rows, int columns)
+        {
+            Sheet = sheet;
+            this.row = row;
+            this.column = column;
+            this.rows = rows;
+            this.columns = columns;
+        }
+
+        public Range get_Resize(object RowSize, object ColumnSize)
+        {
+            return new Range(Sheet, row, column, Convert.ToInt32(RowSize), Convert.ToInt32(ColumnSize));
+        }
+
+        public Range Columns
+        {
+            get { return this; }
+        }
+
+        public Font Font
+        {
+            get { return new Font(this); }
+        }
+
+        /// <summary>
+        /// Fills the range from an object[] (one row) or an object[,] (rows by columns).
+        /// </summary>
+        public object Value2
+        {
+            set
+            {
+                object[,] block = value as object[,];
+                object[] line = value as object[];
+                foreach (Tuple<int, int> address in Addresses())
+                {
+                    int r = address.Item1 - row;
+                    int c = address.Item2 - column;
+                    Sheet.Cells[address] = block != null ? block[r, c] : line != null ? line[c] : value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets each column's width to the longest text among the range's cells in it.
+        /// </summary>
+        public object AutoFit()
+        {
+            foreach (Tuple<int, int> address in Addresses())
+            {
+                object cell;
+                Sheet.Cells.TryGetValue(address, out cell);
+                double width;
+                Sheet.ColumnWidths.TryGetValue(address.Item2, out width);
+                Sheet.ColumnWidths[address.Item2] = Math.Max(width, cell == null ? 0 : cell.ToString().Length);
+            }
+            return true;
+        }
+
+        internal IEnumerable<Tuple<int, int>> Addresses()
+        {
+            for (int r = 0; r < rows; r++)
+            {
+                for (int c = 0; c < columns; c++)
+                {
+                    yield return Tuple.Create(row + r, column + c);
+                }
+            }
+        }
+    }
+
+    public class Font
+    {
+        private readonly Range range;
+
+        internal Font(Range range)
+        {
+            this.range = range;
+        }
+
+        /// <summary>
+        /// Marks (or clears) every cell of the range as bold.
+        /// </summary>
+        public object Bold
+        {
+            set
+            {
+                foreach (Tuple<int, int> address in range.Addresses())
+                {
+                    if (Convert.ToBoolean(value))
+                    {
+                        range.Sheet.BoldCells.Add(address);
+                    }
+                    else
+                    {
+                        range.Sheet.BoldCells.Remove(address);
+                    }
+                }
+            }
+        }
+    }
+}
