@@ -19,7 +19,6 @@ using System.Diagnostics;
 using Microsoft.Win32;
 using System.IO;
 using Common;
-using AMS.Profile;
 using System.Runtime.InteropServices;
 using System.Data.SqlClient;
 using Microsoft.Deployment.WindowsInstaller;

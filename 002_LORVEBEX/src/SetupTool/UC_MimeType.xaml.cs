@@ -27,9 +27,7 @@ using System.Data;
 using System.Management;
 using System.IO;
 using System.Xml;
-using LORVEBEX.CommonLibrary.DataValidation;
 using System.Xml.Linq;
-using AMS.Profile;
 using Configuration = Microsoft.Web.Administration.Configuration;
 using ConfigurationSection = Microsoft.Web.Administration.ConfigurationSection;
 using ConfigurationElement = Microsoft.Web.Administration.ConfigurationElement;
@@ -71,7 +69,7 @@ namespace SetupTool
             btnRefresh.Content = "Loading...";
             // An empty action queued at Render priority returns only after pending rendering has
             // run, so "Loading..." is drawn before LoadMIMEDetail blocks the UI thread.
-            Application.Current.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Render);
+            System.Windows.Application.Current.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Render);
             LoadMIMEDetail();
             btnRefresh.Content = "REFRESH";
             // The audit call has its own try, so a failure of the audit store is only written to

@@ -119,7 +119,7 @@ namespace GET_EXE_PATH
                 // The shortcut paths below are built by plain concatenation, which relies on the
                 // root ending in a backslash. A missing shortcut is skipped and a failed delete is
                 // ignored, so shortcut cleanup never stops the uninstall.
-                string igrPath = Path.GetPathRoot(Environment.SystemDirectory);
+                string igrPath = winDrive;
                 try
                 {
                     try
@@ -438,7 +438,7 @@ namespace GET_EXE_PATH
         /// </summary>
         static bool Is64BitOperatingSystem()
         {
-            if ((Directory.Exists(Path.GetPathRoot(Environment.SystemDirectory) + "Program Files (x86)")))
+            if ((Directory.Exists(winDrive + "Program Files (x86)")))
                 return true;
             else return false;
         }

@@ -8,7 +8,6 @@
  * that is logged at the end, and each UpdateProgress call blocks the handler behind a short modal
  * dialog.
  */
-using AMS.Profile;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -32,7 +31,6 @@ using System.DirectoryServices;
 using Microsoft.Win32;
 using Microsoft.Web.Administration;
 using System.Reflection;
-using LORVEBEX.Profile;
 using System.Threading;
 using System.Windows.Media.Animation;
 using System.Security.Principal;

@@ -103,7 +103,9 @@ namespace WebDeviceManager.Common
             {
                 foreach (object value in parameterValues)
                 {
-                    command.Parameters.Add(new SqlParameter { Value = value ?? DBNull.Value });
+                    // The collection names an unnamed parameter ParameterN when it is added;
+                    // clearing the name again sends it by position.
+                    command.Parameters.Add(new SqlParameter { Value = value ?? DBNull.Value }).ParameterName = "";
                 }
             }
             return command;

@@ -23,7 +23,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
 using System.Xml.Linq;
-using LORVEBEX.AdminTool.Common;
+using Common;
 using Microsoft.Web.Administration;
 
 namespace LORVEBEX.AdminTool.User_Control

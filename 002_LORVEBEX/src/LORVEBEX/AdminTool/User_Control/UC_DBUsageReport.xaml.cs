@@ -23,7 +23,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
 using LORVEBEX.Application;
-using LORVEBEX.Common;
+using Common;
 using LORVEBEX.DataLibrary;
 
 using iTextSharp.text;

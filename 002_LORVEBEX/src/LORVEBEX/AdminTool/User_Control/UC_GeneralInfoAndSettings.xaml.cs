@@ -10,7 +10,6 @@
  */
 using Common;
 using DataAccessLayer;
-using ManagementFunctions.ADFunction;
 using Microsoft.Win32;
 using Microsoft.Web.Administration;
 using System;

@@ -8,12 +8,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using AllowITSPLogin;
 using System.Data.SqlClient;
-using ManagementFunctions.ADFunction;
-using ManagementFunctions.SelfServiceCredentialProvider;
 using System.Windows.Forms;
-using AllowITSPLogin.User_Control;
 namespace LORVEBEX.AdminTool.User_Control
 {
     /// <summary>

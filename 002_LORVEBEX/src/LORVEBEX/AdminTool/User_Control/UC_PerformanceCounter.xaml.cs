@@ -40,7 +40,7 @@ namespace LORVEBEX.AdminTool.User_Control
             {
                 
                 lblCPU_ProceTime.Content = Convert.ToString(counters.First(cnt => cnt.CounterName == "% Processor Time").NextValue()) + " %"; 
-                Application.Current.Dispatcher.Invoke(
+                System.Windows.Application.Current.Dispatcher.Invoke(
                                                  () =>
                                                  { },
                                                  DispatcherPriority.Render);

@@ -21,23 +21,23 @@ namespace LORVEBEX.Application.User_Control
             InitializeComponent();
 
             // Each image gets its own BitmapImage, and UriSource must be set between BeginInit and
-            // EndInit; the relative pack URI names a resource compiled into the LORVEBEX.AdminTool
+            // EndInit; the relative pack URI names a resource compiled into the ServerConfigurationManager
             // assembly.
             BitmapImage bitmap = new BitmapImage();
             bitmap.BeginInit();
-            bitmap.UriSource = new Uri(@"/LORVEBEX.AdminTool;component/Resources/DBShrink1.png", UriKind.Relative);
+            bitmap.UriSource = new Uri(@"/ServerConfigurationManager;component/Resources/DBShrink1.png", UriKind.Relative);
             bitmap.EndInit();
             imgDBShrink.Source = bitmap;
 
             bitmap = new BitmapImage();
             bitmap.BeginInit();
-            bitmap.UriSource = new Uri(@"/LORVEBEX.AdminTool;component/Resources/DBRestore1.png", UriKind.Relative);
+            bitmap.UriSource = new Uri(@"/ServerConfigurationManager;component/Resources/DBRestore1.png", UriKind.Relative);
             bitmap.EndInit();
             imgDBRestore.Source = bitmap;
 
             bitmap = new BitmapImage();
             bitmap.BeginInit();
-            bitmap.UriSource = new Uri(@"/LORVEBEX.AdminTool;component/Resources/DBReport.png", UriKind.Relative);
+            bitmap.UriSource = new Uri(@"/ServerConfigurationManager;component/Resources/DBReport.png", UriKind.Relative);
             bitmap.EndInit();
             imgDBUsage.Source = bitmap;
         }

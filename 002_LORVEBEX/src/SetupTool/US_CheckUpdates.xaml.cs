@@ -1,0 +1,31 @@
+/*
+ * Panel 3, "Software Update": shows the installed version (the registry Version value Login read
+ * into AppSettings.AppVersion) and the build number of this executable.
+ */
+using System.Diagnostics;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SetupTool
+{
+    public partial class US_CheckUpdates : UserControl
+    {
+        public US_CheckUpdates()
+        {
+            InitializeComponent();
+            lblVersion.Content = AppSettings.AppVersion;
+            lblBuild.Content = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
+        }
+
+        private void btnNext_Click_1(object sender, RoutedEventArgs e)
+        {
+            ((AppSettings)Window.GetWindow(this)).SwitchNextMenu();
+        }
+
+        private void btnBack_Click_1(object sender, RoutedEventArgs e)
+        {
+            ((AppSettings)Window.GetWindow(this)).SwitchPreviousMenu();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+
+namespace Common
+{
+    /// <summary>
+    /// The admin tool's way into the setup helper's (003) and the uninstaller's (004) own registry
+    /// and uninstall code, whose files this library compiles too (see LORVEBEX.CommonLibrary.csproj).
+    /// Each call sets what that program's Main sets before it runs.
+    /// </summary>
+    public static class ControlPanel
+    {
+        /// <summary>
+        /// The product key under the vendor key whose TARGETDIR_PRO folder exists, as the setup
+        /// helper finds it to record Version.
+        /// </summary>
+        public static string FusionParentRegKey()
+        {
+            ServerConfigurationManager.Program.FusionParentRegKey_CheckBit = Environment.Is64BitOperatingSystem ? @"SOFTWARE\\WOW6432Node\\LORVEBEX\\" : @"SOFTWARE\\LORVEBEX\\";
+            return ServerConfigurationManager.Program.FusionParentRegKey();
+        }
+
+        /// <summary>
+        /// Runs the uninstaller's job: shortcuts, the Control Panel item and the tool's files in bin.
+        /// </summary>
+        public static void RemoveApplication()
+        {
+            GET_EXE_PATH.Program.winDrive ??= Path.GetPathRoot(Environment.SystemDirectory);
+            GET_EXE_PATH.Program.ControlPanel_RemoveApplication_ExtTool();
+        }
+    }
+}
