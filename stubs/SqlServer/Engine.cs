@@ -563,6 +563,7 @@ namespace SqlServerStandIn
                 }
                 c.Table(t);
             }),
+            // A parameter not stored yet is added.
             ["sp_EditGlobalConfigurations"] = P("@parameter_value,@parameter_name,@modified_by", (c, a) =>
             {
                 Upsert("GlobalConfiguration", "parameter_name", a.S("@parameter_name"), "parameter_value", a.S("@parameter_value"), "modified_by", a.S("@modified_by"), "modified_on", DateTime.Now);

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Tests.Shared;
+using Xunit;
+
+namespace DataLibrary.Tests
+{
+    /// <summary>
+    /// One SQL Server stand-in for the whole assembly; the classes of the collection run one after
+    /// another against it.
+    /// </summary>
+    [CollectionDefinition("SqlStandIn")]
+    public class SqlStandInCollection : ICollectionFixture<SqlStandIn>
+    {
+    }
+
+    /// <summary>
+    /// Reads and adds rows in the stand-in's rows.xml, which it reloads when the file changes.
+    /// </summary>
+    internal static class State
+    {
+        public const string WebServer = "mdm.example.test";
+
+        public static List<XElement> Rows(SqlStandIn sql, string table)
+        {
+            return XDocument.Load(sql.RowsFile).Root.Elements(table).ToList();
+        }
+
+        /// <summary>
+        /// values: column name, value, column name, value...
+        /// </summary>
+        public static void Add(SqlStandIn sql, string table, params object[] values)
+        {
+            XDocument d = XDocument.Load(sql.RowsFile);
+            XElement row = new XElement(table);
+            for (int i = 0; i < values.Length; i += 2)
+            {
+                row.Add(new XElement((string)values[i], values[i + 1]));
+            }
+            d.Root.Add(row);
+            d.Save(sql.RowsFile);
+        }
+
+        /// <summary>
+        /// The Management Server's web server record, which its installation writes.
+        /// </summary>
+        public static void AddWebServer(SqlStandIn sql)
+        {
+            if (Rows(sql, "Web_Server_Details").Count == 0)
+            {
+                Add(sql, "Web_Server_Details", "WebServerAddress", WebServer, "IdentityCertFileName", "identity.pfx");
+            }
+        }
+    }
+}
