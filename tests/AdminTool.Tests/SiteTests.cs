@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Xml.Linq;
+using Common;
+using LORVEBEX.CommonLibrary;
+using Microsoft.Web.Administration;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AdminTool.Tests
+{
+    /// <summary>
+    /// The admin tool's IIS jobs, run on the IIS stand-in's file with the site named by App.config's Site.
+    /// </summary>
+    public class SiteTests : IDisposable
+    {
+        private const string Site = "AdminToolSite";
+        private readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "admintool" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string iisFile;
+
+        public SiteTests()
+        {
+            iisFile = Path.Combine(work, "applicationHost.xml");
+            File.WriteAllText(iisFile, "<configuration><system.applicationHost><sites><site name=\"" + Site + "\" id=\"1\" state=\"Started\"><application path=\"/\"><virtualDirectory path=\"/\" /></application><bindings>" +
+                "<binding protocol=\"http\" bindingInformation=\"*:80:\" /><binding protocol=\"https\" bindingInformation=\"*:443:\" certificateHash=\"00AA\" certificateStoreName=\"My\" />" +
+                "</bindings></site></sites></system.applicationHost>" +
+                "<system.webServer><staticContent><mimeMap fileExtension=\".json\" mimeType=\"application/json\" /></staticContent></system.webServer></configuration>");
+            Environment.SetEnvironmentVariable("IIS_STANDIN_CONFIG", iisFile);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(work, true);
+        }
+
+        [Fact]
+        public void ChangeCertificateAndScep_BindThePfxToTheSiteAndScepDisableRemovesItFromThePersonalStore()
+        {
+            // The web server certificate, named by the server's address as SCEP's disable looks it up.
+            string address = "admintool-" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".example.local";
+            Assert.True(CMD.ExecuteCommand("openssl req -x509 -newkey rsa:2048 -nodes -keyout server.key -out server.crt -days 1 -subj /CN=" + address, work));
+            Assert.True(CMD.ExecuteCommand("openssl pkcs12 -export -in server.crt -inkey server.key -out server.pfx -passout pass:pfx-pwd -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", work));
+            string pfx = Path.Combine(work, "server.pfx");
+
+            // As both handlers go on: stop the Site, bind the pfx, start the site again.
+            Assert.False(SiteConfig.StopSite(Site));
+            Assert.Equal(ObjectState.Stopped, new ServerManager().Sites[Site].State);
+            SiteConfig.InstallCertificate(Site, pfx, "pfx-pwd");
+            Assert.True(SiteConfig.StartSite(Site));
+
+            Site site = new ServerManager().Sites[Site];
+            Assert.Equal(ObjectState.Started, site.State);
+            Binding https = Assert.Single(site.Bindings, b => b.Protocol == "https");
+            Assert.Equal("*:443:", https.BindingInformation);
+            Assert.Equal(new X509Certificate2(pfx, "pfx-pwd").GetCertHash(), https.CertificateHash);
+            Assert.Equal("https", site.ApplicationDefaults.EnabledProtocols);
+            Assert.True(InMachinePersonalStore(address));
+
+            MMC.MMC_RemoveCertificate(address, "", "rootMy");
+            Assert.False(InMachinePersonalStore(address));
+        }
+
+        [Fact]
+        public void MimeSettings_ReadsTheSitesStaticContentAndAddsAMimeMap()
+        {
+            // LodaServiceStatus's read, then AddMime's calls, as UC_MimeType makes them on ServerManager.
+            using (ServerManager iis = new ServerManager())
+            {
+                Assert.NotNull(iis.Sites[Site].Applications["/"].VirtualDirectories["/"]);
+                ConfigurationElement inherited = Assert.Single(iis.GetWebConfiguration(Site).GetSection("system.webServer/staticContent").GetCollection());
+                Assert.Equal(".json", inherited.Attributes[0].Value);
+                Assert.Equal("application/json", inherited.Attributes[1].Value);
+                Assert.False(inherited.IsLocallyStored);
+            }
+            using (ServerManager iis = new ServerManager())
+            {
+                ConfigurationElementCollection staticContent = iis.GetWebConfiguration(Site).GetSection("system.webServer/staticContent").GetCollection();
+                ConfigurationElement mimeMap = staticContent.CreateElement("mimeMap");
+                mimeMap["fileExtension"] = ".apk";
+                mimeMap["mimeType"] = "application/vnd.android.package-archive";
+                staticContent.Add(mimeMap);
+                iis.CommitChanges();
+            }
+
+            XElement location = XDocument.Load(iisFile).Root.Element("location");
+            Assert.Equal(Site, (string)location.Attribute("path"));
+            XElement stored = location.Element("system.webServer").Element("staticContent").Element("mimeMap");
+            Assert.Equal("application/vnd.android.package-archive", (string)stored.Attribute("mimeType"));
+            ConfigurationElement added = new ServerManager().GetWebConfiguration(Site).GetSection("system.webServer/staticContent").GetCollection().Last();
+            Assert.True(added.IsLocallyStored);
+            Assert.Equal(".apk", added.Attributes[0].Value);
+        }
+
+        private static bool InMachinePersonalStore(string name)
+        {
+            using (X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                return store.Certificates.Cast<X509Certificate2>().Any(c => c.GetNameInfo(X509NameType.SimpleName, false) == name);
+            }
+        }
+    }
+}
