@@ -66,7 +66,6 @@ namespace Setup.Tests
             File.WriteAllText(drive + "Product/FDM/FDMSite/web.config", "<configuration><appSettings><add key=\"ProductIconConfig\" value=\"fdm.ico\" />" +
                 "<add key=\"IsFusionEMM\" value=\"true\" /><add key=\"IsAndroidShow\" value=\"false\" /></appSettings></configuration>");
             File.Copy(typeof(ITestOutputHelper).Assembly.Location, drive + "Product/FDM/FDMSite/bin/WebDeviceManager.dll");
-            File.WriteAllText(Bin + "ServerConfigurationManager_Temp.exe.config", "{ProductIconConfig}|{Site}|{SitePath}|{ServicePath}|{ParentWindowsServiceName}|{IsFusionEMM}|{IsAndroidShow}");
             // No earlier registration: with one, RegisterApplication reads the key again through its
             // own handle after ControlPanel_RemoveApplication has written it through another, and
             // Mono's registry gives that first handle null there (Windows gives "").
@@ -86,11 +85,19 @@ namespace Setup.Tests
                 Environment.SetEnvironmentVariable("PATH", path);
             }
 
-            foreach (string file in new[] { "DatabaseAdministrator.exe", "DatabaseAdministrator.exe.config", "LORVEBEX.CommonLibrary.dll", "LORVEBEX.DataLibrary.dll" })
+            foreach (string file in new[] { "DatabaseAdministrator.exe", "DatabaseAdministrator.exe.config", "LORVEBEX.CommonLibrary.dll", "LORVEBEX.DataLibrary.dll", "ServerConfigurationManager.exe" })
             {
                 Assert.True(new FileInfo(Bin + file).Length > 0, file);
             }
-            Assert.Equal("fdm.ico|FDM|FDMSite|FDMService|VMSWindowsService|true|false" + Environment.NewLine, File.ReadAllText(Bin + "ServerConfigurationManager.exe.config"));
+            // The tool's config, written from its unpacked template: every token filled, every key there.
+            string config = File.ReadAllText(Bin + "ServerConfigurationManager.exe.config");
+            Assert.DoesNotContain("{", config);
+            Assert.All(ToolFilesTests.Settings, key => Assert.Contains("<add key=\"" + key + "\" value=", config));
+            foreach (string setting in new[] { "ProductIconConfig\" value=\"fdm.ico", "IsFusionEMM\" value=\"true", "IsAndroidShow\" value=\"false", "Site\" value=\"FDM",
+                "SitePath\" value=\"FDMSite\\", "ServicePath\" value=\"FDMService", "ParentWindowsServiceName\" value=\"VMSWindowsService" })
+            {
+                Assert.Contains("key=\"" + setting + "\"", config);
+            }
             string[] calls = File.ReadAllLines(drive + "calls.txt");
             Assert.StartsWith("aspnet_regiis -pdf appSettings " + drive + "Product/FDM", calls[0]);
             Assert.StartsWith("aspnet_regiis -pef appSettings " + drive + "Product/FDM", calls[1]);
