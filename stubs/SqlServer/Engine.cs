@@ -617,24 +617,6 @@ namespace SqlServerStandIn
             ["INSERT_UPDATE_SSL_FOR_VNC"] = Ssl("SSL_FOR_VNC"),
             ["INSERT_UPDATE_SSL_KEY_FOR_VNC"] = Ssl("SSL_KEY_FOR_VNC"),
             ["INSERT_UPDATE_SSL_FOR_IsSecureConnection"] = Ssl("SSL_FOR_IsSecureConnection"),
-            // SqlCommandBuilder.DeriveParameters: @RETURN_VALUE (int), then the declared
-            // parameters in order, each as an input nvarchar(4000).
-            ["sp_procedure_params_100_managed"] = P("@procedure_name,@group_number=,@procedure_schema=,@parameter_name=", (c, a) =>
-            {
-                Proc p;
-                DataTable t = NewTable("PARAMETER_NAME", typeof(string), "PARAMETER_TYPE", typeof(short), "MANAGED_DATA_TYPE", typeof(short), "CHARACTER_MAXIMUM_LENGTH", typeof(int),
-                    "NUMERIC_PRECISION", typeof(short), "NUMERIC_SCALE", typeof(short), "TYPE_CATALOG_NAME", typeof(string), "TYPE_SCHEMA_NAME", typeof(string), "TYPE_NAME", typeof(string),
-                    "XML_COLLECTION_CATALOG_NAME", typeof(string), "XML_COLLECTION_SCHEMA_NAME", typeof(string), "XML_COLLECTION_NAME", typeof(string), "SS_DATETIME_PRECISION", typeof(short));
-                if (Procs.TryGetValue(a.S("@procedure_name") ?? "", out p))
-                {
-                    t.Rows.Add("@RETURN_VALUE", (short)4, (short)SqlDbType.Int, null, (short)10, (short)0, null, null, "int");
-                    foreach (string n in p.Params)
-                    {
-                        t.Rows.Add(n.TrimEnd('='), (short)1, (short)SqlDbType.NVarChar, 4000, null, null, null, null, "nvarchar");
-                    }
-                }
-                c.Table(t);
-            }),
         };
 
         /// <summary>
@@ -810,7 +792,7 @@ namespace SqlServerStandIn
                     }
                     c.Table(t, 0xE6);
                 }),
-            R(@"CREATE\s+DATABASE\s+(?<db>" + Name + @")\s+ON\s*(?:\((?<spec>[^)]*)\)\s*,?\s*)+\s*(?:LOG\s+ON\s*\((?<log>[^)]*)\)\s*)?FOR\s+(?<mode>ATTACH_FORCE_REBUILD_LOG|ATTACH)\b",
+            R(@"CREATE\s+DATABASE\s+(?<db>" + Name + @")\s+ON\s*(?:\((?<spec>[^)]*)\)\s*,?\s*)+\s*FOR\s+ATTACH_FORCE_REBUILD_LOG\b",
                 (c, m) =>
                 {
                     string db = Unquote(m.Groups["db"].Value);
@@ -818,25 +800,17 @@ namespace SqlServerStandIn
                     {
                         throw new SqlFail(1801, "Database '" + db + "' already exists. Choose a different database name.");
                     }
-                    List<string> paths = m.Groups["spec"].Captures.Cast<Capture>().Concat(m.Groups["log"].Captures.Cast<Capture>())
+                    List<string> paths = m.Groups["spec"].Captures.Cast<Capture>()
                         .Select(x => Spec(x.Value)).Where(s => s.ContainsKey("FILENAME")).Select(s => MapPath(s["FILENAME"])).ToList();
                     string missing = paths.FirstOrDefault(p => !File.Exists(p));
-                    bool rebuild = m.Groups["mode"].Value.Equals("ATTACH_FORCE_REBUILD_LOG", StringComparison.OrdinalIgnoreCase);
-                    if (paths.Count == 0 || missing != null || (!rebuild && paths.Count < 2))
+                    if (paths.Count == 0 || missing != null)
                     {
                         throw new SqlFail(5120, "Unable to open the physical file \"" + (missing ?? db + "_log.ldf") + "\". Operating system error 2: \"2(The system cannot find the file specified.)\".");
                     }
                     DataTable dbs = Set.Tables["Databases"];
                     dbs.Rows.Add(db, dbs.Rows.Cast<DataRow>().Max(r => (int)r["DbId"]) + 1, DateTime.Now, "ONLINE", "MULTI_USER", "FULL", false, "sa", 130);
                     Set.Tables["Files"].Rows.Add(db, 1, db, Rel(paths[0]), -1L, "65536 KB");
-                    if (rebuild)
-                    {
-                        NewLog(db, db + "_log", Path.Combine(Path.GetDirectoryName(paths[0]), db + "_log.ldf"));
-                    }
-                    else
-                    {
-                        Set.Tables["Files"].Rows.Add(db, 2, db + "_log", Rel(paths[1]), 2147483648L, "10%");
-                    }
+                    NewLog(db, db + "_log", Path.Combine(Path.GetDirectoryName(paths[0]), db + "_log.ldf"));
                     Dirty = true;
                     c.Done();
                 }),
