@@ -44,6 +44,9 @@ namespace AdminTool.Tests
             Assert.True(CMD.ExecuteCommand("openssl req -x509 -newkey rsa:2048 -nodes -keyout server.key -out server.crt -days 1 -subj /CN=" + address, work));
             Assert.True(CMD.ExecuteCommand("openssl pkcs12 -export -in server.crt -inkey server.key -out server.pfx -passout pass:pfx-pwd -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", work));
             string pfx = Path.Combine(work, "server.pfx");
+            // Windows always has the machine's personal store; Mono makes it on a first open without OpenExistingOnly.
+            using (X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
+                store.Open(OpenFlags.ReadWrite);
 
             // As both handlers go on: stop the Site, bind the pfx, start the site again.
             Assert.False(SiteConfig.StopSite(Site));
