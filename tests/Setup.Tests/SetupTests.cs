@@ -138,16 +138,15 @@ namespace Setup.Tests
         public void RemoveApplication_ExtTool_RemovesTheRegistrationLinksAndShippedFiles()
         {
             string[] links = { "ProgramData/Microsoft/Windows/Start Menu/Programs/LTM/", "ProgramData/Microsoft/Windows/Start Menu/Programs/VMS/", "Users/All Users/Desktop/", "Users/admin/Desktop/" };
-            string[] shipped = { "DatabaseAdministrator.exe", "DatabaseAdministrator.exe.config", "ServerConfigurationManager.exe", "LORVEBEX.CommonLibrary.dll", "Tool.ico" };
             foreach (string folder in links)
             {
                 Directory.CreateDirectory(drive + folder);
                 File.WriteAllText(drive + folder + "Server Configuration Manager.lnk", "");
             }
-            foreach (string file in shipped)
-            {
-                File.WriteAllText(Bin + file, "");
-            }
+            // What the setup job installs: it unpacks every file before it stops at aspnet_regiis.
+            StartSetup();
+            Run(Setup, "RunUpgradeSCript");
+            Assert.Contains(Bin + "ServerConfigurationManager.exe", Directory.GetFiles(Bin));
             File.WriteAllText(Bin + "Other.dll", "");
 
             Uninstall.GetProperty("winDrive").SetValue(null, drive);
@@ -157,8 +156,7 @@ namespace Setup.Tests
             Assert.Null(Registry.LocalMachine.OpenSubKey(NameSpaceKey + OldGuid));
             Assert.Null(Registry.ClassesRoot.OpenSubKey(ClsidKey + OldGuid));
             Assert.All(links, folder => Assert.False(File.Exists(drive + folder + "Server Configuration Manager.lnk")));
-            Assert.All(shipped, file => Assert.False(File.Exists(Bin + file)));
-            Assert.True(File.Exists(Bin + "Other.dll"));
+            Assert.Equal(new[] { Bin + "Other.dll" }, Directory.GetFiles(Bin));
         }
 
         [Fact]

@@ -362,6 +362,72 @@ namespace GET_EXE_PATH
                         }
                         catch
                         { } 
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\BouncyCastle.Cryptography.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\iTextSharp.LGPLv2.Core.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\IWshRuntimeLibrary.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\Microsoft.Office.Interop.Excel.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\Microsoft.Web.Administration.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\ServiceControlManager.StandIn.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\SkiaSharp.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\System.Buffers.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\System.Memory.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\System.Numerics.Vectors.dll");
+                        }
+                        catch
+                        { }
+                        try
+                        {
+                            File.Delete(LorvebexRootPath + @"bin\System.Runtime.CompilerServices.Unsafe.dll");
+                        }
+                        catch
+                        { }
                        
                     }
                     catch (Exception ex)
