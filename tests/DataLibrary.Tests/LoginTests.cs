@@ -64,26 +64,46 @@ namespace DataLibrary.Tests
         }
 
         /// <summary>
-        /// CORP\alice: the domain flag, ValidateAdsUser's registered-user check, then the
-        /// directory, which is not reachable here.
+        /// 127.0.0.1:PORT\alice: the domain flag, ValidateAdsUser's Validate_Domain_Users row (which
+        /// ValidateLogin keeps for the user's id), the directory, then the access read.
         /// </summary>
         [Fact]
-        public void Domain_user_is_registered_and_the_missing_directory_is_reported()
+        public void Domain_user_signs_in()
         {
-            State.Add(sql, "Users", "Id", 8, "UserName", "alice", "Domain_Name", "CORP", "Is_In_Domain", true, "Full_Access", true, "Status", "ACTIVE");
+            using (DirectoryStandIn ldap = new DirectoryStandIn("alice|Secret#1|512|CN=Admins,CN=Users"))
+            {
+                State.Add(sql, "Users", "Id", 8, "UserName", "alice", "Domain_Name", ldap.Domain, "Is_In_Domain", true, "Full_Access", true, "Status", "ACTIVE");
 
-            Assert.Equal("1", DomainFlag("alice", "CORP"));
-            IUser user = FactoryUser.getUser();
-            user.Operation_Name = "Validate_Domain_Users";
-            user.Is_Procedure = "PROCEDURE";
-            user.UserName = "alice";
-            user.Domain_Name = "CORP";
-            DataTable dt = (DataTable)user.ReadFromDatabase();
-            Assert.Equal("ACTIVE", dt.Rows[0]["Text5"]);
-            Exception ex = Assert.ThrowsAny<Exception>(() => ActiveDirectoryConnector.IsUserLoggedIn("alice", "Secret#1", "CORP"));
-            // Mono's directory client fails to connect with its own LdapException, which lands in
-            // the last catch.
-            Assert.Equal("Unhandeled exception occured while authenticating user using active directory.", ex.Message);
+                Assert.Equal("1", DomainFlag("alice", ldap.Domain));
+                IUser user = FactoryUser.getUser();
+                user.Operation_Name = "Validate_Domain_Users";
+                user.Is_Procedure = "PROCEDURE";
+                user.UserName = "alice";
+                user.Domain_Name = ldap.Domain;
+                DataTable dt = new DataTable();
+                dt.Merge((DataTable)user.ReadFromDatabase());
+                Assert.Equal("ACTIVE", dt.Rows[0]["Text5"]);
+                Assert.True(ActiveDirectoryConnector.IsUserLoggedIn("alice", "Secret#1", ldap.Domain));
+                Assert.Equal(8, Convert.ToInt32(dt.Rows[0]["id"]));
+                Assert.Equal("True", Convert.ToString(new User().GetUserAccess("alice").Rows[0]["Full_Access"]));
+            }
+        }
+
+        /// <summary>
+        /// Both refusals land in the last catch: Mono's client throws its own LdapException for
+        /// invalidCredentials (49), and the disabled account (userAccountControl 0x2) the inactive one.
+        /// </summary>
+        [Fact]
+        public void Directory_refuses_a_wrong_password_and_a_disabled_account()
+        {
+            using (DirectoryStandIn ldap = new DirectoryStandIn("alice|Secret#1|512", "bob|Secret#2|514"))
+            {
+                Exception wrong = Assert.ThrowsAny<Exception>(() => ActiveDirectoryConnector.IsUserLoggedIn("alice", "Wrong#1", ldap.Domain));
+                Exception disabled = Assert.ThrowsAny<Exception>(() => ActiveDirectoryConnector.IsUserLoggedIn("bob", "Secret#2", ldap.Domain));
+                Assert.All(new[] { wrong, disabled }, ex => Assert.Equal("Unhandeled exception occured while authenticating user using active directory.", ex.Message));
+                Assert.Equal("Invalid Credentials", wrong.InnerException.Message);
+                Assert.Equal("User [bob] is inactive.", disabled.InnerException.Message);
+            }
         }
     }
 }

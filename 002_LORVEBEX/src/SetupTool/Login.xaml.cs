@@ -300,7 +300,7 @@ namespace SetupTool
 
                         }
                         //ValidateAdsUser
-                        if (ValidateAdsUser(UserName, Password, Domain) == false)
+                        if (ValidateAdsUser(UserName, Password, Domain, dt) == false)
                         {
                             return;
                         }
@@ -386,7 +386,7 @@ namespace SetupTool
             }
         }
 
-        private bool ValidateAdsUser(string Username, string password, string DomainName)
+        private bool ValidateAdsUser(string Username, string password, string DomainName, DataTable found)
         {
             DataTable dt = new DataTable();
             DataTable dtSchedules = new DataTable();
@@ -400,6 +400,7 @@ namespace SetupTool
                 user.UserName = Username;
                 user.Domain_Name = DomainName;
                 dt = (DataTable)user.ReadFromDatabase();
+                found.Merge(dt);
                 if (dt.Rows.Count > 0)
                 {
                     if (!string.IsNullOrEmpty(Convert.ToString(dt.Rows[0]["Text5"])))
