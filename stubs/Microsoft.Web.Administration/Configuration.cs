@@ -1,9 +1,9 @@
 /*
  * Stand-in for IIS's Microsoft.Web.Administration configuration objects. A section path such as
- * "system.webServer/staticContent" names elements in the stand-in's XML file (see
- * ServerManager.cs): at the top of the file for the server level, and under
- * <location path="site name"> for the site. A site's collection lists the server-level
- * entries (inherited) and then the site's own (locally stored); added entries go to the site.
+ * "system.webServer/staticContent" names elements under the root of the stand-in's XML file (see
+ * ServerManager.cs) for the server level, and under the root of the site's web.config for the
+ * site. A site's collection lists the server-level entries (inherited) and then the site's own
+ * (locally stored); added entries go to the site's web.config.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -25,20 +25,20 @@ namespace Microsoft.Web.Administration
 
         public ConfigurationSection GetSection(string sectionPath)
         {
-            return new ConfigurationSection(manager.Document.Root, siteName, sectionPath.Split('/'));
+            return new ConfigurationSection(manager.Document.Root, manager.WebConfig(siteName).Root, sectionPath.Split('/'));
         }
     }
 
     public class ConfigurationSection
     {
         private readonly XElement root;
-        private readonly string siteName;
+        private readonly XElement siteRoot;
         private readonly string[] path;
 
-        internal ConfigurationSection(XElement root, string siteName, string[] path)
+        internal ConfigurationSection(XElement root, XElement siteRoot, string[] path)
         {
             this.root = root;
-            this.siteName = siteName;
+            this.siteRoot = siteRoot;
             this.path = path;
         }
 
@@ -59,19 +59,12 @@ namespace Microsoft.Web.Administration
         }
 
         /// <summary>
-        /// The section's element under the site's location, or null; create adds the missing
+        /// The section's element in the site's web.config, or null; create adds the missing
         /// elements.
         /// </summary>
         internal XElement SiteElement(bool create)
         {
-            XElement element = root.Elements("location").FirstOrDefault(l => (string)l.Attribute("path") == siteName);
-            if (element == null)
-            {
-                if (!create)
-                    return null;
-                element = new XElement("location", new XAttribute("path", siteName));
-                root.Add(element);
-            }
+            XElement element = siteRoot;
             foreach (string name in path)
             {
                 if (element.Element(name) == null && !create)

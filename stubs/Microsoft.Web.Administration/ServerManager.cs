@@ -1,13 +1,16 @@
 /*
  * Stand-in for IIS's Microsoft.Web.Administration (ServerManager), with only the members the
  * project calls. As IIS keeps its sites in applicationHost.config, this keeps sites, bindings,
- * their state and each site's configuration sections in one XML file: the path in the
+ * their state and the server-level configuration sections in one XML file: the path in the
  * environment variable IIS_STANDIN_CONFIG, else the appSettings key of that name in the running
- * program's config, else applicationHost.xml in the current directory. The file is read when a
- * ServerManager is made and written by CommitChanges; Site.Start and Site.Stop write the site's
- * state at once, as IIS changes a site's state without a commit.
+ * program's config, else applicationHost.xml in the current directory. As IIS does, a site's own
+ * sections are in web.config in the physicalPath of its "/" application's "/" virtual directory.
+ * The files are read when first needed by a ServerManager and written by CommitChanges (a
+ * web.config only when changed); Site.Start and Site.Stop write the site's state at once, as IIS
+ * changes a site's state without a commit.
  */
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -28,6 +31,8 @@ namespace Microsoft.Web.Administration
     {
         private readonly string path;
         internal readonly XDocument Document;
+        private readonly Dictionary<string, XDocument> webConfigs = new Dictionary<string, XDocument>();
+        private readonly HashSet<string> changedWebConfigs = new HashSet<string>();
 
         public ServerManager()
         {
@@ -47,7 +52,7 @@ namespace Microsoft.Web.Administration
 
         /// <summary>
         /// The site's configuration: the server-level sections at the top of the file merged with
-        /// those under &lt;location path="siteName"&gt;.
+        /// those in the site's web.config.
         /// </summary>
         public Configuration GetWebConfiguration(string siteName)
         {
@@ -57,6 +62,26 @@ namespace Microsoft.Web.Administration
         public void CommitChanges()
         {
             Document.Save(path);
+            foreach (string file in changedWebConfigs)
+                webConfigs[file].Save(file);
+            changedWebConfigs.Clear();
+        }
+
+        /// <summary>
+        /// The site's web.config as this ServerManager holds it: read from the physical path of the
+        /// site's root virtual directory, or an empty configuration when there is no file yet.
+        /// </summary>
+        internal XDocument WebConfig(string siteName)
+        {
+            string file = Path.GetFullPath(Path.Combine(Sites[siteName].Applications["/"].VirtualDirectories["/"].PhysicalPath, "web.config"));
+            XDocument document;
+            if (!webConfigs.TryGetValue(file, out document))
+            {
+                document = File.Exists(file) ? XDocument.Load(file) : new XDocument(new XElement("configuration"));
+                document.Changed += (sender, e) => changedWebConfigs.Add(file);
+                webConfigs.Add(file, document);
+            }
+            return document;
         }
 
         public void Dispose()

@@ -144,8 +144,8 @@ namespace Microsoft.Web.Administration
     }
 
     /// <summary>
-    /// The application's &lt;virtualDirectory path="..."&gt; elements; callers only look one up by
-    /// path.
+    /// The application's &lt;virtualDirectory path="..." physicalPath="..."&gt; elements; callers
+    /// only look one up by path.
     /// </summary>
     public class VirtualDirectoryCollection
     {
@@ -158,14 +158,25 @@ namespace Microsoft.Web.Administration
 
         public VirtualDirectory this[string path]
         {
-            get { return application.Elements("virtualDirectory").Any(e => (string)e.Attribute("path") == path) ? new VirtualDirectory() : null; }
+            get
+            {
+                XElement directory = application.Elements("virtualDirectory").FirstOrDefault(e => (string)e.Attribute("path") == path);
+                return directory == null ? null : new VirtualDirectory(directory);
+            }
         }
     }
 
     /// <summary>
-    /// Callers read no member of a virtual directory; they only look it up.
+    /// Callers read no member of a virtual directory; the stand-in finds a site's web.config
+    /// through its physical path.
     /// </summary>
     public class VirtualDirectory
     {
+        internal VirtualDirectory(XElement element)
+        {
+            PhysicalPath = (string)element.Attribute("physicalPath");
+        }
+
+        internal string PhysicalPath { get; }
     }
 }

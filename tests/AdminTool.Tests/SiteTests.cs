@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
+using System.Xml;
 using System.Xml.Linq;
 using Common;
 using LORVEBEX.CommonLibrary;
@@ -18,15 +19,17 @@ namespace AdminTool.Tests
     public class SiteTests : IDisposable
     {
         private const string Site = "AdminToolSite";
+        private const string SitePath = "Site\\";
         private readonly string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "admintool" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly string iisFile;
 
         public SiteTests()
         {
             iisFile = Path.Combine(work, "applicationHost.xml");
-            File.WriteAllText(iisFile, "<configuration><system.applicationHost><sites><site name=\"" + Site + "\" id=\"1\" state=\"Started\"><application path=\"/\"><virtualDirectory path=\"/\" /></application><bindings>" +
+            string physicalPath = Directory.CreateDirectory(Path.Combine(work, "Site")).FullName;
+            File.WriteAllText(iisFile, "<configuration><system.applicationHost><sites><site name=\"" + Site + "\" id=\"1\" state=\"Started\"><application path=\"/\"><virtualDirectory path=\"/\" physicalPath=\"" + physicalPath + "\" /></application><bindings>" +
                 "<binding protocol=\"http\" bindingInformation=\"*:80:\" /><binding protocol=\"https\" bindingInformation=\"*:443:\" certificateHash=\"00AA\" certificateStoreName=\"My\" />" +
-                "</bindings></site></sites></system.applicationHost>" +
+                "</bindings></site><site name=\"OtherSite\" id=\"2\" state=\"Stopped\"><bindings><binding protocol=\"http\" bindingInformation=\"*:81:\" /></bindings></site></sites></system.applicationHost>" +
                 "<system.webServer><staticContent><mimeMap fileExtension=\".json\" mimeType=\"application/json\" /></staticContent></system.webServer></configuration>");
             Environment.SetEnvironmentVariable("IIS_STANDIN_CONFIG", iisFile);
         }
@@ -48,7 +51,7 @@ namespace AdminTool.Tests
             using (X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
                 store.Open(OpenFlags.ReadWrite);
 
-            // As both handlers go on: stop the Site, bind the pfx, start the site again.
+            // As both handlers go on: stop the Site, bind the pfx, start the site bound again; a site listed after it stays as it was.
             Assert.False(SiteConfig.StopSite(Site));
             Assert.Equal(ObjectState.Stopped, new ServerManager().Sites[Site].State);
             SiteConfig.InstallCertificate(Site, pfx, "pfx-pwd");
@@ -56,6 +59,7 @@ namespace AdminTool.Tests
 
             Site site = new ServerManager().Sites[Site];
             Assert.Equal(ObjectState.Started, site.State);
+            Assert.Equal(ObjectState.Stopped, new ServerManager().Sites["OtherSite"].State);
             Binding https = Assert.Single(site.Bindings, b => b.Protocol == "https");
             Assert.Equal("*:443:", https.BindingInformation);
             Assert.Equal(new X509Certificate2(pfx, "pfx-pwd").GetCertHash(), https.CertificateHash);
@@ -67,7 +71,7 @@ namespace AdminTool.Tests
         }
 
         [Fact]
-        public void MimeSettings_ReadsTheSitesStaticContentAndAddsAMimeMap()
+        public void MimeSettings_AddsAMimeMapToTheWebConfigTheRemoveEdits()
         {
             // LodaServiceStatus's read, then AddMime's calls, as UC_MimeType makes them on ServerManager.
             using (ServerManager iis = new ServerManager())
@@ -88,13 +92,15 @@ namespace AdminTool.Tests
                 iis.CommitChanges();
             }
 
-            XElement location = XDocument.Load(iisFile).Root.Element("location");
-            Assert.Equal(Site, (string)location.Attribute("path"));
-            XElement stored = location.Element("system.webServer").Element("staticContent").Element("mimeMap");
-            Assert.Equal("application/vnd.android.package-archive", (string)stored.Attribute("mimeType"));
-            ConfigurationElement added = new ServerManager().GetWebConfiguration(Site).GetSection("system.webServer/staticContent").GetCollection().Last();
-            Assert.True(added.IsLocallyStored);
-            Assert.Equal(".apk", added.Attributes[0].Value);
+            // btnRemoveMime_Click_1 edits <root>\<SitePath>web.config, with the root the folder above bin.
+            XmlDocument webConfig = new XmlDocument();
+            webConfig.Load(work + "\\" + SitePath + "web.config");
+            XmlNode stored = Assert.Single(webConfig.SelectNodes("//configuration/system.webServer/staticContent/mimeMap").Cast<XmlNode>());
+            Assert.Contains("fileExtension=\".apk\"", stored.OuterXml);
+            Assert.DoesNotContain(".apk", File.ReadAllText(iisFile));
+            ConfigurationElement[] listed = new ServerManager().GetWebConfiguration(Site).GetSection("system.webServer/staticContent").GetCollection().ToArray();
+            Assert.Equal(new[] { false, true }, listed.Select(e => e.IsLocallyStored));
+            Assert.Equal(new object[] { ".json", ".apk" }, listed.Select(e => e.Attributes[0].Value));
         }
 
         private static bool InMachinePersonalStore(string name)

@@ -53,9 +53,8 @@ namespace SetupTool
         /// </summary>
         public string Msg;
         /// <summary>
-        /// IIS site name. It starts from the "Site" app setting, and ImportFromTrustedCA overwrites
-        /// it while it walks the server's sites, which changes the site that later binds and
-        /// restarts target.
+        /// IIS site name. It starts from the "Site" app setting, and ImportFromTrustedCA sets it to
+        /// the FDM or LTM site it binds, which is the site it then restarts.
         /// </summary>
         private string VMS_SITE = string.Empty;
         private string password = string.Empty;
@@ -2382,13 +2381,11 @@ namespace SetupTool
                             using (ServerManager serverManager = new ServerManager())
                             {
                                 // Only sites named exactly FDM or LTM are bound. VMS_SITE is
-                                // assigned for every site visited, so after the loop it holds the
-                                // last site enumerated, and that is the site restarted below.
+                                // set to each one bound, so the last of them is restarted below.
                                 foreach (Site site in serverManager.Sites)
                                 {
                                     UpdateProgress("Processing", 20);
-                                    this.VMS_SITE = site.Name.ToString();
-                                    if (this.VMS_SITE == "FDM" || this.VMS_SITE == "LTM")
+                                    if (site.Name == "FDM" || site.Name == "LTM")
                                     {
                                         UpdateProgress("Processing", 30);
                                         this.VMS_SITE = site.Name.ToString();
