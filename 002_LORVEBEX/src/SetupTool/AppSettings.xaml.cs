@@ -96,6 +96,7 @@ namespace SetupTool
             // With this hook, closing the window by any route ends in CloseApplication.
             this.Closing += new System.ComponentModel.CancelEventHandler(OnWindowClosing);
             LoadView();
+            DispatcherTimerSample();
         }
 
         /// <summary>
@@ -1008,9 +1009,10 @@ namespace SetupTool
                 ucMIMEInfo.LodaServiceStatus();
 
                 int i = 0;
-                // The sound file is loaded only when Play is called. If it cannot be played, the
-                // exception goes to the catch and the badge keeps its old value.
-                SoundPlayer audio = new SoundPlayer(@"C:\LORVEBEX\FDM\bin\notification.wav");
+                // The sound file, notification.wav beside the exe (RootPath), is loaded only when
+                // Play is called. If it cannot be played, the exception goes to the catch and the
+                // badge keeps its old value.
+                SoundPlayer audio = new SoundPlayer(Path.Combine(RootPath, "notification.wav"));
                 strTroubleshootDescr.Append("");
                 if (UC_MimeType.mimeMismatchCount > 0)
                 {

@@ -190,10 +190,10 @@ namespace SetupTool
                 }
 
                
-                // Counts the rows whose extension is configured on the site. Example: MimeList
-                // requires .a, .b and .c, and the site stores only .a locally; the rows are .a, .b
-                // and .c, cnt is 1, and mimeMismatchCount becomes 3 - 1 = 2.
-                foreach (var x in lstRunningServices)
+                // Counts the required rows (the first mimeList.Length) whose extension is configured
+                // on the site. Example: MimeList requires .a, .b and .c, and the site stores only .a
+                // locally; the rows are .a, .b and .c, cnt is 1, and mimeMismatchCount becomes 3 - 1 = 2.
+                foreach (var x in lstRunningServices.Take(mimeList.Length))
                 {
                     if (serviceExists.Any(ti => ti.fileExtension == x.fileExtension))
                     {
