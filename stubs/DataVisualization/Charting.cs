@@ -65,15 +65,6 @@ namespace System.Windows.Controls.DataVisualization.Charting
 
     public abstract class Series : Control
     {
-        public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("Title", typeof(object), typeof(Series));
-
-        public object Title
-        {
-            get { return GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
-
         /// <summary>
         /// The entries the chart's legend shows for this series.
         /// </summary>
@@ -87,8 +78,8 @@ namespace System.Windows.Controls.DataVisualization.Charting
 
         public AreaSeries()
         {
-            // A single series has one legend entry, for itself, showing its title.
-            LegendItems.Add(Title);
+            // A single series has one legend entry, for itself.
+            LegendItems.Add(null);
         }
 
         public IEnumerable ItemsSource

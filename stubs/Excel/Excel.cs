@@ -1,7 +1,7 @@
 /*
  * Stand-in for Excel's COM interop (Microsoft.Office.Interop.Excel), which needs Excel installed.
- * It keeps workbooks, sheets and cell values in memory, with only the members the admin tool's
- * ExportToExcel calls; Visible only records the flag, since there is no Excel window to show.
+ * It keeps the sheet's cell values in memory, with only the members the admin tool's ExportToExcel
+ * calls; Visible, Bold and AutoFit only take the call, since there is no Excel window to show.
  */
 using System;
 using System.Collections.Generic;
@@ -17,16 +17,12 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Workbooks
     {
-        private readonly List<Workbook> books = new List<Workbook>();
-
         /// <summary>
         /// Adds a new workbook holding one empty sheet; Template is ignored.
         /// </summary>
         public Workbook Add(object Template)
         {
-            Workbook book = new Workbook();
-            books.Add(book);
-            return book;
+            return new Workbook();
         }
     }
 
@@ -64,13 +60,6 @@ namespace Microsoft.Office.Interop.Excel
         /// Cell values keyed by 1-based (row, column).
         /// </summary>
         internal readonly Dictionary<Tuple<int, int>, object> Cells = new Dictionary<Tuple<int, int>, object>();
-
-        internal readonly HashSet<Tuple<int, int>> BoldCells = new HashSet<Tuple<int, int>>();
-
-        /// <summary>
-        /// Column widths in characters, keyed by 1-based column, set by AutoFit.
-        /// </summary>
-        internal readonly Dictionary<int, double> ColumnWidths = new Dictionary<int, double>();
 
         /// <summary>
         /// The one-cell range at Cell1, an A1-style reference such as "B3"; Cell2 (Missing in
@@ -119,7 +108,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public Font Font
         {
-            get { return new Font(this); }
+            get { return new Font(); }
         }
 
         /// <summary>
@@ -140,19 +129,8 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        /// <summary>
-        /// Sets each column's width to the longest text among the range's cells in it.
-        /// </summary>
         public object AutoFit()
         {
-            foreach (Tuple<int, int> address in Addresses())
-            {
-                object cell;
-                Sheet.Cells.TryGetValue(address, out cell);
-                double width;
-                Sheet.ColumnWidths.TryGetValue(address.Item2, out width);
-                Sheet.ColumnWidths[address.Item2] = Math.Max(width, cell == null ? 0 : cell.ToString().Length);
-            }
             return true;
         }
 
@@ -170,32 +148,9 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Font
     {
-        private readonly Range range;
-
-        internal Font(Range range)
-        {
-            this.range = range;
-        }
-
-        /// <summary>
-        /// Marks (or clears) every cell of the range as bold.
-        /// </summary>
         public object Bold
         {
-            set
-            {
-                foreach (Tuple<int, int> address in range.Addresses())
-                {
-                    if (Convert.ToBoolean(value))
-                    {
-                        range.Sheet.BoldCells.Add(address);
-                    }
-                    else
-                    {
-                        range.Sheet.BoldCells.Remove(address);
-                    }
-                }
-            }
+            set { }
         }
     }
 }

@@ -38,8 +38,7 @@ namespace SqlServerStandIn
             rowsPath = Path.Combine(Folder, "rows.xml");
             Directory.CreateDirectory(Folder);
             Directory.CreateDirectory(BackupFolder);
-            bool seed = !File.Exists(rowsPath);
-            if (seed)
+            if (!File.Exists(rowsPath))
             {
                 Set = Schema();
             }
@@ -62,14 +61,6 @@ namespace SqlServerStandIn
                 {
                     File.WriteAllText(Abs(f), (int)f["FileId"] == 1 ? "Data file of database " + f["Database"] + " (SQL Server stand-in)\n" : "");
                     SetLength(Abs(f), (int)f["FileId"] == 1 ? 1024 * 1024 : MinLogKB * 1024);
-                }
-            }
-            if (seed)
-            {
-                Set.Tables["BackupSchedule"].Rows.Add("1", "Daily", "", "", "", "00:00", "", "", DBNull.Value);
-                foreach (string[] p in new[] { new[] { "DB_TEMP_DB_LOG_FILE_MAX_SIZE", "5" }, new[] { "DB_CLEAR_LOG_FILE_ACTIVE", "1" }, new[] { "DB_LOG_FILE_AUTO_SHRINK_REQ_FILE_SIZE", "1" } })
-                {
-                    Set.Tables["GlobalConfiguration"].Rows.Add(p[0], p[1], "stand-in", DateTime.Now);
                 }
             }
             Dirty = true;
@@ -355,17 +346,11 @@ namespace SqlServerStandIn
                 t.Rows.Add(due);
                 c.Table(t);
             }),
-            ["xp_instance_regread"] = P("@rootkey,@key,@value_name,@value=", (c, a) =>
+            ["xp_instance_regread"] = P("@rootkey,@key,@value_name", (c, a) =>
             {
                 string name = a.S("@value_name") ?? "";
-                string data = !string.Equals(a.S("@key"), @"Software\Microsoft\MSSQLServer\MSSQLServer", StringComparison.OrdinalIgnoreCase) ? null
-                    : name.Equals("BackupDirectory", StringComparison.OrdinalIgnoreCase) ? BackupFolder
-                    : name.Equals("DefaultData", StringComparison.OrdinalIgnoreCase) || name.Equals("DefaultLog", StringComparison.OrdinalIgnoreCase) ? Folder : null;
-                if (a.ContainsKey("@value"))
-                {
-                    a["@value"] = data;
-                    return;
-                }
+                string data = string.Equals(a.S("@key"), @"Software\Microsoft\MSSQLServer\MSSQLServer", StringComparison.OrdinalIgnoreCase)
+                    && name.Equals("BackupDirectory", StringComparison.OrdinalIgnoreCase) ? BackupFolder : null;
                 DataTable t = NewTable("Value", typeof(string), "Data", typeof(string));
                 if (data != null)
                 {
@@ -400,26 +385,18 @@ namespace SqlServerStandIn
                     .Select(r => r["parameter_value"]).FirstOrDefault() ?? DBNull.Value).ToArray());
                 c.Table(t);
             }),
-            ["sp_helpdb"] = P("@dbname=", (c, a) =>
+            ["sp_helpdb"] = P("@dbname", (c, a) =>
             {
-                string only = a.S("@dbname");
+                DataRow d = Db(a.S("@dbname") ?? "");
+                string n = (string)d["Name"];
                 DataTable t = NewTable("name", typeof(string), "db_size", typeof(string), "owner", typeof(string), "dbid", typeof(short), "created", typeof(string), "status", typeof(string), "compatibility_level", typeof(byte));
-                foreach (DataRow d in only == null ? Set.Tables["Databases"].Select() : new[] { Db(only) })
-                {
-                    string n = (string)d["Name"];
-                    t.Rows.Add(n, string.Format(CultureInfo.InvariantCulture, "{0,14:F2} MB", Files(n).Sum(f => SizeKB(f)) / 1024.0), d["Owner"], (short)(int)d["DbId"],
-                        ((DateTime)d["Created"]).ToString("MMM dd yyyy", CultureInfo.InvariantCulture),
-                        "Status=" + d["State"] + ", Updateability=READ_WRITE, UserAccess=" + d["UserAccess"] + ", Recovery=" + d["Recovery"] + ", Version=852, Collation=SQL_Latin1_General_CP1_CI_AS, SQLSortOrder=52"
-                        + ((bool)d["AutoShrink"] ? ", IsAutoShrink" : "") + ", IsAutoCreateStatistics, IsAutoUpdateStatistics",
-                        (byte)(int)d["CompatibilityLevel"]);
-                }
+                t.Rows.Add(n, string.Format(CultureInfo.InvariantCulture, "{0,14:F2} MB", Files(n).Sum(f => SizeKB(f)) / 1024.0), d["Owner"], (short)(int)d["DbId"],
+                    ((DateTime)d["Created"]).ToString("MMM dd yyyy", CultureInfo.InvariantCulture),
+                    "Status=" + d["State"] + ", UserAccess=" + d["UserAccess"] + ", Recovery=" + d["Recovery"] + ((bool)d["AutoShrink"] ? ", IsAutoShrink" : ""),
+                    (byte)(int)d["CompatibilityLevel"]);
                 c.Table(t);
-                if (only == null)
-                {
-                    return;
-                }
                 DataTable f = NewTable("name", typeof(string), "fileid", typeof(short), "filename", typeof(string), "filegroup", typeof(string), "size", typeof(string), "maxsize", typeof(string), "growth", typeof(string), "usage", typeof(string));
-                foreach (DataRow r in Files(only))
+                foreach (DataRow r in Files(n))
                 {
                     bool log = (int)r["FileId"] == 2;
                     long maxKB = (long)r["MaxSizeKB"];

@@ -382,8 +382,6 @@ namespace SqlServerStandIn
                     return b[0] != 0;
                 case 0x6D:
                     return len == 4 ? BitConverter.ToSingle(b, 0) : (object)BitConverter.ToDouble(b, 0);
-                case 0x24:
-                    return new Guid(b);
                 default:
                     return len == 4
                         ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(b, 0)).AddMinutes(BitConverter.ToUInt16(b, 2))
@@ -396,20 +394,10 @@ namespace SqlServerStandIn
             int t = B();
             switch (t)
             {
-                case 0x30: return Fixed(0x26, 1);
-                case 0x34: return Fixed(0x26, 2);
-                case 0x38: return Fixed(0x26, 4);
-                case 0x7F: return Fixed(0x26, 8);
-                case 0x32: return Fixed(0x68, 1);
-                case 0x3E: return Fixed(0x6D, 8);
-                case 0x3B: return Fixed(0x6D, 4);
-                case 0x3D: return Fixed(0x6F, 8);
-                case 0x3A: return Fixed(0x6F, 4);
                 case 0x26:
                 case 0x68:
                 case 0x6D:
                 case 0x6F:
-                case 0x24:
                     B();
                     int len = B();
                     return len == 0 ? null : Fixed(t, len);
@@ -427,28 +415,15 @@ namespace SqlServerStandIn
                     Buffer.BlockCopy(Take(dl - 1), 0, m, 0, dl - 1);
                     return new decimal(BitConverter.ToInt32(m, 0), BitConverter.ToInt32(m, 4), BitConverter.ToInt32(m, 8), !positive, (byte)scale);
                 case 0xE7:
-                case 0xEF:
                 case 0xA7:
-                case 0xAF:
                 case 0xA5:
-                case 0xAD:
                     int max = U16();
-                    if (t != 0xA5 && t != 0xAD)
+                    if (t != 0xA5)
                     {
                         Pos += 5;
                     }
                     byte[] v = max == 0xFFFF ? Plp() : Short();
                     return Text(t, v);
-                case 0x63:
-                case 0x23:
-                case 0x22:
-                    I32();
-                    if (t != 0x22)
-                    {
-                        Pos += 5;
-                    }
-                    int ll = I32();
-                    return Text(t, ll == -1 ? null : Take(ll));
                 default:
                     throw new SqlFail(50000, "stand-in does not support parameter type 0x" + t.ToString("X2"));
             }
@@ -456,11 +431,11 @@ namespace SqlServerStandIn
 
         private static object Text(int t, byte[] v)
         {
-            if (v == null || t == 0xA5 || t == 0xAD || t == 0x22)
+            if (v == null || t == 0xA5)
             {
                 return v;
             }
-            return (t == 0xE7 || t == 0xEF || t == 0x63 ? Encoding.Unicode : Encoding.GetEncoding(28591)).GetString(v);
+            return (t == 0xE7 ? Encoding.Unicode : Encoding.GetEncoding(28591)).GetString(v);
         }
 
         private byte[] Short()
@@ -580,8 +555,8 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// COLMETADATA and ROW tokens for a table: string as nvarchar, int, long as bigint,
-        /// short as smallint, byte as tinyint, bool as bit, DateTime as datetime, double as float, byte[] as
-        /// varbinary(max); other types as their text.
+        /// short as smallint, byte as tinyint, bool as bit, DateTime as datetime; other types as
+        /// their text.
         /// </summary>
         public void Table(DataTable t)
         {
@@ -607,17 +582,6 @@ namespace SqlServerStandIn
                 {
                     B(0x6F);
                     B(8);
-                }
-                else if (ty == typeof(double))
-                {
-                    B(0x6D);
-                    B(8);
-                }
-                else if (ty == typeof(byte[]))
-                {
-                    B(0xA5);
-                    U16(0xFFFF);
-                    max[c.Ordinal] = true;
                 }
                 else
                 {
@@ -653,11 +617,11 @@ namespace SqlServerStandIn
                             B(0);
                         }
                     }
-                    else if (ty == typeof(int) || ty == typeof(long) || ty == typeof(short) || ty == typeof(byte) || ty == typeof(bool) || ty == typeof(double))
+                    else if (ty == typeof(int) || ty == typeof(long) || ty == typeof(short) || ty == typeof(byte) || ty == typeof(bool))
                     {
                         byte[] b = ty == typeof(int) ? BitConverter.GetBytes((int)v) : ty == typeof(long) ? BitConverter.GetBytes((long)v)
                             : ty == typeof(short) ? BitConverter.GetBytes((short)v) : ty == typeof(byte) ? new[] { (byte)v }
-                            : ty == typeof(bool) ? new[] { (byte)((bool)v ? 1 : 0) } : BitConverter.GetBytes((double)v);
+                            : new[] { (byte)((bool)v ? 1 : 0) };
                         B(b.Length);
                         Bytes(b);
                     }
@@ -670,7 +634,7 @@ namespace SqlServerStandIn
                     }
                     else
                     {
-                        byte[] b = ty == typeof(byte[]) ? (byte[])v : Encoding.Unicode.GetBytes(Convert.ToString(v));
+                        byte[] b = Encoding.Unicode.GetBytes(Convert.ToString(v));
                         if (max[c.Ordinal])
                         {
                             I64(b.Length);

@@ -41,8 +41,8 @@ namespace AdminTool.Tests
         {
             // The web server certificate, named by the server's address as SCEP's disable looks it up.
             string address = "admintool-" + Guid.NewGuid().ToString("N").Substring(0, 12) + ".example.local";
-            Assert.True(CMD.ExecuteCommand("openssl req -x509 -newkey rsa:2048 -nodes -keyout server.key -out server.crt -days 1 -subj /CN=" + address, work));
-            Assert.True(CMD.ExecuteCommand("openssl pkcs12 -export -in server.crt -inkey server.key -out server.pfx -passout pass:pfx-pwd -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", work));
+            OpenSsl("req -x509 -newkey rsa:2048 -nodes -keyout server.key -out server.crt -days 1 -subj /CN=" + address);
+            OpenSsl("pkcs12 -export -in server.crt -inkey server.key -out server.pfx -passout pass:pfx-pwd -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             string pfx = Path.Combine(work, "server.pfx");
             // Windows always has the machine's personal store; Mono makes it on a first open without OpenExistingOnly.
             using (X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
@@ -103,6 +103,15 @@ namespace AdminTool.Tests
             {
                 store.Open(OpenFlags.ReadOnly);
                 return store.Certificates.Cast<X509Certificate2>().Any(c => c.GetNameInfo(X509NameType.SimpleName, false) == name);
+            }
+        }
+
+        private void OpenSsl(string arguments)
+        {
+            using (System.Diagnostics.Process openssl = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("openssl", arguments) { WorkingDirectory = work, UseShellExecute = false }))
+            {
+                openssl.WaitForExit();
+                Assert.Equal(0, openssl.ExitCode);
             }
         }
     }

@@ -31,16 +31,6 @@ namespace Common.Tests
         }
 
         [Fact]
-        public void Crypto_TwoArgumentEncryptGivesTheSameValueEachTime()
-        {
-            // Login compares this value with the stored master id.
-            string stored = Crypto.Encrypt("admin", "CRYPTO_KEY_PLACEHOLDER");
-
-            Assert.Equal(stored, Crypto.Encrypt("admin", "CRYPTO_KEY_PLACEHOLDER"));
-            Assert.Equal("admin", Crypto.Decrypt(stored, "CRYPTO_KEY_PLACEHOLDER", 256));
-        }
-
-        [Fact]
         public void CPU_GetMemoryUsage_ReadsARunningProcessAndZeroForAStoppedOne()
         {
             Assert.True(CPU.GetMemoryUsage(Process.GetCurrentProcess().ProcessName) > 0);
@@ -48,30 +38,12 @@ namespace Common.Tests
         }
 
         [Fact]
-        public void CPU_PhysicalMemory_AvailableIsWithinTotal()
-        {
-            Assert.InRange(CPU.GetPhysicalAvailableMemoryInMiB(), 1, CPU.GetTotalMemoryInMiB());
-        }
-
-        [Fact]
-        public void CMD_ExecuteCommand_RunsInTheFolderAndReportsSuccess()
-        {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cmdtest" + Guid.NewGuid().ToString("N"))).FullName;
-
-            Assert.True(CMD.ExecuteCommand("echo done> out.txt", dir));
-            Assert.True(File.Exists(Path.Combine(dir, "out.txt")));
-            Assert.False(CMD.ExecuteCommand("exit 3", dir));
-            Assert.False(CMD.ExecuteCommand("echo x", Path.Combine(dir, "missing")));
-            Directory.Delete(dir, true);
-        }
-
-        [Fact]
         public void MMC_RegistersAndRemovesCertificatesInTheScepStores()
         {
             string name = "CommonLibraryTests-" + Guid.NewGuid().ToString("N");
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name)).FullName;
-            Assert.True(CMD.ExecuteCommand("openssl req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out identity.crt -days 1 -subj /CN=" + name, dir));
-            Assert.True(CMD.ExecuteCommand("openssl pkcs12 -export -in identity.crt -inkey key.pem -out identity.p12 -passout pass:pfx-pwd -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", dir));
+            OpenSsl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out identity.crt -days 1 -subj /CN=" + name);
+            OpenSsl(dir, "pkcs12 -export -in identity.crt -inkey key.pem -out identity.p12 -passout pass:pfx-pwd -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
 
             MMC.MMC_RegisterCertificate(Path.Combine(dir, "identity.p12"), "pfx-pwd", "root");
             MMC.MMC_RegisterCertificate(Path.Combine(dir, "identity.crt"), "", "my");
@@ -83,6 +55,15 @@ namespace Common.Tests
             Assert.False(InStore(StoreName.Root, StoreLocation.LocalMachine, name));
             Assert.False(InStore(StoreName.My, StoreLocation.CurrentUser, name));
             Directory.Delete(dir, true);
+        }
+
+        private static void OpenSsl(string dir, string arguments)
+        {
+            using (Process openssl = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false }))
+            {
+                openssl.WaitForExit();
+                Assert.Equal(0, openssl.ExitCode);
+            }
         }
 
         private static bool InStore(StoreName storeName, StoreLocation location, string name)

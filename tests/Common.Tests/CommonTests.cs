@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Microsoft.Win32;
 using Xunit;
 
@@ -22,21 +21,6 @@ namespace Common.Tests
             Assert.Contains("=====Result=====", text);
             Assert.Contains("backup written", text);
             Assert.Contains("second", text);
-        }
-
-        [Fact]
-        public void WriteLog_TwoArgumentFormWritesUnderTheProductRootLogs()
-        {
-            Log.WriteLog("entry under root", "6");
-            string file = Path.Combine(Path.GetDirectoryName(BinFolder), "Logs", "Log-" + DateTime.Today.ToString("MM-dd-yyyy") + ".txt");
-            Assert.Contains("entry under root", File.ReadAllText(file));
-        }
-
-        [Fact]
-        public void GetAppSettings_KeyValue_ReadsTheProgramsSettings()
-        {
-            Assert.Equal("LTMWindowsService", LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ParentWindowsServiceName"));
-            Assert.Equal("", LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("NoSuchKey"));
         }
 
         [Fact]

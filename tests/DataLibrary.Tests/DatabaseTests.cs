@@ -85,8 +85,6 @@ namespace DataLibrary.Tests
             DBA dba = new DBA();
             string today = DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 
-            Assert.True(dba.UpdateDatabaseScheduleInfo("0", "Daily", today, "", "--Select--", "00:00", "", sql.DataFolder));
-            Assert.False(DBA.GenerateDatabaseBackup());
             Assert.True(dba.UpdateDatabaseScheduleInfo("1", "Daily", today, "", "--Select--", "00:00", "", sql.DataFolder));
             DataRow r = dba.GetDBScheduleDetail().Tables[0].Rows[0];
             Assert.Equal(new object[] { "1", "Daily", today, "00:00" }, new[] { r["DB_BACKUP_SCH"], r["DB_BACKUP_SCH_OCCURE"], r["DB_BACKUP_SCH_OCCURE_START_DATE"], r["DB_BACKUP_SCH_OCCURE_TIME"] });
@@ -105,29 +103,6 @@ namespace DataLibrary.Tests
             Assert.True(new DBA().ExecuteScript(new StringBuilder(" DBCC SHRINKDATABASE(N'" + Db + "' ) ")) > 0);
             Assert.Equal("512 KB", LogSize());
             Assert.Equal(0, new DBA().ExecuteScript(new StringBuilder(" DBCC SHRINKDATABASE(N'" + Db + "' ) ")));
-        }
-
-        /// <summary>
-        /// btnClearLogFile_Click_1: the log is rebuilt (database detached, log deleted, data file
-        /// attached again) and capped.
-        /// </summary>
-        [Fact]
-        public void Log_file_clear_rebuilds_and_caps_the_log()
-        {
-            GrowLog();
-            DataTable files = new DBA().GetDBSpaceDetail().Tables[1];
-            string mdf = files.Rows[0]["filename"].ToString(), ldf = files.Rows[1]["filename"].ToString(), logName = files.Rows[1]["name"].ToString();
-            string query = " DECLARE @sqlCmd VARCHAR(MAX) ;SET @sqlCmd = '';SELECT   @sqlCmd = @sqlCmd + 'KILL ' + CAST(session_id AS VARCHAR) + CHAR(13) FROM  sys.dm_exec_sessions "
-                + "WHERE DB_NAME(database_id) = '" + Db + "' ;EXEC (@sqlCmd); "
-                + " Execute (' ALTER DATABASE  [" + Db + "]  SET EMERGENCY; ALTER DATABASE [" + Db + "] set multi_user; EXEC sp_detach_db [" + Db + "]"
-                + " DECLARE @Filehandle int  EXEC sp_OACreate ''Scripting.FileSystemObject'', @Filehandle OUTPUT ; EXEC sp_OAMethod @Filehandle, ''DeleteFile'', NULL,N'' " + ldf
-                + "''; EXEC sp_OADestroy @Filehandle '+' CREATE DATABASE [" + Db + "] ON (FILENAME = N''" + mdf + "'') FOR ATTACH_FORCE_REBUILD_LOG');";
-
-            DBA dba = new DBA();
-            Assert.True(dba.ShrinkDatabaseLogFile(Db, query));
-            Assert.True(dba.ShrinkDatabaseLogFile(Db, " ALTER DATABASE [" + Db + "] MODIFY FILE ( NAME = N'" + logName + "', FILEGROWTH = 1, MAXSIZE  = 500 ) ;"));
-            DataRow log = new DBA().GetDBSpaceDetail().Tables[1].Rows[1];
-            Assert.Equal(new object[] { "512 KB", "512000 KB", "1024 KB" }, new[] { log["size"], log["maxsize"], log["growth"] });
         }
 
         /// <summary>

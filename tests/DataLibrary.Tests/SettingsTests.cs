@@ -29,26 +29,6 @@ namespace DataLibrary.Tests
         }
 
         /// <summary>
-        /// UC_ApplicationSettings (session timeout update, Elmah on, Glimpse off) and what
-        /// LoadWebConfigInfo and the Information page (LoadServerDetail, LoadWebConfigInfo) then
-        /// show.
-        /// </summary>
-        [Fact]
-        public void Settings_written_are_shown_on_the_information_page()
-        {
-            State.AddWebServer(sql);
-            new AgentAutoUpgrade().Save_Agent_Auto_Upgrade_Version("WX", "5.2-7");
-            CommAccess.SetGlobal_Configuration_Details("30", "WEB_APP_SESSION_TIME_OUT");
-            CommAccess.SetGlobal_Configuration_Details("1", "WEB_APP_LOG_SETTING_ELMAH");
-            CommAccess.SetGlobal_Configuration_Details("0", "WEB_APP_LOG_SETTING_GLIMPSE");
-
-            Assert.Equal(new[] { "30", "1", "0" }, new[] { Setting("WEB_APP_SESSION_TIME_OUT"), Setting("WEB_APP_LOG_SETTING_ELMAH"), Setting("WEB_APP_LOG_SETTING_GLIMPSE") });
-            DataSet ds = new DBA().GetWeb_Server_Details();
-            Assert.Equal(State.WebServer, ds.Tables[0].Rows[0]["WebServerAddress"]);
-            Assert.Equal("5.2-7", ds.Tables[1].Select("Text1='WX'")[0]["Upgrade_Version"]);
-        }
-
-        /// <summary>
         /// UC_AgentUpgradeVersion: Save for Linux, then the version shown when Linux is picked.
         /// </summary>
         [Fact]

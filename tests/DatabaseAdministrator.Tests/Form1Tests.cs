@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using Tests.Shared;
 using WebDeviceManager.Common;
@@ -71,25 +72,19 @@ namespace DatabaseAdministrator.Tests
         }
 
         /// <summary>
-        /// Writes the clean-up settings rows and the backup schedule flag into the stand-in's
-        /// state file, as the admin tool's settings screens store them.
+        /// Writes the clean-up settings rows and a daily backup schedule at 00:00 that has not run
+        /// yet into the stand-in's state file, as the admin tool's settings screens store them.
         /// </summary>
         private void Settings(string clearActive, string maxSize, string reqSize, string scheduleActive = "1")
         {
-            DataSet rows = new DataSet();
-            rows.ReadXml(sql.RowsFile);
-            foreach (DataRow row in rows.Tables["GlobalConfiguration"].Rows)
+            XDocument rows = XDocument.Load(sql.RowsFile);
+            rows.Root.Elements().Where(e => e.Name == "GlobalConfiguration" || e.Name == "BackupSchedule").Remove();
+            rows.Root.Add(new XElement("BackupSchedule", new XElement("DB_BACKUP_SCH", scheduleActive), new XElement("DB_BACKUP_SCH_OCCURE", "Daily"), new XElement("DB_BACKUP_SCH_OCCURE_TIME", "00:00")));
+            foreach (string[] p in new[] { new[] { "DB_TEMP_DB_LOG_FILE_MAX_SIZE", maxSize }, new[] { "DB_CLEAR_LOG_FILE_ACTIVE", clearActive }, new[] { "DB_LOG_FILE_AUTO_SHRINK_REQ_FILE_SIZE", reqSize } })
             {
-                string name = (string)row["parameter_name"];
-                row["parameter_value"] = name == "DB_CLEAR_LOG_FILE_ACTIVE" ? clearActive : name == "DB_TEMP_DB_LOG_FILE_MAX_SIZE" ? maxSize : reqSize;
+                rows.Root.Add(new XElement("GlobalConfiguration", new XElement("parameter_name", p[0]), new XElement("parameter_value", p[1])));
             }
-            DataRow schedule = rows.Tables["BackupSchedule"].Rows[0];
-            schedule["DB_BACKUP_SCH"] = scheduleActive;
-            if (rows.Tables["BackupSchedule"].Columns.Contains("LastRun"))
-            {
-                schedule["LastRun"] = DBNull.Value;
-            }
-            rows.WriteXml(sql.RowsFile);
+            rows.Save(sql.RowsFile);
             File.SetLastWriteTimeUtc(sql.RowsFile, DateTime.UtcNow.AddSeconds(1));
         }
 
@@ -119,7 +114,7 @@ namespace DatabaseAdministrator.Tests
 
         private string SiteState()
         {
-            return System.Xml.Linq.XDocument.Load(iisFile).Descendants("site").Single().Attribute("state").Value;
+            return XDocument.Load(iisFile).Descendants("site").Single().Attribute("state").Value;
         }
 
         [Fact]

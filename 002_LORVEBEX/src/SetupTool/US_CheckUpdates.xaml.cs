@@ -1,9 +1,7 @@
 /*
  * Panel 3, "Software Update": shows the installed version (the registry Version value Login read
- * into AppSettings.AppVersion) and the build number of this executable.
+ * into AppSettings.AppVersion).
  */
-using System.Diagnostics;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -15,7 +13,6 @@ namespace SetupTool
         {
             InitializeComponent();
             lblVersion.Content = AppSettings.AppVersion;
-            lblBuild.Content = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
         }
 
         private void btnNext_Click_1(object sender, RoutedEventArgs e)

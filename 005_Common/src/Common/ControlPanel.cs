@@ -1,13 +1,13 @@
+/*
+ * The admin tool's way into the setup helper's (003) and the uninstaller's (004) own registry
+ * and uninstall code, whose files this library compiles too (see LORVEBEX.CommonLibrary.csproj).
+ * Each call sets what that program's Main sets before it runs.
+ */
 using System;
 using System.IO;
 
 namespace Common
 {
-    /// <summary>
-    /// The admin tool's way into the setup helper's (003) and the uninstaller's (004) own registry
-    /// and uninstall code, whose files this library compiles too (see LORVEBEX.CommonLibrary.csproj).
-    /// Each call sets what that program's Main sets before it runs.
-    /// </summary>
     public static class ControlPanel
     {
         /// <summary>
@@ -25,7 +25,10 @@ namespace Common
         /// </summary>
         public static void RemoveApplication()
         {
-            GET_EXE_PATH.Program.winDrive ??= Path.GetPathRoot(Environment.SystemDirectory);
+            if (GET_EXE_PATH.Program.winDrive == null)
+            {
+                GET_EXE_PATH.Program.winDrive = Path.GetPathRoot(Environment.SystemDirectory);
+            }
             GET_EXE_PATH.Program.ControlPanel_RemoveApplication_ExtTool();
         }
     }

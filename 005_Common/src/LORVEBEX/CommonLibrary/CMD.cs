@@ -1,14 +1,12 @@
 /*
  * Runs outside programs for the admin tool: aspnet_regiis to decrypt or encrypt one section of a
- * site's web.config, and command lines through the shell. ExecuteCommand uses cmd.exe /c on
- * Windows and /bin/sh -c elsewhere, waits for the command and reports whether it ran and exited
- * with code 0; the five-argument form runs it as the given domain user, so a wrong password gives
- * false.
+ * site's web.config, and command lines through the shell. ExecuteCommand runs cmd.exe /c, waits
+ * for the command and reports whether it ran and exited with code 0; the five-argument form runs it
+ * as the given domain user, so a wrong password gives false.
  */
 using Common;
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Security;
 
 namespace LORVEBEX.CommonLibrary
@@ -46,11 +44,10 @@ namespace LORVEBEX.CommonLibrary
         {
             try
             {
-                bool windows = Path.DirectorySeparatorChar == '\\';
                 Process proc = new Process();
                 proc.StartInfo.WorkingDirectory = WorkingDirectory;
-                proc.StartInfo.FileName = windows ? "cmd.exe" : "/bin/sh";
-                proc.StartInfo.Arguments = windows ? "/c " + command : "-c \"" + command + "\"";
+                proc.StartInfo.FileName = "cmd.exe";
+                proc.StartInfo.Arguments = "/c " + command;
                 proc.StartInfo.CreateNoWindow = true;
                 proc.StartInfo.UseShellExecute = false;
                 if (!string.IsNullOrEmpty(user))
