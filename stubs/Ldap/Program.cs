@@ -1,10 +1,10 @@
 /*
  * Stand-in for an Active Directory domain controller, for runs off Windows: a plain LDAP v3 server
  * on 127.0.0.1 answering what System.DirectoryServices (under Mono, over LDAP) sends for a sign-in
- * check. Simple bind: success for a listed account name (or its DN) with its password,
- * invalidCredentials (49) otherwise. Search: every account entry under the base (subtree), kept
- * when the filter (equality and AND, attribute names and values compared without case as AD does)
- * holds, with the attributes asked for, then SearchResultDone. Unbind closes the connection.
+ * check. Simple bind: success for a listed account name with its password, invalidCredentials
+ * (49) otherwise. Search (subtree from base ""): every account entry the filter (equality and AND,
+ * attribute names and values compared without case as AD does) holds for, with the attributes
+ * asked for, then SearchResultDone. Unbind, or any other request, closes the connection.
  * Accounts: a text file, one account a line, fields separated by | :
  *   name|password|userAccountControl|memberOf|memberOf...
  * Blank lines and lines starting with # are skipped; the file is read again for each request.
@@ -236,7 +236,6 @@ namespace LdapStandIn
     {
         private readonly TcpClient client;
         private readonly Stream stream;
-        private Entry bound;
 
         public Session(TcpClient client)
         {
@@ -298,8 +297,8 @@ namespace LdapStandIn
         {
             string name = req[1].Text;
             string password = req[2].Tag == 0x80 ? req[2].Text : null;
-            bound = Program.Load().FirstOrDefault(e => (Same(e.Name, name) || Same(e.Dn, name)) && e.Password == password);
-            Send(id, bound != null ? Result(0x61, 0, "") : Result(0x61, 49, "invalid credentials"));
+            bool bound = Program.Load().Any(e => Same(e.Name, name) && e.Password == password);
+            Send(id, bound ? Result(0x61, 0, "") : Result(0x61, 49, "invalid credentials"));
         }
 
         /// <summary>
@@ -309,38 +308,12 @@ namespace LdapStandIn
         /// </summary>
         private void Search(long id, List<Ber> req)
         {
-            if (bound == null)
-            {
-                Send(id, Result(0x65, 1, "a successful bind must come first"));
-                return;
-            }
-            string baseDn = req[0].Text;
-            long sizeLimit = req[3].Int;
             List<string> wanted = req[7].Items.Select(a => a.Text).ToList();
-            bool all = wanted.Count == 0 || wanted.Contains("*");
-            int sent = 0;
-            try
+            foreach (Entry e in Program.Load().Where(e => Holds(req[6], e)))
             {
-                foreach (Entry e in Program.Load())
-                {
-                    if ((baseDn == "" || e.Dn.EndsWith(baseDn, StringComparison.OrdinalIgnoreCase)) && Holds(req[6], e))
-                    {
-                        if (sizeLimit > 0 && sent == sizeLimit)
-                        {
-                            Send(id, Result(0x65, 4, "size limit exceeded"));
-                            return;
-                        }
-                        Ber[] attrs = e.Attributes.Where(a => all || wanted.Any(w => Same(w, a.Key)))
-                            .Select(a => Ber.Of(0x30, Ber.Str(a.Key), Ber.Of(0x31, a.Value.Select(v => Ber.Str(v)).ToArray()))).ToArray();
-                        Send(id, Ber.Of(0x64, Ber.Str(e.Dn), Ber.Of(0x30, attrs)));
-                        sent++;
-                    }
-                }
-            }
-            catch (NotSupportedException ex)
-            {
-                Send(id, Result(0x65, 53, ex.Message));
-                return;
+                Ber[] attrs = e.Attributes.Where(a => wanted.Any(w => Same(w, a.Key)))
+                    .Select(a => Ber.Of(0x30, Ber.Str(a.Key), Ber.Of(0x31, a.Value.Select(v => Ber.Str(v)).ToArray()))).ToArray();
+                Send(id, Ber.Of(0x64, Ber.Str(e.Dn), Ber.Of(0x30, attrs)));
             }
             Send(id, Result(0x65, 0, ""));
         }

@@ -5,9 +5,9 @@
  * environment variable IIS_STANDIN_CONFIG, else the appSettings key of that name in the running
  * program's config, else applicationHost.xml in the current directory. As IIS does, a site's own
  * sections are in web.config in the physicalPath of its "/" application's "/" virtual directory.
- * The files are read when first needed by a ServerManager and written by CommitChanges (a
- * web.config only when changed); Site.Start and Site.Stop write the site's state at once, as IIS
- * changes a site's state without a commit.
+ * The files are read when first needed by a ServerManager and written by CommitChanges;
+ * Site.Start and Site.Stop write the site's state at once, as IIS changes a site's state without
+ * a commit.
  */
 using System;
 using System.Collections.Generic;
@@ -32,7 +32,6 @@ namespace Microsoft.Web.Administration
         private readonly string path;
         internal readonly XDocument Document;
         private readonly Dictionary<string, XDocument> webConfigs = new Dictionary<string, XDocument>();
-        private readonly HashSet<string> changedWebConfigs = new HashSet<string>();
 
         public ServerManager()
         {
@@ -62,9 +61,8 @@ namespace Microsoft.Web.Administration
         public void CommitChanges()
         {
             Document.Save(path);
-            foreach (string file in changedWebConfigs)
-                webConfigs[file].Save(file);
-            changedWebConfigs.Clear();
+            foreach (KeyValuePair<string, XDocument> webConfig in webConfigs)
+                webConfig.Value.Save(webConfig.Key);
         }
 
         /// <summary>
@@ -78,7 +76,6 @@ namespace Microsoft.Web.Administration
             if (!webConfigs.TryGetValue(file, out document))
             {
                 document = File.Exists(file) ? XDocument.Load(file) : new XDocument(new XElement("configuration"));
-                document.Changed += (sender, e) => changedWebConfigs.Add(file);
                 webConfigs.Add(file, document);
             }
             return document;
