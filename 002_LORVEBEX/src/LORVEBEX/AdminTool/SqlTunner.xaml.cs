@@ -270,9 +270,8 @@ namespace LORVEBEX.AdminTool
                                         // find the entry by its key attribute.
                                         DecryptWebConfig(WebPath, SectionPath);
                                         UpdateProgress(Site + " Web Service Config file alter in process...", int.Parse("20"));
-                                        // Process.Start does not wait for aspnet_regiis to exit,
-                                        // so these fixed pauses are the only gap between
-                                        // decrypting, editing the file and encrypting it again.
+                                        // The decrypt has finished here: DecryptWebConfig waits
+                                        // for aspnet_regiis to exit before the file is edited.
                                         System.Threading.Thread.Sleep(3000);
                                         ChangeXMLNodeValue(Websource, xmlElements, childElements, key, value);
                                         UpdateProgress(Site + " Web Service Config file alter in process...", int.Parse("22"));
@@ -308,13 +307,13 @@ namespace LORVEBEX.AdminTool
                                         // that word, and backslashes are stripped from the setting
                                         // only for the folder argument.
                                         WebPath = WebPath.Replace("SitePath", SoftwareRootPath);
-                                        WebPath = WebPath.Replace("Site", Site_path.Replace("\\", ""));
-                                        Websource = Websource.Replace("Site\\", Site_path);
+                                        WebPath = WebPath.Replace("\\Site\"", "\\" + Site_path.Replace("\\", "") + "\"");
+                                        Websource = Websource.Replace("Site\\web.config", Site_path + "web.config");
                                         lines.AppendLine(Websource);
                                         UpdateProgress(Site + " Web site Config file alter in process...", int.Parse("27"));
                                         // Both appSettings and system.web/sessionState are
-                                        // decrypted, the longer pause giving the second command
-                                        // time to finish before the file is read.
+                                        // decrypted, each call waiting for its command to finish
+                                        // before the file is read.
                                         LORVEBEX.CommonLibrary.CMD.DecryptWebConfig(WebPath, SectionPath);
                                         System.Threading.Thread.Sleep(3000);
                                         LORVEBEX.CommonLibrary.CMD.DecryptWebConfig(WebPath, "\"system.web/sessionState\"");
@@ -718,10 +717,10 @@ namespace LORVEBEX.AdminTool
 
                 WebPath = "\"SitePath\\Site\"";
                 WebPath = WebPath.Replace("SitePath", SoftwareRootPath);
-                WebPath = WebPath.Replace("Site", temPath.Replace("\\", ""));
+                WebPath = WebPath.Replace("\\Site\"", "\\" + temPath.Replace("\\", "") + "\"");
                 SectionPath = "\"system.web/sessionState\"";
                 Websource = SoftwareRootPath + "\\Site\\web.config";
-                Websource = Websource.Replace("Site\\", temPath);
+                Websource = Websource.Replace("Site\\web.config", temPath + "web.config");
                 UpdateProgress(" Web site Config Session State in process.Please wait for system respond.", int.Parse("73"));
                 str.AppendLine(">Decrypting Session State Web Config... ");
                 LORVEBEX.CommonLibrary.CMD.DecryptWebConfig(WebPath, SectionPath);
@@ -879,7 +878,7 @@ namespace LORVEBEX.AdminTool
         }
         /// <summary>
         /// The -pdf run needs no provider, since the encrypted section records the provider that
-        /// protected it.
+        /// protected it; the call waits for the tool to exit, so the file can be edited right after.
         /// </summary>
         private void DecryptWebConfig(string WebPathDestination, string section)
         {
@@ -887,7 +886,7 @@ namespace LORVEBEX.AdminTool
             decrypt.Arguments = "-pdf " + section + " " + WebPathDestination;
             decrypt.UseShellExecute = false;
             decrypt.CreateNoWindow = true;
-            Process.Start(decrypt);
+            Process.Start(decrypt).WaitForExit();
         }
         /// <summary>
         /// OpenExeConfiguration takes the executable path and opens its .config; appSettings is
@@ -924,7 +923,8 @@ namespace LORVEBEX.AdminTool
         /// containing "USER ID", and adds a trailing semicolon; e.g. "Data Source=S;Initial
         /// Catalog=D;User ID=old;Password=x" with login new and password p becomes "Data
         /// Source=S;Initial Catalog=D;User ID=new;Password=p;". strConnection keeps the new value
-        /// even if the test fails.
+        /// even if the test fails. A string without either segment cannot take the login and
+        /// gives false.
         /// </summary>
         private bool ValidateInput()
         {
@@ -960,8 +960,11 @@ namespace LORVEBEX.AdminTool
                 }
                 return true;
             }
-            catch { }
-            return true;
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Database Connection Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            return false;
         }
         #region Code
         private void btnServerCancel_Click_1(object sender, RoutedEventArgs e)

@@ -14,8 +14,8 @@ namespace LORVEBEX.CommonLibrary
     public class CMD
     {
         /// <summary>
-        /// Callers pass the section and the folder already quoted. Returns as soon as
-        /// aspnet_regiis starts, so callers wait before reading the file.
+        /// Callers pass the section and the folder already quoted. Returns once aspnet_regiis
+        /// has exited, so callers can read the file right after.
         /// </summary>
         public static void DecryptWebConfig(string WebPathDestination, string section)
         {
@@ -23,7 +23,7 @@ namespace LORVEBEX.CommonLibrary
             decrypt.Arguments = "-pdf " + section + " " + WebPathDestination;
             decrypt.UseShellExecute = false;
             decrypt.CreateNoWindow = true;
-            Process.Start(decrypt);
+            Process.Start(decrypt).WaitForExit();
         }
 
         public static void EncryptWebConfig(string WebPathDestination, string section, string DataProvider)

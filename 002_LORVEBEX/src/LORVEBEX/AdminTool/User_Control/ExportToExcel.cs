@@ -58,6 +58,8 @@ namespace LORVEBEX.AdminTool.User_Control
             {
                 // When the list was empty the fields are still null, so each release throws, and
                 // ReleaseObject catches and logs it.
+                ReleaseObject(_font);
+                ReleaseObject(_range);
                 ReleaseObject(_sheet);
                 ReleaseObject(_sheets);
                 ReleaseObject(_book);

@@ -75,10 +75,10 @@ namespace LORVEBEX.AdminTool.User_Control
             }
 
             /// <summary>
-            /// Checks run in order (platform, package, then the exe for Windows only) and each
-            /// failure returns before any file is touched. After that the package and exe are each
-            /// backed up, deleted and copied in, and the version is saved only when bCanUpdate is
-            /// still true.
+            /// Checks run in order (platform, version, package, then the exe for Windows only) and
+            /// each failure returns before any file is touched. After that the package and exe are
+            /// each backed up, deleted and copied in, and the version is saved only when bCanUpdate
+            /// is still true.
             /// </summary>
             private void btnSave_Click_1(object sender, RoutedEventArgs e)
             {
@@ -91,6 +91,11 @@ namespace LORVEBEX.AdminTool.User_Control
                 if (ddlAgentType.SelectedIndex == 0)
                 {
                     System.Windows.MessageBox.Show("Please select Agent Type.", "Agent Auto Upgrade", MessageBoxButton.OK, MessageBoxImage.Information);
+                    return;
+                }
+                if (string.IsNullOrEmpty(txtVersion_lx_1.Text.Trim()) || string.IsNullOrEmpty(txtVersion_lx_2.Text.Trim()) || string.IsNullOrEmpty(txtVersion_lx_3.Text.Trim()))
+                {
+                    System.Windows.MessageBox.Show("Please enter Version.", "Agent Auto Upgrade", MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
                 if (string.IsNullOrEmpty(txtPSTFilePath.Text))
@@ -169,11 +174,13 @@ namespace LORVEBEX.AdminTool.User_Control
                             try
                             {
                                 // Copies the operator's chosen file under the fixed package name,
-                                // whatever the source file was called.
+                                // whatever the source file was called. A failed copy keeps the
+                                // version from being saved.
                                 System.IO.File.Copy(txtPSTFilePath.Text, ServicePath + "\\WinFiles\\" + PstFile);
                             }
                             catch (Exception ex)
                             {
+                                bCanUpdate = false;
                                 Common.Log.WriteLog(ex.ToString(), "Agent Upgrade Version-Paste New");
                             }
 
@@ -218,6 +225,7 @@ namespace LORVEBEX.AdminTool.User_Control
                             }
                             catch (Exception ex)
                             {
+                                bCanUpdate = false;
                                 Common.Log.WriteLog(ex.ToString(), "Agent Upgrade Version-Paste New");
                             }
 
@@ -328,9 +336,13 @@ namespace LORVEBEX.AdminTool.User_Control
 
                 }
 
-                // With no stored row, or a null result, the method returns here. The segments keep
-                // whatever they held, and the label step at the end is skipped, so hdrFileName
-                // keeps the bare extension set above.
+                // With no stored row, or a null result, the method returns here. The segments are
+                // emptied first, so no other platform's version is left in them; with no stored
+                // row they are shown for a first version. The label step at the end is skipped,
+                // so hdrFileName keeps the bare extension set above.
+                txtVersion_lx_1.Text = string.Empty;
+                txtVersion_lx_2.Text = string.Empty;
+                txtVersion_lx_3.Text = string.Empty;
                 DataSet dset = AgentAutoUpgrade.Get_Agent_Auto_Upgrade_Details(AgentType);
                 if (dset == null)
                 {
@@ -338,6 +350,12 @@ namespace LORVEBEX.AdminTool.User_Control
                 }
                 if (dset.Tables[0].Rows.Count == 0)
                 {
+                    txtVersion.Visibility = System.Windows.Visibility.Hidden;
+                    txtVersion_lx_1.Visibility = System.Windows.Visibility.Visible;
+                    txtVersion_lx_2.Visibility = System.Windows.Visibility.Visible;
+                    txtVersion_lx_3.Visibility = System.Windows.Visibility.Visible;
+                    txtVersion_lx_d2.Visibility = System.Windows.Visibility.Visible;
+                    txtVersion_lx_d1.Visibility = System.Windows.Visibility.Visible;
                     return;
                 }
                 txtVersion.Visibility = System.Windows.Visibility.Hidden;

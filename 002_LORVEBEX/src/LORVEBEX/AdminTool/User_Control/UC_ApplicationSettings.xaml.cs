@@ -176,14 +176,14 @@ namespace LORVEBEX.AdminTool.User_Control
         private void DecryptWebConfig(string WebPathDestination, string section)
             {
             // Same pattern with -pdf, which decrypts the named section in place. No provider is
-            // passed, and the call returns without waiting.
+            // passed, and the call waits for the tool to exit, so the file can be read right after.
             ProcessStartInfo psi = new ProcessStartInfo(@"C:\Windows\Microsoft.NET\Framework\v4.0.30319\aspnet_regiis.exe")
                 {
                 Arguments = "-pdf " + section + " " + WebPathDestination,
                 UseShellExecute = false,
                 CreateNoWindow = true
                 };
-            Process.Start(psi);
+            Process.Start(psi).WaitForExit();
             }
         /// <summary>
         /// Returns to read mode without saving. The label still holds the last saved value, and the
@@ -253,12 +253,14 @@ namespace LORVEBEX.AdminTool.User_Control
         /// </summary>
         private void btnSetSessionTimeout_Update_Click_1(object sender, RoutedEventArgs e)
             {
+            // Set once the section is decrypted, so that the catch below encrypts it again.
+            string decryptedPath = null;
             try
                 {
 
-                // A non-empty value equal to the one captured at Edit stops here. An empty box
-                // does not count as unchanged and goes on.
-                if (PrvTimeOutVal == txtWebConfigSessionTimeout.Text && !string.IsNullOrEmpty(txtWebConfigSessionTimeout.Text))
+                // A value equal to the one captured at Edit stops here, and so does an empty box,
+                // so no empty timeout is written.
+                if (PrvTimeOutVal == txtWebConfigSessionTimeout.Text || string.IsNullOrEmpty(txtWebConfigSessionTimeout.Text))
                     {
                     System.Windows.MessageBox.Show("You have not changed Session Time Out Value.", "</> Session Timeout", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -278,19 +280,19 @@ namespace LORVEBEX.AdminTool.User_Control
                 string ServicePath = System.Configuration.ConfigurationManager.AppSettings["ServicePath"].ToString();
                 string SiteName = System.Configuration.ConfigurationManager.AppSettings["SitePath"].ToString();
                 // The placeholders are replaced in this order because "Site" is also part of
-                // "SitePath". For example, root C:\Tool and setting Web\ give "C:\Tool\Site" and
-                // then "C:\Tool\Web".
+                // "SitePath", and only the closing "\Site" is replaced, so a root path holding
+                // that word stays as it is. For example, root C:\Tool and setting Web\ give
+                // "C:\Tool\Site" and then "C:\Tool\Web".
                 string WebPathDestination = "\"SitePath\\Site\"";
                 WebPathDestination = WebPathDestination.Replace("SitePath", SoftwareRootPath);
-                WebPathDestination = WebPathDestination.Replace("Site", SiteName.Replace("\\", ""));
+                WebPathDestination = WebPathDestination.Replace("\\Site\"", "\\" + SiteName.Replace("\\", "") + "\"");
                 string section = "\"system.web/sessionState\"";
                 key = SoftwareRootPath + "\\Site\\web.config";
                 key = key.Replace("Site\\", SiteName);
                 // The section must be decrypted first, otherwise the sessionState element and its
                 // attributes cannot be read.
                 DecryptWebConfig(WebPathDestination, section);
-                // The pause gives the decrypt process, which is not awaited, time to rewrite the
-                // file before it is loaded.
+                decryptedPath = WebPathDestination;
                 Thread.Sleep(1000);
 
                 // Same value as SitePath plus web.config, for example C:\Tool\Web\web.config.
@@ -355,7 +357,9 @@ namespace LORVEBEX.AdminTool.User_Control
             catch (Exception ex)
                 {
                 // Any other failure, including a missing app setting or an unreadable file, is
-                // logged and shown to the user.
+                // logged and shown to the user, after a decrypted section is encrypted again.
+                if (decryptedPath != null)
+                    EncryptWebConfig(decryptedPath, "\"system.web/sessionState\"", "\"DataProtectionConfigurationProvider\"");
                 Log.WriteLog("Application Settings-Web Site Session Timeout" + ex.ToString(), "Application Settings-Web Site Session Timeout");
                 System.Windows.MessageBox.Show("Error:" + ex.ToString(), "Application Settings-Web Site Session Timeout", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
@@ -403,11 +407,12 @@ namespace LORVEBEX.AdminTool.User_Control
                         {
                         // For each glimpse element, unchecking removes its logging child, turns
                         // defaultRuntimePolicy Off and clears the table flag. Checking with no
-                        // logging child sets the policy On and appends logging with level Trace. A
-                        // missing defaultRuntimePolicy attribute throws into the outer catch.
+                        // logging child sets the policy On and appends logging with level Trace; a
+                        // glimpse element with no children is passed once as itself. A missing
+                        // defaultRuntimePolicy attribute throws into the outer catch.
                         foreach (XmlNode glimpseNode in doc.SelectNodes("//configuration/glimpse"))
                             {
-                            foreach (XmlNode child in glimpseNode.ChildNodes)
+                            foreach (XmlNode child in glimpseNode.HasChildNodes ? glimpseNode.ChildNodes : glimpseNode.SelectNodes("."))
                                 {
                                 XmlNode loggingNode = glimpseNode.SelectSingleNode("logging");
                                 if (loggingNode != null && chkLogSettings_Glimpse.IsChecked == false)
@@ -438,7 +443,7 @@ namespace LORVEBEX.AdminTool.User_Control
                                     glimpseNode.Attributes.GetNamedItem("defaultRuntimePolicy").Value = "On";
                                     var Node = doc.CreateElement("logging");
                                     Node.SetAttribute("level", "Trace");
-                                    child.ParentNode.AppendChild(Node);
+                                    glimpseNode.AppendChild(Node);
                                     doc.Save(FilePath);
                                     chkLogSettings_GlimpseIsChecked = true;
                                     CommAccess.SetGlobal_Configuration_Details("1", "WEB_APP_LOG_SETTING_GLIMPSE");
@@ -454,11 +459,12 @@ namespace LORVEBEX.AdminTool.User_Control
                         {
                         foreach (XmlNode elmahNode in doc.SelectNodes("//configuration/elmah"))
                             {
-                            foreach (XmlNode child in elmahNode.ChildNodes)
+                            foreach (XmlNode child in elmahNode.HasChildNodes ? elmahNode.ChildNodes : elmahNode.SelectNodes("."))
                                 {
                                 // Unchecking removes the errorLog child and stores 0. Checking
                                 // when no errorLog exists inserts one with an XML file log under
-                                // ~/app_data/elmah and stores 1.
+                                // ~/app_data/elmah and stores 1; an elmah element with no children
+                                // is passed once as itself.
                                 XmlNode errorLogNode = elmahNode.SelectSingleNode("errorLog");
                                 if (errorLogNode != null && chkLogSettings_Elmah.IsChecked == false)
                                     {
@@ -480,7 +486,7 @@ namespace LORVEBEX.AdminTool.User_Control
                                     // The new errorLog goes right after the security child. If
                                     // there is no security child the reference is null, and
                                     // InsertAfter then puts it first.
-                                    child.ParentNode.InsertAfter(Node, elmahNode.SelectSingleNode("security"));
+                                    elmahNode.InsertAfter(Node, elmahNode.SelectSingleNode("security"));
                                     doc.Save(FilePath);
                                     chkLogSettings_ElmahIsChecked = true;
                                     CommAccess.SetGlobal_Configuration_Details("1", "WEB_APP_LOG_SETTING_ELMAH");

@@ -329,13 +329,13 @@ namespace LORVEBEX.AdminTool.User_Control
 
                     ExportToPdf(dt, path);
 
-                    // The whole PDF is read back and written as raw job data to the local default
-                    // print queue, so the printer receives the PDF bytes unchanged.
+                    // The whole PDF is read back and written as raw job data to the print queue
+                    // chosen in the dialog, so the printer receives the PDF bytes unchanged.
                     byte[] printBytes = File.ReadAllBytes(path);
 
-                    PrintQueue defaultPrintQueue = LocalPrintServer.GetDefaultPrintQueue();
+                    PrintQueue printQueue = pd.PrintQueue;
 
-                    using (PrintSystemJobInfo job = defaultPrintQueue.AddJob())
+                    using (PrintSystemJobInfo job = printQueue.AddJob())
                     using (Stream printStream = job.JobStream)
                     {
                         printStream.Write(printBytes, 0, printBytes.Length);
@@ -387,8 +387,9 @@ namespace LORVEBEX.AdminTool.User_Control
                     ExportToExcel<TableList, TableLists> obj = new ExportToExcel<TableList, TableLists>();                    
                     ICollectionView view = System.Windows.Data.CollectionViewSource.GetDefaultView(grdInfo.ItemsSource);
                     // SourceCollection is the bound TableLists itself, so rows keep their load
-                    // order whatever sort the grid shows.
-                    obj.dataToPrint = (TableLists)view.SourceCollection;
+                    // order whatever sort the grid shows. Before any report there is no view, and
+                    // the null list writes nothing.
+                    obj.dataToPrint = (TableLists)view?.SourceCollection;
                     obj.GenerateReport();
                     break;
                 default:

@@ -396,8 +396,8 @@ namespace LORVEBEX.AdminTool.User_Control
             Process.Start(proc);
         }
         /// <summary>
-        /// Runs aspnet_regiis with -pdf to decrypt the section in place. Like the encrypt call, it
-        /// does not wait for the tool to exit.
+        /// Runs aspnet_regiis with -pdf to decrypt the section in place and waits for the tool to
+        /// exit, so the file can be read right after.
         /// </summary>
         private void DecryptWebConfig(string WebPathDestination,string section)
         {
@@ -411,7 +411,7 @@ namespace LORVEBEX.AdminTool.User_Control
             proc.Arguments = Arug;
             proc.UseShellExecute = false;
             proc.CreateNoWindow = true;
-            Process.Start(proc);
+            Process.Start(proc).WaitForExit();
 
         }
         /// <summary>
@@ -436,10 +436,12 @@ namespace LORVEBEX.AdminTool.User_Control
 
         private void btnSetSessionTimeout_Update_Click_1(object sender, RoutedEventArgs e)
         {
+            // Set once the section is decrypted, so that the catch below encrypts it again.
+            string decryptedPath = null;
             try
             {
-                // An empty box never counts as unchanged, so it passes on to the update.
-                if (PrvTimeOutVal == this.txtWebConfigSessionTimeout.Text && !string.IsNullOrEmpty(this.txtWebConfigSessionTimeout.Text))
+                // An empty box counts as unchanged, so no empty timeout is written.
+                if (PrvTimeOutVal == this.txtWebConfigSessionTimeout.Text || string.IsNullOrEmpty(this.txtWebConfigSessionTimeout.Text))
                 {
                     MessageBox.Show("You have not changed Session Time Out Value..", "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -458,11 +460,11 @@ namespace LORVEBEX.AdminTool.User_Control
                 var siteName = ConfigurationManager.AppSettings["SitePath"].ToString();
                 // The quoted folder path is built by two replacements. With root C:\App and
                 // SitePath "Web\", the first gives "C:\App\Site" and the second gives
-                // "C:\App\Web". The second replacement changes every occurrence of "Site",
-                // including any inside the root path.
+                // "C:\App\Web". The second replaces only the closing "\Site", so a root path
+                // holding the word Site stays as it is.
                 string WebPathDestination = "\"SitePath\\Site\"";
                 WebPathDestination = WebPathDestination.Replace("SitePath", SoftwareRootPath);
-                WebPathDestination = WebPathDestination.Replace("Site", siteName.Replace("\\", ""));
+                WebPathDestination = WebPathDestination.Replace("\\Site\"", "\\" + siteName.Replace("\\", "") + "\"");
                 var section = "\"system.web/sessionState\"";
 
                 WriteXml = SoftwareRootPath + "\\Site\\web.config";
@@ -471,8 +473,8 @@ namespace LORVEBEX.AdminTool.User_Control
                 // The section has to be decrypted first, or the timeout attribute would not be
                 // readable.
                 DecryptWebConfig(WebPathDestination, section);
+                decryptedPath = WebPathDestination;
 
-                // Pauses one second, because the decrypt process was started without waiting.
                 System.Threading.Thread.Sleep(1000);
 
                 // The SitePath setting must end in a backslash, since "web.config" is appended
@@ -492,7 +494,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     if (chkNode.OuterXml.ToString().Contains("Connect Timeout"))
                     {
                         // A node without a timeout attribute throws here. The outer catch then
-                        // handles it, and the encryption below is skipped.
+                        // handles it and encrypts the section again.
                         var msgStr = "Web Site Session timeout has been updating from " + chkNode.Attributes.GetNamedItem("timeout").Value.ToString() + " to " + this.txtWebConfigSessionTimeout.Text;
                         try
                         {
@@ -521,6 +523,8 @@ namespace LORVEBEX.AdminTool.User_Control
                 EncryptWebConfig(WebPathDestination, section, DataProvider);
             }
             catch (Exception ecp){
+                if (decryptedPath != null)
+                    EncryptWebConfig(decryptedPath, "\"system.web/sessionState\"", "\"DataProtectionConfigurationProvider\"");
                 Common.Log.WriteLog("General Settings-Web Site Seesion Timeout"+ecp.ToString(), "General Settings-Web Site Seesion Timeout");
                 MessageBox.Show("Error:" + ecp.ToString(), "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Error);
             

@@ -27,11 +27,11 @@ namespace LORVEBEX.AdminTool.User_Control
             MessageBox.Show("1");
         }
         /// <summary>
-        /// Runs entirely on the UI thread, so the control does not respond for about ten seconds;
-        /// the empty Render-priority Invoke lets each new value be drawn before Sleep. The first
-        /// NextValue of a new counter returns 0, so the first reading shows 0 %.
+        /// Runs on the UI thread and awaits a one-second delay between readings, so the window
+        /// keeps responding; the empty Render-priority Invoke lets each new value be drawn. The
+        /// first NextValue of a new counter returns 0, so the first reading shows 0 %.
         /// </summary>
-        private void ShowProcess()
+        private async void ShowProcess()
         {
             PerformanceCounterCategory cat = PerformanceCounterCategory.GetCategories().FirstOrDefault(cat1 => cat1.CategoryName == "Processor");
             PerformanceCounter[] counters = cat.GetCounters("_Total");
@@ -44,7 +44,7 @@ namespace LORVEBEX.AdminTool.User_Control
                                                  () =>
                                                  { },
                                                  DispatcherPriority.Render);
-                Thread.Sleep(1000);
+                await System.Threading.Tasks.Task.Delay(1000);
                 i++;
             } while (i != 10);
         }

@@ -111,8 +111,9 @@ namespace LORVEBEX.AdminTool.User_Control
                     // load finds no value and lists every suite as not enabled; DeleteSubKey
                     // throws if the key has subkeys, and the outer catch reports that.
                     Registry.LocalMachine.DeleteSubKey(ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"].ToString().Trim());
-                    Registry.LocalMachine.CreateSubKey(ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"].ToString().Trim());
+                    Registry.LocalMachine.CreateSubKey(ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"].ToString().Trim()).Close();
                 }
+                rkcs.Close();
                 // Audit failures are swallowed here so the success message is still shown.
                 try { LORVEBEX.DataLibrary.AuditLogging.InsertLog("Cipher Suits", SetupTool.AppSettings.LoginUserId, "Settings updated successfully."); }
                 catch { }
@@ -224,6 +225,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 // Convert.ToString turns a missing value into "", so an absent "functions" value
                 // behaves like an empty list.
                 string cvalue = Convert.ToString(rkcs.GetValue("functions"));
+                rkcs.Close();
                 // Split on "" returns one empty string, so the length check below keeps that blank
                 // entry out of the list.
                 string[] greens = cvalue.Split(',');
@@ -239,6 +241,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 
                 // The cast expects a multi-string registry value, with one suite name per entry.
                 String[] str = (String[])rkalpn.GetValue("Functions");
+                rkalpn.Close();
               
                 if (str.Length > 0)
                 {

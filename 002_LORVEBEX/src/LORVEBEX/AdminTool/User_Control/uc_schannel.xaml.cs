@@ -54,9 +54,9 @@ namespace LORVEBEX.AdminTool.User_Control
               string protocol = "chkMultiPro,chkPCT10,chkSSL20,chkSSL30,chkTLS10,chkTLS11,chkTLS12";
               ProtocolSet = protocol.Split(',');
 
-              // Names that Best Practice ticks after clearing all boxes: TLS 1.0 to 1.2, Triple
-              // DES and both AES ciphers, every hash and every key exchange.
-              string bpSet = "chkTLS10,chkTLS11,chkTLS12,chCuphersTripleDES168,chCuphersAES128128,chCuphersTripleAES256256,chkHasheshMD5,chkHasheshSHA," +
+              // Names that Best Practice ticks after clearing all boxes: TLS 1.1 and 1.2, both AES
+              // ciphers, the SHA-2 hashes and every key exchange.
+              string bpSet = "chkTLS11,chkTLS12,chCuphersAES128128,chCuphersTripleAES256256," +
                             "chkHasheshSHA256,chkHasheshSHA384,chkHasheshSHA512,chkKeyExhDH,chkKeyExhPKCS,chkKeyExhECDH";
               BestPracticeKeySet = bpSet.Split(',');
 
