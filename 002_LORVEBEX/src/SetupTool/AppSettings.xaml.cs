@@ -65,10 +65,10 @@ namespace SetupTool
         private const double topOffset = 100;
         private const double leftOffset = 400;
         /// <summary>
-        /// Troubleshooting text, rebuilt from scratch by every LoadAlerts call. It stays null until
+        /// Troubleshooting text, rebuilt from scratch by every LoadAlerts call. It is empty until
         /// LoadAlerts has run at least once, and panel 17 in SwitchMenu reads it.
         /// </summary>
-        public StringBuilder strTroubleshootDescr;
+        public StringBuilder strTroubleshootDescr = new StringBuilder();
         /// <summary>
         /// Set from the hidden header label lblHdrUseId whenever SwitchMenu runs and that label is
         /// not empty.
@@ -476,8 +476,8 @@ namespace SetupTool
                     imgHdr.Source = bImage;
                     break;
 
-                // Needs strTroubleshootDescr to be non-null, which holds once LoadAlerts has run;
-                // ShowNotification always runs LoadAlerts before selecting this id.
+                // Shows the text of the last LoadAlerts run; ShowNotification always runs
+                // LoadAlerts before selecting this id.
                 case 17:
                     UC_Troubleshooting ucTroubleshoot = new UC_Troubleshooting();
                     this.pnlmain.Children.Clear();

@@ -485,7 +485,6 @@ namespace SetupTool
                     {
                         isAdsDomain = true;
                     }
-                    isAdsDomain = true;
 
                 }
                 else if (userName.Contains("@"))
@@ -500,7 +499,6 @@ namespace SetupTool
                     {
                         isAdsDomain = true;
                     }
-                    isAdsDomain = true;
                 }
                 else
                 {

@@ -131,8 +131,8 @@ namespace SetupTool
             DataGridCell c = GetCell(e.Row.GetIndex(), 1);
             if (c != null)
             {
-                ServiceDetail service = (ServiceDetail)e.Row.Item;
-                if (service.ServiceStatus == "Stopped")
+                ServicePort service = (ServicePort)e.Row.Item;
+                if (service.ServiceStatus == "Closed")
                 {
                     var bc = new BrushConverter();
                     c.Foreground = (SolidColorBrush)bc.ConvertFromString("Red");

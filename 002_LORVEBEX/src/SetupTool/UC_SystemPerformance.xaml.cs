@@ -78,6 +78,9 @@ namespace SetupTool
 
             // Start the timer.
             t.Start();
+            // Stopped while the page is out of the window and started again when it comes back.
+            this.Loaded += (s, e) => t.Start();
+            this.Unloaded += (s, e) => t.Stop();
         }
         /// <summary>
         /// Runs on the dispatcher thread every second, so it can set label contents directly.

@@ -79,9 +79,8 @@ namespace SetupTool
 
 
         /// <summary>
-        /// If ProxyServer or ProxyEnable is missing, or the value has no colon, the first failing
-        /// statement ends the try and the rest is skipped. The exception is swallowed, so any
-        /// control not yet set keeps its previous value.
+        /// A missing ProxyServer or one without a colon leaves the address or port box empty. If
+        /// ProxyEnable is missing, the exception is swallowed and the checkbox keeps its value.
         /// </summary>
         private void LoadProxyDetail()
         {
@@ -89,9 +88,10 @@ namespace SetupTool
             {
                 RegistryKey reg = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
                 // Splits on the first colon, so "proxyhost:8080" gives "proxyhost" in the address
-                // box and "8080" in the port box.
-                txtProxyIP.Text = reg.GetValue("ProxyServer").ToString().Split(':')[0].ToString();
-                txtPort.Text = reg.GetValue("ProxyServer").ToString().Split(':')[1].ToString();
+                // box and "8080" in the port box; the added colon leaves the port empty when there
+                // is none.
+                txtProxyIP.Text = (reg.GetValue("ProxyServer") + ":").Split(':')[0].ToString();
+                txtPort.Text = (reg.GetValue("ProxyServer") + ":").Split(':')[1].ToString();
                 chkSetProxy.IsChecked = reg.GetValue("ProxyEnable").ToString() == "1" ? true : false;
 
             }
@@ -156,9 +156,9 @@ namespace SetupTool
                         break;
                     case 0:
                         registry.SetValue("ProxyEnable", 0);
-                        // Writes ProxyServer as the integer 0 rather than clearing it. A later
-                        // load then finds no colon, and its parse stops in the catch.
-                        registry.SetValue("ProxyServer", 0);
+                        // Keeps the address and port as the "host:port" string that
+                        // LoadProxyDetail splits apart again.
+                        registry.SetValue("ProxyServer", txtProxyIP.Text.Trim() + ":" + txtPort.Text.Trim());
                         if ((int)registry.GetValue("ProxyEnable", 1) == 1)
                         {
                             Common.Log.WriteLog("Unable to disable the proxy.", "Proxy Settings");

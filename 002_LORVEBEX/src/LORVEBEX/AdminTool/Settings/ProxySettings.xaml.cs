@@ -39,8 +39,9 @@ namespace LORVEBEX.AdminTool.Settings
             try
             {
                 registryKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
-                txtProxyIP.Text = registryKey.GetValue("ProxyServer").ToString().Split(':')[0].ToString();
-                txtPort.Text = registryKey.GetValue("ProxyServer").ToString().Split(':')[1].ToString();
+                // The added colon gives an empty port, not an exception, when there is none.
+                txtProxyIP.Text = (registryKey.GetValue("ProxyServer") + ":").Split(':')[0].ToString();
+                txtPort.Text = (registryKey.GetValue("ProxyServer") + ":").Split(':')[1].ToString();
                 chkSetProxy.IsChecked = registryKey.GetValue("ProxyEnable").ToString() == "1" ? true : false ;
             }
             catch
@@ -83,9 +84,9 @@ namespace LORVEBEX.AdminTool.Settings
                     case 0:
                         {
                             registryKey.SetValue("ProxyEnable", 0);
-                            // When turning the proxy off, ProxyServer is overwritten with a DWORD
-                            // 0 instead of an address.
-                            registryKey.SetValue("ProxyServer", 0);
+                            // When turning the proxy off, the address and port stay stored as
+                            // the "host:port" string.
+                            registryKey.SetValue("ProxyServer", txtProxyIP.Text.Trim() + ":" + txtPort.Text.Trim());
                             // Reading the value back confirms the write. A missing value defaults
                             // to 1 and is reported as a failure, and the (int) cast assumes
                             // ProxyEnable is a DWORD.

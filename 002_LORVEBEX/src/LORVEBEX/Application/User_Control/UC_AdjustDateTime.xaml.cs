@@ -56,6 +56,9 @@ namespace LORVEBEX.Application.User_Control
 
             // Start the timer.
             t.Start();
+            // Stopped while the page is out of the window and started again when it comes back.
+            this.Loaded += (s, e) => t.Start();
+            this.Unloaded += (s, e) => t.Stop();
 
         }
         private void btnNext_Click_1(object sender, RoutedEventArgs e)
@@ -87,15 +90,16 @@ namespace LORVEBEX.Application.User_Control
 
         private void btnChange_Click_1(object sender, RoutedEventArgs e)
         {
-            // If no date is selected, SelectedDate.Value throws before either command runs; the
-            // date goes out as month-day-year without zero padding.
-            System.Diagnostics.Process.Start("CMD", "/C DATE " + dtDate.SelectedDate.Value.Month + "-" + dtDate.SelectedDate.Value.Day + "-" + dtDate.SelectedDate.Value.Year);
+            // If no date is selected, DATE is not run. The date goes out in the machine's own short
+            // date form, day first where the locale puts it first, as DATE reads it.
+            if (dtDate.SelectedDate.HasValue)
+                System.Diagnostics.Process.Start("CMD", "/C DATE " + dtDate.SelectedDate.Value.ToString("d", CultureInfo.CreateSpecificCulture(CultureInfo.CurrentCulture.Name)));
             string hour = ddlHH.Text ?? "";
             string minute = ddlMI.Text ?? "";
             string period = ddlAP.Text ?? "";
             // TIME runs only when hour and minute are digits and period is letters, e.g. 07, 30,
             // PM gives TIME 07:30:00 PM; empty text passes All, and DATE has already started
-            // either way.
+            // when a date was chosen.
             if (hour.All(char.IsDigit) && minute.All(char.IsDigit) && period.All(char.IsLetter))
                 System.Diagnostics.Process.Start("CMD", "/C TIME " + hour + ":" + minute + ":00 " + period);
             

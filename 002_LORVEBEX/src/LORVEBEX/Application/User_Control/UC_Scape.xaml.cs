@@ -710,7 +710,7 @@ namespace LORVEBEX.Application.User_Control
                             Log.WriteLog("SCEP Detail Inserted :" + strMsgLog, "SCEP");
 
                             // Clears the enterprise password and puts the configured certificate
-                            // password into the hidden box that RegisterCertificate reads.
+                            // password into the hidden box.
                             txtPwd.Password = string.Empty;
                             txtPWDCert.Password = string.Empty;
                             txtCertPWD.Password = CertificatePwd;
@@ -1024,9 +1024,9 @@ namespace LORVEBEX.Application.User_Control
                 UC_Scape lk = new UC_Scape(host);
                 Dns.BeginGetHostEntry(host, new AsyncCallback(GetHostEntryCallback), lk);
                 GetHostEntryFinished.WaitOne();
-                // Takes the second entry of the resolved address list; a host with fewer than two
-                // addresses throws IndexOutOfRangeException to btnSave_Click_1's catch.
-                iP = lk.IPs.AddressList[1].ToString();
+                // Takes the second entry of the resolved address list, or an empty string when the
+                // host has fewer than two addresses.
+                iP = Convert.ToString(lk.IPs.AddressList.ElementAtOrDefault(1));
             }
 
             string drive = sitePath.Substring(0, 3);
@@ -1341,7 +1341,7 @@ namespace LORVEBEX.Application.User_Control
                 UC_Scape lk = new UC_Scape(host);
                 Dns.BeginGetHostEntry(host, new AsyncCallback(GetHostEntryCallback), lk);
                 GetHostEntryFinished.WaitOne();
-                iP = lk.IPs.AddressList[1].ToString();
+                iP = Convert.ToString(lk.IPs.AddressList.ElementAtOrDefault(1));
             }
 
             string drive = sitePath.Substring(0, 3);
@@ -2199,14 +2199,15 @@ namespace LORVEBEX.Application.User_Control
 
                     string localpath = currPath + @"HTMLVNC\websockify\identity.p12";
                     // Registers the identity bundle, server certificate and CA certificate under
-                    // root with the hidden certificate password; the first failure skips the rest.
-                    MMC.MMC_RegisterCertificate(localpath, txtCertPWD.Password.ToString().Trim(), "root");
+                    // root with CertificatePwd, which OpenSSL used for them; the first failure
+                    // skips the rest.
+                    MMC.MMC_RegisterCertificate(localpath, CertificatePwd, "root");
                     strMsgLog.AppendLine("MMC Registration Trusted Root To identity.p12");
                     localpath = currPath + @"HTMLVNC\websockify\server.crt";
-                    MMC.MMC_RegisterCertificate(localpath, txtCertPWD.Password.ToString().Trim(), "root");
+                    MMC.MMC_RegisterCertificate(localpath, CertificatePwd, "root");
                     strMsgLog.AppendLine("MMC Registration Trusted Root to server.crt");
                     localpath = currPath + @"HTMLVNC\websockify\cacert.crt";
-                    MMC.MMC_RegisterCertificate(localpath, txtCertPWD.Password.ToString().Trim(), "root");
+                    MMC.MMC_RegisterCertificate(localpath, CertificatePwd, "root");
                     strMsgLog.AppendLine("MMC Registration Trusted Root to cacert.crt");
                 }
                 catch
@@ -2239,9 +2240,9 @@ namespace LORVEBEX.Application.User_Control
 
                             if (siteName == "FDM" || siteName == "LTM")
                             {
-                                // Binds server.pfx with the hidden certificate password, which
-                                // must match the CertificatePwd used when the pfx was exported.
-                                InstallCertificate(siteName, binding, txtCertPWD.Password.ToString().Trim());
+                                // Binds server.pfx with the CertificatePwd used when the pfx was
+                                // exported.
+                                InstallCertificate(siteName, binding, CertificatePwd);
                                 strMsgLog.AppendLine("Certificate Installatiion Part done...");
                             }
                         }

@@ -398,8 +398,8 @@ namespace LORVEBEX.Application.User_Control
                         UpdateProgress("Initiating...", 10);
                         StrQuery.AppendLine("> IIS Stoped ");
                         // Child services are stopped only when the parent service stop returns
-                        // true. If it returns false, the child loop is skipped, tchkStopped stays
-                        // false, and the shrink still runs.
+                        // true. If it returns false, the child loop is skipped and tchkStopped is
+                        // set, so the shrink does not run.
                         if (Common.SiteConfig.Exe_StopProcess(Site))
                         {
                             UpdateProgress("Initiating...", 20);
@@ -417,7 +417,8 @@ namespace LORVEBEX.Application.User_Control
                                     string TempFileName = TempExes[i].ToString() + ".exe.config";
                                     try
                                     {
-                                        Common.SiteConfig.Exe_StopProcess(TempExes[i].ToString());
+                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[i].ToString()))
+                                            throw new Exception("Child service not stopped:" + TempExes[i].ToString());
                                         StrQuery.AppendLine("Child service Stopped:" + TempExes[i].ToString());
                                         // The percentage rises 5 per service, giving 30, 35, 40
                                         // for indexes 0, 1 and 2.
@@ -440,6 +441,10 @@ namespace LORVEBEX.Application.User_Control
                                 StrQuery.AppendLine("#Error:" + ex.ToString());
                             }
 
+                        }
+                        else
+                        {
+                            tchkStopped = true;
                         }
                     }
                     #endregion
@@ -771,7 +776,8 @@ namespace LORVEBEX.Application.User_Control
                                     string TempFileName = TempExes[k].ToString() + ".exe.config";
                                     try
                                     {
-                                        Common.SiteConfig.Exe_StopProcess(TempExes[k].ToString());
+                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[k].ToString()))
+                                            throw new Exception("Child service not stopped:" + TempExes[k].ToString());
                                         StrQuery.AppendLine("    Child service Stopped:" + TempExes[k].ToString());
                                         // Progress is 30 + 5 × index, so the third child reports
                                         // 40.
@@ -792,6 +798,10 @@ namespace LORVEBEX.Application.User_Control
                                 StrQuery.AppendLine("#Error:" + ex.ToString());
                             }
 
+                        }
+                        else
+                        {
+                            tchkStopped = true;
                         }
                         #endregion
 
@@ -834,7 +844,7 @@ namespace LORVEBEX.Application.User_Control
                                 + " Execute (\' ALTER DATABASE  " + DBNameIdent + "  SET EMERGENCY; ALTER DATABASE " 
                                     + DBNameIdent + " set multi_user; EXEC sp_detach_db " + DBNameIdent
                                     + " DECLARE @Filehandle int  EXEC sp_OACreate \'\'Scripting.FileSystemObject\'\', @Filehandle OUTPUT "
-                                    + "; EXEC sp_OAMethod @Filehandle, \'\'DeleteFile\'\', NULL," + "N'\' " + LogPathText + "\'\'; EXEC sp_OADestroy @Filehandle "
+                                    + "; EXEC sp_OAMethod @Filehandle, \'\'DeleteFile\'\', NULL," + "N'\'" + LogPathText + "\'\'; EXEC sp_OADestroy @Filehandle "
                                     + "'+' " + "CREATE DATABASE " + DBNameIdent + " ON (FILENAME = N'\'" + MdfPathText + "\'') FOR ATTACH_FORCE_REBUILD_LOG');";
                             
                                 DataAccessLayer.DBA daCountCheck = new DataAccessLayer.DBA();
@@ -1337,7 +1347,7 @@ namespace LORVEBEX.Application.User_Control
             {
                 Common.Log.WriteLog(ex.ToString(), "IIS");
             }
-            return true;
+            return false;
         }
 
         #endregion
