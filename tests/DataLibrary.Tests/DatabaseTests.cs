@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Globalization;
 using System.IO;
@@ -65,7 +66,9 @@ namespace DataLibrary.Tests
             File.WriteAllText(script, "UPDATE dbo.Web_Server_Details SET IdentityCertFileName = N'upgraded.pfx'\nGO\n");
             Assert.Equal(-1, dba.RestoreDatabaseBackup(path, Db));
             Assert.Equal(File.ReadAllBytes(Path.Combine(folder, name)), File.ReadAllBytes(DataFile));
+            int open = State.Connections(sql);
             Assert.True(dba.ExecuteScriptFile("127.0.0.1", Db, script));
+            Assert.Equal(open, State.Connections(sql));
             Assert.All(State.Rows(sql, "Web_Server_Details"), r => Assert.Equal("upgraded.pfx", (string)r.Element("IdentityCertFileName")));
 
             dba.SP_Configure_DB();
@@ -135,6 +138,25 @@ namespace DataLibrary.Tests
             Assert.Equal("60", Convert.ToString(CommAccess.GetGlobal_Configuration_Details("DB_TEMP_DB_LOG_FILE_MAX_SIZE", "parameter_value", "parameter_name")));
             Assert.Equal("7", Convert.ToString(CommAccess.GetGlobal_Configuration_Details("DB_LOG_FILE_AUTO_SHRINK_REQ_FILE_SIZE", "parameter_value", "parameter_name")));
             Assert.Equal(new object[] { "60", "1", "7" }, CommAccess.usp_Get_DB_Shrink_ConfigDetail().Rows[0].ItemArray);
+        }
+
+        /// <summary>
+        /// btnSave_Click_1 when the database cannot be opened: the failed save reaches the screen.
+        /// </summary>
+        [Fact]
+        public void Auto_mode_setting_that_is_not_saved_is_reported()
+        {
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["ChildWindowsServiceName"].Split(',')[0] + ".exe.config");
+            string kept = File.ReadAllText(config);
+            File.WriteAllText(config, kept.Replace("Catalog=" + Db, "Catalog=Missing;Connect Timeout=1"));
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => CommAccess.SetGlobal_Configuration_Details("60", "DB_TEMP_DB_LOG_FILE_MAX_SIZE"));
+            }
+            finally
+            {
+                File.WriteAllText(config, kept);
+            }
         }
 
         /// <summary>

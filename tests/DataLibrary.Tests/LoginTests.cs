@@ -49,7 +49,9 @@ namespace DataLibrary.Tests
             Assert.Equal(7, Convert.ToInt32(dt.Rows[0]["id"]));
             Assert.Equal("True", Convert.ToString(new User().GetUserAccess("operator").Rows[0]["Full_Access"]));
             Assert.Equal(State.WebServer, new DBA().GetWeb_Server_Details().Tables[0].Rows[0]["WebServerAddress"]);
+            int open = State.Connections(sql);
             AuditLogging.InsertLog("Login", 7, "Login Successfull");
+            Assert.Equal(open, State.Connections(sql));
             Assert.Contains(State.Rows(sql, "AuditLog"), r => (string)r.Element("ModuleType") == "SCM>>Login" && (string)r.Element("UserId") == "7");
         }
 

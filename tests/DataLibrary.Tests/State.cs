@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Xml.Linq;
 using Tests.Shared;
 using Xunit;
@@ -40,6 +42,16 @@ namespace DataLibrary.Tests
             }
             d.Root.Add(row);
             d.Save(sql.RowsFile);
+        }
+
+        /// <summary>
+        /// Connections to the stand-in still held once the pools have let theirs go.
+        /// </summary>
+        public static int Connections(SqlStandIn sql)
+        {
+            SqlConnection.ClearAllPools();
+            int port = int.Parse(new SqlConnectionStringBuilder(sql.ConnectionString).DataSource.Split(',')[1]);
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
         }
 
         /// <summary>

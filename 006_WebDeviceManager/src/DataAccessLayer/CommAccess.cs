@@ -1,7 +1,8 @@
 /*
  * Reads and writes global configuration values and fetches the database-shrink settings through
  * stored procedures. Each static method builds its own helper and connection string per call.
- * Failures are caught and turned into an empty string or null instead of an exception.
+ * Read failures are caught and turned into an empty string or null instead of an exception; a
+ * failed write is passed on to the caller.
  */
 using System;
 using System.Data;
@@ -61,7 +62,7 @@ namespace DataAccessLayer
             }
             catch (Exception)
             {
-                return "";
+                throw;
             }
             finally
             {

@@ -473,8 +473,8 @@ namespace DataAccessLayer
                         sb = new StringBuilder(System.IO.File.ReadAllText(TableFilePath).ToString());
                         SqlCommand sqlcmd = new SqlCommand(sb.ToString(), dbconn);
                         i = sqlcmd.ExecuteNonQuery();
-                        dbconn.Close();
                     }
+                    dbconn.Close();
                 }
                 // True only when the script ran and reported affected rows above 0.
                 return (i > 0) ? true : false;
@@ -603,7 +603,7 @@ namespace DataAccessLayer
             try
             {
                 int i;
-                SqlConnection Conn = new SqlConnection(Connection);//connection object to make a connection with sql
+                using SqlConnection Conn = new SqlConnection(Connection);//connection object to make a connection with sql
                 Conn.Open();
                 SqlCommand objCmd = new SqlCommand();
                 objCmd.Connection = Conn;

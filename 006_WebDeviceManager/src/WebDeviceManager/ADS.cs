@@ -31,13 +31,13 @@ namespace WebDeviceManager
             try
             {
                 // Connection to the Root-DSE
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://");
+                using DirectoryEntry rootDSE = new DirectoryEntry("LDAP://");
 
                 // creates a domain search
-                DirectorySearcher srcDomain = new DirectorySearcher("objectCategory=Domain");
+                using DirectorySearcher srcDomain = new DirectorySearcher("objectCategory=Domain");
 
                 // apply search
-                SearchResultCollection colDomain = (SearchResultCollection)srcDomain.FindAll();
+                using SearchResultCollection colDomain = (SearchResultCollection)srcDomain.FindAll();
 
                 // collects the Domain names
                 foreach (SearchResult objDomain in colDomain)
@@ -72,10 +72,10 @@ namespace WebDeviceManager
             {
                 List<string> ADS_LINE = new List<string>();
                 List<string> ADS_OBJECT = new List<string>();
-                DirectoryEntry entry = new DirectoryEntry("LDAP://" + DomainName.ToString());
+                using DirectoryEntry entry = new DirectoryEntry("LDAP://" + DomainName.ToString());
                 entry.Username = username.ToString();
                 entry.Password = password.ToString();
-                DirectorySearcher search = new DirectorySearcher(entry);
+                using DirectorySearcher search = new DirectorySearcher(entry);
                 // The filter has no account placeholder, so every person-type user matches. The
                 // server sorts by samaccountname, and PageSize 4000 lets FindAll page through
                 // large results.
@@ -87,9 +87,10 @@ namespace WebDeviceManager
                 count = count + 1;
                 try
                 {
-                    foreach (SearchResult result in search.FindAll())
+                    using SearchResultCollection results = search.FindAll();
+                    foreach (SearchResult result in results)
                     {
-                        DirectoryEntry user = result.GetDirectoryEntry();
+                        using DirectoryEntry user = result.GetDirectoryEntry();
                         try
                         {
                             // samaccountname is required: if it is missing, ToString on the null
@@ -193,7 +194,7 @@ namespace WebDeviceManager
                             {
                                 if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["otherTelephone"].Value.ToString()))))
                                 {
-                                    var s = user.Properties["otherTelephone"].Value.ToString();
+                                    var s = string.Join(",", user.Properties["otherTelephone"].Cast<object>());
                                     sb.Append("æ" + s.ToString().Trim());
                                 }
                                 else

@@ -69,7 +69,7 @@ namespace WebDeviceManager
         {
             // A base-scope search reads the attribute from the entry itself, and -1 is returned
             // when the attribute is absent.
-            var searcher = new DirectorySearcher(entry, String.Format("({0}=*)", attr), new[] { attr }, SearchScope.Base);
+            using var searcher = new DirectorySearcher(entry, String.Format("({0}=*)", attr), new[] { attr }, SearchScope.Base);
             var result = searcher.FindOne();
             if (result != null && result.Properties.Contains(attr))
             {

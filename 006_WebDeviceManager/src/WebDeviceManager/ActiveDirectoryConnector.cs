@@ -441,11 +441,12 @@ namespace WebDeviceManager
 
                 try
                 {
-                    foreach (SearchResult result in search.FindAll())
+                    using SearchResultCollection results = search.FindAll();
+                    foreach (SearchResult result in results)
                     {
                         // Each result is opened as its own DirectoryEntry, and samaccountname is
                         // read from that entry rather than from the search result.
-                        DirectoryEntry user = result.GetDirectoryEntry();
+                        using DirectoryEntry user = result.GetDirectoryEntry();
                         try
                         {
                             // If a user has no samaccountname, Value is null and ToString throws.
@@ -551,14 +552,14 @@ namespace WebDeviceManager
                 DirectoryEntry PartitionRoot = new DirectoryEntry(ldapPath);
                 foreach (DirectoryEntry entry in PartitionRoot.Children)
                 {
-                    // domainName is used as a case-insensitive regular expression against each
-                    // child's ADsPath, so it matches anywhere in the path and characters such as .
-                    // match any character. Match yields an empty string when nothing matches.
-                    string path = System.Text.RegularExpressions.Regex.Match(entry.Path.ToString(), domainName, System.Text.RegularExpressions.RegexOptions.IgnoreCase).ToString();
+                    // domainName is matched, without case and taken literally, against the first
+                    // component of each child's ADsPath (/CN=<domainName>,), so only the child of
+                    // that name matches. Match yields an empty string when nothing matches.
+                    string path = System.Text.RegularExpressions.Regex.Match(entry.Path.ToString(), "/CN=" + System.Text.RegularExpressions.Regex.Escape(domainName) + ",", System.Text.RegularExpressions.RegexOptions.IgnoreCase).ToString();
                     if (path != "")
                     {
-                        // No break follows, so when several children match, the last one
-                        // enumerated wins.
+                        // Child names are unique under the partitions container, so at most one
+                        // child matches.
                         domainFullyQualifiedDomainName = entry.Properties["name"].Value.ToString();
                     }
                     // Each child is closed and disposed inside the loop, and the partitions entry
@@ -665,9 +666,10 @@ namespace WebDeviceManager
 
                 try
                 {
-                    foreach (SearchResult result in search.FindAll())
+                    using SearchResultCollection results = search.FindAll();
+                    foreach (SearchResult result in results)
                     {
-                        DirectoryEntry ent = result.GetDirectoryEntry();
+                        using DirectoryEntry ent = result.GetDirectoryEntry();
                         try
                         {
                             foreach (var item in ent.Properties["memberOf"])

@@ -91,7 +91,7 @@ namespace WebDeviceManager
                 // its exact size.
                 byte[] filedata = File.ReadAllBytes(filepath);
                 request.ContentLength = filedata.Length;
-                Stream reqStream = request.GetRequestStream();
+                using Stream reqStream = request.GetRequestStream();
                 reqStream.Write(filedata, 0, filedata.Length);
                 reqStream.Close();
                 FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse();
@@ -134,7 +134,7 @@ namespace WebDeviceManager
 
         /// <summary>
         /// Runs the same two steps as Check_FTP_Connection, a listing probe and then an upload of
-        /// filepath to url itself, and returns the same kinds of strings.
+        /// filepath to url itself, over SSL (AUTH TLS), and returns the same kinds of strings.
         /// </summary>
         public static string Check_FTPS_Connection(string url, string username, string password, string filepath, string filename)
         {
@@ -143,6 +143,7 @@ namespace WebDeviceManager
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(url);
                 request.Method = WebRequestMethods.Ftp.ListDirectory;
                 request.Credentials = new NetworkCredential(username, password);
+                request.EnableSsl = true;
                 using (var resp = (FtpWebResponse)request.GetResponse())
                 {
                 }
@@ -159,9 +160,10 @@ namespace WebDeviceManager
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(url);
                 request.Method = WebRequestMethods.Ftp.UploadFile;
                 request.Credentials = new NetworkCredential(username, password);
+                request.EnableSsl = true;
                 byte[] filedata = File.ReadAllBytes(filepath);
                 request.ContentLength = filedata.Length;
-                Stream reqStream = request.GetRequestStream();
+                using Stream reqStream = request.GetRequestStream();
                 reqStream.Write(filedata, 0, filedata.Length);
                 reqStream.Close();
                 FtpWebResponse ftpResponse = (FtpWebResponse)request.GetResponse();

@@ -59,7 +59,7 @@ namespace LORVEBEX.DataLibrary
                 SqlConnection myConnection = new SqlConnection(Connection);//connection object to make a connection with sql
                 // Module names get a fixed prefix, so "Users" is stored as "SCM>>Users".
                 object[] objValue = new object[5] { SiteID, "SCM>>" + ModuleType, UserID, Description, computerIp };
-                objDB.ExecuteReader(Connection, "[dbo].[prcAuditLogging]", objValue);
+                objDB.ExecuteReader(Connection, "[dbo].[prcAuditLogging]", objValue).Close();
 
             }
             catch (System.Exception ex)
