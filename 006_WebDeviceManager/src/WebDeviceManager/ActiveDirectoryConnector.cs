@@ -489,13 +489,13 @@ namespace WebDeviceManager
             // Connection to the Root-DSE
             try
             {
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://");
+                using DirectoryEntry rootDSE = new DirectoryEntry("LDAP://");
 
                 // creates a domain search
-                DirectorySearcher srcDomain = new DirectorySearcher("objectCategory=Domain");
+                using DirectorySearcher srcDomain = new DirectorySearcher("objectCategory=Domain");
 
                 // apply search
-                SearchResultCollection colDomain = (SearchResultCollection)srcDomain.FindAll();
+                using SearchResultCollection colDomain = (SearchResultCollection)srcDomain.FindAll();
 
                 // collects the Domain names
                 foreach (SearchResult objDomain in colDomain)
@@ -723,7 +723,7 @@ namespace WebDeviceManager
                 searcher.Filter = string.Format(filterExpression, new object[] { });
                 searcher.Filter = searcher.Filter.Replace("usertosearch", EscapeLdapFilterValue(UserName));
                 searcher.PageSize = 5000;
-                var results = searcher.FindAll();
+                using var results = searcher.FindAll();
                 var count = 0;
                 var groups = new List<string>();
 
@@ -883,7 +883,7 @@ namespace WebDeviceManager
                             {
                                 if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["otherTelephone"].Value.ToString()))))
                                 {
-                                    var s = user.Properties["otherTelephone"].Value.ToString();
+                                    var s = string.Join(",", user.Properties["otherTelephone"].Cast<object>());
                                     sb.Append("æ" + s.ToString().Trim());
                                 }
                                 else
