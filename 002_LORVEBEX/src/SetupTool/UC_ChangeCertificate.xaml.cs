@@ -2352,8 +2352,9 @@ namespace SetupTool
         /// Validates the form, asks for confirmation, stops the configured site, binds the chosen
         /// PFX to the matching IIS sites, records the file names in the database and restarts a
         /// site. Returns false when validation fails, the user declines or InstallCertificate
-        /// fails. Returns true after any other confirmed run, including one where nothing was bound
-        /// because StopSite returned true or the PFX file was gone.
+        /// fails, the site being started again first. Returns true after any other confirmed run,
+        /// including one where nothing was bound because StopSite returned true or the PFX file was
+        /// gone.
         /// </summary>
         private bool ImportFromTrustedCA()
         {
@@ -2393,22 +2394,25 @@ namespace SetupTool
 
                                         if (!InstallCertificate(this.VMS_SITE, this.strpfxfile, this.password))
                                         {
+                                            Common.SiteConfig.StartSite(this.VMS_SITE);
                                             return false;
                                         }
                                         UpdateProgress("Processing", 40);
                                         // The CRT name stored is taken from the CRT box, not from
                                         // the PFX path. "C:\certs\site.crt" gives "site.crt", and
-                                        // an empty box gives an empty string; the KEY name below
-                                        // is derived the same way.
+                                        // an empty box writes nothing, so the stored name stays;
+                                        // the KEY name below is handled the same way.
                                         string[] str = this.strpfxfile.Split('\\');
                                         string crtfile = str[str.Length - 1];
                                         str = this.txtFileCrt.Text.Split('\\');
                                         crtfile = str[str.Length - 1];
-                                        UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", crtfile, strQuery);
+                                        if (crtfile != string.Empty)
+                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", crtfile, strQuery);
                                         UpdateProgress("Processing", 50);
                                         str = this.txtFileKey.Text.Split('\\');
                                         string keyfile = str[str.Length - 1];
-                                        UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", keyfile, strQuery);
+                                        if (keyfile != string.Empty)
+                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", keyfile, strQuery);
                                         UpdateProgress("Processing", 60);
                                         UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strQuery);
                                         UpdateProgress("Processing", 70);
@@ -2547,6 +2551,7 @@ namespace SetupTool
                                 {
                                     site.ServerAutoStart = true;
                                     site.Start();
+                                    serverManager.CommitChanges();
                                     return true;
                                 }
                             }

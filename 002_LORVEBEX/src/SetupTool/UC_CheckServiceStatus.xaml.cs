@@ -405,10 +405,9 @@ namespace SetupTool
                     }
                     else
                     {
-                        // This is a substring test against the raw setting value, so a name found
-                        // anywhere in it matches. The whole setting value, not the row's name, is
-                        // then passed to Exe_StartProcess.
-                        if (strParentService.Contains(service.ServiceName))
+                        // Only the row named exactly as the ParentWindowsServiceName setting is
+                        // started as that service.
+                        if (strParentService == service.ServiceName)
                         {
                             SiteConfig.Exe_StartProcess(strParentService);
                         }
@@ -486,6 +485,7 @@ namespace SetupTool
                                 {
                                     objSite.ServerAutoStart = true;
                                     objSite.Start();
+                                    objServerManager.CommitChanges();
                                      return true;
                                 }
                             }

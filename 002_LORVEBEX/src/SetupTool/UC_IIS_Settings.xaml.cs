@@ -255,7 +255,7 @@ namespace SetupTool
                         DataGridCell cell1 = GetCell(r, 1);
                         if (cell1 != null)
                         {
-                            if (((IISServicePort)item).ServiceStatus.Trim() == "Disabled")
+                            if (!((IISServicePort)item).check)
                             {
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
                             }
@@ -263,7 +263,7 @@ namespace SetupTool
                             {
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
                             }
-                            if (((IISServicePort)item).ServiceStatus.Trim().Contains("Pending"))
+                            if (((IISServicePort)item).ServiceStatus.Trim().Contains("Restart Required"))
                             {
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Blue");
                             }
@@ -347,7 +347,7 @@ namespace SetupTool
                         DataGridCell cell1 = GetCell(r, 1);
                         if (cell1 != null)
                         {
-                            if (((IISServicePort)item).ServiceStatus.Trim() == "Disabled")
+                            if (!((IISServicePort)item).check)
                             {
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
                             }
@@ -355,7 +355,7 @@ namespace SetupTool
                             {
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
                             }
-                            if (((IISServicePort)item).ServiceStatus.Trim().Contains("Pending"))
+                            if (((IISServicePort)item).ServiceStatus.Trim().Contains("Restart Required"))
                             {
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Blue");
                             }
@@ -584,9 +584,9 @@ namespace SetupTool
             LoadIISFeatureStatus();
         }
         /// <summary>
-        /// Runs the command through cmd /c in the given folder and waits up to ten seconds. Returns
-        /// true whenever the process started, whatever its exit code and even if it is still
-        /// running; returns false, after logging, only when starting threw.
+        /// Runs the command through cmd /c in the given folder, reads and drops its output and waits
+        /// until it exits. Returns true whenever the process started, whatever its exit code;
+        /// returns false, after logging, only when starting threw.
         /// </summary>
         private bool ExecuteCommand(string command, string WorkingDirectory)
         {
@@ -603,7 +603,9 @@ namespace SetupTool
                 Proc.StartInfo.RedirectStandardError = true;
                 Proc.StartInfo.Arguments = "/c " + command;
                 Proc.Start();
-                Proc.WaitForExit(10000);
+                Proc.BeginOutputReadLine();
+                Proc.BeginErrorReadLine();
+                Proc.WaitForExit();
                 return true;
             }
             catch (Exception ex)

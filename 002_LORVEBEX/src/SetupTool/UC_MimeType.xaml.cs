@@ -162,9 +162,8 @@ namespace SetupTool
                         {
                             fileExtension = MimeMap.Attributes[0].Value.ToString()
                         });
-                        // An entry stored at the site's own level is added only when its extension
-                        // is not already a required row. An inherited entry is always added, so an
-                        // inherited extension that is also required appears twice.
+                        // An entry, stored at the site's own level or inherited, is added only when
+                        // its extension is not already a row.
                         if (MimeMap.IsLocallyStored)
                         {
                             if (!lstRunningServices.Any(ti => ti.fileExtension == MimeMap.Attributes[0].Value.ToString()))
@@ -177,7 +176,7 @@ namespace SetupTool
                                 });
                             }
                         }
-                        else
+                        else if (!lstRunningServices.Any(ti => ti.fileExtension == MimeMap.Attributes[0].Value.ToString()))
                         {
                             lstRunningServices.Add(new MimeDetail()
                             {
@@ -480,12 +479,12 @@ namespace SetupTool
         }
            
         /// <summary>
-        /// Wired to the MIME type box; only slashes, letters and digits pass, so characters such as
-        /// '-', '+' and '.' cannot be typed there.
+        /// Wired to the MIME type box; only slashes, dots, hyphens, plus signs, letters and digits
+        /// pass, so "application/vnd.ms-excel" and "image/svg+xml" can be typed there.
         /// </summary>
         private void txtFileExt_PreviewTextInput_2(object sender, TextCompositionEventArgs e)
         {
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[/\p{L}\p{N}]+$");
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[/.+\-\p{L}\p{N}]+$");
             if (regex.IsMatch(e.Text))
             {
                 e.Handled = false;
@@ -498,7 +497,7 @@ namespace SetupTool
 
         private void txtMIMEType_PreviewTextInput_1(object sender, TextCompositionEventArgs e)
         {
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[\p{L}\p{N}/]+$");
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[\p{L}\p{N}/.+\-]+$");
             if (regex.IsMatch(e.Text))
             {
                 e.Handled = false;

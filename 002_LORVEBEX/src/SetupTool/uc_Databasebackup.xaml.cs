@@ -657,6 +657,7 @@ namespace SetupTool
                                     {
                                         s.ServerAutoStart = true;
                                         s.Start();
+                                        server.CommitChanges();
                                         return true;
                                     }
                                 }
@@ -1009,19 +1010,16 @@ namespace SetupTool
             /// <summary>
             /// Applies the same button rules as TabControl_SelectionChanged_1, without the height
             /// changes or the source check; ddlOccure_SelectionChanged_1 calls it. The schedule tab
-            /// branch reloads the stored schedule each time.
+            /// branch leaves the form as the user set it; the stored schedule is loaded when the tab
+            /// opens.
             /// </summary>
             void LoadTabs()
             {
                 if (tbCustomeRestoreDB == null)
                     return;
-                // LoadScheduleDetail sets ddlOccure.Text, which can raise
-                // ddlOccure_SelectionChanged_1 and come back here for one nested reload. That
-                // nested pass sets the same value, so no further change event follows.
                 if (tbAutoSchedule.IsSelected)
                 {
                     btnSchedule.Visibility = Visibility.Visible; 
-                    LoadScheduleDetail();
                     btnSave.Visibility = System.Windows.Visibility.Hidden;
                     btnRefresh.Visibility = System.Windows.Visibility.Hidden;
                     return;
