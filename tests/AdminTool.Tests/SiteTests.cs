@@ -59,6 +59,7 @@ namespace AdminTool.Tests
 
             Site site = new ServerManager().Sites[Site];
             Assert.Equal(ObjectState.Started, site.State);
+            Assert.True(site.ServerAutoStart);
             Assert.Equal(ObjectState.Stopped, new ServerManager().Sites["OtherSite"].State);
             Binding https = Assert.Single(site.Bindings, b => b.Protocol == "https");
             Assert.Equal("*:443:", https.BindingInformation);
@@ -68,6 +69,16 @@ namespace AdminTool.Tests
 
             MMC.MMC_RemoveCertificate(address, "", "rootMy");
             Assert.False(InMachinePersonalStore(address));
+        }
+
+        [Fact]
+        public void SiteInvokeStop_StopsTheSiteOnServerManagerAndTheStatusReadsThatSiteAlone()
+        {
+            // OtherSite stays stopped; Mono has neither the metabase nor WMI, so the stop falls back to ServerManager.
+            Assert.True(SiteConfig.IISSiteStatus(Site));
+            Assert.True(SiteConfig.StopSite_SiteInvoke(Site));
+            Assert.Equal(ObjectState.Stopped, new ServerManager().Sites[Site].State);
+            Assert.False(SiteConfig.IISSiteStatus(Site));
         }
 
         [Fact]

@@ -73,8 +73,7 @@ namespace AdminTool.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             try
             {
-                // The check waits only 10 ms, which a first connect on a busy machine can miss; one of a few tries sees it open.
-                Assert.Contains("Open", Enumerable.Range(0, 5).Select(i => SiteConfig.IsPortOpen(address, port)).ToList());
+                Assert.Equal("Open", SiteConfig.IsPortOpen(address, port));
             }
             finally
             {
@@ -101,6 +100,7 @@ namespace AdminTool.Tests
 
             Assert.True(reg.GetProtocolRegisterKeyVale(protocols + @"\TLS 1.2\" + productType, "DisabledByDefault"));
             Assert.False(reg.GetProtocolRegisterKeyVale(protocols + @"\SSL 3.0\" + productType, "DisabledByDefault"));
+            Assert.False(reg.GetProtocolRegisterKeyVale(protocols + @"\SSL 3.0\" + productType, "Enabled"));
             Assert.Equal(0, Registry.LocalMachine.OpenSubKey(protocols + @"\TLS 1.2\Client").GetValue("DisabledByDefault"));
             // The cipher boxes read Enabled themselves: only -1 ticks one.
             Assert.Equal(-1, Registry.LocalMachine.OpenSubKey(ciphers + "AES 128/128").GetValue("Enabled"));

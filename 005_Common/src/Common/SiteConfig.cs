@@ -2,7 +2,7 @@
  * Controls the local IIS sites, Windows services and processes, and checks network facts for the
  * setup tools. Sites are stopped and started through ServerManager, with an older path that
  * resolves the site id through the IIS metabase and invokes Start or Stop over WMI; when that path
- * fails it falls back to Start_IISSite. InstallCertificate imports a PFX file into the machine
+ * fails it falls back to Start_IISSite or StopSite. InstallCertificate imports a PFX file into the machine
  * certificate store and replaces the site's https binding with one on port 443. The remaining
  * helpers start services, kill processes by name, report service and process state, validate IPv4
  * text, read the local address and probe TCP ports, logging failures through Log.
@@ -132,7 +132,7 @@ namespace Common
         }
         /// <summary>
         /// Finds the site id, then calls the WMI method named by state on the matching IIsWebServer
-        /// object; any failure falls back to Start_IISSite and returns its result.
+        /// object; any failure falls back to Start_IISSite, or StopSite for a stop, and returns its result.
         /// </summary>
         private static bool siteInvoke(eStates state, string StoppedSiteName)
         {
@@ -148,15 +148,18 @@ namespace Common
                 excep = ex;
 
                 // If the metabase can't be read, the ServerManager route is tried instead,
-                // whatever state was asked for.
-                if (Start_IISSite(StoppedSiteName) == true)
+                // stopping or starting as asked.
+                if ((state == eStates.Stop ? !StopSite(StoppedSiteName) : Start_IISSite(StoppedSiteName)) == true)
                 { return true; }
                 else
                 { return false; }
             }
 
             if (strSiteId == null)
-                Log.WriteLog("Website '" + strSiteId + "' not foundCan't " + state + " website", "IIS");
+            {
+                Log.WriteLog("Website '" + StoppedSiteName + "' not foundCan't " + state + " website", "IIS");
+                return false;
+            }
 
             try
             {
@@ -197,7 +200,7 @@ namespace Common
                 else
                     Log.WriteLog(excep.Message + "Can't " + state + " website", "IIS");
 
-                if (Start_IISSite(StoppedSiteName) == true)
+                if ((state == eStates.Stop ? !StopSite(StoppedSiteName) : Start_IISSite(StoppedSiteName)) == true)
                 { return true; }
                 else
                 { return false; }
@@ -268,6 +271,7 @@ namespace Common
                                 {
                                     sites.ServerAutoStart = true;
                                     sites.Start();
+                                    serverManager.CommitChanges();
                                     return true;
                                 }
                             }
@@ -290,8 +294,8 @@ namespace Common
         }
 
         /// <summary>
-        /// Returns false as soon as any site on the server is Stopped, Stopping or Unknown, and
-        /// true otherwise, including when reading the sites fails.
+        /// Returns false when the site named SiteName is Stopped, Stopping or Unknown, and true
+        /// otherwise, including when reading the sites fails.
         /// </summary>
         public static bool IISSiteStatus(string SiteName)
         {
@@ -305,8 +309,7 @@ namespace Common
                     {
                         foreach (Site sites in collection)
                         {
-                            // Every site is checked, not only the one named by SiteName.
-                            if (sites.State == ObjectState.Stopped || sites.State == ObjectState.Stopping || sites.State == ObjectState.Unknown)
+                            if (sites.Name.Trim().ToUpper() == SiteName.Trim().ToUpper() && (sites.State == ObjectState.Stopped || sites.State == ObjectState.Stopping || sites.State == ObjectState.Unknown))
                                 return false;
                         }
                     }
@@ -542,9 +545,8 @@ namespace Common
                 {
                     var result = client.BeginConnect(host, port, null, null);
 
-                    // The connection gets only 10 milliseconds, so a reachable but slow host is
-                    // reported as "Closed".
-                    var success = result.AsyncWaitHandle.WaitOne(10);
+                    // A host that doesn't answer within a second is reported as "Closed".
+                    var success = result.AsyncWaitHandle.WaitOne(1000);
                     if (!success)
                     {
                         return "Closed";

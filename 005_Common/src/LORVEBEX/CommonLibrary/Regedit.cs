@@ -44,9 +44,7 @@ namespace LORVEBEX.CommonLibrary
 
                 string strprogramdb = "";
 
-                // The key is opened with write access, so a caller without that right fails here
-                // and the outer catch logs it and returns "".
-                using (RegistryKey dirKey = Registry.LocalMachine.OpenSubKey(strpath, true))
+                using (RegistryKey dirKey = Registry.LocalMachine.OpenSubKey(strpath))
                 {
                     if (dirKey != null)
                     {
@@ -55,7 +53,7 @@ namespace LORVEBEX.CommonLibrary
                         for (int i = 0; i < dirKey.SubKeyCount; i++)
                         {
                             strfullprogramdb = strpath + dirKey.GetSubKeyNames()[i].ToString() + "\\";
-                            using (RegistryKey dirKeydb = Registry.LocalMachine.OpenSubKey(strfullprogramdb, true))
+                            using (RegistryKey dirKeydb = Registry.LocalMachine.OpenSubKey(strfullprogramdb))
                             {
                                 try
                                 {
@@ -94,7 +92,7 @@ namespace LORVEBEX.CommonLibrary
         {
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
             try
-            { checkInstallationType = rk?.GetValue("InstallationType").ToString(); }
+            { checkInstallationType = rk?.GetValue("InstallationType")?.ToString(); }
             catch (UnauthorizedAccessException e)
             { Console.WriteLine("Not enough permission to access the registry", e.Message); }
             finally
@@ -232,8 +230,8 @@ namespace LORVEBEX.CommonLibrary
 
         }
         /// <summary>
-        /// Reads one value under keyPath: a missing key or value gives false, the text "1" gives
-        /// false, and any other value gives true.
+        /// Reads one value under keyPath: a missing key or value gives false, the text "1" (for
+        /// Enabled, "0") gives false, and any other value gives true.
         /// </summary>
         public bool GetProtocolRegisterKeyVale(string keyPath, string Key)
         {
@@ -247,9 +245,9 @@ namespace LORVEBEX.CommonLibrary
                 cipher_key.Close();
                 if (!string.IsNullOrEmpty(regValue))
                 {
-                    // DisabledByDefault 1 gives false and 0 gives true; an Enabled DWORD of
-                    // 0xFFFFFFFF reads back as "-1" and also gives true.
-                    return regValue == "1" ? false : true;
+                    // DisabledByDefault 1 gives false and 0 gives true; Enabled 0 gives false, and
+                    // a DWORD of 0xFFFFFFFF reads back as "-1" and gives true.
+                    return regValue == (Key.Equals("Enabled", StringComparison.OrdinalIgnoreCase) ? "0" : "1") ? false : true;
                 }
                 else
                 {
