@@ -2,7 +2,7 @@
  * Controls the local IIS sites, Windows services and processes, and checks network facts for the
  * setup tools. Sites are stopped and started through ServerManager, with an older path that
  * resolves the site id through the IIS metabase and invokes Start or Stop over WMI; when that path
- * fails it falls back to Start_IISSite or StopSite. InstallCertificate imports a PFX file into the machine
+ * fails it falls back to ServerManager. InstallCertificate imports a PFX file into the machine
  * certificate store and replaces the site's https binding with one on port 443. The remaining
  * helpers start services, kill processes by name, report service and process state, validate IPv4
  * text, read the local address and probe TCP ports, logging failures through Log.
@@ -132,7 +132,8 @@ namespace Common
         }
         /// <summary>
         /// Finds the site id, then calls the WMI method named by state on the matching IIsWebServer
-        /// object; any failure falls back to Start_IISSite, or StopSite for a stop, and returns its result.
+        /// object; any failure falls back to Start_IISSite, or StopSite for a stop, and returns
+        /// its result.
         /// </summary>
         private static bool siteInvoke(eStates state, string StoppedSiteName)
         {
