@@ -271,8 +271,8 @@ namespace DatabaseAdministrator
                             sb.AppendLine("> IIS Stoped ");
 
                             // When stopping the parent service returns false, the child services
-                            // are left alone and IsOccuredError stays false, so the SQL steps
-                            // below still run.
+                            // are left alone and IsOccuredError is set, so the SQL steps below
+                            // are skipped.
                             if (Common.SiteConfig.Exe_StopProcess(WindowsServiceNameParent))
                             {
 
@@ -294,8 +294,15 @@ namespace DatabaseAdministrator
 
                                         try
                                         {
-                                            Common.SiteConfig.Exe_StopProcess(arr[i].ToString());
-                                            sb.AppendLine("    Child service Stopped:" + arr[i].ToString());
+                                            if (Common.SiteConfig.Exe_StopProcess(arr[i].ToString()))
+                                            {
+                                                sb.AppendLine("    Child service Stopped:" + arr[i].ToString());
+                                            }
+                                            else
+                                            {
+                                                IsOccuredError = true;
+                                                sb.AppendLine("#Error: Child service not stopped:" + arr[i].ToString());
+                                            }
                                         }
                                         catch (Exception ex)
                                         {
@@ -312,9 +319,13 @@ namespace DatabaseAdministrator
                                     sb.AppendLine("#Error:" + ex.ToString());
                                 }
                             }
+                            else
+                            {
+                                IsOccuredError = true;
+                                sb.AppendLine("#Error: " + WindowsServiceNameParent + " Windows Service not stopped");
+                            }
 
-                            // The database is taken offline only when no stop step threw an
-                            // exception.
+                            // The database is taken offline only when every stop step succeeded.
                             if (!IsOccuredError)
                             {
 
@@ -377,18 +388,17 @@ namespace DatabaseAdministrator
                                             ds = new DataSet();
                                             // Reading the space details again checks that the
                                             // reattached database answers and refreshes the file
-                                            // paths and name; an early return here also skips the
-                                            // restarts and the log write below, leaving only the
-                                            // finally block to run.
+                                            // paths and name; no answer is reported as a failed
+                                            // test, and the restarts and the log write still run.
                                             ds = oDBA.GetDBSpaceDetail();
                                             if (ds == null)
                                             {
-                                                return;
+                                                throw new Exception("No space details returned.");
                                             }
 
                                             if (ds.Tables.Count == 0)
                                             {
-                                                return;
+                                                throw new Exception("No space details returned.");
                                             }
                                             FileFullPath = ds.Tables[1].Rows[1]["filename"].ToString().Trim();
                                             FileFullPath1 = ds.Tables[1].Rows[0]["filename"].ToString().Trim();

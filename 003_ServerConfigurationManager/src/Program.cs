@@ -334,8 +334,8 @@ namespace ServerConfigurationManager
         }
 
         /// <summary>
-        /// The counterpart of EncryptWebConfig. It also returns immediately, so callers must wait
-        /// before reading the file.
+        /// The counterpart of EncryptWebConfig. It waits for the process to exit, so the file is
+        /// decrypted when it returns.
         /// </summary>
         private static void DecryptWebConfig(string WebPathDestination, string section)
         {
@@ -345,7 +345,7 @@ namespace ServerConfigurationManager
             startinfoAspnet_regiis.Arguments = "-pdf " + section + " \"" + WebPathDestination + "\"";
             startinfoAspnet_regiis.UseShellExecute = false;
             startinfoAspnet_regiis.CreateNoWindow = true;
-            Process.Start(startinfoAspnet_regiis);
+            Process.Start(startinfoAspnet_regiis).WaitForExit();
             //Finish: Decrypt Web.Config for Server Credentials
         }
 
@@ -406,8 +406,8 @@ namespace ServerConfigurationManager
                 // LTM installs keep the site in "Site", and all others in "FDMSite". This must
                 // agree with strSITE chosen below.
                 string WebPathDestination = LorvebexRootPath.Contains("LTM") ? (LorvebexRootPath + "Site") : ( LorvebexRootPath + "FDMSite");
-                // aspnet_regiis is started without waiting, so the fixed 5-second pause below is
-                // the only thing ordering decryption before the file is read.
+                // DecryptWebConfig waits for aspnet_regiis, so decryption ends before the file is
+                // read.
                 DecryptWebConfig(WebPathDestination, strSection);
                 Thread.Sleep(5000);
                 XDocument doc = XDocument.Load(WebPathDestination + "\\web.config");
@@ -488,8 +488,10 @@ namespace ServerConfigurationManager
                 // containing spaces as one argument.
                 processExe.StartInfo.Arguments = ("/c \"\"" + databaseAdminFullPath + "\"\"");
                 processExe.Start();
-                // Setup blocks here until the upgrade script exits. Its exit code and redirected
-                // output are not read.
+                // The redirected output is read and dropped, so a full pipe cannot block the
+                // script. Setup blocks here until it exits; its exit code is not read.
+                processExe.BeginOutputReadLine();
+                processExe.BeginErrorReadLine();
                 processExe.WaitForExit();
 
                 strLogStringBuilder.AppendLine("Fusion Configuration Tool SQL Upgrade run Script.....Completed");
@@ -642,17 +644,17 @@ namespace ServerConfigurationManager
             // Step # 1:
             using (RegistryKey classesRoot = Registry.ClassesRoot.OpenSubKey(@"CLSID\", true))
             {
-                if (classesRoot == null)
+                if (classesRoot != null)
                 {
                     classesRoot.CreateSubKey(GuId);
-                    classesRoot.SetValue("@", AppName, Microsoft.Win32.RegistryValueKind.String);
-                    classesRoot.SetValue(@"InfoTip", ToolTip, Microsoft.Win32.RegistryValueKind.String);
+                    classesRoot.OpenSubKey(GuId, true).SetValue("", AppName, Microsoft.Win32.RegistryValueKind.String);
+                    classesRoot.OpenSubKey(GuId, true).SetValue(@"InfoTip", ToolTip, Microsoft.Win32.RegistryValueKind.String);
 
                     using (RegistryKey aDir = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + GuId + @"\", true))
                     {
                         aDir.CreateSubKey("DefaultIcon");
                         aDir.CreateSubKey("Shell");
-                        aDir.SetValue("@", IconPath, Microsoft.Win32.RegistryValueKind.String);
+                        aDir.OpenSubKey("DefaultIcon", true).SetValue("", IconPath, Microsoft.Win32.RegistryValueKind.String);
                     }
 
                     using (RegistryKey aDir = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + GuId + @"\Shell\", true))
@@ -661,7 +663,7 @@ namespace ServerConfigurationManager
                         using (RegistryKey nDir = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + GuId + @"\Shell\Open\", true))
                         {
                             nDir.CreateSubKey("Command");
-                            nDir.SetValue("@", ExePath, Microsoft.Win32.RegistryValueKind.String);
+                            nDir.OpenSubKey("Command", true).SetValue("", ExePath, Microsoft.Win32.RegistryValueKind.String);
                         }
                     }
                 }
@@ -671,7 +673,7 @@ namespace ServerConfigurationManager
             using (RegistryKey aDir = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\",
             true))
             {
-                if (aDir == null)
+                if (aDir != null)
                 {
                     aDir.CreateSubKey(GuId);
                 }
@@ -885,18 +887,18 @@ namespace ServerConfigurationManager
                     if (Environment.Is64BitOperatingSystem)
                     {
                         ltmUninstall = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\", true);
-                        ltmUninstall.DeleteSubKey(key);
+                        ltmUninstall.DeleteSubKey(key, false);
                         ltmUninstall = Registry.ClassesRoot.OpenSubKey("WOW6432Node\\CLSID\\", true);
-                        // On 64-bit the whole CLSID tree is removed. The 32-bit branch uses
-                        // DeleteSubKey, which throws if the key still has subkeys.
-                        ltmUninstall.DeleteSubKeyTree(key);
+                        // Both branches remove the whole CLSID tree; a key already gone is
+                        // skipped.
+                        ltmUninstall.DeleteSubKeyTree(key, false);
                     }
                     else
                     {
                         ltmUninstall = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\", true);
-                        ltmUninstall.DeleteSubKey(key);
-                        ltmUninstall = Registry.ClassesRoot.OpenSubKey("CLSID\\", true);
                         ltmUninstall.DeleteSubKey(key, false);
+                        ltmUninstall = Registry.ClassesRoot.OpenSubKey("CLSID\\", true);
+                        ltmUninstall.DeleteSubKeyTree(key, false);
                     }
                     WriteLog("Application Un-Registered from Control Panel.-" + key, "Application Un-Registered from Control Panel");
 
@@ -993,16 +995,16 @@ namespace ServerConfigurationManager
                         if (Environment.Is64BitOperatingSystem)
                         {
                             ltmUninstall = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\", true);
-                            ltmUninstall.DeleteSubKey(strKey);
+                            ltmUninstall.DeleteSubKey(strKey, false);
                             ltmUninstall = Registry.ClassesRoot.OpenSubKey("WOW6432Node\\CLSID\\", true);
-                            ltmUninstall.DeleteSubKeyTree(strKey);
+                            ltmUninstall.DeleteSubKeyTree(strKey, false);
                         }
                         else
                         {
                             ltmUninstall = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\", true);
-                            ltmUninstall.DeleteSubKey(strKey);
-                            ltmUninstall = Registry.ClassesRoot.OpenSubKey("CLSID\\", true);
                             ltmUninstall.DeleteSubKey(strKey, false);
+                            ltmUninstall = Registry.ClassesRoot.OpenSubKey("CLSID\\", true);
+                            ltmUninstall.DeleteSubKeyTree(strKey, false);
                         }
 
                     }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Xunit;
 using Xunit.Abstractions;
@@ -23,6 +24,8 @@ namespace Setup.Tests
         private const string ProductKey = @"SOFTWARE\WOW6432Node\LORVEBEX\setuptests";
         private const string NameSpaceKey = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\";
         private const string ClsidKey = @"WOW6432Node\CLSID\";
+        private const string NameSpaceKey32 = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\";
+        private const string ProductKey32 = @"SOFTWARE\LORVEBEX\setuptests";
         private const string OldGuid = "{0b6c1c1e-5d3a-4c2e-9a51-3f4d2b7e8a10}";
 
         private static readonly Type Setup = Type.GetType("ServerConfigurationManager.Program, ServerConfigurationManagerSetup", true);
@@ -50,6 +53,9 @@ namespace Setup.Tests
             Registry.LocalMachine.DeleteSubKeyTree(ProductKey, false);
             Registry.LocalMachine.DeleteSubKeyTree(NameSpaceKey + OldGuid, false);
             Registry.ClassesRoot.DeleteSubKeyTree(ClsidKey + OldGuid, false);
+            Registry.LocalMachine.DeleteSubKeyTree(ProductKey32, false);
+            Registry.LocalMachine.DeleteSubKeyTree(NameSpaceKey32 + OldGuid, false);
+            Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\" + OldGuid, false);
             Directory.Delete(drive, true);
         }
 
@@ -58,12 +64,15 @@ namespace Setup.Tests
         {
             // aspnet_regiis and cmd (which runs the SQL upgrade program and regedit) are Windows
             // programs: scripts take their names here and record how the job calls them.
-            LayProgram(drive + "Windows/Microsoft.NET/Framework/v4.0.30319/aspnet_regiis.exe", "aspnet_regiis");
-            LayProgram(drive + "path/cmd.exe", "cmd");
+            // The decryption takes six seconds and the upgrade program prints more than a pipe holds.
+            LayProgram(drive + "Windows/Microsoft.NET/Framework/v4.0.30319/aspnet_regiis.exe", "aspnet_regiis",
+                "[ \"$1\" = -pdf ] && sleep 6 && cp \"" + drive + "decrypted.config\" \"" + drive + "Product/FDM/FDMSite/web.config\"");
+            LayProgram(drive + "path/cmd.exe", "cmd", "case \"$*\" in *ServerConfigurationManagerScript.exe*) seq 100000;; esac");
             Directory.CreateDirectory(drive + "ProgramData/Microsoft/Windows/Start Menu/Programs/VMS");
             Directory.CreateDirectory(drive + "Users/admin/Desktop");
             Directory.CreateDirectory(drive + "Product/FDM/FDMSite/bin");
-            File.WriteAllText(drive + "Product/FDM/FDMSite/web.config", "<configuration><appSettings><add key=\"ProductIconConfig\" value=\"fdm.ico\" />" +
+            File.WriteAllText(drive + "Product/FDM/FDMSite/web.config", "<configuration><appSettings configProtectionProvider=\"DataProtectionConfigurationProvider\"><EncryptedData /></appSettings></configuration>");
+            File.WriteAllText(drive + "decrypted.config", "<configuration><appSettings><add key=\"ProductIconConfig\" value=\"fdm.ico\" />" +
                 "<add key=\"IsFusionEMM\" value=\"true\" /><add key=\"IsAndroidShow\" value=\"false\" /></appSettings></configuration>");
             File.Copy(typeof(ITestOutputHelper).Assembly.Location, drive + "Product/FDM/FDMSite/bin/WebDeviceManager.dll");
             // No earlier registration: with one, RegisterApplication reads the key again through its
@@ -78,7 +87,7 @@ namespace Setup.Tests
             try
             {
                 StartSetup();
-                Run(Setup, "RunUpgradeSCript");
+                Assert.True(Task.Run(() => Run(Setup, "RunUpgradeSCript")).Wait(TimeSpan.FromMinutes(3)), "RunUpgradeSCript ended");
             }
             finally
             {
@@ -174,6 +183,69 @@ namespace Setup.Tests
             Assert.False(File.Exists(Bin + "DatabaseAdministrator.exe"));
         }
 
+        [Fact]
+        public void RegisterInControlPanel_WritesTheClsidAndNameSpaceEntries()
+        {
+            Registry.ClassesRoot.CreateSubKey("CLSID").Close();
+            Registry.LocalMachine.CreateSubKey(NameSpaceKey32).Close();
+
+            Run(Setup, "RegisterInControlPanel", OldGuid, "Tool.ico", "Tool.exe", "Server Configuration Manager", "Tip");
+
+            string clsid = @"HKEY_CLASSES_ROOT\CLSID\" + OldGuid;
+            Assert.Equal("Server Configuration Manager", Registry.GetValue(clsid, "", null));
+            Assert.Equal("Tip", Registry.GetValue(clsid, "InfoTip", null));
+            Assert.Equal("Tool.ico", Registry.GetValue(clsid + @"\DefaultIcon", "", null));
+            Assert.Equal("Tool.exe", Registry.GetValue(clsid + @"\Shell\Open\Command", "", null));
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(NameSpaceKey32 + OldGuid));
+        }
+
+        [Fact]
+        public void RemoveApplication_ExtTool_WithTheNameSpaceKeyAlreadyGone_DeletesTheFiles()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(NameSpaceKey + OldGuid);
+            File.WriteAllText(Bin + "DatabaseAdministrator.exe", "");
+
+            Uninstall.GetProperty("winDrive").SetValue(null, drive);
+            Run(Uninstall, "ControlPanel_RemoveApplication_ExtTool");
+
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(ClsidKey + OldGuid));
+            Assert.False(File.Exists(Bin + "DatabaseAdministrator.exe"));
+        }
+
+        [Fact]
+        public void RemoveApplication_ExtTool_On32BitSystem_RemovesTheClsidWithItsSubkeysAndTheFiles()
+        {
+            Directory.Delete(drive + "Program Files (x86)");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ProductKey32))
+            {
+                key.SetValue("TARGETDIR_PRO", drive + "Product/");
+                key.SetValue("CONFIGURATION_TOOL_REGISTER_KEY", OldGuid);
+            }
+            Registry.LocalMachine.CreateSubKey(NameSpaceKey32 + OldGuid).Close();
+            Registry.ClassesRoot.CreateSubKey(@"CLSID\" + OldGuid + @"\Shell\Open\Command").Close();
+            File.WriteAllText(Bin + "DatabaseAdministrator.exe", "");
+
+            Uninstall.GetProperty("winDrive").SetValue(null, drive);
+            Run(Uninstall, "ControlPanel_RemoveApplication_ExtTool");
+
+            Assert.Null(Registry.LocalMachine.OpenSubKey(NameSpaceKey32 + OldGuid));
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(@"CLSID\" + OldGuid));
+            Assert.False(File.Exists(Bin + "DatabaseAdministrator.exe"));
+        }
+
+        [Fact]
+        public void SetupRemoveApplication_ExtTool_WithTheNameSpaceKeyAlreadyGone_DeletesTheFiles()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(NameSpaceKey + OldGuid);
+            StartSetup();
+            File.WriteAllText(Bin + "DatabaseAdministrator.exe", "");
+
+            Run(Setup, "ControlPanel_RemoveApplication_ExtTool");
+
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(ClsidKey + OldGuid));
+            Assert.False(File.Exists(Bin + "DatabaseAdministrator.exe"));
+        }
+
         /// <summary>
         /// What the setup helper's Main sets before its job: the vendor key, winDrive and, through
         /// GetValue, the product root; FusionParentRegKey then finds the product key from TARGETDIR_PRO.
@@ -192,11 +264,14 @@ namespace Setup.Tests
             return program.GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
         }
 
-        /// <summary>A shell script under a Windows program's name that appends its call to calls.txt.</summary>
-        private void LayProgram(string file, string name)
+        /// <summary>
+        /// A shell script under a Windows program's name that appends its call to calls.txt and then
+        /// runs the given command.
+        /// </summary>
+        private void LayProgram(string file, string name, string then = "")
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, "#!/bin/sh\necho \"" + name + " $*\" >> \"" + drive + "calls.txt\"\n");
+            File.WriteAllText(file, "#!/bin/sh\necho \"" + name + " $*\" >> \"" + drive + "calls.txt\"\n" + then + "\n");
             Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
         }
     }

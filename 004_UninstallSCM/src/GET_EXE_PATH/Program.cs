@@ -195,19 +195,18 @@ namespace GET_EXE_PATH
                         if (Is64BitOperatingSystem())
                         {
                             RegistryKey parentRegKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\", true);
-                            parentRegKey2.DeleteSubKey(controlPanelKey);
-                            // On the 64-bit branch the whole CLSID tree is removed; on the 32-bit
-                            // branch DeleteSubKey removes only a key with no subkeys and does not
-                            // throw when the key is absent.
+                            parentRegKey2.DeleteSubKey(controlPanelKey, false);
+                            // Both branches remove the whole CLSID tree, and neither throws when
+                            // a key is already absent.
                             RegistryKey DelKey = Registry.ClassesRoot.OpenSubKey(@"WOW6432Node\CLSID\", true);
-                            DelKey.DeleteSubKeyTree(controlPanelKey);
+                            DelKey.DeleteSubKeyTree(controlPanelKey, false);
                         }
                         else
                         {
                             RegistryKey parentRegKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\", true);
-                            parentRegKey2.DeleteSubKey(controlPanelKey);
+                            parentRegKey2.DeleteSubKey(controlPanelKey, false);
                             RegistryKey DelKey = Registry.ClassesRoot.OpenSubKey(@"CLSID\", true);
-                            DelKey.DeleteSubKey(controlPanelKey, false);
+                            DelKey.DeleteSubKeyTree(controlPanelKey, false);
                         }
                     }
                     WriteLog("Application Un-Registered from Control Panel.-" + controlPanelKey, "Application Un-Registered from Control Panel");
