@@ -679,7 +679,7 @@ namespace LORVEBEX.AdminTool
                                 {
                                     site.ServerAutoStart = true;
                                     site.Start();
-
+                                    serverMgr.CommitChanges();
                                     return true;
                                 }
                             }
