@@ -462,14 +462,21 @@ namespace SetupTool
                             {
                                 UpdateProgress("Restoring in process. 30%", 30);
                                 LogText1.AppendLine(Windows_Service + " Stopped successfully");
-                                // Children come from a comma-separated setting, and their stop
-                                // results are not checked. The .exe.config suffix only goes into
-                                // the log text; the process that gets stopped is the bare name.
+                                // Children come from a comma-separated setting; one that does
+                                // not stop ends the method as the parent does. The .exe.config
+                                // suffix only goes into the log text; the process that gets
+                                // stopped is the bare name.
                                 var ChildWindowsServiceNames = ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString().Split(',');
                                 for (int i = 0; i < ChildWindowsServiceNames.Length; i++)
                                 {
                                     var ChildWindowsServiceName = ChildWindowsServiceNames[i].ToString() + ".exe.config";
-                                    Common.SiteConfig.Exe_StopProcess(ChildWindowsServiceNames[i].ToString());
+                                    if (!Common.SiteConfig.Exe_StopProcess(ChildWindowsServiceNames[i].ToString()))
+                                    {
+                                        System.Windows.MessageBox.Show("Restoration process interrupted,Unable to stop servicess.Please contact with administrator.", "Database Restore", MessageBoxButton.OK, MessageBoxImage.Error);
+                                        lblsts.Visibility = Visibility.Hidden;
+                                        PbStatus.Visibility = Visibility.Hidden;
+                                        return;
+                                    }
                                     LogText1.AppendLine(ChildWindowsServiceName + " Stopped successfully");
                                     // Progress rises by 5 per child starting at 35. Three children
                                     // give 35, 40 and 45 before the fixed 70 below.
