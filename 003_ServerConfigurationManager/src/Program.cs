@@ -409,7 +409,6 @@ namespace ServerConfigurationManager
                 // DecryptWebConfig waits for aspnet_regiis, so decryption ends before the file is
                 // read.
                 DecryptWebConfig(WebPathDestination, strSection);
-                Thread.Sleep(5000);
                 XDocument doc = XDocument.Load(WebPathDestination + "\\web.config");
                 var _document = new XmlDocument();
                 // The root is reparsed into an XmlDocument so XPath can be used. The XPath expects

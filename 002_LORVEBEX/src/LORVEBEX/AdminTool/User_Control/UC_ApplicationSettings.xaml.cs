@@ -293,7 +293,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 // attributes cannot be read.
                 DecryptWebConfig(WebPathDestination, section);
                 decryptedPath = WebPathDestination;
-                Thread.Sleep(1000);
 
                 // Same value as SitePath plus web.config, for example C:\Tool\Web\web.config.
                 string FilePath = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + "\\" + System.Configuration.ConfigurationManager.AppSettings["SitePath"].ToString() + "web.config";

@@ -475,8 +475,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 DecryptWebConfig(WebPathDestination, section);
                 decryptedPath = WebPathDestination;
 
-                System.Threading.Thread.Sleep(1000);
-
                 // The SitePath setting must end in a backslash, since "web.config" is appended
                 // directly. For example, "Web\" gives C:\App\Web\web.config.
                 String FilePath = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + "\\" + ConfigurationManager.AppSettings["SitePath"].ToString() + "web.config";
