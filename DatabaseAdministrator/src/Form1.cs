@@ -109,20 +109,20 @@ namespace DatabaseAdministrator
 
 
                     Common.Log.WriteLog("7", "Auto Schedule Backup");
-                    string p = dt.Rows[0]["Data"].ToString();
+                    string backupFolder = dt.Rows[0]["Data"].ToString();
 
-                    string r;
+                    string backupFilePath;
                     // Example: database Shop and version 3 give Shopv3_ followed by a 14-digit
                     // day, month, year, hour, minute, second stamp and .bak; hh is the 12-hour
                     // clock with no AM/PM marker.
                     BAckUpFileName = BackUpDBName + "v" + BackupDBversion + "_" + DateTime.Now.ToString("ddMMyyyyhhmmss") + ".bak";
-                    // The full path r is the folder p, a backslash, then the file name; both the
+                    // The full path is the folder, a backslash, then the file name; both the
                     // bare name and the full path are passed to the backup call.
-                    r = p + @"\" + BAckUpFileName;
+                    backupFilePath = backupFolder + @"\" + BAckUpFileName;
                     Common.Log.WriteLog("8", "Auto Schedule Backup");
 
                     Common.Log.WriteLog("9", "Auto Schedule Backup");
-                    int Result = objDBA1.GenerateDatabaseBackUp(BackUpDBName, BAckUpFileName, r, BackupDBversion);
+                    int Result = objDBA1.GenerateDatabaseBackUp(BackUpDBName, BAckUpFileName, backupFilePath, BackupDBversion);
 
                     Common.Log.WriteLog("10", "Auto Schedule Backup");
 
@@ -130,7 +130,7 @@ namespace DatabaseAdministrator
                     // failed run.
                     if (Result > 0)
                     {
-                        Common.Log.WriteLog("Auto Schedule Backup.Database:" + BackUpDBName + " Backup Path:" + r, "Auto Schedule Backup");
+                        Common.Log.WriteLog("Auto Schedule Backup.Database:" + BackUpDBName + " Backup Path:" + backupFilePath, "Auto Schedule Backup");
                     }
                     else
                     {
