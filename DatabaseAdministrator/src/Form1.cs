@@ -175,8 +175,8 @@ namespace DatabaseAdministrator
                 string dbname = "";
                 string LogFileName = "";
                 string FileName = "";
-                string FileFullPath = "";
-                string FileFullPath1 = "";
+                string LogFileFullPath = "";
+                string DataFileFullPath = "";
                 string DB_SHRINK_REQ_FILE_SIZE = "";
 
                 // Defaults of 0 leave cleanup disabled when the configuration table returns no
@@ -229,8 +229,8 @@ namespace DatabaseAdministrator
                     }
                     // In the second table, row 1 is treated as the log file (its path is deleted
                     // and its name shrunk) and row 0 as the data file that is reattached.
-                    FileFullPath = ds.Tables[1].Rows[1]["filename"].ToString().Trim();
-                    FileFullPath1 = ds.Tables[1].Rows[0]["filename"].ToString().Trim();
+                    LogFileFullPath = ds.Tables[1].Rows[1]["filename"].ToString().Trim();
+                    DataFileFullPath = ds.Tables[1].Rows[0]["filename"].ToString().Trim();
                     FileName = ds.Tables[1].Rows[1]["name"].ToString().Trim();
 
 
@@ -335,15 +335,15 @@ namespace DatabaseAdministrator
                                    // be detached; errors there are caught and only print 1. The
                                    // EXECUTE string then sets EMERGENCY and multi-user mode,
                                    // detaches the database, and deletes the log file at
-                                   // FileFullPath through an OLE Automation
+                                   // LogFileFullPath through an OLE Automation
                                    // Scripting.FileSystemObject. It then attaches only the data
-                                   // file at FileFullPath1 with FOR ATTACH_FORCE_REBUILD_LOG, so
+                                   // file at DataFileFullPath with FOR ATTACH_FORCE_REBUILD_LOG, so
                                    // SQL Server creates a fresh log. Quotes are doubled because
                                    // all of this sits inside the EXECUTE string.
                                    string Query = " begin try DECLARE @sqlCmd VARCHAR(MAX) ;SET @sqlCmd = '';SELECT   @sqlCmd = @sqlCmd + 'KILL ' + CAST(session_id AS VARCHAR) + CHAR(13) FROM  sys.dm_exec_sessions WHERE DB_NAME(database_id) = '" + dbname + "' ;EXEC (@sqlCmd);  end try begin catch print '1' end catch " +
                                             " Execute (' ALTER DATABASE  " + dbname + "  SET EMERGENCY; ALTER DATABASE " + dbname + " set multi_user; EXEC sp_detach_db " + dbname +
-                                          " DECLARE @Filehandle int  EXEC sp_OACreate ''Scripting.FileSystemObject'', @Filehandle OUTPUT ; EXEC sp_OAMethod @Filehandle, ''DeleteFile'', NULL,N'' " + FileFullPath + @"''; EXEC sp_OADestroy @Filehandle '+'"
-                                            + @" CREATE DATABASE " + dbname + @" ON (FILENAME = N''" + FileFullPath1 + @"'') FOR ATTACH_FORCE_REBUILD_LOG');";
+                                          " DECLARE @Filehandle int  EXEC sp_OACreate ''Scripting.FileSystemObject'', @Filehandle OUTPUT ; EXEC sp_OAMethod @Filehandle, ''DeleteFile'', NULL,N'' " + LogFileFullPath + @"''; EXEC sp_OADestroy @Filehandle '+'"
+                                            + @" CREATE DATABASE " + dbname + @" ON (FILENAME = N''" + DataFileFullPath + @"'') FOR ATTACH_FORCE_REBUILD_LOG');";
 
                                     // Runs after the rebuild. Simple recovery plus CHECKPOINT lets
                                     // DBCC SHRINKFILE empty the log. The file is then set to 1 MB
@@ -400,11 +400,11 @@ namespace DatabaseAdministrator
                                             {
                                                 throw new Exception("No space details returned.");
                                             }
-                                            FileFullPath = ds.Tables[1].Rows[1]["filename"].ToString().Trim();
-                                            FileFullPath1 = ds.Tables[1].Rows[0]["filename"].ToString().Trim();
+                                            LogFileFullPath = ds.Tables[1].Rows[1]["filename"].ToString().Trim();
+                                            DataFileFullPath = ds.Tables[1].Rows[0]["filename"].ToString().Trim();
                                             FileName = ds.Tables[1].Rows[1]["name"].ToString().Trim();
 
-                                            sb.AppendLine("> [" + dbname + "] Database Re-Connect testing successful.Log File Path:" + FileFullPath);
+                                            sb.AppendLine("> [" + dbname + "] Database Re-Connect testing successful.Log File Path:" + LogFileFullPath);
                                         }
                                         catch(Exception ex)
                                         {
