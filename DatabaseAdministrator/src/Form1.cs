@@ -279,29 +279,29 @@ namespace DatabaseAdministrator
                                 sb.AppendLine("> " + WindowsServiceNameParent + " Windows Service Stoped ");
 
                                 //chilld service stopped
-                                string WindowsServiceName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ChildWindowsServiceName");
+                                string WindowsServiceNameChild = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ChildWindowsServiceName");
 
                                 // Child service names come as one comma-separated setting; each is
                                 // stopped in its own try, so one failure does not prevent the
                                 // rest.
-                                string[] arr = WindowsServiceName.Split(',');
+                                string[] childServiceNames = WindowsServiceNameChild.Split(',');
 
                                 try
                                 {
-                                    for (int i = 0; i < arr.Length; i++)
+                                    for (int i = 0; i < childServiceNames.Length; i++)
                                     {
-                                        string Temp_Filename = arr[i].ToString() + ".exe.config";
+                                        string Temp_Filename = childServiceNames[i].ToString() + ".exe.config";
 
                                         try
                                         {
-                                            if (Common.SiteConfig.Exe_StopProcess(arr[i].ToString()))
+                                            if (Common.SiteConfig.Exe_StopProcess(childServiceNames[i].ToString()))
                                             {
-                                                sb.AppendLine("    Child service Stopped:" + arr[i].ToString());
+                                                sb.AppendLine("    Child service Stopped:" + childServiceNames[i].ToString());
                                             }
                                             else
                                             {
                                                 IsOccuredError = true;
-                                                sb.AppendLine("#Error: Child service not stopped:" + arr[i].ToString());
+                                                sb.AppendLine("#Error: Child service not stopped:" + childServiceNames[i].ToString());
                                             }
                                         }
                                         catch (Exception ex)
