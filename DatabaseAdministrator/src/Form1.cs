@@ -173,7 +173,6 @@ namespace DatabaseAdministrator
 
                 IsAutoDatabaseLogClear = false;
                 string dbname = "";
-                string LogFileName = "";
                 string FileName = "";
                 string LogFileFullPath = "";
                 string DataFileFullPath = "";
@@ -215,9 +214,8 @@ namespace DatabaseAdministrator
 
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
-                    DataSet ds = new DataSet();
                     DataAccessLayer.DBA oDBA = new DataAccessLayer.DBA();
-                    ds = oDBA.GetDBSpaceDetail();
+                    DataSet ds = oDBA.GetDBSpaceDetail();
                     if(ds ==null)
                     {
                         return;
@@ -290,18 +288,16 @@ namespace DatabaseAdministrator
                                 {
                                     for (int i = 0; i < childServiceNames.Length; i++)
                                     {
-                                        string Temp_Filename = childServiceNames[i].ToString() + ".exe.config";
-
                                         try
                                         {
-                                            if (Common.SiteConfig.Exe_StopProcess(childServiceNames[i].ToString()))
+                                            if (Common.SiteConfig.Exe_StopProcess(childServiceNames[i]))
                                             {
-                                                sb.AppendLine("    Child service Stopped:" + childServiceNames[i].ToString());
+                                                sb.AppendLine("    Child service Stopped:" + childServiceNames[i]);
                                             }
                                             else
                                             {
                                                 IsOccuredError = true;
-                                                sb.AppendLine("#Error: Child service not stopped:" + childServiceNames[i].ToString());
+                                                sb.AppendLine("#Error: Child service not stopped:" + childServiceNames[i]);
                                             }
                                         }
                                         catch (Exception ex)
@@ -384,8 +380,6 @@ namespace DatabaseAdministrator
                                         try
                                         {
                                             //reconstructing the path to file
-
-                                            ds = new DataSet();
                                             // Reading the space details again checks that the
                                             // reattached database answers and refreshes the file
                                             // paths and name; no answer is reported as a failed
