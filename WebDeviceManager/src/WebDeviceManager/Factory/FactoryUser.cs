@@ -12,8 +12,7 @@ namespace WebDeviceManager.Factory
     {
         public static IUser getUser()
         {
-            IUser iFactoryProductionEvent = new clsUser();
-            return iFactoryProductionEvent;
+            return new clsUser();
         }
     }
 }
