@@ -38,9 +38,9 @@ namespace WebDeviceManager.DataAccess
                     string strPrcoName;
                     // For an unlisted Operation_Name, strPrcoName comes back empty and the array
                     // null, and both are passed on to the helper unchanged.
-                    object[] prmLogFile = setProcParams(iobjUser, out strPrcoName);
+                    object[] prmValues = setProcParams(iobjUser, out strPrcoName);
                     int intResult = objDbHelper.ExecuteNonQuery(objDbHelper.Get_SqlConnstring(),
-                                                           strPrcoName, prmLogFile);
+                                                           strPrcoName, prmValues);
 
                     if (intResult > 0)
                     {
@@ -76,7 +76,7 @@ namespace WebDeviceManager.DataAccess
                 if (iobjUser.Is_Procedure.ToUpper() == "PROCEDURE")
                 {
                     string strPrcoName;
-                    object[] prmLogFile = setProcParams(iobjUser, out strPrcoName);
+                    object[] prmValues = setProcParams(iobjUser, out strPrcoName);
 
                     // The key is tested twice, here and before returning. Both tests must use the
                     // same text, or the DataSet filled here would be dropped in favour of the
@@ -84,14 +84,14 @@ namespace WebDeviceManager.DataAccess
                     if (iobjUser.Operation_Name == "GeConfigAndToolViewData")
                     {
                         dset = objDbhelper.ExecuteDataset(objDbhelper.Get_SqlConnstring(),
-                                                           strPrcoName, prmLogFile);
+                                                           strPrcoName, prmValues);
                     }
                     else
                     {
                         // Tables[0] assumes the command produced at least one result set; any
                         // later result sets are discarded.
                         dtbl = objDbhelper.ExecuteDataset(objDbhelper.Get_SqlConnstring(),
-                                                              strPrcoName, prmLogFile).Tables[0];
+                                                              strPrcoName, prmValues).Tables[0];
                     }
                 }
                 else if (iobjUser.Is_Procedure.ToUpper() == "QUERY")
@@ -130,9 +130,9 @@ namespace WebDeviceManager.DataAccess
                 if (iobjUser.Is_Procedure.ToUpper() == "PROCEDURE")
                 {
                     string strPrcoName;
-                    object[] prmLogFile = setProcParams(iobjUser, out strPrcoName);
+                    object[] prmValues = setProcParams(iobjUser, out strPrcoName);
                     strResult = objDbhelper.ExecuteScalar(objDbhelper.Get_SqlConnstring(),
-                                                            strPrcoName, prmLogFile);
+                                                            strPrcoName, prmValues);
                 }
                 else if (iobjUser.Is_Procedure.ToString().ToUpper() == "QUERY")
                 {
