@@ -134,7 +134,7 @@ namespace WebDeviceManager.DataAccess
                     strResult = objDbhelper.ExecuteScalar(objDbhelper.Get_SqlConnstring(),
                                                             strPrcoName, prmValues);
                 }
-                else if (iobjUser.Is_Procedure.ToString().ToUpper() == "QUERY")
+                else if (iobjUser.Is_Procedure.ToUpper() == "QUERY")
                 {
                     string strQueryName = GetQuery(iobjUser);
                     strResult = objDbhelper.ExecuteScalar(objDbhelper.Get_SqlConnstring(), CommandType.Text,
@@ -168,9 +168,9 @@ namespace WebDeviceManager.DataAccess
         private static string GetQuery(IUser iobjUser)
         {
             string strQuery = string.Empty;
-            // A null Operation_Name throws NullReferenceException at ToString before any text is
+            // A null Operation_Name throws NullReferenceException at Trim before any text is
             // built.
-            switch (iobjUser.Operation_Name.ToString().Trim())
+            switch (iobjUser.Operation_Name.Trim())
             {
                 case "GetSP_ID":
                     strQuery = "select SP_Id from WebRAM_SP_User where User_Id='" + iobjUser.SPId + "'";
@@ -450,7 +450,7 @@ namespace WebDeviceManager.DataAccess
                 // value.
                 case "User_Delete":
                     strPrcoName = "WebRAM_prcDeleteUserwithGroup";
-                    objLstParams.Add(Convert.ToInt32(iobjUser.Id));
+                    objLstParams.Add(iobjUser.Id);
                     objLstParams.Add(iobjUser.Operation_Name);
                     objLstParams.Add(null);
                     objLstParams.Add(iobjUser.PrevEmailId);
@@ -478,14 +478,13 @@ namespace WebDeviceManager.DataAccess
                     break;
                 case "UserRole_User_Delete":
                     strPrcoName = "WebRAM_prcDeleteUserwithGroup";
-                    objLstParams.Add(Convert.ToInt32(iobjUser.Id));
+                    objLstParams.Add(iobjUser.Id);
                     objLstParams.Add(iobjUser.Operation_Name);
-                    objLstParams.Add(Convert.ToInt32(iobjUser.ObjUserRole.Id));
+                    objLstParams.Add(iobjUser.ObjUserRole.Id);
                     break;
                 case "Validate_User":
                     strPrcoName = "WebRAM_prcValidateUser";
-                    string strUserName = iobjUser.UserName;
-                    objLstParams.Add(strUserName);
+                    objLstParams.Add(iobjUser.UserName);
                     objLstParams.Add(iobjUser.Password);
                     break;
                 case "logged_User":
@@ -726,7 +725,7 @@ namespace WebDeviceManager.DataAccess
                     break;
                 case "Activate_User":
                     strPrcoName = "WebRAM_prcActivateUserwithGroup";
-                    objLstParams.Add(Convert.ToInt32(iobjUser.Id));
+                    objLstParams.Add(iobjUser.Id);
                     break;
                 // Unknown keys leave the name empty and the list empty, so the caller receives an
                 // empty name and a null array.
