@@ -453,8 +453,7 @@ namespace DataAccessLayer
             {
                 DBHelper objDB = new DBHelper();
 
-                DataSet ds = new DataSet();
-                ds = objDB.ExecuteDataset(Connection, CommandType.Text, "select * from sys.tables b join sys.schemas a on b.schema_id=a.schema_id where b.name='t_DatabaseBackupLog' and a.name='dbadb'");
+                DataSet ds = objDB.ExecuteDataset(Connection, CommandType.Text, "select * from sys.tables b join sys.schemas a on b.schema_id=a.schema_id where b.name='t_DatabaseBackupLog' and a.name='dbadb'");
                 // When the table already exists nothing is run and i stays 0, so the method
                 // returns false.
                 if (ds.Tables[0].Rows.Count == 0)
@@ -470,7 +469,7 @@ namespace DataAccessLayer
                     if (System.IO.File.Exists(TableFilePath))
                     {
 
-                        sb = new StringBuilder(System.IO.File.ReadAllText(TableFilePath).ToString());
+                        sb = new StringBuilder(System.IO.File.ReadAllText(TableFilePath));
                         SqlCommand sqlcmd = new SqlCommand(sb.ToString(), dbconn);
                         i = sqlcmd.ExecuteNonQuery();
                     }
