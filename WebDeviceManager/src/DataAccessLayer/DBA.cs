@@ -290,7 +290,6 @@ namespace DataAccessLayer
                                                         };
 
                 DBHelper objDB = new DBHelper();
-                SqlConnection myConnection = new SqlConnection(Connection);//connection object to make a connection with sql
                 // The procedure must return a scalar; a null result throws on ToString and is
                 // reported as false.
                 int i = Convert.ToInt32(objDB.ExecuteScalar(Connection, "[dbadb].[usp_UpdateDB_BackupSchedule]", Param_Val).ToString());
@@ -316,7 +315,6 @@ namespace DataAccessLayer
             try
             {
                 DBHelper objDB = new DBHelper();
-                SqlConnection myConnection = new SqlConnection(Connection);//connection object to make a connection with sql
                 string s = Convert.ToString(objDB.ExecuteScalar(Connection, CommandType.StoredProcedure, "[dbadb].[usp_IsRunAutoScheduleBackup]"));
                 // Null, an empty result or the text "False" maps to 0; anything else, including
                 // "True" or "0", maps to 1 and so returns true.
@@ -416,7 +414,6 @@ namespace DataAccessLayer
             {
                 string connectionMaster = Connection.Replace(database, "master");
 
-                DBHelper objDB = new DBHelper();
                 int i;
                 SqlConnection Conn = new SqlConnection(connectionMaster);//connection object to make a connection with sql
                 Conn.Open();
