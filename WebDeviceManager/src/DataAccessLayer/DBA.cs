@@ -363,8 +363,7 @@ namespace DataAccessLayer
 
                 // Runs on the original connection string after the restored database is reachable
                 // again; its result does not change the return value.
-                int n =
-        objDB.ExecuteNonQuery(Connection, "[dbadb].[usp_RestoreDatabaseBackup]", Param_Val);
+                objDB.ExecuteNonQuery(Connection, "[dbadb].[usp_RestoreDatabaseBackup]", Param_Val);
 
 
 
