@@ -553,11 +553,11 @@ namespace DataAccessLayer
                 objCmd.CommandType = CommandType.Text;
                 objCmd.CommandText = str.ToString();
 
-               string i = Convert.ToString(objCmd.ExecuteScalar());
+               string result = Convert.ToString(objCmd.ExecuteScalar());
 
                 Conn.Close();
 
-                return i;
+                return result;
             }
 
             catch (Exception ex)
