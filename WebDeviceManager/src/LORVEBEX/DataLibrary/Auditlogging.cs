@@ -46,12 +46,12 @@ namespace LORVEBEX.DataLibrary
                 string strhostname = Dns.GetHostName();
                 // Takes the first address the host name resolves to; an empty address list throws
                 // and lands in the catch.
-                string IPADD1 = Dns.GetHostByName(strhostname).AddressList[0].ToString();
+                string ipAddress = Dns.GetHostByName(strhostname).AddressList[0].ToString();
                 //Get Computer  Domain Name:
-                string strhostname1 = System.Environment.MachineName;
-                string host1 = System.Net.Dns.GetHostEntry(strhostname1).HostName;
+                string strMachineName = System.Environment.MachineName;
+                string fullHostName = System.Net.Dns.GetHostEntry(strMachineName).HostName;
                 // Formatted as "<first address>/<fully qualified host name>".
-                computerIp = IPADD1 + "/" + host1;
+                computerIp = ipAddress + "/" + fullHostName;
                 // Reloaded here because this static method may run before any constructor has set
                 // Connection.
                 Connection = Common.SQLConnection.GetConnectionString();
