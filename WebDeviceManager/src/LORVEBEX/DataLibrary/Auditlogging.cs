@@ -56,7 +56,6 @@ namespace LORVEBEX.DataLibrary
                 // Connection.
                 Connection = Common.SQLConnection.GetConnectionString();
                 DBHelper objDB = new DBHelper();
-                SqlConnection myConnection = new SqlConnection(Connection);//connection object to make a connection with sql
                 // Module names get a fixed prefix, so "Users" is stored as "SCM>>Users".
                 object[] objValue = new object[5] { SiteID, "SCM>>" + ModuleType, UserID, Description, computerIp };
                 objDB.ExecuteReader(Connection, "[dbo].[prcAuditLogging]", objValue).Close();
