@@ -53,13 +53,11 @@ namespace DataAccessLayer
             #region try
             try
             {
-                string strSqlConn = SqlConnectionstring;
-
-                SqlConnection oSqlCon = new SqlConnection(strSqlConn);
+                SqlConnection oSqlCon = new SqlConnection(SqlConnectionstring);
 
                 if (strDebuggInstallation == "1")
                 {
-                    Msg = "getSqlCon called : " + strSqlConn;
+                    Msg = "getSqlCon called : " + SqlConnectionstring;
                 }
 
                 if (oSqlCon != null)
