@@ -37,7 +37,7 @@ namespace WebDeviceManager
                 using DirectorySearcher srcDomain = new DirectorySearcher("objectCategory=Domain");
 
                 // apply search
-                using SearchResultCollection colDomain = (SearchResultCollection)srcDomain.FindAll();
+                using SearchResultCollection colDomain = srcDomain.FindAll();
 
                 // collects the Domain names
                 foreach (SearchResult objDomain in colDomain)
@@ -109,9 +109,9 @@ namespace WebDeviceManager
                                 // record therefore has exactly six separators: user1 with only
                                 // mail M set gives user1æææMææ. sn and the later fields are
                                 // trimmed, but givenName and initials are not.
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["givenName"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["givenName"].Value.ToString()))
                                 {
-                                    var s = user.Properties["givenName"].Value.ToString(); sb.Append("æ" + (s.ToString()));
+                                    var s = user.Properties["givenName"].Value.ToString(); sb.Append("æ" + s);
                                 }
                                 else
                                 {
@@ -125,7 +125,7 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["initials"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["initials"].Value.ToString()))
                                 {
                                     var s = user.Properties["initials"].Value.ToString(); sb.Append("æ" + s);
                                 }
@@ -141,10 +141,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["sn"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["sn"].Value.ToString()))
                                 {
                                     var s = user.Properties["sn"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -158,10 +158,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["mail"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["mail"].Value.ToString()))
                                 {
                                     var s = user.Properties["mail"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -175,10 +175,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["telephoneNumber"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["telephoneNumber"].Value.ToString()))
                                 {
                                     var s = user.Properties["telephoneNumber"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -192,10 +192,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["otherTelephone"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["otherTelephone"].Value.ToString()))
                                 {
                                     var s = string.Join(",", user.Properties["otherTelephone"].Cast<object>());
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
