@@ -495,7 +495,7 @@ namespace WebDeviceManager
                 using DirectorySearcher srcDomain = new DirectorySearcher("objectCategory=Domain");
 
                 // apply search
-                using SearchResultCollection colDomain = (SearchResultCollection)srcDomain.FindAll();
+                using SearchResultCollection colDomain = srcDomain.FindAll();
 
                 // collects the Domain names
                 foreach (SearchResult objDomain in colDomain)
@@ -797,9 +797,9 @@ namespace WebDeviceManager
                                 // catch appends an empty field. Either way exactly one æ is added,
                                 // which keeps every record at six separators. A user with only
                                 // givenName G and sn S yields user1æGææSæææ.
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["givenName"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["givenName"].Value.ToString()))
                                 {
-                                    var s = user.Properties["givenName"].Value.ToString(); sb.Append("æ" + (s.ToString()));
+                                    var s = user.Properties["givenName"].Value.ToString(); sb.Append("æ" + s);
                                     
                                 }
                                 else
@@ -814,7 +814,7 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["initials"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["initials"].Value.ToString()))
                                 {
                                     var s = user.Properties["initials"].Value.ToString(); sb.Append("æ" + s);
                                 }
@@ -830,10 +830,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["sn"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["sn"].Value.ToString()))
                                 {
                                     var s = user.Properties["sn"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -847,10 +847,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["mail"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["mail"].Value.ToString()))
                                 {
                                     var s = user.Properties["mail"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -864,10 +864,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["telephoneNumber"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["telephoneNumber"].Value.ToString()))
                                 {
                                     var s = user.Properties["telephoneNumber"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -881,10 +881,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["otherTelephone"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["otherTelephone"].Value.ToString()))
                                 {
                                     var s = string.Join(",", user.Properties["otherTelephone"].Cast<object>());
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
