@@ -204,12 +204,12 @@ namespace WebDeviceManager
                 if (userName.Contains("\\"))
                 {
                     var array = userName.Split('\\');
-                    userName = array[1].ToString().Trim();
+                    userName = array[1].Trim();
                 }
                 else if (userName.Contains("@"))
                 {
                     var array = userName.Split('@');
-                    userName = array[0].ToString().Trim();
+                    userName = array[0].Trim();
                 }
 
                 // Only mail is loaded and userAccountControl is not read, so unlike IsUserLoggedIn
@@ -344,7 +344,7 @@ namespace WebDeviceManager
                             // method are always lower case.
                             string inGroup = result.Properties["memberOf"][i].ToString().ToLower();
                             string[] grps = inGroup.Split(',');
-                            strGroups.Add(grps[0].ToString().Trim().Replace("cn=", string.Empty));
+                            strGroups.Add(grps[0].Trim().Replace("cn=", string.Empty));
                         }
 
 
@@ -572,7 +572,6 @@ namespace WebDeviceManager
             }
             catch (System.DirectoryServices.DirectoryServicesCOMException e)
             {
-                string msg = e.Message.ToString();
                 // Only directory COM errors during the enumeration are caught here; they are
                 // logged, and the name found so far, or an empty string, is returned.
                 Log.WriteLog(e.ToString(), "ActiveDirectoryConnector > GetDomainFqdn");
@@ -629,7 +628,7 @@ namespace WebDeviceManager
                         PrincipalSearchResult<Principal> groups = user.GetGroups();
                         foreach (GroupPrincipal group in groups)
                         {
-                            adUsersGroups.Add(group.Name.ToString().Trim());
+                            adUsersGroups.Add(group.Name.Trim());
                         }
                     }
                 }
