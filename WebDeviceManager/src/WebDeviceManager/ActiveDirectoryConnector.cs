@@ -589,17 +589,17 @@ namespace WebDeviceManager
         {
             try
             {
-                var object1 = GetDomainUserGroups_Original(DomainName, userName, password);
-                var object2 = GetDomainUserGroups_OBDAVIO(DomainName, userName, password);
-                var object3 = GetDomainUserGroups_AF(DomainName, userName, password);
+                var originalGroups = GetDomainUserGroups_Original(DomainName, userName, password);
+                var obdavioGroups = GetDomainUserGroups_OBDAVIO(DomainName, userName, password);
+                var afGroups = GetDomainUserGroups_AF(DomainName, userName, password);
 
                 // Concat keeps the order Original, OBDAVIO, AF. Distinct then drops repeats
                 // case-sensitively and keeps the first occurrence: if all three report Sales, the
                 // result holds one Sales, but Sales and sales would both stay.
-                var object4 = object1.Concat(object2).Concat(object3).ToList();
-                var object5 = object4.Distinct().ToList();
+                var allGroups = originalGroups.Concat(obdavioGroups).Concat(afGroups).ToList();
+                var distinctGroups = allGroups.Distinct().ToList();
 
-                return object5;
+                return distinctGroups;
             }
             catch (Exception ex)
             {
