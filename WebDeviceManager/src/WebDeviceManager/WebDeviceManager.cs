@@ -116,14 +116,13 @@ namespace WebDeviceManager
             // filepath contains backup file path
             try
             {
-                string destinationfolder = url;
                 WebClient myWebClient = new WebClient();
                 myWebClient.Credentials = new NetworkCredential(username, password);
                 // This callback is process-wide: it accepts a certificate only when there are no
                 // SSL policy errors, and it stays set for every later HTTPS connection in the
                 // process.
                 ServicePointManager.ServerCertificateValidationCallback = (senderX, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
-                myWebClient.UploadFile(destinationfolder + filename, "PUT", filepath);
+                myWebClient.UploadFile(url + filename, "PUT", filepath);
                 return "Success";
             }
             catch (Exception ex)
