@@ -290,7 +290,6 @@ namespace DataAccessLayer
                                                         };
 
                 DBHelper objDB = new DBHelper();
-                SqlConnection myConnection = new SqlConnection(Connection);//connection object to make a connection with sql
                 // The procedure must return a scalar; a null result throws on ToString and is
                 // reported as false.
                 int i = Convert.ToInt32(objDB.ExecuteScalar(Connection, "[dbadb].[usp_UpdateDB_BackupSchedule]", Param_Val).ToString());
@@ -316,7 +315,6 @@ namespace DataAccessLayer
             try
             {
                 DBHelper objDB = new DBHelper();
-                SqlConnection myConnection = new SqlConnection(Connection);//connection object to make a connection with sql
                 string s = Convert.ToString(objDB.ExecuteScalar(Connection, CommandType.StoredProcedure, "[dbadb].[usp_IsRunAutoScheduleBackup]"));
                 // Null, an empty result or the text "False" maps to 0; anything else, including
                 // "True" or "0", maps to 1 and so returns true.
@@ -365,8 +363,7 @@ namespace DataAccessLayer
 
                 // Runs on the original connection string after the restored database is reachable
                 // again; its result does not change the return value.
-                int n =
-        objDB.ExecuteNonQuery(Connection, "[dbadb].[usp_RestoreDatabaseBackup]", Param_Val);
+                objDB.ExecuteNonQuery(Connection, "[dbadb].[usp_RestoreDatabaseBackup]", Param_Val);
 
 
 
@@ -416,7 +413,6 @@ namespace DataAccessLayer
             {
                 string connectionMaster = Connection.Replace(database, "master");
 
-                DBHelper objDB = new DBHelper();
                 int i;
                 SqlConnection Conn = new SqlConnection(connectionMaster);//connection object to make a connection with sql
                 Conn.Open();
@@ -453,8 +449,7 @@ namespace DataAccessLayer
             {
                 DBHelper objDB = new DBHelper();
 
-                DataSet ds = new DataSet();
-                ds = objDB.ExecuteDataset(Connection, CommandType.Text, "select * from sys.tables b join sys.schemas a on b.schema_id=a.schema_id where b.name='t_DatabaseBackupLog' and a.name='dbadb'");
+                DataSet ds = objDB.ExecuteDataset(Connection, CommandType.Text, "select * from sys.tables b join sys.schemas a on b.schema_id=a.schema_id where b.name='t_DatabaseBackupLog' and a.name='dbadb'");
                 // When the table already exists nothing is run and i stays 0, so the method
                 // returns false.
                 if (ds.Tables[0].Rows.Count == 0)
@@ -470,7 +465,7 @@ namespace DataAccessLayer
                     if (System.IO.File.Exists(TableFilePath))
                     {
 
-                        sb = new StringBuilder(System.IO.File.ReadAllText(TableFilePath).ToString());
+                        sb = new StringBuilder(System.IO.File.ReadAllText(TableFilePath));
                         SqlCommand sqlcmd = new SqlCommand(sb.ToString(), dbconn);
                         i = sqlcmd.ExecuteNonQuery();
                     }
@@ -558,11 +553,11 @@ namespace DataAccessLayer
                 objCmd.CommandType = CommandType.Text;
                 objCmd.CommandText = str.ToString();
 
-               string i = Convert.ToString(objCmd.ExecuteScalar());
+               string result = Convert.ToString(objCmd.ExecuteScalar());
 
                 Conn.Close();
 
-                return i;
+                return result;
             }
 
             catch (Exception ex)

@@ -204,12 +204,12 @@ namespace WebDeviceManager
                 if (userName.Contains("\\"))
                 {
                     var array = userName.Split('\\');
-                    userName = array[1].ToString().Trim();
+                    userName = array[1].Trim();
                 }
                 else if (userName.Contains("@"))
                 {
                     var array = userName.Split('@');
-                    userName = array[0].ToString().Trim();
+                    userName = array[0].Trim();
                 }
 
                 // Only mail is loaded and userAccountControl is not read, so unlike IsUserLoggedIn
@@ -344,7 +344,7 @@ namespace WebDeviceManager
                             // method are always lower case.
                             string inGroup = result.Properties["memberOf"][i].ToString().ToLower();
                             string[] grps = inGroup.Split(',');
-                            strGroups.Add(grps[0].ToString().Trim().Replace("cn=", string.Empty));
+                            strGroups.Add(grps[0].Trim().Replace("cn=", string.Empty));
                         }
 
 
@@ -495,7 +495,7 @@ namespace WebDeviceManager
                 using DirectorySearcher srcDomain = new DirectorySearcher("objectCategory=Domain");
 
                 // apply search
-                using SearchResultCollection colDomain = (SearchResultCollection)srcDomain.FindAll();
+                using SearchResultCollection colDomain = srcDomain.FindAll();
 
                 // collects the Domain names
                 foreach (SearchResult objDomain in colDomain)
@@ -572,7 +572,6 @@ namespace WebDeviceManager
             }
             catch (System.DirectoryServices.DirectoryServicesCOMException e)
             {
-                string msg = e.Message.ToString();
                 // Only directory COM errors during the enumeration are caught here; they are
                 // logged, and the name found so far, or an empty string, is returned.
                 Log.WriteLog(e.ToString(), "ActiveDirectoryConnector > GetDomainFqdn");
@@ -590,17 +589,17 @@ namespace WebDeviceManager
         {
             try
             {
-                var object1 = GetDomainUserGroups_Original(DomainName, userName, password);
-                var object2 = GetDomainUserGroups_OBDAVIO(DomainName, userName, password);
-                var object3 = GetDomainUserGroups_AF(DomainName, userName, password);
+                var originalGroups = GetDomainUserGroups_Original(DomainName, userName, password);
+                var obdavioGroups = GetDomainUserGroups_OBDAVIO(DomainName, userName, password);
+                var afGroups = GetDomainUserGroups_AF(DomainName, userName, password);
 
                 // Concat keeps the order Original, OBDAVIO, AF. Distinct then drops repeats
                 // case-sensitively and keeps the first occurrence: if all three report Sales, the
                 // result holds one Sales, but Sales and sales would both stay.
-                var object4 = object1.Concat(object2).Concat(object3).ToList();
-                var object5 = object4.Distinct().ToList();
+                var allGroups = originalGroups.Concat(obdavioGroups).Concat(afGroups).ToList();
+                var distinctGroups = allGroups.Distinct().ToList();
 
-                return object5;
+                return distinctGroups;
             }
             catch (Exception ex)
             {
@@ -629,7 +628,7 @@ namespace WebDeviceManager
                         PrincipalSearchResult<Principal> groups = user.GetGroups();
                         foreach (GroupPrincipal group in groups)
                         {
-                            adUsersGroups.Add(group.Name.ToString().Trim());
+                            adUsersGroups.Add(group.Name.Trim());
                         }
                     }
                 }
@@ -797,9 +796,9 @@ namespace WebDeviceManager
                                 // catch appends an empty field. Either way exactly one æ is added,
                                 // which keeps every record at six separators. A user with only
                                 // givenName G and sn S yields user1æGææSæææ.
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["givenName"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["givenName"].Value.ToString()))
                                 {
-                                    var s = user.Properties["givenName"].Value.ToString(); sb.Append("æ" + (s.ToString()));
+                                    var s = user.Properties["givenName"].Value.ToString(); sb.Append("æ" + s);
                                     
                                 }
                                 else
@@ -814,7 +813,7 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["initials"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["initials"].Value.ToString()))
                                 {
                                     var s = user.Properties["initials"].Value.ToString(); sb.Append("æ" + s);
                                 }
@@ -830,10 +829,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["sn"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["sn"].Value.ToString()))
                                 {
                                     var s = user.Properties["sn"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -847,10 +846,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["mail"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["mail"].Value.ToString()))
                                 {
                                     var s = user.Properties["mail"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -864,10 +863,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["telephoneNumber"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["telephoneNumber"].Value.ToString()))
                                 {
                                     var s = user.Properties["telephoneNumber"].Value.ToString();
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {
@@ -881,10 +880,10 @@ namespace WebDeviceManager
 
                             try
                             {
-                                if (!string.IsNullOrEmpty(Convert.ToString((user.Properties["otherTelephone"].Value.ToString()))))
+                                if (!string.IsNullOrEmpty(user.Properties["otherTelephone"].Value.ToString()))
                                 {
                                     var s = string.Join(",", user.Properties["otherTelephone"].Cast<object>());
-                                    sb.Append("æ" + s.ToString().Trim());
+                                    sb.Append("æ" + s.Trim());
                                 }
                                 else
                                 {

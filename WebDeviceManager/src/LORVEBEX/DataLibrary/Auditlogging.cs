@@ -46,17 +46,16 @@ namespace LORVEBEX.DataLibrary
                 string strhostname = Dns.GetHostName();
                 // Takes the first address the host name resolves to; an empty address list throws
                 // and lands in the catch.
-                string IPADD1 = Dns.GetHostByName(strhostname).AddressList[0].ToString();
+                string ipAddress = Dns.GetHostByName(strhostname).AddressList[0].ToString();
                 //Get Computer  Domain Name:
-                string strhostname1 = System.Environment.MachineName;
-                string host1 = System.Net.Dns.GetHostEntry(strhostname1).HostName;
+                string strMachineName = System.Environment.MachineName;
+                string fullHostName = System.Net.Dns.GetHostEntry(strMachineName).HostName;
                 // Formatted as "<first address>/<fully qualified host name>".
-                computerIp = IPADD1 + "/" + host1;
+                computerIp = ipAddress + "/" + fullHostName;
                 // Reloaded here because this static method may run before any constructor has set
                 // Connection.
                 Connection = Common.SQLConnection.GetConnectionString();
                 DBHelper objDB = new DBHelper();
-                SqlConnection myConnection = new SqlConnection(Connection);//connection object to make a connection with sql
                 // Module names get a fixed prefix, so "Users" is stored as "SCM>>Users".
                 object[] objValue = new object[5] { SiteID, "SCM>>" + ModuleType, UserID, Description, computerIp };
                 objDB.ExecuteReader(Connection, "[dbo].[prcAuditLogging]", objValue).Close();
