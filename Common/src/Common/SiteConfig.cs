@@ -135,14 +135,14 @@ namespace Common
         /// object; any failure falls back to Start_IISSite, or StopSite for a stop, and returns
         /// its result.
         /// </summary>
-        private static bool siteInvoke(eStates state, string StoppedSiteName)
+        private static bool siteInvoke(eStates state, string SiteName)
         {
             string strSiteId = "";
             Exception excep;
 
             try
             {
-                strSiteId = getSiteIdByName(StoppedSiteName.Trim());
+                strSiteId = getSiteIdByName(SiteName.Trim());
             }
             catch (Exception ex)
             {
@@ -150,7 +150,7 @@ namespace Common
 
                 // If the metabase can't be read, the ServerManager route is tried instead,
                 // stopping or starting as asked.
-                if ((state == eStates.Stop ? !StopSite(StoppedSiteName) : Start_IISSite(StoppedSiteName)) == true)
+                if ((state == eStates.Stop ? !StopSite(SiteName) : Start_IISSite(SiteName)) == true)
                 { return true; }
                 else
                 { return false; }
@@ -158,7 +158,7 @@ namespace Common
 
             if (strSiteId == null)
             {
-                Log.WriteLog("Website '" + StoppedSiteName + "' not foundCan't " + state + " website", "IIS");
+                Log.WriteLog("Website '" + SiteName + "' not foundCan't " + state + " website", "IIS");
                 return false;
             }
 
@@ -168,23 +168,23 @@ namespace Common
 
                 // root\microsoftiisv2 is the IIS 6 WMI provider namespace; when it isn't installed
                 // the exception text contains "Invalid namespace", which the catch below reports.
-                ManagementScope datacenter = new ManagementScope(@"\\localhost\root\microsoftiisv2", connection);
-                datacenter.Connect();
+                ManagementScope scope = new ManagementScope(@"\\localhost\root\microsoftiisv2", connection);
+                scope.Connect();
 
-                if (!datacenter.IsConnected)
+                if (!scope.IsConnected)
                 {
-                    Log.WriteLog("Could not connect to WMI namespace " + datacenter.Path + " Connect Failed", "IIS");
+                    Log.WriteLog("Could not connect to WMI namespace " + scope.Path + " Connect Failed", "IIS");
                 }
                 else
                 {
                     // With site id "1" the query matches the object named 'W3SVC/1'.
                     SelectQuery searchQuery = new SelectQuery("Select * From IIsWebServer Where Name = 'W3SVC/" + strSiteId + "'");
-                    using (ManagementObjectSearcher searchProcedure = new ManagementObjectSearcher(datacenter, searchQuery))
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, searchQuery))
                     {
                         // InvokeMethod runs synchronously for each match; if nothing matches, no
                         // call is made and true is still returned.
-                        foreach (ManagementObject World in searchProcedure.Get())
-                            World.InvokeMethod(state.ToString(), new object[0]);
+                        foreach (ManagementObject webServer in searcher.Get())
+                            webServer.InvokeMethod(state.ToString(), new object[0]);
                     } // using
 
                 }
@@ -201,7 +201,7 @@ namespace Common
                 else
                     Log.WriteLog(excep.Message + "Can't " + state + " website", "IIS");
 
-                if ((state == eStates.Stop ? !StopSite(StoppedSiteName) : Start_IISSite(StoppedSiteName)) == true)
+                if ((state == eStates.Stop ? !StopSite(SiteName) : Start_IISSite(SiteName)) == true)
                 { return true; }
                 else
                 { return false; }
