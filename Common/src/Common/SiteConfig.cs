@@ -138,16 +138,13 @@ namespace Common
         private static bool siteInvoke(eStates state, string SiteName)
         {
             string strSiteId = "";
-            Exception excep;
 
             try
             {
                 strSiteId = getSiteIdByName(SiteName.Trim());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                excep = ex;
-
                 // If the metabase can't be read, the ServerManager route is tried instead,
                 // stopping or starting as asked.
                 if ((state == eStates.Stop ? !StopSite(SiteName) : Start_IISSite(SiteName)) == true)
@@ -194,12 +191,11 @@ namespace Common
             }
             catch (Exception ex)
             {
-                excep = ex;
-                if (excep.ToString().Contains("Invalid namespace"))
+                if (ex.ToString().Contains("Invalid namespace"))
                     Log.WriteLog("Invalid Namespace Exception" + Environment.NewLine + Environment.NewLine +
                         "This program only works with IIS 6 and laterCan't " + state + " website", "IIS");
                 else
-                    Log.WriteLog(excep.Message + "Can't " + state + " website", "IIS");
+                    Log.WriteLog(ex.Message + "Can't " + state + " website", "IIS");
 
                 if ((state == eStates.Stop ? !StopSite(SiteName) : Start_IISSite(SiteName)) == true)
                 { return true; }
