@@ -19,14 +19,14 @@ namespace Common
 
             string connectionstring = "";
             // ChildWindowsServiceName is a comma-separated list, for example "SvcA,SvcB".
-            string[] strChild = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ChildWindowsServiceName").ToString().Split(',');
+            string[] strChild = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ChildWindowsServiceName").Split(',');
 
             string strWPExeFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             // The bounds run the body once, for index 0, so only the first listed service is read.
             for (int d = 0; d <= 0; d++)
             {
-                string strconfigchildfilename = strChild[d].ToString() + ".exe.config";
+                string strconfigchildfilename = strChild[d] + ".exe.config";
 
                 try
                 {

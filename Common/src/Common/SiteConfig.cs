@@ -29,8 +29,8 @@ namespace Common
         /// <summary>
         /// Both names are read from the application settings once, when the class is first used.
         /// </summary>
-        public static string WebSiteName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("Site").ToString();
-        public static string ParentWindowsServiceName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ParentWindowsServiceName").ToString();
+        public static string WebSiteName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("Site");
+        public static string ParentWindowsServiceName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ParentWindowsServiceName");
         /// <summary>
         /// When set, InstallCertificate reuses this binding instead of importing a certificate.
         /// </summary>
@@ -264,7 +264,7 @@ namespace Common
                             {
                                 // "  Default Web Site " matches "default web site", since both
                                 // sides are trimmed and upper-cased.
-                                if (sites.Name.Trim().ToString().ToUpper() == SiteName.Trim().ToString().ToUpper())
+                                if (sites.Name.Trim().ToUpper() == SiteName.Trim().ToUpper())
                                 {
                                     sites.ServerAutoStart = true;
                                     sites.Start();

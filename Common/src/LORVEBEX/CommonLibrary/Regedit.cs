@@ -52,7 +52,7 @@ namespace LORVEBEX.CommonLibrary
                         // the inner catch swallows that and the loop moves on to the next subkey.
                         for (int i = 0; i < dirKey.SubKeyCount; i++)
                         {
-                            strfullprogramdb = strpath + dirKey.GetSubKeyNames()[i].ToString() + "\\";
+                            strfullprogramdb = strpath + dirKey.GetSubKeyNames()[i] + "\\";
                             using (RegistryKey dirKeydb = Registry.LocalMachine.OpenSubKey(strfullprogramdb))
                             {
                                 try
