@@ -209,8 +209,6 @@ namespace Common
         /// </summary>
         public static bool StartSite(string StoppedSiteName)
         {
-            bool blnStatus = false;
-
             try
             {
                 return siteInvoke(eStates.Start, StoppedSiteName);
@@ -336,10 +334,8 @@ namespace Common
 
                 if (site != null)
                 {
-                    Binding binding = null;
-
                     // get your current default https binding
-                    binding = site.Bindings.FirstOrDefault(b => b.Protocol.Equals("https"));
+                    Binding binding = site.Bindings.FirstOrDefault(b => b.Protocol.Equals("https"));
                     // Only the first https binding is removed, which keeps a port 443 conflict
                     // from blocking the new binding.
                     if (binding != null)
@@ -353,7 +349,7 @@ namespace Common
                     else
                     {
                         // install certificate if it is not in the store.
-                        X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine); ;
+                        X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 
                         // OpenExistingOnly makes the call fail rather than create the store when
                         // it doesn't exist.
@@ -435,9 +431,7 @@ namespace Common
         {
             try
             {
-                Process[] processes = null;
-
-                processes = Process.GetProcessesByName(ProcessName);
+                Process[] processes = Process.GetProcessesByName(ProcessName);
                 foreach (Process process in processes)
                 {
                     // A failed Kill stops the loop, so processes after it keep running and false
