@@ -406,11 +406,11 @@ namespace Common
         /// Starts the Windows service with this service name; true means the start request was
         /// issued, not that the service is running yet.
         /// </summary>
-        public static bool Exe_StartProcess(string ProcessName)
+        public static bool Exe_StartProcess(string ServiceName)
         {
             try
             {
-                ServiceController ctl = new ServiceController(ProcessName);
+                ServiceController ctl = new ServiceController(ServiceName);
                 // Throws when the service doesn't exist or is already running, so those cases
                 // return false.
                 ctl.Start();
@@ -477,10 +477,10 @@ namespace Common
         /// <summary>
         /// Reports "Running" when at least one process with this name exists, else "Stopped".
         /// </summary>
-        public static string EXE_CheckServiceStatus(string filename)
+        public static string EXE_CheckServiceStatus(string processName)
         {
             bool isRunning = true;
-            Process[] pname = Process.GetProcessesByName(filename);
+            Process[] pname = Process.GetProcessesByName(processName);
             if (pname.Length == 0)
                 isRunning = false;
 
@@ -491,10 +491,10 @@ namespace Common
         /// Returns the status name of the service whose ServiceName matches exactly, such as
         /// "Running" or "StartPending", or "NA" when none does.
         /// </summary>
-        public static string EXE_CheckWinServiceStatus(string filename)
+        public static string EXE_CheckWinServiceStatus(string serviceName)
         {
             // The comparison is case-sensitive, so the service name must be given as registered.
-            var service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == filename);
+            var service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == serviceName);
 
             if (service != null)
                 return service.Status.ToString();
