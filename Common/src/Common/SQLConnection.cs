@@ -21,7 +21,7 @@ namespace Common
             // ChildWindowsServiceName is a comma-separated list, for example "SvcA,SvcB".
             string[] strChild = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ChildWindowsServiceName").Split(',');
 
-            string strWPExeFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string strBinPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             // The bounds run the body once, for index 0, so only the first listed service is read.
             for (int d = 0; d <= 0; d++)
@@ -32,15 +32,15 @@ namespace Common
                 {
                     // With "SvcA" this becomes "<assembly folder>\SvcA.exe.config", beside the
                     // running assembly.
-                    strconfigchildfilename = strWPExeFilePath + "\\" + strconfigchildfilename;
+                    strconfigchildfilename = strBinPath + "\\" + strconfigchildfilename;
 
                     ExeConfigurationFileMap configMapWS = new ExeConfigurationFileMap();
                     configMapWS.ExeConfigFilename = strconfigchildfilename;
 
-                    Configuration childconfigfileNAUT = ConfigurationManager.OpenMappedExeConfiguration(configMapWS, ConfigurationUserLevel.None);
+                    Configuration childConfig = ConfigurationManager.OpenMappedExeConfiguration(configMapWS, ConfigurationUserLevel.None);
                     // A missing SQLConnection key makes the indexer return null and .Value throw,
                     // which the catch turns into "".
-                    connectionstring = childconfigfileNAUT.AppSettings.Settings["SQLConnection"].Value;
+                    connectionstring = childConfig.AppSettings.Settings["SQLConnection"].Value;
                 }
                 catch (Exception ex)
                 {
