@@ -29,8 +29,8 @@ namespace Common
         /// <summary>
         /// Both names are read from the application settings once, when the class is first used.
         /// </summary>
-        public static string WebSiteName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("Site").ToString();
-        public static string ParentWindowsServiceName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ParentWindowsServiceName").ToString();
+        public static string WebSiteName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("Site");
+        public static string ParentWindowsServiceName = LORVEBEX.CommonLibrary.clsWebConfig.GetAppSettings_KeyValue("ParentWindowsServiceName");
         /// <summary>
         /// When set, InstallCertificate reuses this binding instead of importing a certificate.
         /// </summary>
@@ -135,22 +135,19 @@ namespace Common
         /// object; any failure falls back to Start_IISSite, or StopSite for a stop, and returns
         /// its result.
         /// </summary>
-        private static bool siteInvoke(eStates state, string StoppedSiteName)
+        private static bool siteInvoke(eStates state, string SiteName)
         {
             string strSiteId = "";
-            Exception excep;
 
             try
             {
-                strSiteId = getSiteIdByName(StoppedSiteName.Trim());
+                strSiteId = getSiteIdByName(SiteName.Trim());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                excep = ex;
-
                 // If the metabase can't be read, the ServerManager route is tried instead,
                 // stopping or starting as asked.
-                if ((state == eStates.Stop ? !StopSite(StoppedSiteName) : Start_IISSite(StoppedSiteName)) == true)
+                if ((state == eStates.Stop ? !StopSite(SiteName) : Start_IISSite(SiteName)) == true)
                 { return true; }
                 else
                 { return false; }
@@ -158,7 +155,7 @@ namespace Common
 
             if (strSiteId == null)
             {
-                Log.WriteLog("Website '" + StoppedSiteName + "' not foundCan't " + state + " website", "IIS");
+                Log.WriteLog("Website '" + SiteName + "' not foundCan't " + state + " website", "IIS");
                 return false;
             }
 
@@ -168,23 +165,23 @@ namespace Common
 
                 // root\microsoftiisv2 is the IIS 6 WMI provider namespace; when it isn't installed
                 // the exception text contains "Invalid namespace", which the catch below reports.
-                ManagementScope datacenter = new ManagementScope(@"\\localhost\root\microsoftiisv2", connection);
-                datacenter.Connect();
+                ManagementScope scope = new ManagementScope(@"\\localhost\root\microsoftiisv2", connection);
+                scope.Connect();
 
-                if (!datacenter.IsConnected)
+                if (!scope.IsConnected)
                 {
-                    Log.WriteLog("Could not connect to WMI namespace " + datacenter.Path + " Connect Failed", "IIS");
+                    Log.WriteLog("Could not connect to WMI namespace " + scope.Path + " Connect Failed", "IIS");
                 }
                 else
                 {
                     // With site id "1" the query matches the object named 'W3SVC/1'.
                     SelectQuery searchQuery = new SelectQuery("Select * From IIsWebServer Where Name = 'W3SVC/" + strSiteId + "'");
-                    using (ManagementObjectSearcher searchProcedure = new ManagementObjectSearcher(datacenter, searchQuery))
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, searchQuery))
                     {
                         // InvokeMethod runs synchronously for each match; if nothing matches, no
                         // call is made and true is still returned.
-                        foreach (ManagementObject World in searchProcedure.Get())
-                            World.InvokeMethod(state.ToString(), new object[0]);
+                        foreach (ManagementObject webServer in searcher.Get())
+                            webServer.InvokeMethod(state.ToString(), new object[0]);
                     } // using
 
                 }
@@ -194,14 +191,13 @@ namespace Common
             }
             catch (Exception ex)
             {
-                excep = ex;
-                if (excep.ToString().Contains("Invalid namespace"))
+                if (ex.ToString().Contains("Invalid namespace"))
                     Log.WriteLog("Invalid Namespace Exception" + Environment.NewLine + Environment.NewLine +
                         "This program only works with IIS 6 and laterCan't " + state + " website", "IIS");
                 else
-                    Log.WriteLog(excep.Message + "Can't " + state + " website", "IIS");
+                    Log.WriteLog(ex.Message + "Can't " + state + " website", "IIS");
 
-                if ((state == eStates.Stop ? !StopSite(StoppedSiteName) : Start_IISSite(StoppedSiteName)) == true)
+                if ((state == eStates.Stop ? !StopSite(SiteName) : Start_IISSite(SiteName)) == true)
                 { return true; }
                 else
                 { return false; }
@@ -213,8 +209,6 @@ namespace Common
         /// </summary>
         public static bool StartSite(string StoppedSiteName)
         {
-            bool blnStatus = false;
-
             try
             {
                 return siteInvoke(eStates.Start, StoppedSiteName);
@@ -268,7 +262,7 @@ namespace Common
                             {
                                 // "  Default Web Site " matches "default web site", since both
                                 // sides are trimmed and upper-cased.
-                                if (sites.Name.Trim().ToString().ToUpper() == SiteName.Trim().ToString().ToUpper())
+                                if (sites.Name.Trim().ToUpper() == SiteName.Trim().ToUpper())
                                 {
                                     sites.ServerAutoStart = true;
                                     sites.Start();
@@ -340,10 +334,8 @@ namespace Common
 
                 if (site != null)
                 {
-                    Binding binding = null;
-
                     // get your current default https binding
-                    binding = site.Bindings.FirstOrDefault(b => b.Protocol.Equals("https"));
+                    Binding binding = site.Bindings.FirstOrDefault(b => b.Protocol.Equals("https"));
                     // Only the first https binding is removed, which keeps a port 443 conflict
                     // from blocking the new binding.
                     if (binding != null)
@@ -357,7 +349,7 @@ namespace Common
                     else
                     {
                         // install certificate if it is not in the store.
-                        X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine); ;
+                        X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 
                         // OpenExistingOnly makes the call fail rather than create the store when
                         // it doesn't exist.
@@ -414,11 +406,11 @@ namespace Common
         /// Starts the Windows service with this service name; true means the start request was
         /// issued, not that the service is running yet.
         /// </summary>
-        public static bool Exe_StartProcess(string ProcessName)
+        public static bool Exe_StartProcess(string ServiceName)
         {
             try
             {
-                ServiceController ctl = new ServiceController(ProcessName);
+                ServiceController ctl = new ServiceController(ServiceName);
                 // Throws when the service doesn't exist or is already running, so those cases
                 // return false.
                 ctl.Start();
@@ -439,9 +431,7 @@ namespace Common
         {
             try
             {
-                Process[] processes = null;
-
-                processes = Process.GetProcessesByName(ProcessName);
+                Process[] processes = Process.GetProcessesByName(ProcessName);
                 foreach (Process process in processes)
                 {
                     // A failed Kill stops the loop, so processes after it keep running and false
@@ -487,10 +477,10 @@ namespace Common
         /// <summary>
         /// Reports "Running" when at least one process with this name exists, else "Stopped".
         /// </summary>
-        public static string EXE_CheckServiceStatus(string filename)
+        public static string EXE_CheckServiceStatus(string processName)
         {
             bool isRunning = true;
-            Process[] pname = Process.GetProcessesByName(filename);
+            Process[] pname = Process.GetProcessesByName(processName);
             if (pname.Length == 0)
                 isRunning = false;
 
@@ -501,10 +491,10 @@ namespace Common
         /// Returns the status name of the service whose ServiceName matches exactly, such as
         /// "Running" or "StartPending", or "NA" when none does.
         /// </summary>
-        public static string EXE_CheckWinServiceStatus(string filename)
+        public static string EXE_CheckWinServiceStatus(string serviceName)
         {
             // The comparison is case-sensitive, so the service name must be given as registered.
-            var service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == filename);
+            var service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == serviceName);
 
             if (service != null)
                 return service.Status.ToString();
