@@ -95,28 +95,28 @@ namespace ServerConfigurationManager
         {
             string registryPath = FusionParentRegKey_CheckBit;
             string strKeyPath = "";
-            using (RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(registryPath, true))
+            using (RegistryKey vendorKey = Registry.LocalMachine.OpenSubKey(registryPath, true))
             {
-                if (localMachine != null)
+                if (vendorKey != null)
                 {
-                    for (int intCropper = 0; intCropper < (localMachine.SubKeyCount); intCropper++)
+                    for (int subKeyIndex = 0; subKeyIndex < (vendorKey.SubKeyCount); subKeyIndex++)
                     {
-                        strKeyPath = registryPath + localMachine.GetSubKeyNames()[intCropper].ToString() + "\\";
+                        strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex].ToString() + "\\";
 
-                        using (RegistryKey localMachine1 = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
+                        using (RegistryKey productKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                         {
                           
-                            if (localMachine1 != null)
+                            if (productKey != null)
                             {
 
                                 try
                                 {
                                     // A subkey with no TARGETDIR_PRO value throws on ToString and
                                     // is skipped by the catch below.
-                                    string targetPath = localMachine1.GetValue("TARGETDIR_PRO").ToString();
+                                    string targetPath = productKey.GetValue("TARGETDIR_PRO").ToString();
                                     if (!string.IsNullOrEmpty(targetPath) && System.IO.Directory.Exists(targetPath))
                                     {
-                                        registryPath += localMachine.GetSubKeyNames()[intCropper].ToString();
+                                        registryPath += vendorKey.GetSubKeyNames()[subKeyIndex].ToString();
                                         break;
 
                                     }
@@ -261,21 +261,21 @@ namespace ServerConfigurationManager
                 string registryPath = FusionParentRegKey_CheckBit;
                 string strKeyPath = "";
                 string targetPath = ""; 
-                using (RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(registryPath, true))
+                using (RegistryKey vendorKey = Registry.LocalMachine.OpenSubKey(registryPath, true))
                 {
-                    if (localMachine != null)
+                    if (vendorKey != null)
                     {
-                        for (int intCropper = 0; intCropper < (localMachine.SubKeyCount); intCropper++)
+                        for (int subKeyIndex = 0; subKeyIndex < (vendorKey.SubKeyCount); subKeyIndex++)
                         {
-                            strKeyPath = registryPath + localMachine.GetSubKeyNames()[intCropper].ToString() + "\\";
+                            strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex].ToString() + "\\";
 
-                            using (RegistryKey localMachine1 = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
+                            using (RegistryKey productKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                             {
                                 try
                                 {
                                     // GetValue returns null for a missing value, so ToString
                                     // throws. The catch treats that the same as an invalid folder.
-                                    targetPath = localMachine1.GetValue(strKey).ToString();
+                                    targetPath = productKey.GetValue(strKey).ToString();
                                     if (!string.IsNullOrEmpty(targetPath) && System.IO.Directory.Exists(targetPath))
                                     {
                                         // The root is the registered install folder plus a product
