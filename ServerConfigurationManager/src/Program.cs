@@ -101,7 +101,7 @@ namespace ServerConfigurationManager
                 {
                     for (int subKeyIndex = 0; subKeyIndex < (vendorKey.SubKeyCount); subKeyIndex++)
                     {
-                        strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex].ToString() + "\\";
+                        strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex] + "\\";
 
                         using (RegistryKey productKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                         {
@@ -116,7 +116,7 @@ namespace ServerConfigurationManager
                                     string targetPath = productKey.GetValue("TARGETDIR_PRO").ToString();
                                     if (!string.IsNullOrEmpty(targetPath) && System.IO.Directory.Exists(targetPath))
                                     {
-                                        registryPath += vendorKey.GetSubKeyNames()[subKeyIndex].ToString();
+                                        registryPath += vendorKey.GetSubKeyNames()[subKeyIndex];
                                         break;
 
                                     }
@@ -267,7 +267,7 @@ namespace ServerConfigurationManager
                     {
                         for (int subKeyIndex = 0; subKeyIndex < (vendorKey.SubKeyCount); subKeyIndex++)
                         {
-                            strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex].ToString() + "\\";
+                            strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex] + "\\";
 
                             using (RegistryKey productKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                             {
@@ -393,7 +393,7 @@ namespace ServerConfigurationManager
                     // Strips the "<assembly>.Resource." prefix, so
                     // "ServerConfigurationManager.Resource.Tool.ico" is written as bin\Tool.ico.
                     // Names without that prefix are written under their full resource name.
-                    var filename = strResourceName.Replace(curAsm.GetName().Name.ToString() + ".Resource.", "");
+                    var filename = strResourceName.Replace(curAsm.GetName().Name + ".Resource.", "");
                     ExtractSaveResource(strResourceName, LorvebexRootPath + "bin\\" + filename);
                     Thread.Sleep(500);
                 }
@@ -497,7 +497,7 @@ namespace ServerConfigurationManager
 
                 strLogStringBuilder.AppendLine("LorvebexRootPath:-------" + LorvebexRootPath + strSITE+  "\\bin\\WebDeviceManager.dll");
                 Assembly ass2 = Assembly.LoadFile(LorvebexRootPath + strSITE + "\\bin\\WebDeviceManager.dll");
-                string dllVersion = FileVersionInfo.GetVersionInfo(ass2.Location).ProductVersion.Replace(Convert.ToChar('.'), Convert.ToChar( '_'));
+                string dllVersion = FileVersionInfo.GetVersionInfo(ass2.Location).ProductVersion.Replace('.', '_');
                 strLogStringBuilder.AppendLine("productVersion:-------" + dllVersion);
                 // Resolved again here because FusionParentRegKey_x carries a trailing backslash,
                 // while this form does not.
@@ -1023,7 +1023,7 @@ namespace ServerConfigurationManager
                     var curAsm = Assembly.GetExecutingAssembly();
                     foreach (string strResourceName in resourceName)
                     {
-                        var filename = strResourceName.Replace(curAsm.GetName().Name.ToString() + ".Resource.", "");
+                        var filename = strResourceName.Replace(curAsm.GetName().Name + ".Resource.", "");
                         ExtractSaveResource(strResourceName, LorvebexRootPath + "bin\\" + filename);
 
                         try
@@ -1133,7 +1133,7 @@ namespace ServerConfigurationManager
             thisExe = System.Reflection.Assembly.GetExecutingAssembly();
 
             string strNamespace;
-            strNamespace = thisExe.GetName().Name.ToString();
+            strNamespace = thisExe.GetName().Name;
             // The resource is read from the assembly loaded by name, which is the same assembly as
             // the one executing here.
             var assembly = Assembly.Load(strNamespace);
