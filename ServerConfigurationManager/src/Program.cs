@@ -595,11 +595,10 @@ namespace ServerConfigurationManager
         public static bool Exe_StopProcess(string ProcessName)
         {
 
-            var processName = @ProcessName;
             try
             {
                 Process[] engProcess = null;
-                engProcess = Process.GetProcessesByName(processName);
+                engProcess = Process.GetProcessesByName(ProcessName);
                 foreach (Process p in engProcess)
                 {
                     p.Kill();
@@ -799,8 +798,7 @@ namespace ServerConfigurationManager
                             processExe.StartInfo.UseShellExecute = false;
                             processExe.StartInfo.RedirectStandardOutput = true;
                             processExe.StartInfo.RedirectStandardError = true;
-                            string WorkingDirectory = (strcommand);
-                            processExe.StartInfo.Arguments = ("/c " + WorkingDirectory);
+                            processExe.StartInfo.Arguments = ("/c " + strcommand);
                             processExe.Start();
                             processExe.WaitForExit();
                             sbNewLog.AppendLine(strcommand);
@@ -926,7 +924,6 @@ namespace ServerConfigurationManager
             string strKey = "";
             try
             {
-                bool Is64Bit = Environment.Is64BitOperatingSystem;
 
                 // Called for its side effect of setting LorvebexRootPath, which the file deletes
                 // below depend on.
