@@ -723,31 +723,31 @@ namespace ServerConfigurationManager
 
                         if (string.IsNullOrEmpty(strKey))
                         {
-                            string Is64Bit = "";
+                            string registryViewPath = "";
                             string strcommand = "";
                             Guid CPGuid = Guid.NewGuid();
                             string strPathresgistry = LorvebexRootPath + "bin\\";
                             string fileName = ApplicationName + ".reg";
-                            // q is a double quote and xv is a backslash, used to build .reg syntax
+                            // quote and backslash hold those two characters, used to build .reg syntax
                             // without escape noise.
-                            string q = (char)34 + @"";
-                            string xv = (char)92 + @"";
+                            string quote = (char)34 + @"";
+                            string backslash = (char)92 + @"";
 
                             if (Environment.Is64BitOperatingSystem)
                             {
                                 // On a 64-bit OS the 32-bit regedit imports the file, and the key
                                 // paths name WOW6432Node explicitly to match the 32-bit view used
                                 // elsewhere.
-                                Is64Bit = (xv + @"WOW6432Node" + xv);
+                                registryViewPath = (backslash + @"WOW6432Node" + backslash);
 
-                                strcommand = (winDrive + "Windows\\SysWOW64\\regedit.exe /s " + q + strPathresgistry + "\\" + fileName + q);
+                                strcommand = (winDrive + "Windows\\SysWOW64\\regedit.exe /s " + quote + strPathresgistry + "\\" + fileName + quote);
                             }
                             else
                             {
                               
 
-                                strcommand = ("regedit.exe /s " + q + strPathresgistry + "\\" + fileName + q);
-                                Is64Bit = xv;
+                                strcommand = ("regedit.exe /s " + quote + strPathresgistry + "\\" + fileName + quote);
+                                registryViewPath = backslash;
                             }
 
                             sbNewLog.AppendLine(strKey + "-key Registeer new in process");
@@ -760,34 +760,34 @@ namespace ServerConfigurationManager
 
 
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "]");
-                            writeregfile.AppendLine("@=" + q + ApplicationName + q);
-                            writeregfile.AppendLine(q + "InfoTip\"=" + q + ApplicationTooltip + q);
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "]");
+                            writeregfile.AppendLine("@=" + quote + ApplicationName + quote);
+                            writeregfile.AppendLine(quote + "InfoTip\"=" + quote + ApplicationTooltip + quote);
                             writeregfile.AppendLine();
 
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\DefaultIcon]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\DefaultIcon]");
                             // .reg string values need doubled backslashes, so "C:\X\bin\Tool.ico"
                             // is written as "C:\\X\\bin\\Tool.ico".
-                            writeregfile.AppendLine("@=" + q + IconFilePath.Replace("\\", xv + xv) + q);
+                            writeregfile.AppendLine("@=" + quote + IconFilePath.Replace("\\", backslash + backslash) + quote);
                             writeregfile.AppendLine();
 
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\Shell]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\Shell]");
                             writeregfile.AppendLine();
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open]");
                             writeregfile.AppendLine();
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open\\Command]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open\\Command]");
 
-                            writeregfile.AppendLine("@=" + q + ApplicationPath.Replace("\\", xv + xv) + q);
+                            writeregfile.AppendLine("@=" + quote + ApplicationPath.Replace("\\", backslash + backslash) + quote);
                             writeregfile.AppendLine();
 
 
-                            writeregfile.AppendLine("[HKEY_LOCAL_MACHINE\\SOFTWARE" + Is64Bit + "Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\"
+                            writeregfile.AppendLine("[HKEY_LOCAL_MACHINE\\SOFTWARE" + registryViewPath + "Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\"
                             + strCPRegistrationKey + "]");
-                            writeregfile.AppendLine("@=" + q + ApplicationName + q);
+                            writeregfile.AppendLine("@=" + quote + ApplicationName + quote);
 
                             System.IO.File.WriteAllText(strPathresgistry + "\\" + fileName, writeregfile.ToString());
 
