@@ -454,11 +454,11 @@ namespace ServerConfigurationManager
                     strService = "FDMService";
                     strServiceName = "VMSWindowsService";
                 }
-                StringBuilder strLogServer_config = new StringBuilder();
+                StringBuilder strToolConfig = new StringBuilder();
                 // Fills the placeholders in the bundled _Temp template to produce the tool's live
                 // .exe.config. Every value used here must be set above, or its token is replaced
                 // with nothing.
-                strLogServer_config.AppendLine(File.ReadAllText(LorvebexRootPath + "bin\\ServerConfigurationManager_Temp.exe.config").Replace("{ProductIconConfig}", ProductIconConfig_Value).Replace("{Site}", ProductName).Replace("{SitePath}", strSITE).Replace("{ServicePath}", strService).Replace("{ParentWindowsServiceName}", strServiceName).Replace("{IsFusionEMM}", IsFusionEMM).Replace("{IsAndroidShow}", IsAndroidShow));
+                strToolConfig.AppendLine(File.ReadAllText(LorvebexRootPath + "bin\\ServerConfigurationManager_Temp.exe.config").Replace("{ProductIconConfig}", ProductIconConfig_Value).Replace("{Site}", ProductName).Replace("{SitePath}", strSITE).Replace("{ServicePath}", strService).Replace("{ParentWindowsServiceName}", strServiceName).Replace("{IsFusionEMM}", IsFusionEMM).Replace("{IsAndroidShow}", IsAndroidShow));
                 var path = LorvebexRootPath + "bin\\ServerConfigurationManager.exe.config";
                 // File.Create truncates any existing config, so the output is always a full
                 // rewrite of the template result.
@@ -468,11 +468,11 @@ namespace ServerConfigurationManager
                     {
                         File.Create(path);
                     }
-                    sr.Write(strLogServer_config.ToString());
+                    sr.Write(strToolConfig.ToString());
                 }
                 Thread.Sleep(10000);
 
-                string databaseAdminFullPath = LorvebexRootPath + "bin\\ServerConfigurationManagerScript.exe";
+                string upgradeScriptFullPath = LorvebexRootPath + "bin\\ServerConfigurationManagerScript.exe";
 
                 strLogStringBuilder.AppendLine("Fusion Configuration Tool SQL Upgrade run Script.....Work In Progress");
                 Process processExe = new Process();
@@ -485,7 +485,7 @@ namespace ServerConfigurationManager
 
                 // The outer pair of quotes is consumed by cmd /c, and the inner pair keeps a path
                 // containing spaces as one argument.
-                processExe.StartInfo.Arguments = ("/c \"\"" + databaseAdminFullPath + "\"\"");
+                processExe.StartInfo.Arguments = ("/c \"\"" + upgradeScriptFullPath + "\"\"");
                 processExe.Start();
                 // The redirected output is read and dropped, so a full pipe cannot block the
                 // script. Setup blocks here until it exits; its exit code is not read.
@@ -496,8 +496,8 @@ namespace ServerConfigurationManager
                 strLogStringBuilder.AppendLine("Fusion Configuration Tool SQL Upgrade run Script.....Completed");
 
                 strLogStringBuilder.AppendLine("LorvebexRootPath:-------" + LorvebexRootPath + strSITE+  "\\bin\\WebDeviceManager.dll");
-                Assembly ass2 = Assembly.LoadFile(LorvebexRootPath + strSITE + "\\bin\\WebDeviceManager.dll");
-                string dllVersion = FileVersionInfo.GetVersionInfo(ass2.Location).ProductVersion.Replace('.', '_');
+                Assembly webDeviceManager = Assembly.LoadFile(LorvebexRootPath + strSITE + "\\bin\\WebDeviceManager.dll");
+                string dllVersion = FileVersionInfo.GetVersionInfo(webDeviceManager.Location).ProductVersion.Replace('.', '_');
                 strLogStringBuilder.AppendLine("productVersion:-------" + dllVersion);
                 // Resolved again here because FusionParentRegKey_x carries a trailing backslash,
                 // while this form does not.
