@@ -613,12 +613,12 @@ namespace ServerConfigurationManager
         /// <summary>
         /// Reports "Running" when at least one process has that name, and "" if the lookup throws.
         /// </summary>
-        public static string EXE_CheckServiceStatus(string filename)
+        public static string EXE_CheckServiceStatus(string processName)
         {
             try
             {
                 bool isExist = true;
-                Process[] pname = Process.GetProcessesByName(filename);
+                Process[] pname = Process.GetProcessesByName(processName);
                 if (pname.Length == 0)
                 {
                     isExist = false;
@@ -628,7 +628,7 @@ namespace ServerConfigurationManager
             }
             catch (Exception ex)
             {
-                WriteLog(ex.ToString(), "Checking EXE_CheckServiceStatus " + filename);
+                WriteLog(ex.ToString(), "Checking EXE_CheckServiceStatus " + processName);
                 return "";
             }
 
@@ -1110,16 +1110,16 @@ namespace ServerConfigurationManager
         }
 
         /// <summary>
-        /// Writes the embedded resource named filename to location, replacing any existing file. An
+        /// Writes the embedded resource named resourceName to location, replacing any existing file. An
         /// existing itextsharp file is kept as it is. A missing resource writes nothing.
         /// </summary>
-        public static void ExtractSaveResource(String filename, String location)
+        public static void ExtractSaveResource(String resourceName, String location)
         {
             try
             {
                 if (System.IO.File.Exists(location))
                 {
-                    if(filename.Contains("itextsharp"))
+                    if(resourceName.Contains("itextsharp"))
                     {
                         return;
                     }
@@ -1129,14 +1129,14 @@ namespace ServerConfigurationManager
                 Assembly thisExe;
             thisExe = System.Reflection.Assembly.GetExecutingAssembly();
 
-            string strNamespace;
-            strNamespace = thisExe.GetName().Name;
+            string strAssemblyName;
+            strAssemblyName = thisExe.GetName().Name;
             // The resource is read from the assembly loaded by name, which is the same assembly as
             // the one executing here.
-            var assembly = Assembly.Load(strNamespace);
+            var assembly = Assembly.Load(strAssemblyName);
 
 
-                Stream resFilestream = assembly.GetManifestResourceStream(filename);
+                Stream resFilestream = assembly.GetManifestResourceStream(resourceName);
                 if (resFilestream != null)
                 {
                 BinaryReader br = new BinaryReader(resFilestream);
