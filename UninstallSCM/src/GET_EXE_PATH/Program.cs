@@ -119,20 +119,19 @@ namespace GET_EXE_PATH
                 // The shortcut paths below are built by plain concatenation, which relies on the
                 // root ending in a backslash. A missing shortcut is skipped and a failed delete is
                 // ignored, so shortcut cleanup never stops the uninstall.
-                string igrPath = winDrive;
                 try
                 {
                     try
                     {
-                        if (File.Exists(igrPath + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\LTM\\Server Configuration Manager.lnk"))
-                            File.Delete(igrPath + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\LTM\\Server Configuration Manager.lnk");
+                        if (File.Exists(winDrive + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\LTM\\Server Configuration Manager.lnk"))
+                            File.Delete(winDrive + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\LTM\\Server Configuration Manager.lnk");
                     }
                     catch
                     { }
                     try
                     {
-                        if (File.Exists(igrPath + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\VMS\\Server Configuration Manager.lnk"))
-                            File.Delete(igrPath + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\VMS\\Server Configuration Manager.lnk");
+                        if (File.Exists(winDrive + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\VMS\\Server Configuration Manager.lnk"))
+                            File.Delete(winDrive + "ProgramData\\Microsoft\\Windows\\Start Menu\\Programs\\VMS\\Server Configuration Manager.lnk");
                     }
                     catch
                     { }
@@ -143,8 +142,8 @@ namespace GET_EXE_PATH
                 }
                 try
                 {
-                    if (File.Exists(igrPath + "Users\\All Users\\Desktop\\Server Configuration Manager.lnk"))
-                        File.Delete(igrPath + "Users\\All Users\\Desktop\\Server Configuration Manager.lnk");
+                    if (File.Exists(winDrive + "Users\\All Users\\Desktop\\Server Configuration Manager.lnk"))
+                        File.Delete(winDrive + "Users\\All Users\\Desktop\\Server Configuration Manager.lnk");
                 }
                 catch (Exception ex)
                 {
