@@ -101,11 +101,11 @@ namespace GET_EXE_PATH
                 // killed without waiting for it to exit.
                 string processName = "DatabaseAdministrator";
                 {
-                    Process[] P = null;
+                    Process[] processes = null;
                     try
                     {
-                        P = Process.GetProcessesByName(processName);
-                        foreach (Process p in P)
+                        processes = Process.GetProcessesByName(processName);
+                        foreach (Process p in processes)
                         {
                             p.Kill();
                         }
@@ -172,17 +172,17 @@ namespace GET_EXE_PATH
                 // the deletes that follow. It is overwritten with an empty string rather than
                 // removed. A missing value makes ToString throw, which the empty catch absorbs,
                 // leaving controlPanelKey empty.
-                using (RegistryKey Reg_Hostname = Registry.LocalMachine.OpenSubKey(parentRegKey, true))
+                using (RegistryKey Reg_ProductKey = Registry.LocalMachine.OpenSubKey(parentRegKey, true))
                 {
-                    if (Reg_Hostname != null)
+                    if (Reg_ProductKey != null)
                     {
                         try
                         {
-                            controlPanelKey = Reg_Hostname.GetValue("CONFIGURATION_TOOL_REGISTER_KEY").ToString();
+                            controlPanelKey = Reg_ProductKey.GetValue("CONFIGURATION_TOOL_REGISTER_KEY").ToString();
                         }
                         catch
                         { }
-                        Reg_Hostname.SetValue("CONFIGURATION_TOOL_REGISTER_KEY", "", RegistryValueKind.String);
+                        Reg_ProductKey.SetValue("CONFIGURATION_TOOL_REGISTER_KEY", "", RegistryValueKind.String);
                     }
                 }
                 try
@@ -193,8 +193,8 @@ namespace GET_EXE_PATH
                     {
                         if (Is64BitOperatingSystem())
                         {
-                            RegistryKey parentRegKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\", true);
-                            parentRegKey2.DeleteSubKey(controlPanelKey, false);
+                            RegistryKey nameSpaceKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\", true);
+                            nameSpaceKey.DeleteSubKey(controlPanelKey, false);
                             // Both branches remove the whole CLSID tree, and neither throws when
                             // a key is already absent.
                             RegistryKey DelKey = Registry.ClassesRoot.OpenSubKey(@"WOW6432Node\CLSID\", true);
@@ -202,8 +202,8 @@ namespace GET_EXE_PATH
                         }
                         else
                         {
-                            RegistryKey parentRegKey2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\", true);
-                            parentRegKey2.DeleteSubKey(controlPanelKey, false);
+                            RegistryKey nameSpaceKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\ControlPanel\NameSpace\", true);
+                            nameSpaceKey.DeleteSubKey(controlPanelKey, false);
                             RegistryKey DelKey = Registry.ClassesRoot.OpenSubKey(@"CLSID\", true);
                             DelKey.DeleteSubKeyTree(controlPanelKey, false);
                         }
@@ -453,16 +453,16 @@ namespace GET_EXE_PATH
         /// </summary>
         public static void DeleteDesktopShortcutForAllUsers(string AppName, string AppExe, string icoFilePath)
         {
-            StringBuilder str = new StringBuilder();
+            StringBuilder sbLog = new StringBuilder();
             try
             {
                 string[] DIRList;
                 // Throws if the Users folder does not exist; that case is logged by the outer
                 // catch.
                 DIRList = System.IO.Directory.GetDirectories(winDrive + @"Users");
-                for (int x = 0; x < DIRList.Length; x++)
+                for (int i = 0; i < DIRList.Length; i++)
                 {
-                    string DirForDesktopDirList = DIRList[x];
+                    string DirForDesktopDirList = DIRList[i];
                     try
                     {
                         // The comparison is case-sensitive against winDrive, so the Public profile
@@ -492,7 +492,7 @@ namespace GET_EXE_PATH
             {
                 // Runs even after a failure, so a log entry is written on every call; the builder
                 // is never appended to, so this entry has an empty body.
-                WriteLog(str.ToString(), "Create Desktop Shortcut-For All User");
+                WriteLog(sbLog.ToString(), "Create Desktop Shortcut-For All User");
             }
         }
 
@@ -554,29 +554,29 @@ namespace GET_EXE_PATH
         /// </summary>
         public static string FusionParentRegKey(string FusionParentRegKey, string FusionParentRegKey_CheckBit)
         {
-            string strPath2 = "";
-            using (RegistryKey Reg_Hostname = Registry.LocalMachine.OpenSubKey(FusionParentRegKey, true))
+            string strKeyPath = "";
+            using (RegistryKey Reg_VendorKey = Registry.LocalMachine.OpenSubKey(FusionParentRegKey, true))
             {
-                if (Reg_Hostname != null)
+                if (Reg_VendorKey != null)
                 {
                     // GetSubKeyNames is called again on every pass, so the whole name list is
                     // rebuilt for each index.
-                    for (int i = 0; i < Reg_Hostname.SubKeyCount; i++)
+                    for (int i = 0; i < Reg_VendorKey.SubKeyCount; i++)
                     {
-                        strPath2 = FusionParentRegKey + Reg_Hostname.GetSubKeyNames()[i].ToString() + "\\";
-                        using (RegistryKey Reg_Hostname2 = Registry.LocalMachine.OpenSubKey(strPath2, true))
+                        strKeyPath = FusionParentRegKey + Reg_VendorKey.GetSubKeyNames()[i].ToString() + "\\";
+                        using (RegistryKey Reg_ProductKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                         {
-                            if (Reg_Hostname2 != null)
+                            if (Reg_ProductKey != null)
                             {
                                 try
                                 {
                                     // A subkey without the value makes ToString throw; the catch
                                     // then leaves the key as it was and the search moves on to the
                                     // next subkey.
-                                    string strPath = Reg_Hostname2.GetValue("TARGETDIR_PRO").ToString();
+                                    string strPath = Reg_ProductKey.GetValue("TARGETDIR_PRO").ToString();
                                     if (!string.IsNullOrEmpty(strPath))
                                     {
-                                        FusionParentRegKey += Reg_Hostname.GetSubKeyNames()[i].ToString();
+                                        FusionParentRegKey += Reg_VendorKey.GetSubKeyNames()[i].ToString();
                                         break;
                                     }
                                     strPath = "";
@@ -605,23 +605,23 @@ namespace GET_EXE_PATH
             try
             {
                 string strPath = "";
-                string strPath2 = "";
+                string strKeyPath = "";
 
-                using (RegistryKey Reg_Hostname = Registry.LocalMachine.OpenSubKey(FusionParentRegKey, true))
+                using (RegistryKey Reg_VendorKey = Registry.LocalMachine.OpenSubKey(FusionParentRegKey, true))
                 {
-                    if (Reg_Hostname != null)
+                    if (Reg_VendorKey != null)
                     {
-                        for (int i = 0; i < Reg_Hostname.SubKeyCount; i++)
+                        for (int i = 0; i < Reg_VendorKey.SubKeyCount; i++)
                         {
-                            strPath2 = FusionParentRegKey + Reg_Hostname.GetSubKeyNames()[i].ToString() + "\\";
-                            using (RegistryKey Reg_Hostname2 = Registry.LocalMachine.OpenSubKey(strPath2, true))
+                            strKeyPath = FusionParentRegKey + Reg_VendorKey.GetSubKeyNames()[i].ToString() + "\\";
+                            using (RegistryKey Reg_ProductKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                             {
                                 // If the subkey cannot be opened, or the value is absent, the
                                 // resulting exception is caught here and that subkey is treated as
                                 // empty.
                                 try
                                 {
-                                    strPath = Reg_Hostname2.GetValue(strKey).ToString();
+                                    strPath = Reg_ProductKey.GetValue(strKey).ToString();
                                     if (!string.IsNullOrEmpty(strPath))
                                     {
                                         // "LTM" is matched case-sensitively and "EVRITRA"
@@ -629,7 +629,7 @@ namespace GET_EXE_PATH
                                         // "D:\App\FDM\", and "D:\LTM\" becomes "D:\LTM\LTM\". The
                                         // value is assumed to end in a backslash.
                                         lorvebexRootPath = (strPath.Contains(@"LTM")) || (strPath.ToUpper().Contains(@"EVRITRA")) ? strPath + "LTM\\" : strPath + "FDM\\";
-                                        fusionParentRegKey_x = strPath2;
+                                        fusionParentRegKey_x = strKeyPath;
                                     }
                                     else
                                         strPath = "";
