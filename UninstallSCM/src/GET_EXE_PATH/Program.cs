@@ -563,7 +563,7 @@ namespace GET_EXE_PATH
                     // rebuilt for each index.
                     for (int i = 0; i < Reg_VendorKey.SubKeyCount; i++)
                     {
-                        strKeyPath = FusionParentRegKey + Reg_VendorKey.GetSubKeyNames()[i].ToString() + "\\";
+                        strKeyPath = FusionParentRegKey + Reg_VendorKey.GetSubKeyNames()[i] + "\\";
                         using (RegistryKey Reg_ProductKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                         {
                             if (Reg_ProductKey != null)
@@ -576,7 +576,7 @@ namespace GET_EXE_PATH
                                     string strPath = Reg_ProductKey.GetValue("TARGETDIR_PRO").ToString();
                                     if (!string.IsNullOrEmpty(strPath))
                                     {
-                                        FusionParentRegKey += Reg_VendorKey.GetSubKeyNames()[i].ToString();
+                                        FusionParentRegKey += Reg_VendorKey.GetSubKeyNames()[i];
                                         break;
                                     }
                                     strPath = "";
@@ -613,7 +613,7 @@ namespace GET_EXE_PATH
                     {
                         for (int i = 0; i < Reg_VendorKey.SubKeyCount; i++)
                         {
-                            strKeyPath = FusionParentRegKey + Reg_VendorKey.GetSubKeyNames()[i].ToString() + "\\";
+                            strKeyPath = FusionParentRegKey + Reg_VendorKey.GetSubKeyNames()[i] + "\\";
                             using (RegistryKey Reg_ProductKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                             {
                                 // If the subkey cannot be opened, or the value is absent, the
