@@ -13,7 +13,7 @@ using Xunit.Abstractions;
 namespace Setup.Tests
 {
     /// <summary>
-    /// The setup helper and the uninstaller (004) stop here at their first line,
+    /// The setup helper and the uninstaller stop here at their first line,
     /// Path.GetPathRoot(Environment.SystemDirectory): Mono has no system directory. So each test sets
     /// what Main sets, winDrive (a temporary folder standing for the system drive) and the vendor key
     /// (Mono reports a 64-bit OS), on a product laid out in Mono's registry: TARGETDIR_PRO naming a

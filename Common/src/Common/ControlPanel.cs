@@ -1,5 +1,5 @@
 /*
- * The admin tool's way into the setup helper's and the uninstaller's (004) own registry
+ * The admin tool's way into the setup helper's and the uninstaller's own registry
  * and uninstall code, whose files this library compiles too (see LORVEBEX.CommonLibrary.csproj).
  * Each call sets what that program's Main sets before it runs.
  */
