@@ -95,28 +95,28 @@ namespace ServerConfigurationManager
         {
             string registryPath = FusionParentRegKey_CheckBit;
             string strKeyPath = "";
-            using (RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(registryPath, true))
+            using (RegistryKey vendorKey = Registry.LocalMachine.OpenSubKey(registryPath, true))
             {
-                if (localMachine != null)
+                if (vendorKey != null)
                 {
-                    for (int intCropper = 0; intCropper < (localMachine.SubKeyCount); intCropper++)
+                    for (int subKeyIndex = 0; subKeyIndex < (vendorKey.SubKeyCount); subKeyIndex++)
                     {
-                        strKeyPath = registryPath + localMachine.GetSubKeyNames()[intCropper].ToString() + "\\";
+                        strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex] + "\\";
 
-                        using (RegistryKey localMachine1 = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
+                        using (RegistryKey productKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                         {
                           
-                            if (localMachine1 != null)
+                            if (productKey != null)
                             {
 
                                 try
                                 {
                                     // A subkey with no TARGETDIR_PRO value throws on ToString and
                                     // is skipped by the catch below.
-                                    string targetPath = localMachine1.GetValue("TARGETDIR_PRO").ToString();
+                                    string targetPath = productKey.GetValue("TARGETDIR_PRO").ToString();
                                     if (!string.IsNullOrEmpty(targetPath) && System.IO.Directory.Exists(targetPath))
                                     {
-                                        registryPath += localMachine.GetSubKeyNames()[intCropper].ToString();
+                                        registryPath += vendorKey.GetSubKeyNames()[subKeyIndex];
                                         break;
 
                                     }
@@ -261,21 +261,21 @@ namespace ServerConfigurationManager
                 string registryPath = FusionParentRegKey_CheckBit;
                 string strKeyPath = "";
                 string targetPath = ""; 
-                using (RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(registryPath, true))
+                using (RegistryKey vendorKey = Registry.LocalMachine.OpenSubKey(registryPath, true))
                 {
-                    if (localMachine != null)
+                    if (vendorKey != null)
                     {
-                        for (int intCropper = 0; intCropper < (localMachine.SubKeyCount); intCropper++)
+                        for (int subKeyIndex = 0; subKeyIndex < (vendorKey.SubKeyCount); subKeyIndex++)
                         {
-                            strKeyPath = registryPath + localMachine.GetSubKeyNames()[intCropper].ToString() + "\\";
+                            strKeyPath = registryPath + vendorKey.GetSubKeyNames()[subKeyIndex] + "\\";
 
-                            using (RegistryKey localMachine1 = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
+                            using (RegistryKey productKey = Registry.LocalMachine.OpenSubKey(strKeyPath, true))
                             {
                                 try
                                 {
                                     // GetValue returns null for a missing value, so ToString
                                     // throws. The catch treats that the same as an invalid folder.
-                                    targetPath = localMachine1.GetValue(strKey).ToString();
+                                    targetPath = productKey.GetValue(strKey).ToString();
                                     if (!string.IsNullOrEmpty(targetPath) && System.IO.Directory.Exists(targetPath))
                                     {
                                         // The root is the registered install folder plus a product
@@ -393,7 +393,7 @@ namespace ServerConfigurationManager
                     // Strips the "<assembly>.Resource." prefix, so
                     // "ServerConfigurationManager.Resource.Tool.ico" is written as bin\Tool.ico.
                     // Names without that prefix are written under their full resource name.
-                    var filename = strResourceName.Replace(curAsm.GetName().Name.ToString() + ".Resource.", "");
+                    var filename = strResourceName.Replace(curAsm.GetName().Name + ".Resource.", "");
                     ExtractSaveResource(strResourceName, LorvebexRootPath + "bin\\" + filename);
                     Thread.Sleep(500);
                 }
@@ -454,11 +454,11 @@ namespace ServerConfigurationManager
                     strService = "FDMService";
                     strServiceName = "VMSWindowsService";
                 }
-                StringBuilder strLogServer_config = new StringBuilder();
+                StringBuilder strToolConfig = new StringBuilder();
                 // Fills the placeholders in the bundled _Temp template to produce the tool's live
                 // .exe.config. Every value used here must be set above, or its token is replaced
                 // with nothing.
-                strLogServer_config.AppendLine(File.ReadAllText(LorvebexRootPath + "bin\\ServerConfigurationManager_Temp.exe.config").Replace("{ProductIconConfig}", ProductIconConfig_Value).Replace("{Site}", ProductName).Replace("{SitePath}", strSITE).Replace("{ServicePath}", strService).Replace("{ParentWindowsServiceName}", strServiceName).Replace("{IsFusionEMM}", IsFusionEMM).Replace("{IsAndroidShow}", IsAndroidShow));
+                strToolConfig.AppendLine(File.ReadAllText(LorvebexRootPath + "bin\\ServerConfigurationManager_Temp.exe.config").Replace("{ProductIconConfig}", ProductIconConfig_Value).Replace("{Site}", ProductName).Replace("{SitePath}", strSITE).Replace("{ServicePath}", strService).Replace("{ParentWindowsServiceName}", strServiceName).Replace("{IsFusionEMM}", IsFusionEMM).Replace("{IsAndroidShow}", IsAndroidShow));
                 var path = LorvebexRootPath + "bin\\ServerConfigurationManager.exe.config";
                 // File.Create truncates any existing config, so the output is always a full
                 // rewrite of the template result.
@@ -468,11 +468,11 @@ namespace ServerConfigurationManager
                     {
                         File.Create(path);
                     }
-                    sr.Write(strLogServer_config.ToString());
+                    sr.Write(strToolConfig.ToString());
                 }
                 Thread.Sleep(10000);
 
-                string databaseAdminFullPath = LorvebexRootPath + "bin\\ServerConfigurationManagerScript.exe";
+                string upgradeScriptFullPath = LorvebexRootPath + "bin\\ServerConfigurationManagerScript.exe";
 
                 strLogStringBuilder.AppendLine("Fusion Configuration Tool SQL Upgrade run Script.....Work In Progress");
                 Process processExe = new Process();
@@ -485,7 +485,7 @@ namespace ServerConfigurationManager
 
                 // The outer pair of quotes is consumed by cmd /c, and the inner pair keeps a path
                 // containing spaces as one argument.
-                processExe.StartInfo.Arguments = ("/c \"\"" + databaseAdminFullPath + "\"\"");
+                processExe.StartInfo.Arguments = ("/c \"\"" + upgradeScriptFullPath + "\"\"");
                 processExe.Start();
                 // The redirected output is read and dropped, so a full pipe cannot block the
                 // script. Setup blocks here until it exits; its exit code is not read.
@@ -496,8 +496,8 @@ namespace ServerConfigurationManager
                 strLogStringBuilder.AppendLine("Fusion Configuration Tool SQL Upgrade run Script.....Completed");
 
                 strLogStringBuilder.AppendLine("LorvebexRootPath:-------" + LorvebexRootPath + strSITE+  "\\bin\\WebDeviceManager.dll");
-                Assembly ass2 = Assembly.LoadFile(LorvebexRootPath + strSITE + "\\bin\\WebDeviceManager.dll");
-                string dllVersion = FileVersionInfo.GetVersionInfo(ass2.Location).ProductVersion.Replace(Convert.ToChar('.'), Convert.ToChar( '_'));
+                Assembly webDeviceManager = Assembly.LoadFile(LorvebexRootPath + strSITE + "\\bin\\WebDeviceManager.dll");
+                string dllVersion = FileVersionInfo.GetVersionInfo(webDeviceManager.Location).ProductVersion.Replace('.', '_');
                 strLogStringBuilder.AppendLine("productVersion:-------" + dllVersion);
                 // Resolved again here because FusionParentRegKey_x carries a trailing backslash,
                 // while this form does not.
@@ -595,11 +595,10 @@ namespace ServerConfigurationManager
         public static bool Exe_StopProcess(string ProcessName)
         {
 
-            var processName = @ProcessName;
             try
             {
                 Process[] engProcess = null;
-                engProcess = Process.GetProcessesByName(processName);
+                engProcess = Process.GetProcessesByName(ProcessName);
                 foreach (Process p in engProcess)
                 {
                     p.Kill();
@@ -614,12 +613,12 @@ namespace ServerConfigurationManager
         /// <summary>
         /// Reports "Running" when at least one process has that name, and "" if the lookup throws.
         /// </summary>
-        public static string EXE_CheckServiceStatus(string filename)
+        public static string EXE_CheckServiceStatus(string processName)
         {
             try
             {
                 bool isExist = true;
-                Process[] pname = Process.GetProcessesByName(filename);
+                Process[] pname = Process.GetProcessesByName(processName);
                 if (pname.Length == 0)
                 {
                     isExist = false;
@@ -629,7 +628,7 @@ namespace ServerConfigurationManager
             }
             catch (Exception ex)
             {
-                WriteLog(ex.ToString(), "Checking EXE_CheckServiceStatus " + filename);
+                WriteLog(ex.ToString(), "Checking EXE_CheckServiceStatus " + processName);
                 return "";
             }
 
@@ -724,31 +723,31 @@ namespace ServerConfigurationManager
 
                         if (string.IsNullOrEmpty(strKey))
                         {
-                            string Is64Bit = "";
+                            string registryViewPath = "";
                             string strcommand = "";
                             Guid CPGuid = Guid.NewGuid();
                             string strPathresgistry = LorvebexRootPath + "bin\\";
                             string fileName = ApplicationName + ".reg";
-                            // q is a double quote and xv is a backslash, used to build .reg syntax
+                            // quote and backslash hold those two characters, used to build .reg syntax
                             // without escape noise.
-                            string q = (char)34 + @"";
-                            string xv = (char)92 + @"";
+                            string quote = (char)34 + @"";
+                            string backslash = (char)92 + @"";
 
                             if (Environment.Is64BitOperatingSystem)
                             {
                                 // On a 64-bit OS the 32-bit regedit imports the file, and the key
                                 // paths name WOW6432Node explicitly to match the 32-bit view used
                                 // elsewhere.
-                                Is64Bit = (xv + @"WOW6432Node" + xv);
+                                registryViewPath = (backslash + @"WOW6432Node" + backslash);
 
-                                strcommand = (winDrive + "Windows\\SysWOW64\\regedit.exe /s " + q + strPathresgistry + "\\" + fileName + q);
+                                strcommand = (winDrive + "Windows\\SysWOW64\\regedit.exe /s " + quote + strPathresgistry + "\\" + fileName + quote);
                             }
                             else
                             {
                               
 
-                                strcommand = ("regedit.exe /s " + q + strPathresgistry + "\\" + fileName + q);
-                                Is64Bit = xv;
+                                strcommand = ("regedit.exe /s " + quote + strPathresgistry + "\\" + fileName + quote);
+                                registryViewPath = backslash;
                             }
 
                             sbNewLog.AppendLine(strKey + "-key Registeer new in process");
@@ -761,34 +760,34 @@ namespace ServerConfigurationManager
 
 
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "]");
-                            writeregfile.AppendLine("@=" + q + ApplicationName + q);
-                            writeregfile.AppendLine(q + "InfoTip\"=" + q + ApplicationTooltip + q);
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "]");
+                            writeregfile.AppendLine("@=" + quote + ApplicationName + quote);
+                            writeregfile.AppendLine(quote + "InfoTip\"=" + quote + ApplicationTooltip + quote);
                             writeregfile.AppendLine();
 
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\DefaultIcon]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\DefaultIcon]");
                             // .reg string values need doubled backslashes, so "C:\X\bin\Tool.ico"
                             // is written as "C:\\X\\bin\\Tool.ico".
-                            writeregfile.AppendLine("@=" + q + IconFilePath.Replace("\\", xv + xv) + q);
+                            writeregfile.AppendLine("@=" + quote + IconFilePath.Replace("\\", backslash + backslash) + quote);
                             writeregfile.AppendLine();
 
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\Shell]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\Shell]");
                             writeregfile.AppendLine();
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open]");
                             writeregfile.AppendLine();
 
-                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + Is64Bit + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open\\Command]");
+                            writeregfile.AppendLine("[HKEY_CLASSES_ROOT" + registryViewPath + "CLSID\\" + strCPRegistrationKey + "\\Shell\\Open\\Command]");
 
-                            writeregfile.AppendLine("@=" + q + ApplicationPath.Replace("\\", xv + xv) + q);
+                            writeregfile.AppendLine("@=" + quote + ApplicationPath.Replace("\\", backslash + backslash) + quote);
                             writeregfile.AppendLine();
 
 
-                            writeregfile.AppendLine("[HKEY_LOCAL_MACHINE\\SOFTWARE" + Is64Bit + "Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\"
+                            writeregfile.AppendLine("[HKEY_LOCAL_MACHINE\\SOFTWARE" + registryViewPath + "Microsoft\\Windows\\CurrentVersion\\Explorer\\ControlPanel\\NameSpace\\"
                             + strCPRegistrationKey + "]");
-                            writeregfile.AppendLine("@=" + q + ApplicationName + q);
+                            writeregfile.AppendLine("@=" + quote + ApplicationName + quote);
 
                             System.IO.File.WriteAllText(strPathresgistry + "\\" + fileName, writeregfile.ToString());
 
@@ -799,8 +798,7 @@ namespace ServerConfigurationManager
                             processExe.StartInfo.UseShellExecute = false;
                             processExe.StartInfo.RedirectStandardOutput = true;
                             processExe.StartInfo.RedirectStandardError = true;
-                            string WorkingDirectory = (strcommand);
-                            processExe.StartInfo.Arguments = ("/c " + WorkingDirectory);
+                            processExe.StartInfo.Arguments = ("/c " + strcommand);
                             processExe.Start();
                             processExe.WaitForExit();
                             sbNewLog.AppendLine(strcommand);
@@ -926,7 +924,6 @@ namespace ServerConfigurationManager
             string strKey = "";
             try
             {
-                bool Is64Bit = Environment.Is64BitOperatingSystem;
 
                 // Called for its side effect of setting LorvebexRootPath, which the file deletes
                 // below depend on.
@@ -1023,7 +1020,7 @@ namespace ServerConfigurationManager
                     var curAsm = Assembly.GetExecutingAssembly();
                     foreach (string strResourceName in resourceName)
                     {
-                        var filename = strResourceName.Replace(curAsm.GetName().Name.ToString() + ".Resource.", "");
+                        var filename = strResourceName.Replace(curAsm.GetName().Name + ".Resource.", "");
                         ExtractSaveResource(strResourceName, LorvebexRootPath + "bin\\" + filename);
 
                         try
@@ -1113,16 +1110,16 @@ namespace ServerConfigurationManager
         }
 
         /// <summary>
-        /// Writes the embedded resource named filename to location, replacing any existing file. An
+        /// Writes the embedded resource named resourceName to location, replacing any existing file. An
         /// existing itextsharp file is kept as it is. A missing resource writes nothing.
         /// </summary>
-        public static void ExtractSaveResource(String filename, String location)
+        public static void ExtractSaveResource(String resourceName, String location)
         {
             try
             {
                 if (System.IO.File.Exists(location))
                 {
-                    if(filename.Contains("itextsharp"))
+                    if(resourceName.Contains("itextsharp"))
                     {
                         return;
                     }
@@ -1132,14 +1129,14 @@ namespace ServerConfigurationManager
                 Assembly thisExe;
             thisExe = System.Reflection.Assembly.GetExecutingAssembly();
 
-            string strNamespace;
-            strNamespace = thisExe.GetName().Name.ToString();
+            string strAssemblyName;
+            strAssemblyName = thisExe.GetName().Name;
             // The resource is read from the assembly loaded by name, which is the same assembly as
             // the one executing here.
-            var assembly = Assembly.Load(strNamespace);
+            var assembly = Assembly.Load(strAssemblyName);
 
 
-                Stream resFilestream = assembly.GetManifestResourceStream(filename);
+                Stream resFilestream = assembly.GetManifestResourceStream(resourceName);
                 if (resFilestream != null)
                 {
                 BinaryReader br = new BinaryReader(resFilestream);
