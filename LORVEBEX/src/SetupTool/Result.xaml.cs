@@ -33,12 +33,12 @@ namespace SetupTool
             DataTable dt = new DataTable();
             // Splitting only on '\n' keeps any '\r' in each row, and a trailing newline adds an
             // empty last row: "a\r\nb\n" gives "a\r", "b", "".
-            string[] arr= str.ToString().Split('\n');
+            string[] lines= str.ToString().Split('\n');
             dt.Columns.Add("State");            
             List<StatusShow> ls = new List<StatusShow>();
-            for (int i = 0; i < arr.Length; i++)
+            for (int i = 0; i < lines.Length; i++)
             {
-                string state = arr[i].ToString();
+                string state = lines[i].ToString();
                 ls.Add(new StatusShow { State= state,Status=""});
             }
             gridServiceStatus.ItemsSource = ls;
