@@ -30,15 +30,13 @@ namespace SetupTool
         internal void LoadData(StringBuilder str)
         {
             strLog = str;
-            DataTable dt = new DataTable();
             // Splitting only on '\n' keeps any '\r' in each row, and a trailing newline adds an
             // empty last row: "a\r\nb\n" gives "a\r", "b", "".
             string[] lines= str.ToString().Split('\n');
-            dt.Columns.Add("State");            
             List<StatusShow> ls = new List<StatusShow>();
             for (int i = 0; i < lines.Length; i++)
             {
-                string state = lines[i].ToString();
+                string state = lines[i];
                 ls.Add(new StatusShow { State= state,Status=""});
             }
             gridServiceStatus.ItemsSource = ls;
@@ -49,7 +47,7 @@ namespace SetupTool
             System.Windows.Forms.FolderBrowserDialog objDialoBox = new System.Windows.Forms.FolderBrowserDialog();
             if (objDialoBox.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string path = Common.Log.WriteLog(strLog.ToString(), lblresult.Content.ToString(), objDialoBox.SelectedPath.ToString());
+                string path = Common.Log.WriteLog(strLog.ToString(), lblresult.Content.ToString(), objDialoBox.SelectedPath);
                 MessageBox.Show("Log has been imported to path " + path + ".");
             }
         }
