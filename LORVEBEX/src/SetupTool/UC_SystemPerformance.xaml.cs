@@ -68,19 +68,19 @@ namespace SetupTool
         {
             InitializeComponent();
             // Create a DispatcherTimer.
-            DispatcherTimer t = new DispatcherTimer();
+            DispatcherTimer timer = new DispatcherTimer();
 
             // Configure DispatcherTimer's interval.
-            t.Interval = TimeSpan.FromMilliseconds(1000);
+            timer.Interval = TimeSpan.FromMilliseconds(1000);
 
             // Add a delegate to execute every interval.
-            t.Tick += new EventHandler(timer_Tick);
+            timer.Tick += new EventHandler(timer_Tick);
 
             // Start the timer.
-            t.Start();
+            timer.Start();
             // Stopped while the page is out of the window and started again when it comes back.
-            this.Loaded += (s, e) => t.Start();
-            this.Unloaded += (s, e) => t.Stop();
+            this.Loaded += (s, e) => timer.Start();
+            this.Unloaded += (s, e) => timer.Stop();
         }
         /// <summary>
         /// Runs on the dispatcher thread every second, so it can set label contents directly.
