@@ -102,9 +102,9 @@ namespace SetupTool
                 // Chart Used is the rounded total minus the available value read back from its
                 // label, so it can differ from the Used label; with total 8000 and available 3000
                 // MiB it is 8 - 2.9296875 = 5.0703125 against 4.8828125.
-                PerformanceList.Add(new KeyValuePair<string, double>("Used", Convert.ToDouble(Math.Round(Convert.ToDouble(TotMemory) / 1024, 0)) - Convert.ToDouble(txtAvaMem.Content)));
+                PerformanceList.Add(new KeyValuePair<string, double>("Used", Math.Round(Convert.ToDouble(TotMemory) / 1024, 0) - Convert.ToDouble(txtAvaMem.Content)));
                 PerformanceList.Add(new KeyValuePair<string, double>("Available", Convert.ToDouble(txtAvaMem.Content)));
-                PerformanceList.Add(new KeyValuePair<string, double>("Total", Convert.ToDouble(Math.Round(Convert.ToDouble(TotMemory) / 1024, 0))));
+                PerformanceList.Add(new KeyValuePair<string, double>("Total", Math.Round(Convert.ToDouble(TotMemory) / 1024, 0)));
                 areaChart.Series[0].LegendItems[0] = "Usage";
                 // Assigning a new list to DataContext rebinds the series ItemsSource, which
                 // redraws the chart.
