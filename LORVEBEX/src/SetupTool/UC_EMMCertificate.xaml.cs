@@ -61,7 +61,7 @@ namespace SetupTool
                         {
                             using (fileStream)
                             {
-                                string[] s;
+                                string[] segments;
                                 string fi;
                                 // Multiselect is not set, so FileNames holds just the one picked
                                 // path.
@@ -70,8 +70,8 @@ namespace SetupTool
                                     // Keeps the last segment after a backslash. For example,
                                     // C:\keys\server.key splits into C:, keys and server.key, so
                                     // the file name is server.key.
-                                    s = flName.Split(new char[] { '\\' });
-                                    fi = s[s.Length - 1];
+                                    segments = flName.Split(new char[] { '\\' });
+                                    fi = segments[segments.Length - 1];
                                     // A path ending in a backslash leaves an empty last segment,
                                     // and that case shows a prompt instead of copying.
                                     if (fi == "")
