@@ -180,20 +180,20 @@ namespace SetupTool
                     txtFileKey.Focus();
                     return false;
                 }
-                if (txtFileCsr.Text.ToString() == "" || txtFileCsr.Text.ToString().Trim().Length == 0)
+                if (txtFileCsr.Text == "" || txtFileCsr.Text.Trim().Length == 0)
                 {
                     System.Windows.MessageBox.Show("Please Select csr file.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtFileCsr.Focus();
                     return false;
                 }
-                if (txtFileDir.Text.ToString() == "" || txtFileDir.Text.ToString().Trim().Length == 0)
+                if (txtFileDir.Text == "" || txtFileDir.Text.Trim().Length == 0)
                 {
                     System.Windows.MessageBox.Show("Please Select dir file.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtFileDir.Focus();
                     return false;
                 }
                 // A password made only of spaces counts as missing.
-                if (txtPwd.Password.ToString() == "" || txtPwd.Password.ToString().Trim().Length == 0)
+                if (txtPwd.Password == "" || txtPwd.Password.Trim().Length == 0)
                 {
                     System.Windows.MessageBox.Show("Please enter the password.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtPwd.Focus();
