@@ -81,15 +81,15 @@ namespace SetupTool
                 // scrolling. A null cell is skipped and keeps its default colour.
                 foreach (ServicePort item in gridServiceStatus.Items)
                 {
-                    DataGridCell c = GetCell(rIterator, 1);
-                    if (c != null)
+                    DataGridCell cell = GetCell(rIterator, 1);
+                    if (cell != null)
                     {
                         // Only the exact string "Closed" turns red, and any other value IsPortOpen
                         // returns is shown green.
                         if (item.ServiceStatus == "Closed") 
-                            c.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
+                            cell.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
                         else
-                            c.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
+                            cell.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
 
                     }
                     rIterator++;
@@ -128,14 +128,14 @@ namespace SetupTool
 
         private void gridServiceStatus_LoadingRow(object sender, System.Windows.Controls.DataGridRowEventArgs e)
         {
-            DataGridCell c = GetCell(e.Row.GetIndex(), 1);
-            if (c != null)
+            DataGridCell cell = GetCell(e.Row.GetIndex(), 1);
+            if (cell != null)
             {
                 ServicePort service = (ServicePort)e.Row.Item;
                 if (service.ServiceStatus == "Closed")
                 {
                     var bc = new BrushConverter();
-                    c.Foreground = (SolidColorBrush)bc.ConvertFromString("Red");
+                    cell.Foreground = (SolidColorBrush)bc.ConvertFromString("Red");
                 }
             }
         }
