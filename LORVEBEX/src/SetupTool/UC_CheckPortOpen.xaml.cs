@@ -53,8 +53,6 @@ namespace SetupTool
             try
             {     
 
-                DataTable dt = new DataTable();  
-
                 List<ServicePort> lstportDT = new List<ServicePort>(); 
 
                 // Expects a comma-separated list such as "443,80". A missing key makes ToString
@@ -64,7 +62,7 @@ namespace SetupTool
                 foreach (string strport in strPorts.Split(','))
                 {
                     int getPort = Convert.ToInt32(strport);
-                    lstportDT.Add(new ServicePort { PortNumber = getPort, ServiceStatus =Common.SiteConfig.IsPortOpen(lblIPAdd.Content.ToString(),Convert.ToInt32(getPort)) });
+                    lstportDT.Add(new ServicePort { PortNumber = getPort, ServiceStatus =Common.SiteConfig.IsPortOpen(lblIPAdd.Content.ToString(),getPort) });
                  
                 }
 
