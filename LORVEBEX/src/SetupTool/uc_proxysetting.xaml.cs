@@ -90,8 +90,8 @@ namespace SetupTool
                 // Splits on the first colon, so "proxyhost:8080" gives "proxyhost" in the address
                 // box and "8080" in the port box; the added colon leaves the port empty when there
                 // is none.
-                txtProxyIP.Text = (reg.GetValue("ProxyServer") + ":").Split(':')[0].ToString();
-                txtPort.Text = (reg.GetValue("ProxyServer") + ":").Split(':')[1].ToString();
+                txtProxyIP.Text = (reg.GetValue("ProxyServer") + ":").Split(':')[0];
+                txtPort.Text = (reg.GetValue("ProxyServer") + ":").Split(':')[1];
                 chkSetProxy.IsChecked = reg.GetValue("ProxyEnable").ToString() == "1" ? true : false;
 
             }
