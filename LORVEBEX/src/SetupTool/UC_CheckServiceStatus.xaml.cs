@@ -131,12 +131,12 @@ namespace SetupTool
                 // Holds the ChildWindowsServiceName list followed by the DatabaseCleanUpTool list.
                 // For example, "A,B" and "C" join to "A,B,C" and give three entries. A missing key
                 // makes ToString throw here.
-                string[]  strParentwinService=( System.Configuration.ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString()+","+ System.Configuration.ConfigurationManager.AppSettings["DatabaseCleanUpTool"].ToString()).Split(',');
+                string[]  strChildwinServices=( System.Configuration.ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString()+","+ System.Configuration.ConfigurationManager.AppSettings["DatabaseCleanUpTool"].ToString()).Split(',');
 
                 // Entries under the ParentService key are checked with EXE_CheckWinServiceStatus
                 // and form the first rows of the grid.
-                string strChildwinService = System.Configuration.ConfigurationManager.AppSettings["ParentService"].ToString();
-                foreach (string strWin in strChildwinService.Split(','))
+                string strParentwinService = System.Configuration.ConfigurationManager.AppSettings["ParentService"].ToString();
+                foreach (string strWin in strParentwinService.Split(','))
                 {                 
 
                     string getService = strWin.ToString();
@@ -157,9 +157,9 @@ namespace SetupTool
 
                 string wwState = "";
                 int x;
-                for (x = 0; x < strParentwinService.Length; x++)
+                for (x = 0; x < strChildwinServices.Length; x++)
                 {
-                    var getwinService = strParentwinService[x].ToString();
+                    var getwinService = strChildwinServices[x].ToString();
                     wwState = Common.SiteConfig.EXE_CheckServiceStatus(getwinService);
                     // Every entry in this list gets a row, and any state other than "Running" is
                     // recorded, whereas the first loop records only "Stopped".
