@@ -93,15 +93,15 @@ namespace SetupTool
                 // cancelled. A null cell is skipped.
                 foreach (ServiceDetail item in gridServiceStatus.Items)
                 {
-                    DataGridCell c = GetCell(rIterator, 1);
-                    if (c != null)
+                    DataGridCell cell = GetCell(rIterator, 1);
+                    if (cell != null)
                     {
                         // Only "Stopped" is red, and every other status string the checks return
                         // is shown green.
                         if (item.ServiceStatus == "Stopped") 
-                            c.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
+                            cell.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
                         else
-                            c.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
+                            cell.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
 
                     } rIterator++;
                 }
@@ -156,10 +156,10 @@ namespace SetupTool
                 }
 
                 string wwState = "";
-                int x;
-                for (x = 0; x < strChildwinServices.Length; x++)
+                int i;
+                for (i = 0; i < strChildwinServices.Length; i++)
                 {
-                    var getwinService = strChildwinServices[x].ToString();
+                    var getwinService = strChildwinServices[i].ToString();
                     wwState = Common.SiteConfig.EXE_CheckServiceStatus(getwinService);
                     // Every entry in this list gets a row, and any state other than "Running" is
                     // recorded, whereas the first loop records only "Stopped".
@@ -239,14 +239,14 @@ namespace SetupTool
         /// </summary>
         private void gridServiceStatus_LoadingRow(object sender, System.Windows.Controls.DataGridRowEventArgs e)
         {
-            DataGridCell c = GetCell(e.Row.GetIndex(), 1);
-            if (c != null)
+            DataGridCell cell = GetCell(e.Row.GetIndex(), 1);
+            if (cell != null)
             {
                 ServiceDetail service = (ServiceDetail)e.Row.Item;
                 if (service.ServiceStatus == "Stopped")
                 {
                     var bc = new BrushConverter();
-                    c.Foreground = (SolidColorBrush)bc.ConvertFromString("Red");
+                    cell.Foreground = (SolidColorBrush)bc.ConvertFromString("Red");
                 }
             }
         }
@@ -415,7 +415,7 @@ namespace SetupTool
                         {
                             System.Diagnostics.Process[] pProcess = null;
 
-                            System.Diagnostics.Process p = null;
+                            System.Diagnostics.Process process = null;
 
                             // Starts DatabaseAdministrator.exe hidden from SoftwareRootPath only
                             // when no process with that name is running, so repeated clicks do not
@@ -423,12 +423,12 @@ namespace SetupTool
                             pProcess = System.Diagnostics.Process.GetProcessesByName("DatabaseAdministrator");
                             if (pProcess.Length == 0)
                             {
-                                p = new System.Diagnostics.Process();
-                                p.StartInfo.WorkingDirectory = SoftwareRootPath;
-                                p.StartInfo.FileName = "DatabaseAdministrator.exe";
-                                p.StartInfo.CreateNoWindow = true;
-                                p.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                                p.Start();
+                                process = new System.Diagnostics.Process();
+                                process.StartInfo.WorkingDirectory = SoftwareRootPath;
+                                process.StartInfo.FileName = "DatabaseAdministrator.exe";
+                                process.StartInfo.CreateNoWindow = true;
+                                process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                                process.Start();
                             }
                         }
                         else
