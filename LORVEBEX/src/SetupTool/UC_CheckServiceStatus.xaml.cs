@@ -125,7 +125,6 @@ namespace SetupTool
             {
 
                 strServicess = new StringBuilder();
-                DataTable dt = new DataTable(); 
                 List<ServiceDetail> lstserDT = new List<ServiceDetail>(); 
                  
                 // Holds the ChildWindowsServiceName list followed by the DatabaseCleanUpTool list.
@@ -136,10 +135,9 @@ namespace SetupTool
                 // Entries under the ParentService key are checked with EXE_CheckWinServiceStatus
                 // and form the first rows of the grid.
                 string strParentwinService = System.Configuration.ConfigurationManager.AppSettings["ParentService"].ToString();
-                foreach (string strWin in strParentwinService.Split(','))
+                foreach (string getService in strParentwinService.Split(','))
                 {                 
 
-                    string getService = strWin.ToString();
                     string wState = Common.SiteConfig.EXE_CheckWinServiceStatus(getService);
                     // An entry reported as "NA" gets no row and is not recorded in strServicess.
                     if (wState != "NA")
@@ -159,7 +157,7 @@ namespace SetupTool
                 int i;
                 for (i = 0; i < strChildwinServices.Length; i++)
                 {
-                    var getwinService = strChildwinServices[i].ToString();
+                    var getwinService = strChildwinServices[i];
                     wwState = Common.SiteConfig.EXE_CheckServiceStatus(getwinService);
                     // Every entry in this list gets a row, and any state other than "Running" is
                     // recorded, whereas the first loop records only "Stopped".
@@ -481,7 +479,7 @@ namespace SetupTool
                         {
                             if (objSite.State == ObjectState.Stopped || objSite.State == ObjectState.Stopping || objSite.State == ObjectState.Unknown)
                             {
-                                if (objSite.Name.Trim().ToString().ToUpper() == VMS_SITE.Trim().ToString().ToUpper())
+                                if (objSite.Name.Trim().ToUpper() == VMS_SITE.Trim().ToUpper())
                                 {
                                     objSite.ServerAutoStart = true;
                                     objSite.Start();
