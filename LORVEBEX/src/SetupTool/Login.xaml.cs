@@ -194,9 +194,9 @@ namespace SetupTool
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             Login lgn = new Login();
-            bool b = lgn.IsValidateCredentials(txtUId.Text, txtPWD.Password, "Norvivel");
+            bool isValid = lgn.IsValidateCredentials(txtUId.Text, txtPWD.Password, "Norvivel");
 
-            if (b == true)
+            if (isValid == true)
             {
                 LoadAccess("");
 
