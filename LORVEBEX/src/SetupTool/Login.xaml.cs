@@ -85,9 +85,7 @@ namespace SetupTool
                 btnClose.SetValue(Button.BackgroundProperty, (SolidColorBrush)bc.ConvertFromString("#374d65"));
                 btnLogin.SetValue(Button.BackgroundProperty, (SolidColorBrush)bc.ConvertFromString("#374d65"));
 
-                BitmapImage liLogin = new BitmapImage();
-                ImageBrush logoBrush = new ImageBrush();
-                Image image = new Image();
+                BitmapImage liLogin;
                 if (System.Configuration.ConfigurationManager.AppSettings["IsFusionEMM"].ToString() == "0" && System.Configuration.ConfigurationManager.AppSettings["ProductIconConfig"].ToString() == "FUSION-STD")
                 {
                     ProductIconConfig = "FUSION-UDM-P";
@@ -171,8 +169,8 @@ namespace SetupTool
 
 
 
-                logoBrush = new ImageBrush();
-                image = new Image();
+                ImageBrush logoBrush = new ImageBrush();
+                Image image = new Image();
                 image.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/bg/" + SetupBg));
                 logoBrush.ImageSource = image.Source;
 
@@ -347,8 +345,7 @@ namespace SetupTool
                    
 
                     DBA da = new DBA();
-                    DataSet ds = new DataSet();
-                    ds = da.GetWeb_Server_Details();
+                    DataSet ds = da.GetWeb_Server_Details();
                    
                     home.Title = lvlVersionHdr.Content.ToString() + " " + lvlVersionHdr_Copy.Content.ToString() + " ( " + Convert.ToString(ds.Tables[0].Rows[0]["WebServerAddress"]) + " )";
 
