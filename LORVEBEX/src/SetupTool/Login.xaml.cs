@@ -389,7 +389,6 @@ namespace SetupTool
             DataTable dtSchedules = new DataTable();
             IUser user = FactoryUser.getUser();
             bool isLogin = false;
-            List<string> lstNum = new List<string>();
             try
             {
                 user.Operation_Name = "Validate_Domain_Users";
@@ -464,7 +463,6 @@ namespace SetupTool
             bool isAdsDomain = false;
             string strUserName = string.Empty;
             string strDomain = string.Empty;
-            string strCustomerId = string.Empty;
             IUser user = FactoryUser.getUser();
             user.Operation_Name = "ChkDomainUser";
             user.Is_Procedure = "QUERY";
@@ -501,7 +499,6 @@ namespace SetupTool
                 {
                     user.UserName = userName;
                     user.Domain_Name = strDomain;
-                    string strPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     string strErrMsgs = Convert.ToString(user.ReadSingleValueFromDatabase());
                     if (strErrMsgs == "1")
                     {
