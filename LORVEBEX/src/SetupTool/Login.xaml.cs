@@ -274,7 +274,7 @@ namespace SetupTool
                 }
                 else
                 {
-                    string userName = txtUId.Text.ToString().Trim();
+                    string userName = txtUId.Text.Trim();
                     DataTable dt = new DataTable();
                     bool isAdsDomainUser = CheckDomainuser(userName);
                     if (isAdsDomainUser)
@@ -284,17 +284,17 @@ namespace SetupTool
                         if (userName.Contains("\\"))
                         {
                             string[] strarry = userName.Split('\\');
-                            UserName = strarry[1].ToString().Trim();
-                            Domain = strarry[0].ToString().Trim();
-                            Password = txtPWD.Password.ToString().Trim();
+                            UserName = strarry[1].Trim();
+                            Domain = strarry[0].Trim();
+                            Password = txtPWD.Password.Trim();
 
                         }
                         else if (userName.Contains("@"))
                         {
                             string[] strarry = userName.Split('@');
-                            UserName = strarry[0].ToString().Trim();
-                            Domain = strarry[1].ToString().Trim();
-                            Password = txtPWD.Password.ToString().Trim();
+                            UserName = strarry[0].Trim();
+                            Domain = strarry[1].Trim();
+                            Password = txtPWD.Password.Trim();
 
                         }
                         //ValidateAdsUser
@@ -471,8 +471,8 @@ namespace SetupTool
                 if (userName.Contains("\\"))
                 {
                     string[] strarry = userName.Split('\\');
-                    strUserName = strarry[1].ToString().Trim();
-                    strDomain = strarry[0].ToString().Trim();
+                    strUserName = strarry[1].Trim();
+                    strDomain = strarry[0].Trim();
                     user.UserName = strUserName;
                     user.Domain_Name = strDomain;
                     string strErrMsgs = Convert.ToString(user.ReadSingleValueFromDatabase());
@@ -485,8 +485,8 @@ namespace SetupTool
                 else if (userName.Contains("@"))
                 {
                     string[] strarry = userName.Split('@');
-                    strUserName = strarry[0].ToString().Trim();
-                    strDomain = strarry[1].ToString().Trim();
+                    strUserName = strarry[0].Trim();
+                    strDomain = strarry[1].Trim();
                     user.UserName = strUserName;
                     user.Domain_Name = strDomain;
                     string strErrMsgs = Convert.ToString(user.ReadSingleValueFromDatabase());
