@@ -2,7 +2,7 @@
  * Shows the MIME mappings of the IIS site named in the Site app setting and lets an administrator
  * add or remove them. LodaServiceStatus merges the required extension list from the MimeList
  * setting with the site's effective staticContent entries, and it records every configured
- * extension in serviceExists. LoadMIMEDetail binds that list to the grid, then walks each row's
+ * extension in siteMimes. LoadMIMEDetail binds that list to the grid, then walks each row's
  * cells to set the status text, the colors and which of the Add or Remove buttons is enabled.
  * Adding goes through ServerManager, while removing edits the site's web.config file directly.
  * Both reload the grid afterwards and write an audit entry, and a failure of that audit entry is
@@ -51,7 +51,7 @@ namespace SetupTool
         /// Parses color names and hex strings such as "#D8D8D8" into brushes for the status and
         /// button cells.
         /// </summary>
-        System.Windows.Media.BrushConverter converter_objCSS = new System.Windows.Media.BrushConverter();
+        System.Windows.Media.BrushConverter brushConverter = new System.Windows.Media.BrushConverter();
         /// <summary>
         /// The Site app setting must be present, because ToString is called on it directly; the
         /// border is sized to the grid height plus 10 so that it frames the grid.
@@ -118,7 +118,7 @@ namespace SetupTool
         /// Extensions of every entry in the site's effective staticContent collection, rebuilt on
         /// each load; LoadMIMEDetail uses it to decide each row's status.
         /// </summary>
-        List<MimeDetail> serviceExists = new List<MimeDetail>();
+        List<MimeDetail> siteMimes = new List<MimeDetail>();
         /// <summary>
         /// Builds the grid rows, with required entries first and then entries found on the site,
         /// and sets mimeMismatchCount as a side effect. On any exception it logs the error, shows
@@ -126,8 +126,8 @@ namespace SetupTool
         /// </summary>
         public List<MimeDetail> LodaServiceStatus()
         {
-            List<MimeDetail> lstRunningServices = new List<MimeDetail>();
-            serviceExists = new List<MimeDetail>();
+            List<MimeDetail> lstMimeDetails = new List<MimeDetail>();
+            siteMimes = new List<MimeDetail>();
             try
             {
                 // Each MimeList entry has the form extension*type and is split on '*'; an entry
@@ -136,7 +136,7 @@ namespace SetupTool
                 string[] mimeList = ConfigurationManager.AppSettings["MimeList"].ToString().Split(',');
                 for (int i = 0; i < mimeList.Length; i++)
                 {
-                    lstRunningServices.Add(new MimeDetail()
+                    lstMimeDetails.Add(new MimeDetail()
                     {
                         fileExtension = mimeList[i].ToString().Split('*')[0].ToString(),
                         mimeType = mimeList[i].ToString().Split('*')[1].ToString(),
@@ -158,7 +158,7 @@ namespace SetupTool
                     // attribute order of the mimeMap schema.
                     foreach (ConfigurationElement MimeMap in staticContentCollection)
                     {
-                        serviceExists.Add(new MimeDetail()
+                        siteMimes.Add(new MimeDetail()
                         {
                             fileExtension = MimeMap.Attributes[0].Value.ToString()
                         });
@@ -166,9 +166,9 @@ namespace SetupTool
                         // its extension is not already a row.
                         if (MimeMap.IsLocallyStored)
                         {
-                            if (!lstRunningServices.Any(ti => ti.fileExtension == MimeMap.Attributes[0].Value.ToString()))
+                            if (!lstMimeDetails.Any(ti => ti.fileExtension == MimeMap.Attributes[0].Value.ToString()))
                             {
-                                lstRunningServices.Add(new MimeDetail()
+                                lstMimeDetails.Add(new MimeDetail()
                                 {
                                     fileExtension = MimeMap.Attributes[0].Value.ToString(),
                                     mimeType = MimeMap.Attributes[1].Value.ToString(),
@@ -176,9 +176,9 @@ namespace SetupTool
                                 });
                             }
                         }
-                        else if (!lstRunningServices.Any(ti => ti.fileExtension == MimeMap.Attributes[0].Value.ToString()))
+                        else if (!lstMimeDetails.Any(ti => ti.fileExtension == MimeMap.Attributes[0].Value.ToString()))
                         {
-                            lstRunningServices.Add(new MimeDetail()
+                            lstMimeDetails.Add(new MimeDetail()
                             {
                                 fileExtension = MimeMap.Attributes[0].Value.ToString(),
                                 mimeType = MimeMap.Attributes[1].Value.ToString(),
@@ -192,21 +192,21 @@ namespace SetupTool
                 // Counts the required rows (the first mimeList.Length) whose extension is configured
                 // on the site. Example: MimeList requires .a, .b and .c, and the site stores only .a
                 // locally; the rows are .a, .b and .c, cnt is 1, and mimeMismatchCount becomes 3 - 1 = 2.
-                foreach (var x in lstRunningServices.Take(mimeList.Length))
+                foreach (var mime in lstMimeDetails.Take(mimeList.Length))
                 {
-                    if (serviceExists.Any(ti => ti.fileExtension == x.fileExtension))
+                    if (siteMimes.Any(ti => ti.fileExtension == mime.fileExtension))
                     {
                         cnt = cnt + 1;
                     }
                 }
                 mimeMismatchCount = mimeList.Count() - cnt;
-                return lstRunningServices;
+                return lstMimeDetails;
             }
             catch (Exception ex)
             {
                 Common.Log.WriteLog(ex.ToString(), "Load MIME Type service status");
                 MessageBox.Show("Error:" + ex.Message);
-                return lstRunningServices;
+                return lstMimeDetails;
             }
         }
         #endregion
@@ -224,9 +224,9 @@ namespace SetupTool
         /// Passes the argument to MimeMapping.GetMimeMapping, which returns the MIME type
         /// registered for a file name or extension, not an extension.
         /// </summary>
-        public static string FindExtension(string mimeType)
+        public static string FindMimeType(string fileName)
         {
-            return System.Web.MimeMapping.GetMimeMapping(mimeType);
+            return System.Web.MimeMapping.GetMimeMapping(fileName);
         }
         /// <summary>
         /// Searches the visual tree below parent depth first and returns the first descendant of
@@ -541,22 +541,22 @@ namespace SetupTool
                     // separator, so it must end with one.
                     string deletionPath = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + "\\" + ConfigurationManager.AppSettings["SitePath"].ToString() + "web.config";
                     XDocument doc = XDocument.Load(deletionPath);
-                    XmlDocument doc1 = new XmlDocument();
+                    XmlDocument xmlDoc = new XmlDocument();
                     // Root.ToString() leaves out the XML declaration, so the file is saved back
                     // without one.
-                    doc1.LoadXml(doc.Root.ToString());
-                    XmlNodeList staticMandatory = doc1.SelectNodes(@"//configuration/system.webServer/staticContent/mimeMap");
+                    xmlDoc.LoadXml(doc.Root.ToString());
+                    XmlNodeList staticMandatory = xmlDoc.SelectNodes(@"//configuration/system.webServer/staticContent/mimeMap");
                     bool _isDeleted = false;
-                    foreach (var nodes in staticMandatory)
+                    foreach (var node in staticMandatory)
                     {
                         // A node matches when its markup contains fileExtension="ext" exactly,
                         // with double quotes and the trimmed extension; the MIME type is not
                         // compared. Each match is removed and the file is saved at once.
-                        if (((System.Xml.XmlLinkedNode)nodes).OuterXml.ToString().Contains(@"fileExtension=" + '"' + fileExtension + '"'))
+                        if (((System.Xml.XmlLinkedNode)node).OuterXml.ToString().Contains(@"fileExtension=" + '"' + fileExtension + '"'))
                         {
-                            XmlNode par = ((System.Xml.XmlLinkedNode)nodes).ParentNode;
-                            par.RemoveChild((System.Xml.XmlLinkedNode)nodes);
-                            doc1.Save(deletionPath);
+                            XmlNode par = ((System.Xml.XmlLinkedNode)node).ParentNode;
+                            par.RemoveChild((System.Xml.XmlLinkedNode)node);
+                            xmlDoc.Save(deletionPath);
                             _isDeleted = true;
                         }
                     }
@@ -595,15 +595,15 @@ namespace SetupTool
         /// <summary>
         /// Rebinds the grid, then styles each row through its cells, where Status, Add and Remove
         /// are columns 2, 3 and 4. A row counts as configured when its extension is in
-        /// serviceExists. Exceptions are only written to the log, so the user sees no error.
+        /// siteMimes. Exceptions are only written to the log, so the user sees no error.
         /// </summary>
         private void LoadMIMEDetail()
         {
             try
             {
-                List<MimeDetail> lstServices = LodaServiceStatus();
+                List<MimeDetail> lstMimeDetails = LodaServiceStatus();
 
-                gridServiceStatus.ItemsSource = lstServices;
+                gridServiceStatus.ItemsSource = lstMimeDetails;
 
                 int row = 0;
                 // GetCell scrolls rows into view as needed, so walking every row moves the grid's
@@ -616,7 +616,7 @@ namespace SetupTool
                     DataGridCell cell_Remove = GetCell(row, 4);
                     if (cell_Status != null)
                     {
-                        if (serviceExists.Any(ti => ti.fileExtension == dr.fileExtension))
+                        if (siteMimes.Any(ti => ti.fileExtension == dr.fileExtension))
                         {
                             cell_Status.Content = "Exists";
                             cell_Add.IsEnabled = false;
@@ -624,8 +624,8 @@ namespace SetupTool
                             // Writing Status on the item is what later makes btnAddMime_Click_1
                             // ignore this row.
                             dr.Status = "Exists";
-                            cell_Status.Foreground = (SolidColorBrush)converter_objCSS.ConvertFromString("Green");
-                            cell_Add.Background = (SolidColorBrush)converter_objCSS.ConvertFromString("#D8D8D8");
+                            cell_Status.Foreground = (SolidColorBrush)brushConverter.ConvertFromString("Green");
+                            cell_Add.Background = (SolidColorBrush)brushConverter.ConvertFromString("#D8D8D8");
                         }
                         else
                         {
@@ -641,7 +641,7 @@ namespace SetupTool
                     row++;
                 }
 
-                gridServiceStatus.ItemsSource = lstServices;
+                gridServiceStatus.ItemsSource = lstMimeDetails;
 
 
             }
