@@ -84,7 +84,7 @@ namespace AdminTool.Tests
         [Fact]
         public void MimeSettings_AddsAMimeMapToTheWebConfigTheRemoveEdits()
         {
-            // LodaServiceStatus's read, then AddMime's calls, as UC_MimeType makes them on ServerManager.
+            // LoadMimeStatus's read, then AddMime's calls, as UC_MimeType makes them on ServerManager.
             using (ServerManager iis = new ServerManager())
             {
                 Assert.NotNull(iis.Sites[Site].Applications["/"].VirtualDirectories["/"]);

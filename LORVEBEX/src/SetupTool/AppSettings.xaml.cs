@@ -1006,7 +1006,7 @@ namespace SetupTool
                 //MIME Information
                 UC_MimeType ucMIMEInfo = new UC_MimeType();
                 // Fills the static UC_MimeType.mimeMismatchCount read below.
-                ucMIMEInfo.LodaServiceStatus();
+                ucMIMEInfo.LoadMimeStatus();
 
                 int i = 0;
                 // The sound file, notification.wav beside the exe (RootPath), is loaded only when

@@ -1,6 +1,6 @@
 /*
  * Shows the MIME mappings of the IIS site named in the Site app setting and lets an administrator
- * add or remove them. LodaServiceStatus merges the required extension list from the MimeList
+ * add or remove them. LoadMimeStatus merges the required extension list from the MimeList
  * setting with the site's effective staticContent entries, and it records every configured
  * extension in siteMimes. LoadMIMEDetail binds that list to the grid, then walks each row's
  * cells to set the status text, the colors and which of the Add or Remove buttons is enabled.
@@ -124,7 +124,7 @@ namespace SetupTool
         /// and sets mimeMismatchCount as a side effect. On any exception it logs the error, shows
         /// the message and returns the rows built so far.
         /// </summary>
-        public List<MimeDetail> LodaServiceStatus()
+        public List<MimeDetail> LoadMimeStatus()
         {
             List<MimeDetail> lstMimeDetails = new List<MimeDetail>();
             siteMimes = new List<MimeDetail>();
@@ -214,7 +214,7 @@ namespace SetupTool
         #region GetVisualChild<T> Helper Method
         /// <summary>
         /// Marking the event handled cancels sorting, so the rows keep the order built by
-        /// LodaServiceStatus.
+        /// LoadMimeStatus.
         /// </summary>
         private void gridServiceStatus_Sorting_1(object sender, DataGridSortingEventArgs e)
         {
@@ -318,7 +318,7 @@ namespace SetupTool
             try
             { 
                 MimeDetail objMime = (sender as Button).DataContext as MimeDetail;
-                // Status is "Exists" for rows marked so by LodaServiceStatus or LoadMIMEDetail, so
+                // Status is "Exists" for rows marked so by LoadMimeStatus or LoadMIMEDetail, so
                 // ADD on a configured row does nothing even while its button is enabled.
                 if (objMime.Status == "Exists")
                 {
@@ -601,7 +601,7 @@ namespace SetupTool
         {
             try
             {
-                List<MimeDetail> lstMimeDetails = LodaServiceStatus();
+                List<MimeDetail> lstMimeDetails = LoadMimeStatus();
 
                 gridServiceStatus.ItemsSource = lstMimeDetails;
 
