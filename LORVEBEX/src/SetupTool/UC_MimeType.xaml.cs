@@ -138,8 +138,8 @@ namespace SetupTool
                 {
                     lstMimeDetails.Add(new MimeDetail()
                     {
-                        fileExtension = mimeList[i].ToString().Split('*')[0].ToString(),
-                        mimeType = mimeList[i].ToString().Split('*')[1].ToString(),
+                        fileExtension = mimeList[i].Split('*')[0],
+                        mimeType = mimeList[i].Split('*')[1],
                         Status = ""
                     });
                 }
@@ -324,8 +324,8 @@ namespace SetupTool
                 {
                     return;
                 }
-                string fileExtension = objMime.fileExtension.ToString().Trim();
-                string mimeType = objMime.mimeType.ToString().Trim();
+                string fileExtension = objMime.fileExtension.Trim();
+                string mimeType = objMime.mimeType.Trim();
                 
                 // The mapping is written only after the user confirms; answering No leaves the
                 // configuration unchanged.
@@ -534,8 +534,8 @@ namespace SetupTool
                 if (ResultBox == MessageBoxResult.Yes)
                 {
                     MimeDetail objMime = (sender as Button).DataContext as MimeDetail;
-                    string fileExtension = objMime.fileExtension.ToString().Trim();
-                    string mimeType = objMime.mimeType.ToString().Trim();
+                    string fileExtension = objMime.fileExtension.Trim();
+                    string mimeType = objMime.mimeType.Trim();
                     // The path is built from the parent of the folder that contains this assembly,
                     // then the SitePath setting, then "web.config"; SitePath is joined without a
                     // separator, so it must end with one.
@@ -552,7 +552,7 @@ namespace SetupTool
                         // A node matches when its markup contains fileExtension="ext" exactly,
                         // with double quotes and the trimmed extension; the MIME type is not
                         // compared. Each match is removed and the file is saved at once.
-                        if (((System.Xml.XmlLinkedNode)node).OuterXml.ToString().Contains(@"fileExtension=" + '"' + fileExtension + '"'))
+                        if (((System.Xml.XmlLinkedNode)node).OuterXml.Contains(@"fileExtension=" + '"' + fileExtension + '"'))
                         {
                             XmlNode par = ((System.Xml.XmlLinkedNode)node).ParentNode;
                             par.RemoveChild((System.Xml.XmlLinkedNode)node);
