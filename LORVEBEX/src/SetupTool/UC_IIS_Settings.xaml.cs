@@ -77,13 +77,13 @@ namespace SetupTool
         /// <summary>
         ///  Update the Status
         /// </summary>
-        /// <param name="Msg1"></param>
+        /// <param name="message"></param>
         /// <param name="progress"></param>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
             // Caps values above 100, e.g. 150 becomes 100; negative values pass through unchanged.
             progress = (progress > 100) ? 100 : progress;
-            Msg = Msg1;
+            Msg = message;
             // Blocks here until the modal progress dialog is closed, so the label update below is
             // queued only after the dialog is gone.
             OnWorkerMethodStart(progress);
@@ -246,13 +246,13 @@ namespace SetupTool
 
                     // Alter Color if the Status is Disabled.
                     BrushConverter bc = new BrushConverter();
-                    // r tracks the row index alongside the items because GetCell works by index;
+                    // rowIndex tracks the row index alongside the items because GetCell works by index;
                     // column 1 is the Component column.
-                    int r = 0;
+                    int rowIndex = 0;
                     foreach (var item in gridServiceStatus.Items)
                     {
                         // GetCell may scroll rows into view to obtain their containers.
-                        DataGridCell cell1 = GetCell(r, 1);
+                        DataGridCell cell1 = GetCell(rowIndex, 1);
                         if (cell1 != null)
                         {
                             if (!((IISServicePort)item).check)
@@ -268,7 +268,7 @@ namespace SetupTool
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Blue");
                             }
                         }
-                        r = r + 1;
+                        rowIndex = rowIndex + 1;
                     }
                     // Hides the status labels that the progress calls left showing.
                     HideProgress();
@@ -341,10 +341,10 @@ namespace SetupTool
 
                     // Alter Color if the Status is Disabled.
                     BrushConverter bc = new BrushConverter();
-                    int r = 0;
+                    int rowIndex = 0;
                     foreach (var item in gridServiceStatus.Items)
                     {
-                        DataGridCell cell1 = GetCell(r, 1);
+                        DataGridCell cell1 = GetCell(rowIndex, 1);
                         if (cell1 != null)
                         {
                             if (!((IISServicePort)item).check)
@@ -360,7 +360,7 @@ namespace SetupTool
                                 cell1.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Blue");
                             }
                         }
-                        r = r + 1;
+                        rowIndex = rowIndex + 1;
                     }
                     try
                     {
