@@ -296,7 +296,7 @@ namespace SetupTool
         /// opens no progress dialog and leaves the status labels as they are. The click handler
         /// uses it to reload after a change.
         /// </summary>
-        private void LoadIISFeatureStatus_()
+        private void ReloadIISFeatureStatus()
         {
             try
             {
@@ -683,7 +683,7 @@ namespace SetupTool
                 {
                     // Reloads without the progress dialog; when the component's display text is
                     // exactly "ASP.NET", the grid is left as it is.
-                    LoadIISFeatureStatus_();
+                    ReloadIISFeatureStatus();
                 }
             }
             catch (Exception ex)
