@@ -400,7 +400,7 @@ namespace SetupTool
                 // so the setting needs its own leading separator. A missing setting throws and
                 // ends in the catch, and the file is read again on every call.
                 _xmldoc.Load(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + System.Configuration.ConfigurationManager.AppSettings["IISComponentNamesPath"].ToString());
-                return _xmldoc.SelectSingleNode("IIS/" + _key) == null ? Key : Convert.ToString(_xmldoc.SelectSingleNode("IIS/" + _key).InnerText);
+                return _xmldoc.SelectSingleNode("IIS/" + _key) == null ? Key : _xmldoc.SelectSingleNode("IIS/" + _key).InnerText;
             }
             catch (Exception)
             {
