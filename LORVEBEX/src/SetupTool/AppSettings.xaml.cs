@@ -743,17 +743,17 @@ namespace SetupTool
         {
             try
             {
-                Process Kill_sosSrv = new Process();
-                Kill_sosSrv.StartInfo.WorkingDirectory = "C:\\";
-                Kill_sosSrv.StartInfo.FileName = "cmd.exe";
-                Kill_sosSrv.StartInfo.CreateNoWindow = true;
-                Kill_sosSrv.StartInfo.UseShellExecute = false;
-                Kill_sosSrv.StartInfo.RedirectStandardOutput = true;
-                Kill_sosSrv.StartInfo.RedirectStandardError = true;
-                string s = ("taskkill /F /IM ServerConfigurationManager.exe /T");
-                Kill_sosSrv.StartInfo.Arguments = "/c " + s;
-                Kill_sosSrv.Start();
-                Kill_sosSrv.WaitForExit();
+                Process killProcess = new Process();
+                killProcess.StartInfo.WorkingDirectory = "C:\\";
+                killProcess.StartInfo.FileName = "cmd.exe";
+                killProcess.StartInfo.CreateNoWindow = true;
+                killProcess.StartInfo.UseShellExecute = false;
+                killProcess.StartInfo.RedirectStandardOutput = true;
+                killProcess.StartInfo.RedirectStandardError = true;
+                string command = ("taskkill /F /IM ServerConfigurationManager.exe /T");
+                killProcess.StartInfo.Arguments = "/c " + command;
+                killProcess.Start();
+                killProcess.WaitForExit();
             }
             catch (Exception ex)
             {
@@ -984,7 +984,7 @@ namespace SetupTool
         }
 
         /// <summary>
-        /// Counts alert categories into i, from 0 to 2: one when UC_MimeType reports missing MIME
+        /// Counts alert categories into alertCount, from 0 to 2: one when UC_MimeType reports missing MIME
         /// types, and one when UC_CheckServiceStatus lists stopped services. Both values are
         /// statics that those controls fill in their load methods, so a fresh control is created
         /// and loaded on each call. With ShowNotification true, each category also adds a popup and
@@ -1008,7 +1008,7 @@ namespace SetupTool
                 // Fills the static UC_MimeType.mimeMismatchCount read below.
                 ucMIMEInfo.LoadMimeStatus();
 
-                int i = 0;
+                int alertCount = 0;
                 // The sound file, notification.wav beside the exe (RootPath), is loaded only when
                 // Play is called. If it cannot be played, the exception goes to the catch and the
                 // badge keeps its old value.
@@ -1026,7 +1026,7 @@ namespace SetupTool
                         });
                         audio.Play();
                     }
-                    i += 1;
+                    alertCount += 1;
                     // Appended whether or not popups are shown, so the troubleshooting panel
                     // always reflects the latest check.
                     strTroubleshootDescr.Append("# MIME \n There are " + Convert.ToString(UC_MimeType.mimeMismatchCount) + " number of MIME types are missing in Web Site. \n\n");
@@ -1054,18 +1054,18 @@ namespace SetupTool
                         });
                         audio.Play();
                     }
-                    i += 1;
+                    alertCount += 1;
                     strTroubleshootDescr.Append("# Service Status \n There are few below services are stopped. \n" + UC_CheckServiceStatus.strServicess);
                 }
 
                 // Plays the sound again only when the count has risen since the last refresh, for
-                // example badge 1 and i 2. The badge text must parse as an integer; this method
+                // example badge 1 and alertCount 2. The badge text must parse as an integer; this method
                 // writes it, and the XAML starts it at 0.
-                if (Convert.ToInt32(txtNotificationCount.Text) < i)
+                if (Convert.ToInt32(txtNotificationCount.Text) < alertCount)
                 {
                     audio.Play();
                 }
-                txtNotificationCount.Text = Convert.ToString(i);
+                txtNotificationCount.Text = Convert.ToString(alertCount);
             }
             catch (Exception ex)
             { Common.Log.WriteLog("Load Alerts:-" + ex.Message, "Load Alerts"); }
