@@ -171,8 +171,7 @@ namespace SetupTool
             try
             {
                 DataAccessLayer.DBA dAccess = new DataAccessLayer.DBA();
-                DataSet dsDomainDetail = new DataSet();
-                dsDomainDetail = dAccess.GetWeb_Server_Details();
+                DataSet dsDomainDetail = dAccess.GetWeb_Server_Details();
                 this.Title = "LORVEBEX Admin Tool - FQDN " + Convert.ToString(dsDomainDetail.Tables[0].Rows[0]["WebServerAddress"]);
             }
             catch (Exception ex)
@@ -1042,7 +1041,7 @@ namespace SetupTool
                 usCheckServices.LoadServiceDetail();
                 // A non-empty list means at least one stopped service. A null list throws here,
                 // and the catch handles it.
-                if (Convert.ToInt32(UC_CheckServiceStatus.strServicess.Length) > 0)
+                if (UC_CheckServiceStatus.strServicess.Length > 0)
                 {
                     if (ShowNotification)
                     {
