@@ -355,8 +355,6 @@ namespace SetupTool
             {
                 try
                 {
-                    DataSet dsDB = new DataSet();
-                    DataTable dt = new DataTable();
                     DBA objDBA = new DBA();
                     
                     // Later backup and restore calls read DatabaseName and lblDBName, so this
@@ -364,7 +362,7 @@ namespace SetupTool
                     DatabaseName = Common.SQLConnection.GetDatabaseName();
                     lblDBName.Content = DatabaseName;
 
-                    dsDB = objDBA.GetSQLBackupDetail();
+                    DataSet dsDB = objDBA.GetSQLBackupDetail();
 
                     gridServiceStatus.ItemsSource = null;
 
@@ -372,7 +370,7 @@ namespace SetupTool
                     {
                         return;
                     }
-                    dt = dsDB.Tables[0];
+                    DataTable dt = dsDB.Tables[0];
                     if (dt == null)
                     {
                         return;
@@ -703,9 +701,6 @@ namespace SetupTool
 
                         DataAccessLayer.DBA objDB = new DBA();
                         lblDBName.Content = DatabaseName;
-                        string VMSBakLoc = txtDBBkpPath.Text;
-                        string bakname = DatabaseName + "-" + DateTime.Now.ToString("dd_MM_yyyy hhmmss-.bak");
-                        string intlg = VMSBakLoc + "\\" + bakname;
                         // A positive return means the file was deleted. Zero or a negative value
                         // leaves the list unchanged and shows the interrupted message.
                         int success = objDB.DeleteDatabaseBackUp(selectedDetail.BackupPath);
@@ -1065,8 +1060,7 @@ namespace SetupTool
                 try
                 {
                     DBA DBA = new DBA();
-                    DataSet ds = new DataSet();
-                    ds = DBA.GetDBScheduleDetail();
+                    DataSet ds = DBA.GetDBScheduleDetail();
                     if (ds == null)
                     {
                         return;
