@@ -133,9 +133,9 @@ namespace SetupTool
         /// dispatcher next processes its queue, not at the moment this returns. Each call therefore
         /// holds up the caller's next step until the worker finishes.
         /// </summary>
-        void UpdateProgress(string Msg1, int progress)
+        void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = UpdateMyDelegateLabel;
             lblsts.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, UpdateMyDelegate, progress);
@@ -150,12 +150,12 @@ namespace SetupTool
         /// </summary>
         private void OnWorkerMethodStart(int val)
         {
-            LORVEBEX.Application.MyClass p = new LORVEBEX.Application.MyClass();
-            p.OnWorkerComplete += new LORVEBEX.Application.MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
+            LORVEBEX.Application.MyClass worker = new LORVEBEX.Application.MyClass();
+            worker.OnWorkerComplete += new LORVEBEX.Application.MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
 
-            System.Threading.ThreadStart ts = new System.Threading.ThreadStart(p.WorkerMethod);
-            System.Threading.Thread t = new System.Threading.Thread(ts);
-            t.Start();
+            System.Threading.ThreadStart ts = new System.Threading.ThreadStart(worker.WorkerMethod);
+            System.Threading.Thread thread = new System.Threading.Thread(ts);
+            thread.Start();
 
             // The host window must be an AppSettings; otherwise this cast throws and the caller's
             // catch handles the exception.
@@ -271,7 +271,7 @@ namespace SetupTool
                     // then 020509-.bak. Morning and afternoon runs at the same clock time
                     // therefore produce the same time part.
                     string bakname = DatabaseName + "-" + DBversion + "_" + DateTime.Now.ToString("ddMMyyyyhhmmss-.bak");
-                    string intlg = VMSBakLoc + "\\" + bakname;
+                    string backupFilePath = VMSBakLoc + "\\" + bakname;
                     // Each UpdateProgress waits for its worker, and the Sleep calls add fixed
                     // delays on the UI thread, so the backup call starts only after both steps
                     // have finished.
@@ -281,7 +281,7 @@ namespace SetupTool
                     Thread.Sleep(500);
                     // A positive return counts as success. Zero or a negative value shows the
                     // interrupted message and leaves the progress bar as it is.
-                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, intlg, DBversion);
+                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, backupFilePath, DBversion);
                     if (res > 0)
                     {
                         Thread.Sleep(3000);
@@ -326,13 +326,13 @@ namespace SetupTool
                     lblDBName.Content = DatabaseName;
                     string VMSBakLoc = txtDBBkpPath.Text;
                     string bakname = DatabaseName + "-" + DBversion + "_" + DateTime.Now.ToString("dd_MM_yyyy hhmmss-.bak");
-                    string intlg = VMSBakLoc + "\\" + bakname;
+                    string backupFilePath = VMSBakLoc + "\\" + bakname;
 
 
-                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, intlg, DBversion);
+                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, backupFilePath, DBversion);
                     if (res > 0)
                     {
-                        Common.Log.WriteLog("Auto Schedule Backup.Database:" + DatabaseName + " Backup Path:" + intlg, "Auto Schedule Backup");
+                        Common.Log.WriteLog("Auto Schedule Backup.Database:" + DatabaseName + " Backup Path:" + backupFilePath, "Auto Schedule Backup");
                     }
                     else
                     {
@@ -779,8 +779,8 @@ namespace SetupTool
                 {
                     if (!string.IsNullOrEmpty(e.Text.Trim()))
                     {
-                        int cTi = Convert.ToInt32(ddlMI.Text.ToString() + e.Text.Trim());
-                        e.Handled = cTi > 59;
+                        int typedValue = Convert.ToInt32(ddlMI.Text.ToString() + e.Text.Trim());
+                        e.Handled = typedValue > 59;
                     }
                     else
                     {
@@ -805,8 +805,8 @@ namespace SetupTool
                 {
                     if (!string.IsNullOrEmpty(e.Text.Trim()))
                     {
-                        int cTi = Convert.ToInt32(txtDate.Text.ToString() + e.Text.Trim());
-                        e.Handled = cTi > 31;
+                        int typedValue = Convert.ToInt32(txtDate.Text.ToString() + e.Text.Trim());
+                        e.Handled = typedValue > 31;
                     }
                     else
                     {
@@ -1163,10 +1163,10 @@ namespace SetupTool
                     System.Windows.Forms.FolderBrowserDialog FBD = new System.Windows.Forms.FolderBrowserDialog();
                     if (FBD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        FileInfo f1 = new FileInfo(selectedDetail.BackupPath);
+                        FileInfo backupFile = new FileInfo(selectedDetail.BackupPath);
                         // File.Copy without overwrite throws when the target folder already holds
                         // a file of that name, and the catch shows the message.
-                        File.Copy(selectedDetail.BackupPath, (FBD.SelectedPath + "\\" + f1.Name));
+                        File.Copy(selectedDetail.BackupPath, (FBD.SelectedPath + "\\" + backupFile.Name));
                         try { AuditLogging.InsertLog("Manage Database", AppSettings.LoginUserId, "Database Backup Export>>Database Backup Exported.Backup File:" + selectedDetail.BackupPath); }
                         catch { }
                         System.Windows.MessageBox.Show("Database backup file exported sucecessfully", "Backup/Restore", MessageBoxButton.OK, MessageBoxImage.Asterisk);
