@@ -83,7 +83,7 @@ namespace SetupTool
             ci.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy"; // row formatting 
             System.Threading.Thread.CurrentThread.CurrentCulture = ci;
             SqlConnection SQLCon = new SqlConnection(Common.SQLConnection.GetConnectionString());
-            DatabaseName = SQLCon.Database.ToString();
+            DatabaseName = SQLCon.Database;
             // Example: an assembly at C:\App\bin\Tool.exe gives C:\App.
             SoftwareRootPath = Path.GetDirectoryName(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location));
             try
@@ -93,9 +93,9 @@ namespace SetupTool
                 txtDBBkpPath.Text = dba.GetSQLBackupDefaultPath().Tables[0].Rows[0]["Data"].ToString();
                 txtSchDBBKPath.Text = txtDBBkpPath.Text;
 
-                lblDBServerName.Content = SQLCon.DataSource.ToString();
-                lblDBName.Content = SQLCon.Database.ToString();
-                lblCust.Content = SQLCon.Database.ToString();
+                lblDBServerName.Content = SQLCon.DataSource;
+                lblDBName.Content = SQLCon.Database;
+                lblCust.Content = SQLCon.Database;
             }
             catch (Exception ex)
             {
@@ -467,8 +467,8 @@ namespace SetupTool
                                 var ChildWindowsServiceNames = ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString().Split(',');
                                 for (int i = 0; i < ChildWindowsServiceNames.Length; i++)
                                 {
-                                    var ChildWindowsServiceName = ChildWindowsServiceNames[i].ToString() + ".exe.config";
-                                    if (!Common.SiteConfig.Exe_StopProcess(ChildWindowsServiceNames[i].ToString()))
+                                    var ChildWindowsServiceName = ChildWindowsServiceNames[i] + ".exe.config";
+                                    if (!Common.SiteConfig.Exe_StopProcess(ChildWindowsServiceNames[i]))
                                     {
                                         System.Windows.MessageBox.Show("Restoration process interrupted,Unable to stop servicess.Please contact with administrator.", "Database Restore", MessageBoxButton.OK, MessageBoxImage.Error);
                                         lblsts.Visibility = Visibility.Hidden;
@@ -658,7 +658,7 @@ namespace SetupTool
                             {
                                 if (s.State == ObjectState.Stopped || s.State == ObjectState.Stopping || s.State == ObjectState.Unknown)
                                 {
-                                    if (s.Name.Trim().ToString().ToUpper() == VMS_SITE.Trim().ToString().ToUpper())
+                                    if (s.Name.Trim().ToUpper() == VMS_SITE.Trim().ToUpper())
                                     {
                                         s.ServerAutoStart = true;
                                         s.Start();
@@ -779,7 +779,7 @@ namespace SetupTool
                 {
                     if (!string.IsNullOrEmpty(e.Text.Trim()))
                     {
-                        int typedValue = Convert.ToInt32(ddlMI.Text.ToString() + e.Text.Trim());
+                        int typedValue = Convert.ToInt32(ddlMI.Text + e.Text.Trim());
                         e.Handled = typedValue > 59;
                     }
                     else
@@ -805,7 +805,7 @@ namespace SetupTool
                 {
                     if (!string.IsNullOrEmpty(e.Text.Trim()))
                     {
-                        int typedValue = Convert.ToInt32(txtDate.Text.ToString() + e.Text.Trim());
+                        int typedValue = Convert.ToInt32(txtDate.Text + e.Text.Trim());
                         e.Handled = typedValue > 31;
                     }
                     else
@@ -838,16 +838,16 @@ namespace SetupTool
                         if (result == MessageBoxResult.Yes)
                         {
                             string ChkActive = chkActive.IsChecked == true ? "1" : "0";
-                            string Occure = ddlOccure.Text.ToString();
+                            string Occure = ddlOccure.Text;
                             string StartDate = dtStartDate.Text;
                             string MonthlyDate = txtDate.Text;
                             // For Daily or Monthly the day list is disabled, but its text is still
                             // sent, whatever it shows, such as --Select--.
-                            string WeekDay = ddlDay.Text.ToString();
+                            string WeekDay = ddlDay.Text;
                             // Hour and minute join as HH:MI; for example, 07 and 30 give 07:30.
                             // ddlMI is editable, so typed minute text passes through as entered,
                             // and LoadScheduleDetail splits the value back on the colon.
-                            string Time = ddlTime.Text.ToString() + ":" + ddlMI.Text.Trim();
+                            string Time = ddlTime.Text + ":" + ddlMI.Text.Trim();
                             string EndDate = dtEndDate.Text;
                             string backuploc = txtSchDBBKPath.Text.Trim();
 
@@ -1082,8 +1082,8 @@ namespace SetupTool
                     // The stored time is split on the colon: 07:30 gives 07 for the hour and 30
                     // for the minute. A value without a colon throws on index 1, and the catch
                     // reports it.
-                    ddlTime.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[0].ToString().Trim();
-                    ddlMI.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[1].ToString();
+                    ddlTime.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[0].Trim();
+                    ddlMI.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[1];
                     // The flag text is read as an integer, and any nonzero value checks the box.
                     chkActive.IsChecked = Convert.ToBoolean(Convert.ToInt32(ds.Tables[0].Rows[0]["DB_BACKUP_SCH"].ToString().Trim()));
                     txtDate.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_MONTHLY_DATE"].ToString().Trim();
