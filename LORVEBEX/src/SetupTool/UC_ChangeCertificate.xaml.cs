@@ -97,10 +97,10 @@ namespace SetupTool
         /// </summary>
         public static bool IsErr = false;
         /// <summary>
-        /// Holds the database connection string, not a query; it is fetched from
+        /// Holds the database connection string; it is fetched from
         /// Common.SQLConnection just before the stored procedure calls.
         /// </summary>
-        static string strQuery = string.Empty;
+        static string strConnectionString = string.Empty;
         /// <summary>
         /// Port parsed from the registry link in the constructor and used for the https binding;
         /// "8443" gives the binding information "*:8443:".
@@ -124,9 +124,9 @@ namespace SetupTool
         /// therefore changes when the dispatcher next processes its queue, for example inside the
         /// next step's modal loop or after the current handler returns.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
             this.lblsts.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, this.UpdateMyDelegate, progress);
@@ -219,8 +219,8 @@ namespace SetupTool
                 this.VMS_SITE = System.Configuration.ConfigurationManager.AppSettings["Site"].ToString();
 
                 string VMSLink = LORVEBEX.CommonLibrary.Regedit.GetValue("VMSLINK_PRO").ToString();
-                string s = VMSLink.Split('/')[2].ToString();
-                SITE_PORT = s.Split(':')[1].ToString();
+                string hostAndPort = VMSLink.Split('/')[2].ToString();
+                SITE_PORT = hostAndPort.Split(':')[1].ToString();
 
                 // Two GetDirectoryName calls climb from the assembly file to the parent of its
                 // folder, and the SitePath setting is then appended. An assembly at
@@ -372,18 +372,18 @@ namespace SetupTool
                                         // becomes "app.min.js", and any parts after the fifth are
                                         // dropped. A name with fewer than four parts throws, which
                                         // ends the loop in the catch below.
-                                        foreach (string v in embeddedResourceFilesName)
+                                        foreach (string resourceName in embeddedResourceFilesName)
                                         {
-                                            string[] abc = v.ToString().Split('.');
-                                            int len = abc.Length;
+                                            string[] nameParts = resourceName.ToString().Split('.');
+                                            int len = nameParts.Length;
                                             string file = string.Empty;
                                             if (len == 4)
                                             {
-                                                file = abc[2].ToString() + '.' + abc[3].ToString();
+                                                file = nameParts[2].ToString() + '.' + nameParts[3].ToString();
                                             }
                                             else
                                             {
-                                                file = abc[2].ToString() + '.' + abc[3].ToString() + '.' + abc[4].ToString();
+                                                file = nameParts[2].ToString() + '.' + nameParts[3].ToString() + '.' + nameParts[4].ToString();
                                             }
                                             // The file is deleted here and again inside
                                             // ExtractSaveResource, so new content always replaces
@@ -392,7 +392,7 @@ namespace SetupTool
                                             {
                                                 File.Delete(DestinationPath + "\\" + file);
                                             }
-                                            ExtractSaveResource(v, DestinationPath + "\\" + file);
+                                            ExtractSaveResource(resourceName, DestinationPath + "\\" + file);
                                         }
                                     }
                                     catch (Exception er)
@@ -500,8 +500,8 @@ namespace SetupTool
                 // Substring(0, 3) takes the drive root, "D:\" from "D:\Sites\App\", so the scratch
                 // folder is at a fixed path on that drive. A SitePath shorter than three
                 // characters throws here.
-                string s = currentExecutablePath.Substring(0, 3);
-                newpath = s + "LORVEBEX\\Templenovo";
+                string driveRoot = currentExecutablePath.Substring(0, 3);
+                newpath = driveRoot + "LORVEBEX\\Templenovo";
 
                 // Removing any earlier scratch folder matters because every later step judges
                 // success by File.Exists, and a file left from a previous run would be copied out
@@ -1575,7 +1575,7 @@ namespace SetupTool
                 // Clears the inherited config path so that later child processes of this tool do
                 // not pick up the scratch config.
                 Environment.SetEnvironmentVariable("OPENSSL_CONF", string.Empty);
-                strQuery = Common.SQLConnection.GetConnectionString();
+                strConnectionString = Common.SQLConnection.GetConnectionString();
 
                 // Binding happens only if the copied server.pfx exists, so a failed openssl chain
                 // leaves the current binding untouched.
@@ -1587,21 +1587,21 @@ namespace SetupTool
                     this.InstallCertificate(this.VMS_SITE, this.SitePath + @"OpenSSLTools\server.pfx", "pass_123");
                     // The stored procedures record the file names, not the contents, of the
                     // certificate and key that the proxy uses.
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "server.crt", strQuery);
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "server.key", strQuery);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "server.crt", strConnectionString);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "server.key", strConnectionString);
                     UpdateProgress("Processing.", 70);
 
                 }
 
                 // The secure-connection flag is written even when no PFX was bound.
-                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strQuery);
+                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strConnectionString);
                 UpdateProgress("Processing.", 80);
                 try
                 {
                     // Grants the machine account access to the database. The extra wrapper keeps a
                     // grant failure from turning the run into an error after the certificate was
                     // bound.
-                    this.Execute_Command_Windows_Remote_DB_Authentication(strQuery);
+                    this.Execute_Command_Windows_Remote_DB_Authentication(strConnectionString);
                 }
                 catch
                 {
@@ -1718,10 +1718,10 @@ namespace SetupTool
                     File.Delete(location);
                 }
                 Assembly _assembly = Assembly.GetExecutingAssembly();
-                var assemblyFullName = _assembly.GetName().Name.ToString();
+                var assemblyName = _assembly.GetName().Name.ToString();
                 // Loads the assembly by its simple name and reads the resource from the assembly
                 // returned.
-                Assembly thisExe = System.Reflection.Assembly.Load(assemblyFullName);
+                Assembly thisExe = System.Reflection.Assembly.Load(assemblyName);
                 System.IO.Stream file = thisExe.GetManifestResourceStream(filename);
                 if (file != null)
                 {
@@ -1783,8 +1783,8 @@ namespace SetupTool
                     FQDM_name = Common.SiteConfig.GetLocalIPAddress();
                 }
                 FQDM_name = new string((FQDM_name ?? string.Empty).Where(c => char.IsLetterOrDigit(c) || c == '.' || c == '-' || c == '_' || c == ':').ToArray());
-                string s = currentExecutablePath.Substring(0, 3);
-                newpath = s + "LORVEBEX\\Templenovo";
+                string driveRoot = currentExecutablePath.Substring(0, 3);
+                newpath = driveRoot + "LORVEBEX\\Templenovo";
 
                 bool isExists = System.IO.Directory.Exists(newpath);
                 if (isExists)
@@ -1992,7 +1992,7 @@ namespace SetupTool
                 // The scratch folder is removed before binding; the binding reads the copy in
                 // OpenSSLTools.
                 DeleteExistsingFiles(newpath);
-                strQuery = Common.SQLConnection.GetConnectionString();
+                strConnectionString = Common.SQLConnection.GetConnectionString();
 
                 // Binding depends on the copy in OpenSSLTools, so a failed pkcs12 step skips the
                 // bind, while the flag and the grants below still run.
@@ -2002,16 +2002,16 @@ namespace SetupTool
                     this.InstallCertificate(this.VMS_SITE, this.SitePath + @"OpenSSLTools\fusion.ca.cert.pfx", "fusion");
                     // Records the certificate and key file names that were just copied into
                     // HTMLVNC\websockify for the proxy.
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "fusion.ca.cert", strQuery);
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "fusion.ca.key", strQuery);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "fusion.ca.cert", strConnectionString);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "fusion.ca.key", strConnectionString);
                     UpdateProgress("Processing.", 70);
 
                 }
-                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strQuery);
+                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strConnectionString);
                 UpdateProgress("Processing.", 80);
                 // This call has no extra wrapper here; its own outer catch shows any failure
                 // without rethrowing.
-                this.Execute_Command_Windows_Remote_DB_Authentication(strQuery);
+                this.Execute_Command_Windows_Remote_DB_Authentication(strConnectionString);
                 Common.Log.WriteLog(strMsg.ToString().Replace("pass:fusion", "pass:**********"), "Commands");
 
                 UpdateProgress("Completed.", 100);
@@ -2067,18 +2067,18 @@ namespace SetupTool
                     strServerName = ServerName.Substring(0, 15);
                     isMoreThan15Digit = true;
                 }
-                string strmachinename = string.Empty;
+                string strDomainPrefix = string.Empty;
                 if (domainname.Contains("."))
                 {
-                    string[] uniqueid1 = domainname.ToString().Trim().Split('.');
-                    strmachinename = uniqueid1[0].ToString().Trim();
+                    string[] domainParts = domainname.ToString().Trim().Split('.');
+                    strDomainPrefix = domainParts[0].ToString().Trim();
 
                 }
                 else
                 {
-                    strmachinename = domainname;
+                    strDomainPrefix = domainname;
                 }
-                if (string.IsNullOrEmpty(strmachinename))
+                if (string.IsNullOrEmpty(strDomainPrefix))
                 {
                     return;
                 }
@@ -2117,12 +2117,12 @@ namespace SetupTool
                             // building it into the SQL text.
                             objCommnad = new SqlCommand("exec sp_grantdbaccess @machinename", objSqlConnection);
                             objCommnad.CommandType = CommandType.Text;
-                            objCommnad.Parameters.AddWithValue("@machinename", strmachinename + "\\" + strServerName + "$");
+                            objCommnad.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + strServerName + "$");
                             objCommnad.ExecuteNonQuery();
 
                             objCommnad1 = new SqlCommand("exec sp_addrolemember  'db_owner', @machinename", objSqlConnection);
                             objCommnad1.CommandType = CommandType.Text;
-                            objCommnad1.Parameters.AddWithValue("@machinename", strmachinename + "\\" + strServerName + "$");
+                            objCommnad1.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + strServerName + "$");
                             objCommnad1.ExecuteNonQuery();
                             if (objCommnad != null)
                             {
@@ -2142,10 +2142,10 @@ namespace SetupTool
                     // The full-name user and role membership are attempted even after the
                     // truncated pair; their errors go only to strMsg.
                     SqlCommand objCommnad11 = new SqlCommand("exec sp_grantdbaccess @machinename", objSqlConnection);
-                    objCommnad11.Parameters.AddWithValue("@machinename", strmachinename + "\\" + ServerName + "$");
+                    objCommnad11.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + ServerName + "$");
 
                     SqlCommand objCommnad12 = new SqlCommand("exec sp_addrolemember  'db_owner', @machinename", objSqlConnection);
-                    objCommnad12.Parameters.AddWithValue("@machinename", strmachinename + "\\" + ServerName + "$");
+                    objCommnad12.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + ServerName + "$");
 
                     try
                     {
@@ -2154,7 +2154,7 @@ namespace SetupTool
                     }
                     catch (Exception exp)
                     {
-                        strMsg.AppendLine("exec sp_grantdbaccess '" + strmachinename + "\\" + ServerName + "$'" + exp.Message);
+                        strMsg.AppendLine("exec sp_grantdbaccess '" + strDomainPrefix + "\\" + ServerName + "$'" + exp.Message);
                     }
 
                     try
@@ -2164,7 +2164,7 @@ namespace SetupTool
                     }
                     catch (Exception exp)
                     {
-                        strMsg.AppendLine("exec sp_addrolemember  'db_owner','" + strmachinename + "\\" + ServerName + "$'" + exp.Message);
+                        strMsg.AppendLine("exec sp_addrolemember  'db_owner','" + strDomainPrefix + "\\" + ServerName + "$'" + exp.Message);
 
                     }
                     if (objSqlConnection.State == System.Data.ConnectionState.Open)
@@ -2390,7 +2390,7 @@ namespace SetupTool
                                     {
                                         UpdateProgress("Processing", 30);
                                         this.VMS_SITE = site.Name.ToString();
-                                        strQuery = Common.SQLConnection.GetConnectionString();
+                                        strConnectionString = Common.SQLConnection.GetConnectionString();
 
                                         if (!InstallCertificate(this.VMS_SITE, this.strpfxfile, this.password))
                                         {
@@ -2407,14 +2407,14 @@ namespace SetupTool
                                         str = this.txtFileCrt.Text.Split('\\');
                                         crtfile = str[str.Length - 1];
                                         if (crtfile != string.Empty)
-                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", crtfile, strQuery);
+                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", crtfile, strConnectionString);
                                         UpdateProgress("Processing", 50);
                                         str = this.txtFileKey.Text.Split('\\');
                                         string keyfile = str[str.Length - 1];
                                         if (keyfile != string.Empty)
-                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", keyfile, strQuery);
+                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", keyfile, strConnectionString);
                                         UpdateProgress("Processing", 60);
-                                        UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strQuery);
+                                        UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strConnectionString);
                                         UpdateProgress("Processing", 70);
                                     }
                                 }
