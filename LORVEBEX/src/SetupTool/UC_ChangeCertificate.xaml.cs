@@ -471,11 +471,10 @@ namespace SetupTool
                 try
                 {
                     LORVEBEX.DataLibrary.Scape objScape1 = new LORVEBEX.DataLibrary.Scape();
-                    DataSet objds = new DataSet();
                     // The first row of the web server details supplies the name used as the server
                     // certificate CN. An empty table, a missing column or a database error falls
                     // through to the IP fallback below.
-                    objds = objScape1.GetWeb_Server_Details();
+                    DataSet objds = objScape1.GetWeb_Server_Details();
                     FQDM_name = Convert.ToString(objds.Tables[0].Rows[0]["WebServerAddress"]);
                 }
                 catch (Exception ex)
@@ -1765,8 +1764,7 @@ namespace SetupTool
                 try
                 {
                     LORVEBEX.DataLibrary.Scape objScape1 = new LORVEBEX.DataLibrary.Scape();
-                    DataSet objds = new DataSet();
-                    objds = objScape1.GetWeb_Server_Details();
+                    DataSet objds = objScape1.GetWeb_Server_Details();
                     FQDM_name = Convert.ToString(objds.Tables[0].Rows[0]["WebServerAddress"]);
                 }
                 catch (Exception ex)
@@ -2623,7 +2621,6 @@ namespace SetupTool
                     { //this loop to check all sites 
                         foreach (Site site in sc)
                         {
-                            string name = site.Name.ToString();
                             if (site.State == ObjectState.Started)
                             {
                                 BindingCollection bindingC = site.Bindings;
@@ -2783,8 +2780,6 @@ namespace SetupTool
                                     txtFileCrt.Text = (FileType == "crt") ? dlg.FileName : txtFileCrt.Text;
                                     txtFileKey.Text = (FileType == "key") ? dlg.FileName : txtFileKey.Text;
                                     txtFilePfx.Text = (FileType == "pfx") ? dlg.FileName : txtFilePfx.Text;
-                                    string[] strfilename = file.Split('\\');
-                                    string filenames = strfilename[strfilename.Length - 1];
                                 }
 
                             }
@@ -2813,11 +2808,10 @@ namespace SetupTool
 
             try
             {
-                string connectionString = SqlConnectionstring;
-                SqlConnection sqlCon = new SqlConnection(connectionString);
+                SqlConnection sqlCon = new SqlConnection(SqlConnectionstring);
                 if (strDebuggInstallation == "1")
                 {
-                    System.Windows.MessageBox.Show("getSqlCon called : " + connectionString);
+                    System.Windows.MessageBox.Show("getSqlCon called : " + SqlConnectionstring);
                 }
 
                 if (sqlCon != null)
