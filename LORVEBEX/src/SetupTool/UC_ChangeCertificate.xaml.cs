@@ -218,9 +218,9 @@ namespace SetupTool
                 // catch reports it.
                 this.VMS_SITE = System.Configuration.ConfigurationManager.AppSettings["Site"].ToString();
 
-                string VMSLink = LORVEBEX.CommonLibrary.Regedit.GetValue("VMSLINK_PRO").ToString();
-                string hostAndPort = VMSLink.Split('/')[2].ToString();
-                SITE_PORT = hostAndPort.Split(':')[1].ToString();
+                string VMSLink = LORVEBEX.CommonLibrary.Regedit.GetValue("VMSLINK_PRO");
+                string hostAndPort = VMSLink.Split('/')[2];
+                SITE_PORT = hostAndPort.Split(':')[1];
 
                 // Two GetDirectoryName calls climb from the assembly file to the parent of its
                 // folder, and the SitePath setting is then appended. An assembly at
@@ -374,16 +374,16 @@ namespace SetupTool
                                         // ends the loop in the catch below.
                                         foreach (string resourceName in embeddedResourceFilesName)
                                         {
-                                            string[] nameParts = resourceName.ToString().Split('.');
+                                            string[] nameParts = resourceName.Split('.');
                                             int len = nameParts.Length;
                                             string file = string.Empty;
                                             if (len == 4)
                                             {
-                                                file = nameParts[2].ToString() + '.' + nameParts[3].ToString();
+                                                file = nameParts[2] + '.' + nameParts[3];
                                             }
                                             else
                                             {
-                                                file = nameParts[2].ToString() + '.' + nameParts[3].ToString() + '.' + nameParts[4].ToString();
+                                                file = nameParts[2] + '.' + nameParts[3] + '.' + nameParts[4];
                                             }
                                             // The file is deleted here and again inside
                                             // ExtractSaveResource, so new content always replaces
@@ -1677,7 +1677,7 @@ namespace SetupTool
         {
             string OpenSSlPath = this.SitePath + @"/OpenSSLTools/";
             string _copyfilevnc = this.SitePath + @"\HTMLVNC\websockify\";
-            string[] strfilename = path.ToString().Split('\\');
+            string[] strfilename = path.Split('\\');
             string filenames = strfilename[strfilename.Length - 1];
             filenames = OpenSSlPath + filenames;
             string filenamevnc = _copyfilevnc + strfilename[strfilename.Length - 1];
@@ -1717,7 +1717,7 @@ namespace SetupTool
                     File.Delete(location);
                 }
                 Assembly _assembly = Assembly.GetExecutingAssembly();
-                var assemblyName = _assembly.GetName().Name.ToString();
+                var assemblyName = _assembly.GetName().Name;
                 // Loads the assembly by its simple name and reads the resource from the assembly
                 // returned.
                 Assembly thisExe = System.Reflection.Assembly.Load(assemblyName);
@@ -2068,8 +2068,8 @@ namespace SetupTool
                 string strDomainPrefix = string.Empty;
                 if (domainname.Contains("."))
                 {
-                    string[] domainParts = domainname.ToString().Trim().Split('.');
-                    strDomainPrefix = domainParts[0].ToString().Trim();
+                    string[] domainParts = domainname.Trim().Split('.');
+                    strDomainPrefix = domainParts[0].Trim();
 
                 }
                 else
@@ -2387,7 +2387,7 @@ namespace SetupTool
                                     if (site.Name == "FDM" || site.Name == "LTM")
                                     {
                                         UpdateProgress("Processing", 30);
-                                        this.VMS_SITE = site.Name.ToString();
+                                        this.VMS_SITE = site.Name;
                                         strConnectionString = Common.SQLConnection.GetConnectionString();
 
                                         if (!InstallCertificate(this.VMS_SITE, this.strpfxfile, this.password))
@@ -2545,7 +2545,7 @@ namespace SetupTool
                         {
                             if (site.State == ObjectState.Stopped || site.State == ObjectState.Unknown || site.State == ObjectState.Stopping)
                             {
-                                if (site.Name.Trim().ToString().ToUpper() == VMS_SITE.Trim().ToString().ToUpper())
+                                if (site.Name.Trim().ToUpper() == VMS_SITE.Trim().ToUpper())
                                 {
                                     site.ServerAutoStart = true;
                                     site.Start();
@@ -2666,7 +2666,7 @@ namespace SetupTool
                 }
                 // A password made only of spaces is rejected, but the untrimmed value is what
                 // opens the PFX.
-                if (this.txtPwd.Password.ToString() == "" || this.txtPwd.Password.ToString().Trim().Length == 0)
+                if (this.txtPwd.Password == "" || this.txtPwd.Password.Trim().Length == 0)
                 {
                     MessageBox.Show("Please enter the password.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Information);
                     this.txtPwd.Focus();
