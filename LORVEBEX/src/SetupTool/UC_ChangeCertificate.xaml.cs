@@ -460,7 +460,7 @@ namespace SetupTool
             {
                 strMsg.AppendLine("Genetaing Self Signed Certificate");
                 strDebuggInstallation = "0";
-                string fulldirectorypath = string.Empty;
+                string opensslExePath = string.Empty;
                 // Starts as the tool's own folder but is set to the scratch folder before any file
                 // check, so every File.Exists below looks in the scratch folder.
                 string openssfullpath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -568,7 +568,7 @@ namespace SetupTool
                 // child processes inherit; it is cleared again after the last command.
                 string config = newpath + @"\openssl.cnf";
                 Environment.SetEnvironmentVariable("OPENSSL_CONF", config);
-                fulldirectorypath = newpath + @"\openssl.exe";
+                opensslExePath = newpath + @"\openssl.exe";
                 strMsg.AppendLine("Temporory environment created, for generate certificate");
                 UpdateProgress("Executing Files...", 20);
                 openssfullpath = newpath;
@@ -584,7 +584,7 @@ namespace SetupTool
                     // cacert.crt, valid for 1024 days. The country code comes from the current
                     // region, so it follows the Windows regional settings of the account running
                     // the tool.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=\"" + serverName1 + "CA\"/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -x509 -extensions v3_ca -passout pass:pass_123 -newkey rsa:2048 -keyout cakey.key -out cacert.crt -days 1024", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=\"" + serverName1 + "CA\"/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -x509 -extensions v3_ca -passout pass:pass_123 -newkey rsa:2048 -keyout cakey.key -out cacert.crt -days 1024", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -672,7 +672,7 @@ namespace SetupTool
                 {
                     // Packs the CA certificate and key into cacert.pfx, reading the key with the
                     // fixed password and protecting the archive with the same one.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -passout pass:pass_123 -export -in cacert.crt -passin pass:pass_123 -out cacert.pfx -inkey cakey.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -passout pass:pass_123 -export -in cacert.crt -passin pass:pass_123 -out cacert.pfx -inkey cakey.key", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -722,7 +722,7 @@ namespace SetupTool
                 {
                     // The > redirection works because ExecuteCommand runs the command through cmd
                     // /c; the key is written unencrypted to server.key.
-                    ExecuteCommand(fulldirectorypath + " genrsa 2048 > server.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " genrsa 2048 > server.key", newpath, ref strMsg);
                 }
                 catch (Exception ex)
                 {
@@ -776,7 +776,7 @@ namespace SetupTool
                 {
                     // Certificate request for the web server, with the cleaned address as CN so
                     // that it matches clients connecting by that name.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + FQDM_name + "/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -key server.key -out server.csr", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + FQDM_name + "/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -key server.key -out server.csr", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -830,11 +830,11 @@ namespace SetupTool
                     // below reuses it.
                     if (this.newpath)
                     {
-                        ExecuteCommand(fulldirectorypath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + newpath + @"\server.cnf -extensions ssl_server", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + newpath + @"\server.cnf -extensions ssl_server", newpath, ref strMsg);
                     }
                     else
                     {
-                        ExecuteCommand(fulldirectorypath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + currentExecutablePath + @"OpenSSLTools\server.cnf -extensions ssl_server", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + currentExecutablePath + @"OpenSSLTools\server.cnf -extensions ssl_server", newpath, ref strMsg);
 
                     }
                 }
@@ -894,7 +894,7 @@ namespace SetupTool
 
                     // Writes server.crt again in PEM form to MEMDMCertificate.pem through cmd
                     // redirection.
-                    ExecuteCommand(fulldirectorypath + @" x509 -inform PEM -in server.crt > MEMDMCertificate.pem", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + @" x509 -inform PEM -in server.crt > MEMDMCertificate.pem", newpath, ref strMsg);
 
                 }
                 catch (Exception er)
@@ -947,7 +947,7 @@ namespace SetupTool
                 try
                 {
                     // Second key pair, for the identity certificate, again written unencrypted.
-                    ExecuteCommand(fulldirectorypath + " genrsa 2048 > identity.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " genrsa 2048 > identity.key", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -997,7 +997,7 @@ namespace SetupTool
                 try
                 {
                     // Identity request with the fixed CN "Identity", signed below by the same CA.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=Identity/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -passin pass:pass_123 -key identity.key -out identity.csr", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=Identity/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -passin pass:pass_123 -key identity.key -out identity.csr", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1045,7 +1045,7 @@ namespace SetupTool
                 {
                     // Signs the identity request with the same CA key and serial file, valid for
                     // 1024 days.
-                    ExecuteCommand(fulldirectorypath + " x509 -req –sha256 -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out identity.crt", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " x509 -req –sha256 -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out identity.crt", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1094,7 +1094,7 @@ namespace SetupTool
                 {
                     // identity.p12 bundles the identity key and certificate with the CA
                     // certificate as the chain, protected by the fixed password.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -export -passout pass:pass_123 -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -export -passout pass:pass_123 -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1144,7 +1144,7 @@ namespace SetupTool
                     // server.pfx is the file later bound to IIS. It holds the server certificate
                     // and key but not the CA certificate, under the same fixed password passed to
                     // InstallCertificate below.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -passout pass:pass_123 -export -in server.crt -out server.pfx -inkey server.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -passout pass:pass_123 -export -in server.crt -out server.pfx -inkey server.key", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1196,7 +1196,7 @@ namespace SetupTool
                 {
                     // customer.pem is a 2048-bit key encrypted with Triple DES under the fixed
                     // password, which the next request reads back with -passin.
-                    ExecuteCommand(fulldirectorypath + " genrsa -passout pass:pass_123 -des3 -out customer.pem 2048", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " genrsa -passout pass:pass_123 -des3 -out customer.pem 2048", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1247,7 +1247,7 @@ namespace SetupTool
                 {
                     // Here the country is fixed, whereas the CA and server requests take it from
                     // the current region.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + serverName + "/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=IN -passin pass:pass_123 -new -key customer.pem -out customer.csr", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + serverName + "/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=IN -passin pass:pass_123 -new -key customer.pem -out customer.csr", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1303,11 +1303,11 @@ namespace SetupTool
                     // there.
                     if (this.newpath)
                     {
-                        ExecuteCommand(fulldirectorypath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + newpath + @"\private.key -out push.csr", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + newpath + @"\private.key -out push.csr", newpath, ref strMsg);
                     }
                     else
                     {
-                        ExecuteCommand(fulldirectorypath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + currentExecutablePath + @"HTMLVNC\websockify\private.key -out push.csr", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + currentExecutablePath + @"HTMLVNC\websockify\private.key -out push.csr", newpath, ref strMsg);
                     }
                 }
 
@@ -1361,7 +1361,7 @@ namespace SetupTool
                     // server.crt is converted to DER and back to PEM in two steps, giving
                     // server_der.der and server_pem.pem; the CA certificate gets the same
                     // treatment below.
-                    ExecuteCommand(fulldirectorypath + " x509 -outform der -in server.crt -out server_der.der", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " x509 -outform der -in server.crt -out server_der.der", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1414,7 +1414,7 @@ namespace SetupTool
 
                 try
                 {
-                    ExecuteCommand(fulldirectorypath + @" x509 -in server_der.der -inform der -out server_pem.pem -outform PEM", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + @" x509 -in server_der.der -inform der -out server_pem.pem -outform PEM", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1466,7 +1466,7 @@ namespace SetupTool
                 }
                 try
                 {
-                    ExecuteCommand(fulldirectorypath + " x509 -outform der -in cacert.crt -out cacert_der.der", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " x509 -outform der -in cacert.crt -out cacert_der.der", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1521,7 +1521,7 @@ namespace SetupTool
 
                 try
                 {
-                    ExecuteCommand(fulldirectorypath + @" x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + @" x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1755,7 +1755,7 @@ namespace SetupTool
             {
                 strMsg.AppendLine("Genetaing Self Signed Certificate");
                 strDebuggInstallation = "0";
-                string fulldirectorypath = string.Empty;
+                string opensslExePath = string.Empty;
                 string openssfullpath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string newpath = string.Empty;
                 string currentExecutablePath = this.SitePath;
@@ -1843,7 +1843,7 @@ namespace SetupTool
                 }
                 string config = newpath + @"\openssl.cnf";
                 Environment.SetEnvironmentVariable("OPENSSL_CONF", config);
-                fulldirectorypath = newpath + @"\openssl.exe";
+                opensslExePath = newpath + @"\openssl.exe";
                 strMsg.AppendLine("Temporory environment created, for generate certificate");
                 UpdateProgress("Executing Files...", 20);
                 openssfullpath = newpath;
@@ -1852,8 +1852,8 @@ namespace SetupTool
                     // The command is logged here and logged again by ExecuteCommand. -nodes writes
                     // the key without encryption, and the certificate is self-signed with the
                     // cleaned address as CN and valid for 3650 days.
-                    strMsg.AppendLine("Executed command:" + fulldirectorypath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert");
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert", newpath, ref strMsg);
+                    strMsg.AppendLine("Executed command:" + opensslExePath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert");
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert", newpath, ref strMsg);
                     // Pauses three seconds after the command returns, before checking for its
                     // output.
                     System.Threading.Thread.Sleep(3000);
@@ -1946,10 +1946,10 @@ namespace SetupTool
                 {
                     // The first line logs the command with the password masked. ExecuteCommand
                     // then logs the real command, which the final log write masks.
-                    strMsg.AppendLine("Executed command:" + fulldirectorypath + " pkcs12 -passout pass:********** -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key");
+                    strMsg.AppendLine("Executed command:" + opensslExePath + " pkcs12 -passout pass:********** -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key");
                     // Packs the certificate and key into fusion.ca.cert.pfx under the fixed
                     // password that InstallCertificate receives below.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -passout pass:fusion -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -passout pass:fusion -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key", newpath, ref strMsg);
                     System.Threading.Thread.Sleep(3000);
                 }
                 catch (Exception er)
