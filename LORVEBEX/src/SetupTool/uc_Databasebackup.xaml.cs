@@ -408,7 +408,7 @@ namespace SetupTool
             /// Restores the row's backup over the current database. After confirmation it stops the
             /// configured site and service processes, restores, runs an optional upgrade script,
             /// restarts the site and the parent service, and on success relaunches the tool. The
-            /// steps are collected in LogText1, which is logged and shown through ResultShow when
+            /// steps are collected in LogText, which is logged and shown through ResultShow when
             /// the method reaches its end.
             /// </summary>
             private void btnRestoreDB_Click_1(object sender, RoutedEventArgs e)
@@ -431,7 +431,7 @@ namespace SetupTool
                     // on ToString. The catch then reports it before any confirmation is asked.
                     string Windows_Service = ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
 
-                    StringBuilder LogText1 = new StringBuilder();
+                    StringBuilder LogText = new StringBuilder();
                     MessageBoxResult result = System.Windows.MessageBox.Show("Are you sure to Restore selected Database backup of the date '" + selectedDetail.BackupDate + "'", "Database Backup Restore", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
                     if (result == MessageBoxResult.Yes)
                     {
@@ -443,7 +443,7 @@ namespace SetupTool
 
                         string[] TableForScritp = ConfigurationManager.AppSettings["TableForScritp"].ToString().Split(',');
 
-                        LogText1.AppendLine("Database restore Process started.Restoration source path:" + selectedDetail.BackupPath);
+                        LogText.AppendLine("Database restore Process started.Restoration source path:" + selectedDetail.BackupPath);
 
                         DataAccessLayer.DBA objDBA = new DataAccessLayer.DBA();
                         // Name of the web site. It is used both to stop the site here and to start
@@ -452,14 +452,14 @@ namespace SetupTool
                         if (!Common.SiteConfig.StopSite(VMSSite))
                         {
                             UpdateProgress("Restoring in process. 29%", 29);
-                            LogText1.AppendLine("IIS Stopped successfully");
+                            LogText.AppendLine("IIS Stopped successfully");
                             // Exe_StopProcess must report true for the parent before any child is
                             // stopped. A false result ends the method after a message and hides
                             // the progress controls.
                             if (Common.SiteConfig.Exe_StopProcess(Windows_Service))
                             {
                                 UpdateProgress("Restoring in process. 30%", 30);
-                                LogText1.AppendLine(Windows_Service + " Stopped successfully");
+                                LogText.AppendLine(Windows_Service + " Stopped successfully");
                                 // Children come from a comma-separated setting; one that does
                                 // not stop ends the method as the parent does. The .exe.config
                                 // suffix only goes into the log text; the process that gets
@@ -475,7 +475,7 @@ namespace SetupTool
                                         PbStatus.Visibility = Visibility.Hidden;
                                         return;
                                     }
-                                    LogText1.AppendLine(ChildWindowsServiceName + " Stopped successfully");
+                                    LogText.AppendLine(ChildWindowsServiceName + " Stopped successfully");
                                     // Progress rises by 5 per child starting at 35. Three children
                                     // give 35, 40 and 45 before the fixed 70 below.
                                     UpdateProgress("Restoring in process. " + Convert.ToString(35 + (i * 5)) + "%", 35 + (i * 5));
@@ -518,7 +518,7 @@ namespace SetupTool
                             bool DBScriptStatus = objDBA2.ExecuteScriptFile(lblDBServerName.Content.ToString().Trim(), lblDBName.Content.ToString().Trim(), srciptfile);
                             if (DBScriptStatus)
                             {
-                                LogText1.AppendLine("Update script has been run successfully.");
+                                LogText.AppendLine("Update script has been run successfully.");
                                 Thread.Sleep(2000);
                             }
                         }
@@ -530,7 +530,7 @@ namespace SetupTool
                             if (Common.SiteConfig.StartSite(VMSSite))
                             {
                                 UpdateProgress("Restoring in process. 85%", 85);
-                                LogText1.AppendLine("IIS Started successfully");
+                                LogText.AppendLine("IIS Started successfully");
                             }
 
                         }
@@ -548,13 +548,13 @@ namespace SetupTool
                                 else
                                 {
                                     System.Windows.MessageBox.Show("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
-                                    LogText1.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
+                                    LogText.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
                                 }
                             }
                             catch
                             {
                                 System.Windows.MessageBox.Show("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
-                                LogText1.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
+                                LogText.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
                             }
                         }
                         try
@@ -564,13 +564,13 @@ namespace SetupTool
                             if (Common.SiteConfig.Exe_StartProcess(Windows_Service))
                             {
                                 UpdateProgress("Restoring in process. 90%", 90);
-                                LogText1.AppendLine("Windows Service Started successfully");
+                                LogText.AppendLine("Windows Service Started successfully");
                             }
                         }
                         catch (Exception ex)
                         {
                             System.Windows.MessageBox.Show("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
-                            LogText1.AppendLine("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
+                            LogText.AppendLine("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
                         }
 
 
@@ -580,7 +580,7 @@ namespace SetupTool
                         if (success >= 1 || success == -1)
                         {
                             UpdateProgress("Completed. 100%", 100);
-                            LogText1.AppendLine(lblDBName.Content + " Database Restored Succefully on Server " + lblDBServerName.Content);
+                            LogText.AppendLine(lblDBName.Content + " Database Restored Succefully on Server " + lblDBServerName.Content);
                             System.Windows.MessageBox.Show(selectedDetail.BackupDate + " dated Database backup has been 'Restored' successfully.", "Database backup", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                             lblsts.Visibility = Visibility.Hidden;
                             PbStatus.Visibility = Visibility.Hidden;
@@ -598,9 +598,9 @@ namespace SetupTool
                         }
                         // Reached after a failed restore, or after a successful one when the
                         // relaunch did not end the process.
-                        Common.Log.WriteLog(LogText1.ToString(), lblDBName.Content + " Database Restore");
+                        Common.Log.WriteLog(LogText.ToString(), lblDBName.Content + " Database Restore");
                         AppSettings mw = (AppSettings)System.Windows.Window.GetWindow(this);
-                        mw.ResultShow(LogText1, "Database Restoration");
+                        mw.ResultShow(LogText, "Database Restoration");
                     }
                 }
                 catch (Exception ex) 
