@@ -85,9 +85,7 @@ namespace SetupTool
                 btnClose.SetValue(Button.BackgroundProperty, (SolidColorBrush)bc.ConvertFromString("#374d65"));
                 btnLogin.SetValue(Button.BackgroundProperty, (SolidColorBrush)bc.ConvertFromString("#374d65"));
 
-                BitmapImage liLogin = new BitmapImage();
-                ImageBrush logoBrush = new ImageBrush();
-                Image image = new Image();
+                BitmapImage liLogin;
                 if (System.Configuration.ConfigurationManager.AppSettings["IsFusionEMM"].ToString() == "0" && System.Configuration.ConfigurationManager.AppSettings["ProductIconConfig"].ToString() == "FUSION-STD")
                 {
                     ProductIconConfig = "FUSION-UDM-P";
@@ -171,8 +169,8 @@ namespace SetupTool
 
 
 
-                logoBrush = new ImageBrush();
-                image = new Image();
+                ImageBrush logoBrush = new ImageBrush();
+                Image image = new Image();
                 image.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/bg/" + SetupBg));
                 logoBrush.ImageSource = image.Source;
 
@@ -194,9 +192,9 @@ namespace SetupTool
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             Login lgn = new Login();
-            bool b = lgn.IsValidateCredentials(txtUId.Text, txtPWD.Password, "Norvivel");
+            bool isValid = lgn.IsValidateCredentials(txtUId.Text, txtPWD.Password, "Norvivel");
 
-            if (b == true)
+            if (isValid == true)
             {
                 LoadAccess("");
 
@@ -276,7 +274,7 @@ namespace SetupTool
                 }
                 else
                 {
-                    string userName = txtUId.Text.ToString().Trim();
+                    string userName = txtUId.Text.Trim();
                     DataTable dt = new DataTable();
                     bool isAdsDomainUser = CheckDomainuser(userName);
                     if (isAdsDomainUser)
@@ -286,17 +284,17 @@ namespace SetupTool
                         if (userName.Contains("\\"))
                         {
                             string[] strarry = userName.Split('\\');
-                            UserName = strarry[1].ToString().Trim();
-                            Domain = strarry[0].ToString().Trim();
-                            Password = txtPWD.Password.ToString().Trim();
+                            UserName = strarry[1].Trim();
+                            Domain = strarry[0].Trim();
+                            Password = txtPWD.Password.Trim();
 
                         }
                         else if (userName.Contains("@"))
                         {
                             string[] strarry = userName.Split('@');
-                            UserName = strarry[0].ToString().Trim();
-                            Domain = strarry[1].ToString().Trim();
-                            Password = txtPWD.Password.ToString().Trim();
+                            UserName = strarry[0].Trim();
+                            Domain = strarry[1].Trim();
+                            Password = txtPWD.Password.Trim();
 
                         }
                         //ValidateAdsUser
@@ -347,8 +345,7 @@ namespace SetupTool
                    
 
                     DBA da = new DBA();
-                    DataSet ds = new DataSet();
-                    ds = da.GetWeb_Server_Details();
+                    DataSet ds = da.GetWeb_Server_Details();
                    
                     home.Title = lvlVersionHdr.Content.ToString() + " " + lvlVersionHdr_Copy.Content.ToString() + " ( " + Convert.ToString(ds.Tables[0].Rows[0]["WebServerAddress"]) + " )";
 
@@ -392,7 +389,6 @@ namespace SetupTool
             DataTable dtSchedules = new DataTable();
             IUser user = FactoryUser.getUser();
             bool isLogin = false;
-            List<string> lstNum = new List<string>();
             try
             {
                 user.Operation_Name = "Validate_Domain_Users";
@@ -467,7 +463,6 @@ namespace SetupTool
             bool isAdsDomain = false;
             string strUserName = string.Empty;
             string strDomain = string.Empty;
-            string strCustomerId = string.Empty;
             IUser user = FactoryUser.getUser();
             user.Operation_Name = "ChkDomainUser";
             user.Is_Procedure = "QUERY";
@@ -476,8 +471,8 @@ namespace SetupTool
                 if (userName.Contains("\\"))
                 {
                     string[] strarry = userName.Split('\\');
-                    strUserName = strarry[1].ToString().Trim();
-                    strDomain = strarry[0].ToString().Trim();
+                    strUserName = strarry[1].Trim();
+                    strDomain = strarry[0].Trim();
                     user.UserName = strUserName;
                     user.Domain_Name = strDomain;
                     string strErrMsgs = Convert.ToString(user.ReadSingleValueFromDatabase());
@@ -490,8 +485,8 @@ namespace SetupTool
                 else if (userName.Contains("@"))
                 {
                     string[] strarry = userName.Split('@');
-                    strUserName = strarry[0].ToString().Trim();
-                    strDomain = strarry[1].ToString().Trim();
+                    strUserName = strarry[0].Trim();
+                    strDomain = strarry[1].Trim();
                     user.UserName = strUserName;
                     user.Domain_Name = strDomain;
                     string strErrMsgs = Convert.ToString(user.ReadSingleValueFromDatabase());
@@ -504,7 +499,6 @@ namespace SetupTool
                 {
                     user.UserName = userName;
                     user.Domain_Name = strDomain;
-                    string strPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     string strErrMsgs = Convert.ToString(user.ReadSingleValueFromDatabase());
                     if (strErrMsgs == "1")
                     {

@@ -97,10 +97,10 @@ namespace SetupTool
         /// </summary>
         public static bool IsErr = false;
         /// <summary>
-        /// Holds the database connection string, not a query; it is fetched from
+        /// Holds the database connection string; it is fetched from
         /// Common.SQLConnection just before the stored procedure calls.
         /// </summary>
-        static string strQuery = string.Empty;
+        static string strConnectionString = string.Empty;
         /// <summary>
         /// Port parsed from the registry link in the constructor and used for the https binding;
         /// "8443" gives the binding information "*:8443:".
@@ -124,9 +124,9 @@ namespace SetupTool
         /// therefore changes when the dispatcher next processes its queue, for example inside the
         /// next step's modal loop or after the current handler returns.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
             this.lblsts.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, this.UpdateMyDelegate, progress);
@@ -218,9 +218,9 @@ namespace SetupTool
                 // catch reports it.
                 this.VMS_SITE = System.Configuration.ConfigurationManager.AppSettings["Site"].ToString();
 
-                string VMSLink = LORVEBEX.CommonLibrary.Regedit.GetValue("VMSLINK_PRO").ToString();
-                string s = VMSLink.Split('/')[2].ToString();
-                SITE_PORT = s.Split(':')[1].ToString();
+                string VMSLink = LORVEBEX.CommonLibrary.Regedit.GetValue("VMSLINK_PRO");
+                string hostAndPort = VMSLink.Split('/')[2];
+                SITE_PORT = hostAndPort.Split(':')[1];
 
                 // Two GetDirectoryName calls climb from the assembly file to the parent of its
                 // folder, and the SitePath setting is then appended. An assembly at
@@ -372,18 +372,18 @@ namespace SetupTool
                                         // becomes "app.min.js", and any parts after the fifth are
                                         // dropped. A name with fewer than four parts throws, which
                                         // ends the loop in the catch below.
-                                        foreach (string v in embeddedResourceFilesName)
+                                        foreach (string resourceName in embeddedResourceFilesName)
                                         {
-                                            string[] abc = v.ToString().Split('.');
-                                            int len = abc.Length;
+                                            string[] nameParts = resourceName.Split('.');
+                                            int len = nameParts.Length;
                                             string file = string.Empty;
                                             if (len == 4)
                                             {
-                                                file = abc[2].ToString() + '.' + abc[3].ToString();
+                                                file = nameParts[2] + '.' + nameParts[3];
                                             }
                                             else
                                             {
-                                                file = abc[2].ToString() + '.' + abc[3].ToString() + '.' + abc[4].ToString();
+                                                file = nameParts[2] + '.' + nameParts[3] + '.' + nameParts[4];
                                             }
                                             // The file is deleted here and again inside
                                             // ExtractSaveResource, so new content always replaces
@@ -392,7 +392,7 @@ namespace SetupTool
                                             {
                                                 File.Delete(DestinationPath + "\\" + file);
                                             }
-                                            ExtractSaveResource(v, DestinationPath + "\\" + file);
+                                            ExtractSaveResource(resourceName, DestinationPath + "\\" + file);
                                         }
                                     }
                                     catch (Exception er)
@@ -460,7 +460,7 @@ namespace SetupTool
             {
                 strMsg.AppendLine("Genetaing Self Signed Certificate");
                 strDebuggInstallation = "0";
-                string fulldirectorypath = string.Empty;
+                string opensslExePath = string.Empty;
                 // Starts as the tool's own folder but is set to the scratch folder before any file
                 // check, so every File.Exists below looks in the scratch folder.
                 string openssfullpath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -471,11 +471,10 @@ namespace SetupTool
                 try
                 {
                     LORVEBEX.DataLibrary.Scape objScape1 = new LORVEBEX.DataLibrary.Scape();
-                    DataSet objds = new DataSet();
                     // The first row of the web server details supplies the name used as the server
                     // certificate CN. An empty table, a missing column or a database error falls
                     // through to the IP fallback below.
-                    objds = objScape1.GetWeb_Server_Details();
+                    DataSet objds = objScape1.GetWeb_Server_Details();
                     FQDM_name = Convert.ToString(objds.Tables[0].Rows[0]["WebServerAddress"]);
                 }
                 catch (Exception ex)
@@ -500,8 +499,8 @@ namespace SetupTool
                 // Substring(0, 3) takes the drive root, "D:\" from "D:\Sites\App\", so the scratch
                 // folder is at a fixed path on that drive. A SitePath shorter than three
                 // characters throws here.
-                string s = currentExecutablePath.Substring(0, 3);
-                newpath = s + "LORVEBEX\\Templenovo";
+                string driveRoot = currentExecutablePath.Substring(0, 3);
+                newpath = driveRoot + "LORVEBEX\\Templenovo";
 
                 // Removing any earlier scratch folder matters because every later step judges
                 // success by File.Exists, and a file left from a previous run would be copied out
@@ -569,7 +568,7 @@ namespace SetupTool
                 // child processes inherit; it is cleared again after the last command.
                 string config = newpath + @"\openssl.cnf";
                 Environment.SetEnvironmentVariable("OPENSSL_CONF", config);
-                fulldirectorypath = newpath + @"\openssl.exe";
+                opensslExePath = newpath + @"\openssl.exe";
                 strMsg.AppendLine("Temporory environment created, for generate certificate");
                 UpdateProgress("Executing Files...", 20);
                 openssfullpath = newpath;
@@ -585,7 +584,7 @@ namespace SetupTool
                     // cacert.crt, valid for 1024 days. The country code comes from the current
                     // region, so it follows the Windows regional settings of the account running
                     // the tool.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=\"" + serverName1 + "CA\"/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -x509 -extensions v3_ca -passout pass:pass_123 -newkey rsa:2048 -keyout cakey.key -out cacert.crt -days 1024", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=\"" + serverName1 + "CA\"/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -x509 -extensions v3_ca -passout pass:pass_123 -newkey rsa:2048 -keyout cakey.key -out cacert.crt -days 1024", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -673,7 +672,7 @@ namespace SetupTool
                 {
                     // Packs the CA certificate and key into cacert.pfx, reading the key with the
                     // fixed password and protecting the archive with the same one.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -passout pass:pass_123 -export -in cacert.crt -passin pass:pass_123 -out cacert.pfx -inkey cakey.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -passout pass:pass_123 -export -in cacert.crt -passin pass:pass_123 -out cacert.pfx -inkey cakey.key", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -723,7 +722,7 @@ namespace SetupTool
                 {
                     // The > redirection works because ExecuteCommand runs the command through cmd
                     // /c; the key is written unencrypted to server.key.
-                    ExecuteCommand(fulldirectorypath + " genrsa 2048 > server.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " genrsa 2048 > server.key", newpath, ref strMsg);
                 }
                 catch (Exception ex)
                 {
@@ -777,7 +776,7 @@ namespace SetupTool
                 {
                     // Certificate request for the web server, with the cleaned address as CN so
                     // that it matches clients connecting by that name.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + FQDM_name + "/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -key server.key -out server.csr", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + FQDM_name + "/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -key server.key -out server.csr", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -831,11 +830,11 @@ namespace SetupTool
                     // below reuses it.
                     if (this.newpath)
                     {
-                        ExecuteCommand(fulldirectorypath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + newpath + @"\server.cnf -extensions ssl_server", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + newpath + @"\server.cnf -extensions ssl_server", newpath, ref strMsg);
                     }
                     else
                     {
-                        ExecuteCommand(fulldirectorypath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + currentExecutablePath + @"OpenSSLTools\server.cnf -extensions ssl_server", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " x509 -req –sha256 -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out server.crt -extfile " + currentExecutablePath + @"OpenSSLTools\server.cnf -extensions ssl_server", newpath, ref strMsg);
 
                     }
                 }
@@ -895,7 +894,7 @@ namespace SetupTool
 
                     // Writes server.crt again in PEM form to MEMDMCertificate.pem through cmd
                     // redirection.
-                    ExecuteCommand(fulldirectorypath + @" x509 -inform PEM -in server.crt > MEMDMCertificate.pem", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + @" x509 -inform PEM -in server.crt > MEMDMCertificate.pem", newpath, ref strMsg);
 
                 }
                 catch (Exception er)
@@ -948,7 +947,7 @@ namespace SetupTool
                 try
                 {
                     // Second key pair, for the identity certificate, again written unencrypted.
-                    ExecuteCommand(fulldirectorypath + " genrsa 2048 > identity.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " genrsa 2048 > identity.key", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -998,7 +997,7 @@ namespace SetupTool
                 try
                 {
                     // Identity request with the fixed CN "Identity", signed below by the same CA.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=Identity/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -passin pass:pass_123 -key identity.key -out identity.csr", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=Identity/L=Sampletown/ST=Samplestate/O=\"LORVEBEX Software\"/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + " -new -passin pass:pass_123 -key identity.key -out identity.csr", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1046,7 +1045,7 @@ namespace SetupTool
                 {
                     // Signs the identity request with the same CA key and serial file, valid for
                     // 1024 days.
-                    ExecuteCommand(fulldirectorypath + " x509 -req –sha256 -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out identity.crt", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " x509 -req –sha256 -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:pass_123 -CAcreateserial -out identity.crt", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1095,7 +1094,7 @@ namespace SetupTool
                 {
                     // identity.p12 bundles the identity key and certificate with the CA
                     // certificate as the chain, protected by the fixed password.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -export -passout pass:pass_123 -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -export -passout pass:pass_123 -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1145,7 +1144,7 @@ namespace SetupTool
                     // server.pfx is the file later bound to IIS. It holds the server certificate
                     // and key but not the CA certificate, under the same fixed password passed to
                     // InstallCertificate below.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -passout pass:pass_123 -export -in server.crt -out server.pfx -inkey server.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -passout pass:pass_123 -export -in server.crt -out server.pfx -inkey server.key", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1197,7 +1196,7 @@ namespace SetupTool
                 {
                     // customer.pem is a 2048-bit key encrypted with Triple DES under the fixed
                     // password, which the next request reads back with -passin.
-                    ExecuteCommand(fulldirectorypath + " genrsa -passout pass:pass_123 -des3 -out customer.pem 2048", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " genrsa -passout pass:pass_123 -des3 -out customer.pem 2048", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1248,7 +1247,7 @@ namespace SetupTool
                 {
                     // Here the country is fixed, whereas the CA and server requests take it from
                     // the current region.
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + serverName + "/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=IN -passin pass:pass_123 -new -key customer.pem -out customer.csr", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj /emailAddress=support@company.example/CN=" + serverName + "/OU=IT/O=\"LORVEBEX Software\"/L=Sampletown/ST=Samplestate/C=IN -passin pass:pass_123 -new -key customer.pem -out customer.csr", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1304,11 +1303,11 @@ namespace SetupTool
                     // there.
                     if (this.newpath)
                     {
-                        ExecuteCommand(fulldirectorypath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + newpath + @"\private.key -out push.csr", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + newpath + @"\private.key -out push.csr", newpath, ref strMsg);
                     }
                     else
                     {
-                        ExecuteCommand(fulldirectorypath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + currentExecutablePath + @"HTMLVNC\websockify\private.key -out push.csr", newpath, ref strMsg);
+                        ExecuteCommand(opensslExePath + " " + @"req –sha256 -subj /emailAddress=support@company.example/CN=""Push server""/OU=IT/O=""LORVEBEX Software""/L=Sampletown/ST=Samplestate/C=IN -new -key " + currentExecutablePath + @"HTMLVNC\websockify\private.key -out push.csr", newpath, ref strMsg);
                     }
                 }
 
@@ -1362,7 +1361,7 @@ namespace SetupTool
                     // server.crt is converted to DER and back to PEM in two steps, giving
                     // server_der.der and server_pem.pem; the CA certificate gets the same
                     // treatment below.
-                    ExecuteCommand(fulldirectorypath + " x509 -outform der -in server.crt -out server_der.der", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " x509 -outform der -in server.crt -out server_der.der", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1415,7 +1414,7 @@ namespace SetupTool
 
                 try
                 {
-                    ExecuteCommand(fulldirectorypath + @" x509 -in server_der.der -inform der -out server_pem.pem -outform PEM", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + @" x509 -in server_der.der -inform der -out server_pem.pem -outform PEM", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1467,7 +1466,7 @@ namespace SetupTool
                 }
                 try
                 {
-                    ExecuteCommand(fulldirectorypath + " x509 -outform der -in cacert.crt -out cacert_der.der", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " x509 -outform der -in cacert.crt -out cacert_der.der", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1522,7 +1521,7 @@ namespace SetupTool
 
                 try
                 {
-                    ExecuteCommand(fulldirectorypath + @" x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + @" x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM", newpath, ref strMsg);
                 }
                 catch (Exception er)
                 {
@@ -1575,7 +1574,7 @@ namespace SetupTool
                 // Clears the inherited config path so that later child processes of this tool do
                 // not pick up the scratch config.
                 Environment.SetEnvironmentVariable("OPENSSL_CONF", string.Empty);
-                strQuery = Common.SQLConnection.GetConnectionString();
+                strConnectionString = Common.SQLConnection.GetConnectionString();
 
                 // Binding happens only if the copied server.pfx exists, so a failed openssl chain
                 // leaves the current binding untouched.
@@ -1587,21 +1586,21 @@ namespace SetupTool
                     this.InstallCertificate(this.VMS_SITE, this.SitePath + @"OpenSSLTools\server.pfx", "pass_123");
                     // The stored procedures record the file names, not the contents, of the
                     // certificate and key that the proxy uses.
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "server.crt", strQuery);
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "server.key", strQuery);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "server.crt", strConnectionString);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "server.key", strConnectionString);
                     UpdateProgress("Processing.", 70);
 
                 }
 
                 // The secure-connection flag is written even when no PFX was bound.
-                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strQuery);
+                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strConnectionString);
                 UpdateProgress("Processing.", 80);
                 try
                 {
                     // Grants the machine account access to the database. The extra wrapper keeps a
                     // grant failure from turning the run into an error after the certificate was
                     // bound.
-                    this.Execute_Command_Windows_Remote_DB_Authentication(strQuery);
+                    this.Execute_Command_Windows_Remote_DB_Authentication(strConnectionString);
                 }
                 catch
                 {
@@ -1678,7 +1677,7 @@ namespace SetupTool
         {
             string OpenSSlPath = this.SitePath + @"/OpenSSLTools/";
             string _copyfilevnc = this.SitePath + @"\HTMLVNC\websockify\";
-            string[] strfilename = path.ToString().Split('\\');
+            string[] strfilename = path.Split('\\');
             string filenames = strfilename[strfilename.Length - 1];
             filenames = OpenSSlPath + filenames;
             string filenamevnc = _copyfilevnc + strfilename[strfilename.Length - 1];
@@ -1718,10 +1717,10 @@ namespace SetupTool
                     File.Delete(location);
                 }
                 Assembly _assembly = Assembly.GetExecutingAssembly();
-                var assemblyFullName = _assembly.GetName().Name.ToString();
+                var assemblyName = _assembly.GetName().Name;
                 // Loads the assembly by its simple name and reads the resource from the assembly
                 // returned.
-                Assembly thisExe = System.Reflection.Assembly.Load(assemblyFullName);
+                Assembly thisExe = System.Reflection.Assembly.Load(assemblyName);
                 System.IO.Stream file = thisExe.GetManifestResourceStream(filename);
                 if (file != null)
                 {
@@ -1756,7 +1755,7 @@ namespace SetupTool
             {
                 strMsg.AppendLine("Genetaing Self Signed Certificate");
                 strDebuggInstallation = "0";
-                string fulldirectorypath = string.Empty;
+                string opensslExePath = string.Empty;
                 string openssfullpath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string newpath = string.Empty;
                 string currentExecutablePath = this.SitePath;
@@ -1765,8 +1764,7 @@ namespace SetupTool
                 try
                 {
                     LORVEBEX.DataLibrary.Scape objScape1 = new LORVEBEX.DataLibrary.Scape();
-                    DataSet objds = new DataSet();
-                    objds = objScape1.GetWeb_Server_Details();
+                    DataSet objds = objScape1.GetWeb_Server_Details();
                     FQDM_name = Convert.ToString(objds.Tables[0].Rows[0]["WebServerAddress"]);
                 }
                 catch (Exception ex)
@@ -1783,8 +1781,8 @@ namespace SetupTool
                     FQDM_name = Common.SiteConfig.GetLocalIPAddress();
                 }
                 FQDM_name = new string((FQDM_name ?? string.Empty).Where(c => char.IsLetterOrDigit(c) || c == '.' || c == '-' || c == '_' || c == ':').ToArray());
-                string s = currentExecutablePath.Substring(0, 3);
-                newpath = s + "LORVEBEX\\Templenovo";
+                string driveRoot = currentExecutablePath.Substring(0, 3);
+                newpath = driveRoot + "LORVEBEX\\Templenovo";
 
                 bool isExists = System.IO.Directory.Exists(newpath);
                 if (isExists)
@@ -1845,7 +1843,7 @@ namespace SetupTool
                 }
                 string config = newpath + @"\openssl.cnf";
                 Environment.SetEnvironmentVariable("OPENSSL_CONF", config);
-                fulldirectorypath = newpath + @"\openssl.exe";
+                opensslExePath = newpath + @"\openssl.exe";
                 strMsg.AppendLine("Temporory environment created, for generate certificate");
                 UpdateProgress("Executing Files...", 20);
                 openssfullpath = newpath;
@@ -1854,8 +1852,8 @@ namespace SetupTool
                     // The command is logged here and logged again by ExecuteCommand. -nodes writes
                     // the key without encryption, and the certificate is self-signed with the
                     // cleaned address as CN and valid for 3650 days.
-                    strMsg.AppendLine("Executed command:" + fulldirectorypath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert");
-                    ExecuteCommand(fulldirectorypath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert", newpath, ref strMsg);
+                    strMsg.AppendLine("Executed command:" + opensslExePath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert");
+                    ExecuteCommand(opensslExePath + " req –sha256 -subj \"/CN=" + FQDM_name + "/O=LORVEBEX/C=" + System.Globalization.RegionInfo.CurrentRegion.Name + "\" -new -newkey rsa:2048 -days 3650 -nodes -x509 -keyout fusion.ca.key -out fusion.ca.cert", newpath, ref strMsg);
                     // Pauses three seconds after the command returns, before checking for its
                     // output.
                     System.Threading.Thread.Sleep(3000);
@@ -1948,10 +1946,10 @@ namespace SetupTool
                 {
                     // The first line logs the command with the password masked. ExecuteCommand
                     // then logs the real command, which the final log write masks.
-                    strMsg.AppendLine("Executed command:" + fulldirectorypath + " pkcs12 -passout pass:********** -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key");
+                    strMsg.AppendLine("Executed command:" + opensslExePath + " pkcs12 -passout pass:********** -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key");
                     // Packs the certificate and key into fusion.ca.cert.pfx under the fixed
                     // password that InstallCertificate receives below.
-                    ExecuteCommand(fulldirectorypath + " pkcs12 -passout pass:fusion -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key", newpath, ref strMsg);
+                    ExecuteCommand(opensslExePath + " pkcs12 -passout pass:fusion -export -cacerts -in fusion.ca.cert -out fusion.ca.cert.pfx -inkey fusion.ca.key", newpath, ref strMsg);
                     System.Threading.Thread.Sleep(3000);
                 }
                 catch (Exception er)
@@ -1992,7 +1990,7 @@ namespace SetupTool
                 // The scratch folder is removed before binding; the binding reads the copy in
                 // OpenSSLTools.
                 DeleteExistsingFiles(newpath);
-                strQuery = Common.SQLConnection.GetConnectionString();
+                strConnectionString = Common.SQLConnection.GetConnectionString();
 
                 // Binding depends on the copy in OpenSSLTools, so a failed pkcs12 step skips the
                 // bind, while the flag and the grants below still run.
@@ -2002,16 +2000,16 @@ namespace SetupTool
                     this.InstallCertificate(this.VMS_SITE, this.SitePath + @"OpenSSLTools\fusion.ca.cert.pfx", "fusion");
                     // Records the certificate and key file names that were just copied into
                     // HTMLVNC\websockify for the proxy.
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "fusion.ca.cert", strQuery);
-                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "fusion.ca.key", strQuery);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", "fusion.ca.cert", strConnectionString);
+                    UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", "fusion.ca.key", strConnectionString);
                     UpdateProgress("Processing.", 70);
 
                 }
-                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strQuery);
+                UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strConnectionString);
                 UpdateProgress("Processing.", 80);
                 // This call has no extra wrapper here; its own outer catch shows any failure
                 // without rethrowing.
-                this.Execute_Command_Windows_Remote_DB_Authentication(strQuery);
+                this.Execute_Command_Windows_Remote_DB_Authentication(strConnectionString);
                 Common.Log.WriteLog(strMsg.ToString().Replace("pass:fusion", "pass:**********"), "Commands");
 
                 UpdateProgress("Completed.", 100);
@@ -2067,18 +2065,18 @@ namespace SetupTool
                     strServerName = ServerName.Substring(0, 15);
                     isMoreThan15Digit = true;
                 }
-                string strmachinename = string.Empty;
+                string strDomainPrefix = string.Empty;
                 if (domainname.Contains("."))
                 {
-                    string[] uniqueid1 = domainname.ToString().Trim().Split('.');
-                    strmachinename = uniqueid1[0].ToString().Trim();
+                    string[] domainParts = domainname.Trim().Split('.');
+                    strDomainPrefix = domainParts[0].Trim();
 
                 }
                 else
                 {
-                    strmachinename = domainname;
+                    strDomainPrefix = domainname;
                 }
-                if (string.IsNullOrEmpty(strmachinename))
+                if (string.IsNullOrEmpty(strDomainPrefix))
                 {
                     return;
                 }
@@ -2117,12 +2115,12 @@ namespace SetupTool
                             // building it into the SQL text.
                             objCommnad = new SqlCommand("exec sp_grantdbaccess @machinename", objSqlConnection);
                             objCommnad.CommandType = CommandType.Text;
-                            objCommnad.Parameters.AddWithValue("@machinename", strmachinename + "\\" + strServerName + "$");
+                            objCommnad.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + strServerName + "$");
                             objCommnad.ExecuteNonQuery();
 
                             objCommnad1 = new SqlCommand("exec sp_addrolemember  'db_owner', @machinename", objSqlConnection);
                             objCommnad1.CommandType = CommandType.Text;
-                            objCommnad1.Parameters.AddWithValue("@machinename", strmachinename + "\\" + strServerName + "$");
+                            objCommnad1.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + strServerName + "$");
                             objCommnad1.ExecuteNonQuery();
                             if (objCommnad != null)
                             {
@@ -2142,10 +2140,10 @@ namespace SetupTool
                     // The full-name user and role membership are attempted even after the
                     // truncated pair; their errors go only to strMsg.
                     SqlCommand objCommnad11 = new SqlCommand("exec sp_grantdbaccess @machinename", objSqlConnection);
-                    objCommnad11.Parameters.AddWithValue("@machinename", strmachinename + "\\" + ServerName + "$");
+                    objCommnad11.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + ServerName + "$");
 
                     SqlCommand objCommnad12 = new SqlCommand("exec sp_addrolemember  'db_owner', @machinename", objSqlConnection);
-                    objCommnad12.Parameters.AddWithValue("@machinename", strmachinename + "\\" + ServerName + "$");
+                    objCommnad12.Parameters.AddWithValue("@machinename", strDomainPrefix + "\\" + ServerName + "$");
 
                     try
                     {
@@ -2154,7 +2152,7 @@ namespace SetupTool
                     }
                     catch (Exception exp)
                     {
-                        strMsg.AppendLine("exec sp_grantdbaccess '" + strmachinename + "\\" + ServerName + "$'" + exp.Message);
+                        strMsg.AppendLine("exec sp_grantdbaccess '" + strDomainPrefix + "\\" + ServerName + "$'" + exp.Message);
                     }
 
                     try
@@ -2164,7 +2162,7 @@ namespace SetupTool
                     }
                     catch (Exception exp)
                     {
-                        strMsg.AppendLine("exec sp_addrolemember  'db_owner','" + strmachinename + "\\" + ServerName + "$'" + exp.Message);
+                        strMsg.AppendLine("exec sp_addrolemember  'db_owner','" + strDomainPrefix + "\\" + ServerName + "$'" + exp.Message);
 
                     }
                     if (objSqlConnection.State == System.Data.ConnectionState.Open)
@@ -2389,8 +2387,8 @@ namespace SetupTool
                                     if (site.Name == "FDM" || site.Name == "LTM")
                                     {
                                         UpdateProgress("Processing", 30);
-                                        this.VMS_SITE = site.Name.ToString();
-                                        strQuery = Common.SQLConnection.GetConnectionString();
+                                        this.VMS_SITE = site.Name;
+                                        strConnectionString = Common.SQLConnection.GetConnectionString();
 
                                         if (!InstallCertificate(this.VMS_SITE, this.strpfxfile, this.password))
                                         {
@@ -2407,14 +2405,14 @@ namespace SetupTool
                                         str = this.txtFileCrt.Text.Split('\\');
                                         crtfile = str[str.Length - 1];
                                         if (crtfile != string.Empty)
-                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", crtfile, strQuery);
+                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_VNC", crtfile, strConnectionString);
                                         UpdateProgress("Processing", 50);
                                         str = this.txtFileKey.Text.Split('\\');
                                         string keyfile = str[str.Length - 1];
                                         if (keyfile != string.Empty)
-                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", keyfile, strQuery);
+                                            UpdateForSSLTABLE("INSERT_UPDATE_SSL_KEY_FOR_VNC", keyfile, strConnectionString);
                                         UpdateProgress("Processing", 60);
-                                        UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strQuery);
+                                        UpdateForSSLTABLE("INSERT_UPDATE_SSL_FOR_IsSecureConnection", "True", strConnectionString);
                                         UpdateProgress("Processing", 70);
                                     }
                                 }
@@ -2547,7 +2545,7 @@ namespace SetupTool
                         {
                             if (site.State == ObjectState.Stopped || site.State == ObjectState.Unknown || site.State == ObjectState.Stopping)
                             {
-                                if (site.Name.Trim().ToString().ToUpper() == VMS_SITE.Trim().ToString().ToUpper())
+                                if (site.Name.Trim().ToUpper() == VMS_SITE.Trim().ToUpper())
                                 {
                                     site.ServerAutoStart = true;
                                     site.Start();
@@ -2623,7 +2621,6 @@ namespace SetupTool
                     { //this loop to check all sites 
                         foreach (Site site in sc)
                         {
-                            string name = site.Name.ToString();
                             if (site.State == ObjectState.Started)
                             {
                                 BindingCollection bindingC = site.Bindings;
@@ -2669,7 +2666,7 @@ namespace SetupTool
                 }
                 // A password made only of spaces is rejected, but the untrimmed value is what
                 // opens the PFX.
-                if (this.txtPwd.Password.ToString() == "" || this.txtPwd.Password.ToString().Trim().Length == 0)
+                if (this.txtPwd.Password == "" || this.txtPwd.Password.Trim().Length == 0)
                 {
                     MessageBox.Show("Please enter the password.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Information);
                     this.txtPwd.Focus();
@@ -2783,8 +2780,6 @@ namespace SetupTool
                                     txtFileCrt.Text = (FileType == "crt") ? dlg.FileName : txtFileCrt.Text;
                                     txtFileKey.Text = (FileType == "key") ? dlg.FileName : txtFileKey.Text;
                                     txtFilePfx.Text = (FileType == "pfx") ? dlg.FileName : txtFilePfx.Text;
-                                    string[] strfilename = file.Split('\\');
-                                    string filenames = strfilename[strfilename.Length - 1];
                                 }
 
                             }
@@ -2813,11 +2808,10 @@ namespace SetupTool
 
             try
             {
-                string connectionString = SqlConnectionstring;
-                SqlConnection sqlCon = new SqlConnection(connectionString);
+                SqlConnection sqlCon = new SqlConnection(SqlConnectionstring);
                 if (strDebuggInstallation == "1")
                 {
-                    System.Windows.MessageBox.Show("getSqlCon called : " + connectionString);
+                    System.Windows.MessageBox.Show("getSqlCon called : " + SqlConnectionstring);
                 }
 
                 if (sqlCon != null)

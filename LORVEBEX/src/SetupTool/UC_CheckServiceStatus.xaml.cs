@@ -93,15 +93,15 @@ namespace SetupTool
                 // cancelled. A null cell is skipped.
                 foreach (ServiceDetail item in gridServiceStatus.Items)
                 {
-                    DataGridCell c = GetCell(rIterator, 1);
-                    if (c != null)
+                    DataGridCell cell = GetCell(rIterator, 1);
+                    if (cell != null)
                     {
                         // Only "Stopped" is red, and every other status string the checks return
                         // is shown green.
                         if (item.ServiceStatus == "Stopped") 
-                            c.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
+                            cell.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Red");
                         else
-                            c.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
+                            cell.Foreground = (System.Windows.Media.SolidColorBrush)bc.ConvertFromString("Green");
 
                     } rIterator++;
                 }
@@ -125,21 +125,19 @@ namespace SetupTool
             {
 
                 strServicess = new StringBuilder();
-                DataTable dt = new DataTable(); 
                 List<ServiceDetail> lstserDT = new List<ServiceDetail>(); 
                  
                 // Holds the ChildWindowsServiceName list followed by the DatabaseCleanUpTool list.
                 // For example, "A,B" and "C" join to "A,B,C" and give three entries. A missing key
                 // makes ToString throw here.
-                string[]  strParentwinService=( System.Configuration.ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString()+","+ System.Configuration.ConfigurationManager.AppSettings["DatabaseCleanUpTool"].ToString()).Split(',');
+                string[]  strChildwinServices=( System.Configuration.ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString()+","+ System.Configuration.ConfigurationManager.AppSettings["DatabaseCleanUpTool"].ToString()).Split(',');
 
                 // Entries under the ParentService key are checked with EXE_CheckWinServiceStatus
                 // and form the first rows of the grid.
-                string strChildwinService = System.Configuration.ConfigurationManager.AppSettings["ParentService"].ToString();
-                foreach (string strWin in strChildwinService.Split(','))
+                string strParentwinService = System.Configuration.ConfigurationManager.AppSettings["ParentService"].ToString();
+                foreach (string getService in strParentwinService.Split(','))
                 {                 
 
-                    string getService = strWin.ToString();
                     string wState = Common.SiteConfig.EXE_CheckWinServiceStatus(getService);
                     // An entry reported as "NA" gets no row and is not recorded in strServicess.
                     if (wState != "NA")
@@ -156,10 +154,10 @@ namespace SetupTool
                 }
 
                 string wwState = "";
-                int x;
-                for (x = 0; x < strParentwinService.Length; x++)
+                int i;
+                for (i = 0; i < strChildwinServices.Length; i++)
                 {
-                    var getwinService = strParentwinService[x].ToString();
+                    var getwinService = strChildwinServices[i];
                     wwState = Common.SiteConfig.EXE_CheckServiceStatus(getwinService);
                     // Every entry in this list gets a row, and any state other than "Running" is
                     // recorded, whereas the first loop records only "Stopped".
@@ -239,14 +237,14 @@ namespace SetupTool
         /// </summary>
         private void gridServiceStatus_LoadingRow(object sender, System.Windows.Controls.DataGridRowEventArgs e)
         {
-            DataGridCell c = GetCell(e.Row.GetIndex(), 1);
-            if (c != null)
+            DataGridCell cell = GetCell(e.Row.GetIndex(), 1);
+            if (cell != null)
             {
                 ServiceDetail service = (ServiceDetail)e.Row.Item;
                 if (service.ServiceStatus == "Stopped")
                 {
                     var bc = new BrushConverter();
-                    c.Foreground = (SolidColorBrush)bc.ConvertFromString("Red");
+                    cell.Foreground = (SolidColorBrush)bc.ConvertFromString("Red");
                 }
             }
         }
@@ -415,7 +413,7 @@ namespace SetupTool
                         {
                             System.Diagnostics.Process[] pProcess = null;
 
-                            System.Diagnostics.Process p = null;
+                            System.Diagnostics.Process process = null;
 
                             // Starts DatabaseAdministrator.exe hidden from SoftwareRootPath only
                             // when no process with that name is running, so repeated clicks do not
@@ -423,12 +421,12 @@ namespace SetupTool
                             pProcess = System.Diagnostics.Process.GetProcessesByName("DatabaseAdministrator");
                             if (pProcess.Length == 0)
                             {
-                                p = new System.Diagnostics.Process();
-                                p.StartInfo.WorkingDirectory = SoftwareRootPath;
-                                p.StartInfo.FileName = "DatabaseAdministrator.exe";
-                                p.StartInfo.CreateNoWindow = true;
-                                p.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                                p.Start();
+                                process = new System.Diagnostics.Process();
+                                process.StartInfo.WorkingDirectory = SoftwareRootPath;
+                                process.StartInfo.FileName = "DatabaseAdministrator.exe";
+                                process.StartInfo.CreateNoWindow = true;
+                                process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                                process.Start();
                             }
                         }
                         else
@@ -481,7 +479,7 @@ namespace SetupTool
                         {
                             if (objSite.State == ObjectState.Stopped || objSite.State == ObjectState.Stopping || objSite.State == ObjectState.Unknown)
                             {
-                                if (objSite.Name.Trim().ToString().ToUpper() == VMS_SITE.Trim().ToString().ToUpper())
+                                if (objSite.Name.Trim().ToUpper() == VMS_SITE.Trim().ToUpper())
                                 {
                                     objSite.ServerAutoStart = true;
                                     objSite.Start();

@@ -61,7 +61,7 @@ namespace SetupTool
                         {
                             using (fileStream)
                             {
-                                string[] s;
+                                string[] segments;
                                 string fi;
                                 // Multiselect is not set, so FileNames holds just the one picked
                                 // path.
@@ -70,8 +70,8 @@ namespace SetupTool
                                     // Keeps the last segment after a backslash. For example,
                                     // C:\keys\server.key splits into C:, keys and server.key, so
                                     // the file name is server.key.
-                                    s = flName.Split(new char[] { '\\' });
-                                    fi = s[s.Length - 1];
+                                    segments = flName.Split(new char[] { '\\' });
+                                    fi = segments[segments.Length - 1];
                                     // A path ending in a backslash leaves an empty last segment,
                                     // and that case shows a prompt instead of copying.
                                     if (fi == "")
@@ -180,20 +180,20 @@ namespace SetupTool
                     txtFileKey.Focus();
                     return false;
                 }
-                if (txtFileCsr.Text.ToString() == "" || txtFileCsr.Text.ToString().Trim().Length == 0)
+                if (txtFileCsr.Text == "" || txtFileCsr.Text.Trim().Length == 0)
                 {
                     System.Windows.MessageBox.Show("Please Select csr file.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtFileCsr.Focus();
                     return false;
                 }
-                if (txtFileDir.Text.ToString() == "" || txtFileDir.Text.ToString().Trim().Length == 0)
+                if (txtFileDir.Text == "" || txtFileDir.Text.Trim().Length == 0)
                 {
                     System.Windows.MessageBox.Show("Please Select dir file.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtFileDir.Focus();
                     return false;
                 }
                 // A password made only of spaces counts as missing.
-                if (txtPwd.Password.ToString() == "" || txtPwd.Password.ToString().Trim().Length == 0)
+                if (txtPwd.Password == "" || txtPwd.Password.Trim().Length == 0)
                 {
                     System.Windows.MessageBox.Show("Please enter the password.", "Setup Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     txtPwd.Focus();

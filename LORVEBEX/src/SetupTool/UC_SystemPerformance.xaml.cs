@@ -68,19 +68,19 @@ namespace SetupTool
         {
             InitializeComponent();
             // Create a DispatcherTimer.
-            DispatcherTimer t = new DispatcherTimer();
+            DispatcherTimer timer = new DispatcherTimer();
 
             // Configure DispatcherTimer's interval.
-            t.Interval = TimeSpan.FromMilliseconds(1000);
+            timer.Interval = TimeSpan.FromMilliseconds(1000);
 
             // Add a delegate to execute every interval.
-            t.Tick += new EventHandler(timer_Tick);
+            timer.Tick += new EventHandler(timer_Tick);
 
             // Start the timer.
-            t.Start();
+            timer.Start();
             // Stopped while the page is out of the window and started again when it comes back.
-            this.Loaded += (s, e) => t.Start();
-            this.Unloaded += (s, e) => t.Stop();
+            this.Loaded += (s, e) => timer.Start();
+            this.Unloaded += (s, e) => timer.Stop();
         }
         /// <summary>
         /// Runs on the dispatcher thread every second, so it can set label contents directly.
@@ -102,9 +102,9 @@ namespace SetupTool
                 // Chart Used is the rounded total minus the available value read back from its
                 // label, so it can differ from the Used label; with total 8000 and available 3000
                 // MiB it is 8 - 2.9296875 = 5.0703125 against 4.8828125.
-                PerformanceList.Add(new KeyValuePair<string, double>("Used", Convert.ToDouble(Math.Round(Convert.ToDouble(TotMemory) / 1024, 0)) - Convert.ToDouble(txtAvaMem.Content)));
+                PerformanceList.Add(new KeyValuePair<string, double>("Used", Math.Round(Convert.ToDouble(TotMemory) / 1024, 0) - Convert.ToDouble(txtAvaMem.Content)));
                 PerformanceList.Add(new KeyValuePair<string, double>("Available", Convert.ToDouble(txtAvaMem.Content)));
-                PerformanceList.Add(new KeyValuePair<string, double>("Total", Convert.ToDouble(Math.Round(Convert.ToDouble(TotMemory) / 1024, 0))));
+                PerformanceList.Add(new KeyValuePair<string, double>("Total", Math.Round(Convert.ToDouble(TotMemory) / 1024, 0)));
                 areaChart.Series[0].LegendItems[0] = "Usage";
                 // Assigning a new list to DataContext rebinds the series ItemsSource, which
                 // redraws the chart.

@@ -83,7 +83,7 @@ namespace SetupTool
             ci.DateTimeFormat.ShortDatePattern = "dd/MM/yyyy"; // row formatting 
             System.Threading.Thread.CurrentThread.CurrentCulture = ci;
             SqlConnection SQLCon = new SqlConnection(Common.SQLConnection.GetConnectionString());
-            DatabaseName = SQLCon.Database.ToString();
+            DatabaseName = SQLCon.Database;
             // Example: an assembly at C:\App\bin\Tool.exe gives C:\App.
             SoftwareRootPath = Path.GetDirectoryName(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location));
             try
@@ -93,9 +93,9 @@ namespace SetupTool
                 txtDBBkpPath.Text = dba.GetSQLBackupDefaultPath().Tables[0].Rows[0]["Data"].ToString();
                 txtSchDBBKPath.Text = txtDBBkpPath.Text;
 
-                lblDBServerName.Content = SQLCon.DataSource.ToString();
-                lblDBName.Content = SQLCon.Database.ToString();
-                lblCust.Content = SQLCon.Database.ToString();
+                lblDBServerName.Content = SQLCon.DataSource;
+                lblDBName.Content = SQLCon.Database;
+                lblCust.Content = SQLCon.Database;
             }
             catch (Exception ex)
             {
@@ -133,9 +133,9 @@ namespace SetupTool
         /// dispatcher next processes its queue, not at the moment this returns. Each call therefore
         /// holds up the caller's next step until the worker finishes.
         /// </summary>
-        void UpdateProgress(string Msg1, int progress)
+        void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = UpdateMyDelegateLabel;
             lblsts.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, UpdateMyDelegate, progress);
@@ -150,12 +150,12 @@ namespace SetupTool
         /// </summary>
         private void OnWorkerMethodStart(int val)
         {
-            LORVEBEX.Application.MyClass p = new LORVEBEX.Application.MyClass();
-            p.OnWorkerComplete += new LORVEBEX.Application.MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
+            LORVEBEX.Application.MyClass worker = new LORVEBEX.Application.MyClass();
+            worker.OnWorkerComplete += new LORVEBEX.Application.MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
 
-            System.Threading.ThreadStart ts = new System.Threading.ThreadStart(p.WorkerMethod);
-            System.Threading.Thread t = new System.Threading.Thread(ts);
-            t.Start();
+            System.Threading.ThreadStart ts = new System.Threading.ThreadStart(worker.WorkerMethod);
+            System.Threading.Thread thread = new System.Threading.Thread(ts);
+            thread.Start();
 
             // The host window must be an AppSettings; otherwise this cast throws and the caller's
             // catch handles the exception.
@@ -271,7 +271,7 @@ namespace SetupTool
                     // then 020509-.bak. Morning and afternoon runs at the same clock time
                     // therefore produce the same time part.
                     string bakname = DatabaseName + "-" + DBversion + "_" + DateTime.Now.ToString("ddMMyyyyhhmmss-.bak");
-                    string intlg = VMSBakLoc + "\\" + bakname;
+                    string backupFilePath = VMSBakLoc + "\\" + bakname;
                     // Each UpdateProgress waits for its worker, and the Sleep calls add fixed
                     // delays on the UI thread, so the backup call starts only after both steps
                     // have finished.
@@ -281,7 +281,7 @@ namespace SetupTool
                     Thread.Sleep(500);
                     // A positive return counts as success. Zero or a negative value shows the
                     // interrupted message and leaves the progress bar as it is.
-                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, intlg, DBversion);
+                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, backupFilePath, DBversion);
                     if (res > 0)
                     {
                         Thread.Sleep(3000);
@@ -326,13 +326,13 @@ namespace SetupTool
                     lblDBName.Content = DatabaseName;
                     string VMSBakLoc = txtDBBkpPath.Text;
                     string bakname = DatabaseName + "-" + DBversion + "_" + DateTime.Now.ToString("dd_MM_yyyy hhmmss-.bak");
-                    string intlg = VMSBakLoc + "\\" + bakname;
+                    string backupFilePath = VMSBakLoc + "\\" + bakname;
 
 
-                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, intlg, DBversion);
+                    int res = objDBA.GenerateDatabaseBackUp(DatabaseName, bakname, backupFilePath, DBversion);
                     if (res > 0)
                     {
-                        Common.Log.WriteLog("Auto Schedule Backup.Database:" + DatabaseName + " Backup Path:" + intlg, "Auto Schedule Backup");
+                        Common.Log.WriteLog("Auto Schedule Backup.Database:" + DatabaseName + " Backup Path:" + backupFilePath, "Auto Schedule Backup");
                     }
                     else
                     {
@@ -355,8 +355,6 @@ namespace SetupTool
             {
                 try
                 {
-                    DataSet dsDB = new DataSet();
-                    DataTable dt = new DataTable();
                     DBA objDBA = new DBA();
                     
                     // Later backup and restore calls read DatabaseName and lblDBName, so this
@@ -364,7 +362,7 @@ namespace SetupTool
                     DatabaseName = Common.SQLConnection.GetDatabaseName();
                     lblDBName.Content = DatabaseName;
 
-                    dsDB = objDBA.GetSQLBackupDetail();
+                    DataSet dsDB = objDBA.GetSQLBackupDetail();
 
                     gridServiceStatus.ItemsSource = null;
 
@@ -372,7 +370,7 @@ namespace SetupTool
                     {
                         return;
                     }
-                    dt = dsDB.Tables[0];
+                    DataTable dt = dsDB.Tables[0];
                     if (dt == null)
                     {
                         return;
@@ -410,7 +408,7 @@ namespace SetupTool
             /// Restores the row's backup over the current database. After confirmation it stops the
             /// configured site and service processes, restores, runs an optional upgrade script,
             /// restarts the site and the parent service, and on success relaunches the tool. The
-            /// steps are collected in LogText1, which is logged and shown through ResultShow when
+            /// steps are collected in LogText, which is logged and shown through ResultShow when
             /// the method reaches its end.
             /// </summary>
             private void btnRestoreDB_Click_1(object sender, RoutedEventArgs e)
@@ -433,7 +431,7 @@ namespace SetupTool
                     // on ToString. The catch then reports it before any confirmation is asked.
                     string Windows_Service = ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
 
-                    StringBuilder LogText1 = new StringBuilder();
+                    StringBuilder LogText = new StringBuilder();
                     MessageBoxResult result = System.Windows.MessageBox.Show("Are you sure to Restore selected Database backup of the date '" + selectedDetail.BackupDate + "'", "Database Backup Restore", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
                     if (result == MessageBoxResult.Yes)
                     {
@@ -445,7 +443,7 @@ namespace SetupTool
 
                         string[] TableForScritp = ConfigurationManager.AppSettings["TableForScritp"].ToString().Split(',');
 
-                        LogText1.AppendLine("Database restore Process started.Restoration source path:" + selectedDetail.BackupPath);
+                        LogText.AppendLine("Database restore Process started.Restoration source path:" + selectedDetail.BackupPath);
 
                         DataAccessLayer.DBA objDBA = new DataAccessLayer.DBA();
                         // Name of the web site. It is used both to stop the site here and to start
@@ -454,14 +452,14 @@ namespace SetupTool
                         if (!Common.SiteConfig.StopSite(VMSSite))
                         {
                             UpdateProgress("Restoring in process. 29%", 29);
-                            LogText1.AppendLine("IIS Stopped successfully");
+                            LogText.AppendLine("IIS Stopped successfully");
                             // Exe_StopProcess must report true for the parent before any child is
                             // stopped. A false result ends the method after a message and hides
                             // the progress controls.
                             if (Common.SiteConfig.Exe_StopProcess(Windows_Service))
                             {
                                 UpdateProgress("Restoring in process. 30%", 30);
-                                LogText1.AppendLine(Windows_Service + " Stopped successfully");
+                                LogText.AppendLine(Windows_Service + " Stopped successfully");
                                 // Children come from a comma-separated setting; one that does
                                 // not stop ends the method as the parent does. The .exe.config
                                 // suffix only goes into the log text; the process that gets
@@ -469,15 +467,15 @@ namespace SetupTool
                                 var ChildWindowsServiceNames = ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString().Split(',');
                                 for (int i = 0; i < ChildWindowsServiceNames.Length; i++)
                                 {
-                                    var ChildWindowsServiceName = ChildWindowsServiceNames[i].ToString() + ".exe.config";
-                                    if (!Common.SiteConfig.Exe_StopProcess(ChildWindowsServiceNames[i].ToString()))
+                                    var ChildWindowsServiceName = ChildWindowsServiceNames[i] + ".exe.config";
+                                    if (!Common.SiteConfig.Exe_StopProcess(ChildWindowsServiceNames[i]))
                                     {
                                         System.Windows.MessageBox.Show("Restoration process interrupted,Unable to stop servicess.Please contact with administrator.", "Database Restore", MessageBoxButton.OK, MessageBoxImage.Error);
                                         lblsts.Visibility = Visibility.Hidden;
                                         PbStatus.Visibility = Visibility.Hidden;
                                         return;
                                     }
-                                    LogText1.AppendLine(ChildWindowsServiceName + " Stopped successfully");
+                                    LogText.AppendLine(ChildWindowsServiceName + " Stopped successfully");
                                     // Progress rises by 5 per child starting at 35. Three children
                                     // give 35, 40 and 45 before the fixed 70 below.
                                     UpdateProgress("Restoring in process. " + Convert.ToString(35 + (i * 5)) + "%", 35 + (i * 5));
@@ -520,7 +518,7 @@ namespace SetupTool
                             bool DBScriptStatus = objDBA2.ExecuteScriptFile(lblDBServerName.Content.ToString().Trim(), lblDBName.Content.ToString().Trim(), srciptfile);
                             if (DBScriptStatus)
                             {
-                                LogText1.AppendLine("Update script has been run successfully.");
+                                LogText.AppendLine("Update script has been run successfully.");
                                 Thread.Sleep(2000);
                             }
                         }
@@ -532,7 +530,7 @@ namespace SetupTool
                             if (Common.SiteConfig.StartSite(VMSSite))
                             {
                                 UpdateProgress("Restoring in process. 85%", 85);
-                                LogText1.AppendLine("IIS Started successfully");
+                                LogText.AppendLine("IIS Started successfully");
                             }
 
                         }
@@ -550,13 +548,13 @@ namespace SetupTool
                                 else
                                 {
                                     System.Windows.MessageBox.Show("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
-                                    LogText1.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
+                                    LogText.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
                                 }
                             }
                             catch
                             {
                                 System.Windows.MessageBox.Show("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
-                                LogText1.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
+                                LogText.AppendLine("#Error:Starting Site " + VMSSite + ":" + ex.ToString());
                             }
                         }
                         try
@@ -566,13 +564,13 @@ namespace SetupTool
                             if (Common.SiteConfig.Exe_StartProcess(Windows_Service))
                             {
                                 UpdateProgress("Restoring in process. 90%", 90);
-                                LogText1.AppendLine("Windows Service Started successfully");
+                                LogText.AppendLine("Windows Service Started successfully");
                             }
                         }
                         catch (Exception ex)
                         {
                             System.Windows.MessageBox.Show("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
-                            LogText1.AppendLine("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
+                            LogText.AppendLine("#Error:Starting service " + Windows_Service + ":" + ex.ToString());
                         }
 
 
@@ -582,7 +580,7 @@ namespace SetupTool
                         if (success >= 1 || success == -1)
                         {
                             UpdateProgress("Completed. 100%", 100);
-                            LogText1.AppendLine(lblDBName.Content + " Database Restored Succefully on Server " + lblDBServerName.Content);
+                            LogText.AppendLine(lblDBName.Content + " Database Restored Succefully on Server " + lblDBServerName.Content);
                             System.Windows.MessageBox.Show(selectedDetail.BackupDate + " dated Database backup has been 'Restored' successfully.", "Database backup", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                             lblsts.Visibility = Visibility.Hidden;
                             PbStatus.Visibility = Visibility.Hidden;
@@ -600,9 +598,9 @@ namespace SetupTool
                         }
                         // Reached after a failed restore, or after a successful one when the
                         // relaunch did not end the process.
-                        Common.Log.WriteLog(LogText1.ToString(), lblDBName.Content + " Database Restore");
+                        Common.Log.WriteLog(LogText.ToString(), lblDBName.Content + " Database Restore");
                         AppSettings mw = (AppSettings)System.Windows.Window.GetWindow(this);
-                        mw.ResultShow(LogText1, "Database Restoration");
+                        mw.ResultShow(LogText, "Database Restoration");
                     }
                 }
                 catch (Exception ex) 
@@ -660,7 +658,7 @@ namespace SetupTool
                             {
                                 if (s.State == ObjectState.Stopped || s.State == ObjectState.Stopping || s.State == ObjectState.Unknown)
                                 {
-                                    if (s.Name.Trim().ToString().ToUpper() == VMS_SITE.Trim().ToString().ToUpper())
+                                    if (s.Name.Trim().ToUpper() == VMS_SITE.Trim().ToUpper())
                                     {
                                         s.ServerAutoStart = true;
                                         s.Start();
@@ -703,9 +701,6 @@ namespace SetupTool
 
                         DataAccessLayer.DBA objDB = new DBA();
                         lblDBName.Content = DatabaseName;
-                        string VMSBakLoc = txtDBBkpPath.Text;
-                        string bakname = DatabaseName + "-" + DateTime.Now.ToString("dd_MM_yyyy hhmmss-.bak");
-                        string intlg = VMSBakLoc + "\\" + bakname;
                         // A positive return means the file was deleted. Zero or a negative value
                         // leaves the list unchanged and shows the interrupted message.
                         int success = objDB.DeleteDatabaseBackUp(selectedDetail.BackupPath);
@@ -784,8 +779,8 @@ namespace SetupTool
                 {
                     if (!string.IsNullOrEmpty(e.Text.Trim()))
                     {
-                        int cTi = Convert.ToInt32(ddlMI.Text.ToString() + e.Text.Trim());
-                        e.Handled = cTi > 59;
+                        int typedValue = Convert.ToInt32(ddlMI.Text + e.Text.Trim());
+                        e.Handled = typedValue > 59;
                     }
                     else
                     {
@@ -810,8 +805,8 @@ namespace SetupTool
                 {
                     if (!string.IsNullOrEmpty(e.Text.Trim()))
                     {
-                        int cTi = Convert.ToInt32(txtDate.Text.ToString() + e.Text.Trim());
-                        e.Handled = cTi > 31;
+                        int typedValue = Convert.ToInt32(txtDate.Text + e.Text.Trim());
+                        e.Handled = typedValue > 31;
                     }
                     else
                     {
@@ -843,16 +838,16 @@ namespace SetupTool
                         if (result == MessageBoxResult.Yes)
                         {
                             string ChkActive = chkActive.IsChecked == true ? "1" : "0";
-                            string Occure = ddlOccure.Text.ToString();
+                            string Occure = ddlOccure.Text;
                             string StartDate = dtStartDate.Text;
                             string MonthlyDate = txtDate.Text;
                             // For Daily or Monthly the day list is disabled, but its text is still
                             // sent, whatever it shows, such as --Select--.
-                            string WeekDay = ddlDay.Text.ToString();
+                            string WeekDay = ddlDay.Text;
                             // Hour and minute join as HH:MI; for example, 07 and 30 give 07:30.
                             // ddlMI is editable, so typed minute text passes through as entered,
                             // and LoadScheduleDetail splits the value back on the colon.
-                            string Time = ddlTime.Text.ToString() + ":" + ddlMI.Text.Trim();
+                            string Time = ddlTime.Text + ":" + ddlMI.Text.Trim();
                             string EndDate = dtEndDate.Text;
                             string backuploc = txtSchDBBKPath.Text.Trim();
 
@@ -1065,8 +1060,7 @@ namespace SetupTool
                 try
                 {
                     DBA DBA = new DBA();
-                    DataSet ds = new DataSet();
-                    ds = DBA.GetDBScheduleDetail();
+                    DataSet ds = DBA.GetDBScheduleDetail();
                     if (ds == null)
                     {
                         return;
@@ -1088,8 +1082,8 @@ namespace SetupTool
                     // The stored time is split on the colon: 07:30 gives 07 for the hour and 30
                     // for the minute. A value without a colon throws on index 1, and the catch
                     // reports it.
-                    ddlTime.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[0].ToString().Trim();
-                    ddlMI.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[1].ToString();
+                    ddlTime.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[0].Trim();
+                    ddlMI.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_TIME"].ToString().Trim().Split(':')[1];
                     // The flag text is read as an integer, and any nonzero value checks the box.
                     chkActive.IsChecked = Convert.ToBoolean(Convert.ToInt32(ds.Tables[0].Rows[0]["DB_BACKUP_SCH"].ToString().Trim()));
                     txtDate.Text = ds.Tables[0].Rows[0]["DB_BACKUP_SCH_OCCURE_MONTHLY_DATE"].ToString().Trim();
@@ -1169,10 +1163,10 @@ namespace SetupTool
                     System.Windows.Forms.FolderBrowserDialog FBD = new System.Windows.Forms.FolderBrowserDialog();
                     if (FBD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
-                        FileInfo f1 = new FileInfo(selectedDetail.BackupPath);
+                        FileInfo backupFile = new FileInfo(selectedDetail.BackupPath);
                         // File.Copy without overwrite throws when the target folder already holds
                         // a file of that name, and the catch shows the message.
-                        File.Copy(selectedDetail.BackupPath, (FBD.SelectedPath + "\\" + f1.Name));
+                        File.Copy(selectedDetail.BackupPath, (FBD.SelectedPath + "\\" + backupFile.Name));
                         try { AuditLogging.InsertLog("Manage Database", AppSettings.LoginUserId, "Database Backup Export>>Database Backup Exported.Backup File:" + selectedDetail.BackupPath); }
                         catch { }
                         System.Windows.MessageBox.Show("Database backup file exported sucecessfully", "Backup/Restore", MessageBoxButton.OK, MessageBoxImage.Asterisk);
