@@ -17,7 +17,7 @@ namespace LORVEBEX.Application
             InitializeComponent();
             this.Visibility = System.Windows.Visibility.Collapsed;  
         }
-        internal void StatusShow(string p)
+        internal void StatusShow(string status)
         {
         }
     }
