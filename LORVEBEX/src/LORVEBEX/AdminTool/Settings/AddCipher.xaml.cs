@@ -33,7 +33,7 @@ namespace LORVEBEX.AdminTool.Settings
                 {
                     // A missing app setting or a missing key gives a null here, and the resulting
                     // NullReferenceException goes to the outer catch, which logs it and shows it.
-                    RegistryKey MyNewKey = Registry.LocalMachine.OpenSubKey(Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"].ToString()).Trim());
+                    RegistryKey MyNewKey = Registry.LocalMachine.OpenSubKey(System.Configuration.ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"].ToString().Trim());
 
                     String mystringValue = Convert.ToString(MyNewKey.GetValue("Functions"));
 
