@@ -35,7 +35,7 @@ namespace LORVEBEX.AdminTool.Settings
                     // NullReferenceException goes to the outer catch, which logs it and shows it.
                     RegistryKey MyNewKey = Registry.LocalMachine.OpenSubKey(System.Configuration.ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"].ToString().Trim());
 
-                    String mystringValue = Convert.ToString(MyNewKey.GetValue("Functions"));
+                    String functions = Convert.ToString(MyNewKey.GetValue("Functions"));
 
                     RegistryKey functionkey = null;
 
@@ -45,9 +45,9 @@ namespace LORVEBEX.AdminTool.Settings
                     // The new name is trimmed and upper-cased, then appended after a comma, or
                     // stored alone when the list is empty. For example, "AES,RC4" plus " sha "
                     // gives "AES,RC4,SHA". A name already in the list is appended again.
-                    if (!string.IsNullOrEmpty(mystringValue))
+                    if (!string.IsNullOrEmpty(functions))
                     {
-                        functionkey.SetValue("Functions", mystringValue + "," + txtCipher.Text.Trim().ToUpper());
+                        functionkey.SetValue("Functions", functions + "," + txtCipher.Text.Trim().ToUpper());
                     }
                     else
                     {
