@@ -40,8 +40,8 @@ namespace LORVEBEX.AdminTool.Settings
             {
                 registryKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
                 // The added colon gives an empty port, not an exception, when there is none.
-                txtProxyIP.Text = (registryKey.GetValue("ProxyServer") + ":").Split(':')[0].ToString();
-                txtPort.Text = (registryKey.GetValue("ProxyServer") + ":").Split(':')[1].ToString();
+                txtProxyIP.Text = (registryKey.GetValue("ProxyServer") + ":").Split(':')[0];
+                txtPort.Text = (registryKey.GetValue("ProxyServer") + ":").Split(':')[1];
                 chkSetProxy.IsChecked = registryKey.GetValue("ProxyEnable").ToString() == "1" ? true : false ;
             }
             catch
