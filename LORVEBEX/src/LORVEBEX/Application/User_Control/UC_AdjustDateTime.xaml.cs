@@ -25,9 +25,9 @@ namespace LORVEBEX.Application.User_Control
             InitializeComponent();
             // Replaces the whole UI thread's culture with a copy whose short date pattern is
             // dd/MMM/yyyy, the same pattern written into dtDate below.
-            CultureInfo oldCi = CultureInfo.CreateSpecificCulture(System.Globalization.CultureInfo.CurrentCulture.Name);
-            oldCi.DateTimeFormat.ShortDatePattern = "dd/MMM/yyyy";
-            Thread.CurrentThread.CurrentCulture = oldCi;
+            CultureInfo culture = CultureInfo.CreateSpecificCulture(System.Globalization.CultureInfo.CurrentCulture.Name);
+            culture.DateTimeFormat.ShortDatePattern = "dd/MMM/yyyy";
+            Thread.CurrentThread.CurrentCulture = culture;
             DispatcherTimerSample();
             // "tt" gives the culture's AM/PM designator, and "hh" gives a 12-hour value from 01 to
             // 12 that matches the hour items.
