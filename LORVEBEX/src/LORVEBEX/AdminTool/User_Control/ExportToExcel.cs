@@ -96,13 +96,13 @@ namespace LORVEBEX.AdminTool.User_Control
 
             for (int r = 0; r < dataToPrint.Count; r++)
             {
-                T tmpUser = dataToPrint[r];
+                T item = dataToPrint[r];
                 for (int c = 0; c < header.Length; c++)
                 {
                     // Each header name is looked up as a property by name, so the header must hold
                     // the exact property names. Null becomes an empty cell; any other value
                     // becomes its ToString text.
-                    object value = typeof(T).InvokeMember(header[c].ToString(), BindingFlags.GetProperty, null, tmpUser, null);
+                    object value = typeof(T).InvokeMember(header[c].ToString(), BindingFlags.GetProperty, null, item, null);
                     data[r, c] = value == null ? "" : value.ToString();
                 }
             }
