@@ -70,14 +70,14 @@ namespace LORVEBEX.AdminTool.User_Control
             {
                 // Takes the text after the first ':', so an item reading "Top:10" gives 10, while
                 // "All" becomes 0 and is passed to the query as is.
-                string k = ddlRows.SelectedItem.ToString().Split(':')[1].ToString() == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1].ToString();
+                string k = ddlRows.SelectedItem.ToString().Split(':')[1] == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1];
                 toprows = Convert.ToInt32(k);
             }
 
             // The connection is only used to read the database name for the header and is never
             // opened.
             SqlConnection sqlConnection = new SqlConnection(Common.SQLConnection.GetConnectionString());
-            lblhdrDB.Content = sqlConnection.Database.ToString().ToUpper() + " Database Disk Usage Utilisation by Top " + toprows + " Tables";
+            lblhdrDB.Content = sqlConnection.Database.ToUpper() + " Database Disk Usage Utilisation by Top " + toprows + " Tables";
             DBA dp = new DBA();
             DataSet dSet = new DataSet();
             dSet = dp.GET_DISK_USAGE_BY_TOP_TABLES(toprows);
@@ -137,9 +137,8 @@ namespace LORVEBEX.AdminTool.User_Control
             // passed to GetMemoryUsage.
             string cnames = ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString();
 
-            foreach (var servicename in cnames.Split(','))
+            foreach (var label in cnames.Split(','))
             {
-                string label = servicename.ToString();
                 float val = Common.CPU.GetMemoryUsage(label);
                 list.Add(new KeyValuePair<string, float>(label, val));
             }
@@ -175,7 +174,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 int toprows = 5;
                 if (!String.IsNullOrEmpty(ddlRows.SelectedItem.ToString()))
                 {
-                    string k = ddlRows.SelectedItem.ToString().Split(':')[1].ToString() == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1].ToString();
+                    string k = ddlRows.SelectedItem.ToString().Split(':')[1] == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1];
                     toprows = Convert.ToInt32(k);
                 }
                 else return;
