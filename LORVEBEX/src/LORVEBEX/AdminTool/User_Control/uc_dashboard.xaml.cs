@@ -70,8 +70,8 @@ namespace LORVEBEX.AdminTool.User_Control
             {
                 // Takes the text after the first ':', so an item reading "Top:10" gives 10, while
                 // "All" becomes 0 and is passed to the query as is.
-                string k = ddlRows.SelectedItem.ToString().Split(':')[1] == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1];
-                toprows = Convert.ToInt32(k);
+                string selectedRows = ddlRows.SelectedItem.ToString().Split(':')[1] == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1];
+                toprows = Convert.ToInt32(selectedRows);
             }
 
             // The connection is only used to read the database name for the header and is never
@@ -174,8 +174,8 @@ namespace LORVEBEX.AdminTool.User_Control
                 int toprows = 5;
                 if (!String.IsNullOrEmpty(ddlRows.SelectedItem.ToString()))
                 {
-                    string k = ddlRows.SelectedItem.ToString().Split(':')[1] == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1];
-                    toprows = Convert.ToInt32(k);
+                    string selectedRows = ddlRows.SelectedItem.ToString().Split(':')[1] == "All" ? "0" : ddlRows.SelectedItem.ToString().Split(':')[1];
+                    toprows = Convert.ToInt32(selectedRows);
                 }
                 else return;
 
