@@ -79,10 +79,9 @@ namespace LORVEBEX.AdminTool.User_Control
             SqlConnection sqlConnection = new SqlConnection(Common.SQLConnection.GetConnectionString());
             lblhdrDB.Content = sqlConnection.Database.ToUpper() + " Database Disk Usage Utilisation by Top " + toprows + " Tables";
             DBA dp = new DBA();
-            DataSet dSet = new DataSet();
-            dSet = dp.GET_DISK_USAGE_BY_TOP_TABLES(toprows);
+            DataSet dSet = dp.GET_DISK_USAGE_BY_TOP_TABLES(toprows);
             TableLists tableData = new TableLists();
-            TableList table = new TableList();
+            TableList table;
             List<KeyValuePair<string, float>> list = new List<KeyValuePair<string, float>>();
             // Each row of the first result table becomes one TableList and one DBClass.
             for (int i = 0; i < dSet.Tables[0].Rows.Count; i++)
@@ -180,8 +179,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 else return;
 
                 DBA dp = new DBA();
-                DataSet dSet = new DataSet();
-                dSet = dp.GET_DISK_USAGE_BY_TOP_TABLES(toprows);
+                DataSet dSet = dp.GET_DISK_USAGE_BY_TOP_TABLES(toprows);
                 // The null check must come before Tables[0] is accessed, which would otherwise
                 // throw.
                 if (dSet == null)
@@ -196,7 +194,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 }
 
                 TableLists tableData = new TableLists();
-                TableList table = new TableList();
+                TableList table;
                 List<KeyValuePair<string, float>> list = new List<KeyValuePair<string, float>>();
                 for (int i = 0; i < dSet.Tables[0].Rows.Count; i++)
                 {
