@@ -149,8 +149,8 @@ namespace LORVEBEX.AdminTool.User_Control
 
                 // The fields are copied before RemoveAt, because removing the item clears the
                 // selection.
-                string szName = ((BoolStringClass)listBoxZone.SelectedValue).TheText.ToString();
-                string szParam = ((BoolStringClass)listBoxZone.SelectedValue).TheValue.ToString();
+                string szName = ((BoolStringClass)listBoxZone.SelectedValue).TheText;
+                string szParam = ((BoolStringClass)listBoxZone.SelectedValue).TheValue;
 
                 int index = listBoxZone.SelectedIndex;
                 bool ischecked=((BoolStringClass)listBoxZone.SelectedValue).check;
@@ -178,8 +178,8 @@ namespace LORVEBEX.AdminTool.User_Control
                 if (listBoxZone.SelectedIndex < 0)
                     return; // no selection 
 
-                string szName = ((BoolStringClass)listBoxZone.SelectedValue).TheText.ToString();
-                string szParam = ((BoolStringClass)listBoxZone.SelectedValue).TheValue.ToString();
+                string szName = ((BoolStringClass)listBoxZone.SelectedValue).TheText;
+                string szParam = ((BoolStringClass)listBoxZone.SelectedValue).TheValue;
                 int index = listBoxZone.SelectedIndex;
                 bool ischecked = ((BoolStringClass)listBoxZone.SelectedValue).check;
                 // The first item cannot move up, so the method returns without changing the list.
@@ -219,7 +219,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 this.DataContext = null;
                 TheList = new ObservableCollection<BoolStringClass>();
 
-                RegistryKey rkalpn = Registry.LocalMachine.OpenSubKey(Convert.ToString(ConfigurationManager.AppSettings["WinCipherSuitesAll_Path"].ToString()).Trim());
+                RegistryKey rkalpn = Registry.LocalMachine.OpenSubKey(ConfigurationManager.AppSettings["WinCipherSuitesAll_Path"].ToString().Trim());
 
                 RegistryKey rkcs = Registry.LocalMachine.OpenSubKey(Convert.ToString(ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"]).Trim());
                 // Convert.ToString turns a missing value into "", so an absent "functions" value
@@ -235,7 +235,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     for (int i = 0; i < greens.Length; i++)
                     {
 
-                        TheList.Add(new BoolStringClass() { TheText = greens[i].ToString().Trim(), TheValue = greens[i].ToString().Trim(), check = IsExists });
+                        TheList.Add(new BoolStringClass() { TheText = greens[i].Trim(), TheValue = greens[i].Trim(), check = IsExists });
                     }
                 }
                 
@@ -249,8 +249,8 @@ namespace LORVEBEX.AdminTool.User_Control
                     {
                         // The comparison is trimmed and case-sensitive; for example, enabled [A,B]
                         // with all [B,C,A,D] gives A,B,C,D, with C and D set to NotExists.
-                        if(!greens.Any(g => g.Trim() == str[i].ToString().Trim()))
-                            TheList.Add(new BoolStringClass() { TheText = str[i].ToString().Trim(), TheValue = str[i].ToString().Trim(), check = NotExists });
+                        if(!greens.Any(g => g.Trim() == str[i].Trim()))
+                            TheList.Add(new BoolStringClass() { TheText = str[i].Trim(), TheValue = str[i].Trim(), check = NotExists });
                     }
                 }
                 this.DataContext = this;
