@@ -219,7 +219,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 this.DataContext = null;
                 TheList = new ObservableCollection<BoolStringClass>();
 
-                RegistryKey rkalpn = Registry.LocalMachine.OpenSubKey(ConfigurationManager.AppSettings["WinCipherSuitesAll_Path"].ToString().Trim());
+                RegistryKey rkAll = Registry.LocalMachine.OpenSubKey(ConfigurationManager.AppSettings["WinCipherSuitesAll_Path"].ToString().Trim());
 
                 RegistryKey rkcs = Registry.LocalMachine.OpenSubKey(Convert.ToString(ConfigurationManager.AppSettings["WinCipherSuitesExists_Path"]).Trim());
                 // Convert.ToString turns a missing value into "", so an absent "functions" value
@@ -240,17 +240,17 @@ namespace LORVEBEX.AdminTool.User_Control
                 }
                 
                 // The cast expects a multi-string registry value, with one suite name per entry.
-                String[] str = (String[])rkalpn.GetValue("Functions");
-                rkalpn.Close();
+                String[] allSuites = (String[])rkAll.GetValue("Functions");
+                rkAll.Close();
               
-                if (str.Length > 0)
+                if (allSuites.Length > 0)
                 {
-                    for (int i = 0; i < str.Length; i++)
+                    for (int i = 0; i < allSuites.Length; i++)
                     {
                         // The comparison is trimmed and case-sensitive; for example, enabled [A,B]
                         // with all [B,C,A,D] gives A,B,C,D, with C and D set to NotExists.
-                        if(!greens.Any(g => g.Trim() == str[i].Trim()))
-                            TheList.Add(new BoolStringClass() { TheText = str[i].Trim(), TheValue = str[i].Trim(), check = NotExists });
+                        if(!greens.Any(g => g.Trim() == allSuites[i].Trim()))
+                            TheList.Add(new BoolStringClass() { TheText = allSuites[i].Trim(), TheValue = allSuites[i].Trim(), check = NotExists });
                     }
                 }
                 this.DataContext = this;
