@@ -199,7 +199,7 @@ namespace LORVEBEX.AdminTool.User_Control
             }
         }
 
-        private void btnCheckAll_Click(object sender, RoutedEventArgs ie)
+        private void btnCheckAll_Click(object sender, RoutedEventArgs e)
         {
             // Passing true for both flags checks every suite, including those not currently
             // enabled.
