@@ -94,16 +94,16 @@ namespace LORVEBEX.AdminTool.User_Control
                         // clears that one box and the loop moves on.
                         if(UncheckAllCheckbox)
                         {
-                            ((CheckBox)this.FindName(ProtocolSet[i].ToString())).IsChecked = false;
+                            ((CheckBox)this.FindName(ProtocolSet[i])).IsChecked = false;
                         }
                         else
                         {
-                        ((CheckBox)this.FindName(ProtocolSet[i].ToString())).IsChecked=reg.GetProtocolRegisterKeyVale(keyPath + "\\Protocols\\" + ((CheckBox)this.FindName(ProtocolSet[i].ToString())).Content.ToString().Trim() + "\\" + productType, "DisabledByDefault");
+                        ((CheckBox)this.FindName(ProtocolSet[i])).IsChecked=reg.GetProtocolRegisterKeyVale(keyPath + "\\Protocols\\" + ((CheckBox)this.FindName(ProtocolSet[i])).Content.ToString().Trim() + "\\" + productType, "DisabledByDefault");
                         }
                     }
                     catch
                     {
-                        ((CheckBox)this.FindName(ProtocolSet[i].ToString())).IsChecked = false;
+                        ((CheckBox)this.FindName(ProtocolSet[i])).IsChecked = false;
                     }
                 }
                 for (int i = 0; i < ciphersSet.Length; i++)
@@ -111,18 +111,18 @@ namespace LORVEBEX.AdminTool.User_Control
                     
                     // The case strings start and end with a backslash, so they join keyPath and
                     // the checkbox Content into a full subkey path.
-                    GetRegisteryValue((CheckBox)this.FindName(ciphersSet[i].ToString()), @"\Ciphers\");
+                    GetRegisteryValue((CheckBox)this.FindName(ciphersSet[i]), @"\Ciphers\");
                 }
                 for (int i = 0; i < HashSet.Length; i++)
                 {
                     
-                    GetRegisteryValue((CheckBox)this.FindName(HashSet[i].ToString()), @"\Hashes\");
+                    GetRegisteryValue((CheckBox)this.FindName(HashSet[i]), @"\Hashes\");
                 }
 
                 for (int i = 0; i < KeyExchSet.Length; i++)
                 {
                     
-                    GetRegisteryValue((CheckBox)this.FindName(KeyExchSet[i].ToString()), @"\KeyExchangeAlgorithms\");
+                    GetRegisteryValue((CheckBox)this.FindName(KeyExchSet[i]), @"\KeyExchangeAlgorithms\");
                 }
             }
             catch (Exception err)
@@ -155,7 +155,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 StringBuilder sbError = new StringBuilder();
                 for (int i = 0; i < ProtocolSet.Length; i++)
                 {
-                    CheckBox cbox = (CheckBox)this.FindName(ProtocolSet[i].ToString());
+                    CheckBox cbox = (CheckBox)this.FindName(ProtocolSet[i]);
                     // Each protocol is written through Regedit with the same prod string passed by
                     // ref, so a value set by one call is seen by the next.
                     reg.EnableDisableProtocol(cbox.IsChecked == true ? true : false, cbox.Content.ToString().Trim(), ref prod, keyPath + @"\Protocols");
@@ -166,15 +166,15 @@ namespace LORVEBEX.AdminTool.User_Control
                 // stop the remaining writes.
                 for (int i = 0; i < ciphersSet.Length; i++)
                 {
-                    SetRegistery((CheckBox)this.FindName(ciphersSet[i].ToString()), @"\Ciphers\", ref sbError);
+                    SetRegistery((CheckBox)this.FindName(ciphersSet[i]), @"\Ciphers\", ref sbError);
                 }
                 for (int i = 0; i < HashSet.Length; i++)
                 {
-                    SetRegistery((CheckBox)this.FindName(HashSet[i].ToString()), @"\Hashes\", ref sbError);
+                    SetRegistery((CheckBox)this.FindName(HashSet[i]), @"\Hashes\", ref sbError);
                 }
                 for (int i = 0; i < KeyExchSet.Length; i++)
                 {
-                    SetRegistery((CheckBox)this.FindName(KeyExchSet[i].ToString()), @"\KeyExchangeAlgorithms\", ref sbError);
+                    SetRegistery((CheckBox)this.FindName(KeyExchSet[i]), @"\KeyExchangeAlgorithms\", ref sbError);
                 }
                 
                 try
@@ -237,17 +237,17 @@ namespace LORVEBEX.AdminTool.User_Control
                 rkSubRegKey.Close();
                 if (UncheckAllCheckbox)
                 {
-                    ((CheckBox)this.FindName(checkBox.Name.ToString())).IsChecked = false;
+                    ((CheckBox)this.FindName(checkBox.Name)).IsChecked = false;
                 }
                 else
                 {
-                     ((CheckBox)this.FindName(checkBox.Name.ToString())).IsChecked = Convert.ToBoolean(Registry_Value == "-1" ? true : false);
+                     ((CheckBox)this.FindName(checkBox.Name)).IsChecked = Convert.ToBoolean(Registry_Value == "-1" ? true : false);
                 }
             }
             catch (Exception err)
             {
                 checkBox.IsChecked = false;
-                Common.Log.WriteLog("Error: Read Cipher Setting:" + checkBox.Name.ToString() + "-" + err.ToString(), "Schannel-Read Cipher Settings");
+                Common.Log.WriteLog("Error: Read Cipher Setting:" + checkBox.Name + "-" + err.ToString(), "Schannel-Read Cipher Settings");
             }
         }
         private void btnRefresh_Click_1(object sender, RoutedEventArgs e)
@@ -272,7 +272,7 @@ namespace LORVEBEX.AdminTool.User_Control
             
             for (int i = 0; i < BestPracticeKeySet.Length; i++)
             {
-                ((CheckBox)this.FindName(BestPracticeKeySet[i].ToString())).IsChecked = true;
+                ((CheckBox)this.FindName(BestPracticeKeySet[i])).IsChecked = true;
             }
             this.UncheckAllCheckbox = false;
             try
