@@ -454,7 +454,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 {
                     return;
                 }
-                string WriteXml = "";
                 string DataProvider = "\"DataProtectionConfigurationProvider\"";
                 var servicePath = ConfigurationManager.AppSettings["ServicePath"].ToString();
                 var siteName = ConfigurationManager.AppSettings["SitePath"].ToString();
@@ -466,9 +465,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 WebPathDestination = WebPathDestination.Replace("SitePath", SoftwareRootPath);
                 WebPathDestination = WebPathDestination.Replace("\\Site\"", "\\" + siteName.Replace("\\", "") + "\"");
                 var section = "\"system.web/sessionState\"";
-
-                WriteXml = SoftwareRootPath + "\\Site\\web.config";
-                WriteXml = WriteXml.Replace("Site\\", siteName);
 
                 // The section has to be decrypted first, or the timeout attribute would not be
                 // readable.
@@ -497,7 +493,6 @@ namespace LORVEBEX.AdminTool.User_Control
                         try
                         {
                             chkNode.Attributes.GetNamedItem("timeout").Value = this.txtWebConfigSessionTimeout.Text;
-                            var t = xmlDocument.OuterXml;
                             xmlDocument.Save(FilePath);
                             Common.Log.WriteLog(msgStr + ".Updated Successfully.", "General Settings-Web Site Seesion Timeout");
                             MessageBox.Show("Session timeout has been updated successfully.", "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Asterisk);
