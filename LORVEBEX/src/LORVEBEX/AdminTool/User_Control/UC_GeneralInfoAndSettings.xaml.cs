@@ -144,7 +144,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 lblIssureName.Text = certificate.IssuerName.Name;
                 lblValidTo.Content = certificate.NotAfter.ToString();
                 lblValidFrom.Content = certificate.NotBefore.ToString();
-                lblSrNo.Content = certificate.SerialNumber.ToString();
+                lblSrNo.Content = certificate.SerialNumber;
                 lblSgnAlg.Content = certificate.SignatureAlgorithm.FriendlyName;
                 break;
             }
@@ -169,8 +169,8 @@ namespace LORVEBEX.AdminTool.User_Control
             SqlConnection _mySQLConnection = new SqlConnection();
             string m_strProviderString = Common.SQLConnection.GetConnectionString();
             _mySQLConnection.ConnectionString = m_strProviderString;
-            lblDBServer.Content = _mySQLConnection.DataSource.ToString();
-            lblDBName.Content = _mySQLConnection.Database.ToString();
+            lblDBServer.Content = _mySQLConnection.DataSource;
+            lblDBName.Content = _mySQLConnection.Database;
 
             // As a side effect, this also hides both session-timeout buttons.
             btnSetSessionTimeout_Update.Visibility = Visibility.Hidden;
@@ -304,7 +304,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     // Builds the candidate by appending the new digits to the current text. For
                     // example, "24" plus "5" gives 245, which is rejected, while "24" plus "0"
                     // gives 240, which is allowed. MaxLength 3 keeps the value well within Int32.
-                    int _CurrentVal = Convert.ToInt32(txtWebConfigSessionTimeout.Text.ToString() + e.Text.Trim());
+                    int _CurrentVal = Convert.ToInt32(txtWebConfigSessionTimeout.Text + e.Text.Trim());
                     if (_CurrentVal > 240)
                     {
                         e.Handled = true;
@@ -485,11 +485,11 @@ namespace LORVEBEX.AdminTool.User_Control
                     XmlNode chkNode = (XmlNode)node;
                     // Only sessionState nodes whose markup contains "Connect Timeout" are changed.
                     // If none match, no message appears, but the section is still re-encrypted.
-                    if (chkNode.OuterXml.ToString().Contains("Connect Timeout"))
+                    if (chkNode.OuterXml.Contains("Connect Timeout"))
                     {
                         // A node without a timeout attribute throws here. The outer catch then
                         // handles it and encrypts the section again.
-                        var msgStr = "Web Site Session timeout has been updating from " + chkNode.Attributes.GetNamedItem("timeout").Value.ToString() + " to " + this.txtWebConfigSessionTimeout.Text;
+                        var msgStr = "Web Site Session timeout has been updating from " + chkNode.Attributes.GetNamedItem("timeout").Value + " to " + this.txtWebConfigSessionTimeout.Text;
                         try
                         {
                             chkNode.Attributes.GetNamedItem("timeout").Value = this.txtWebConfigSessionTimeout.Text;
