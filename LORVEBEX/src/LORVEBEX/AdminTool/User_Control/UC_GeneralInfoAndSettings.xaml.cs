@@ -205,8 +205,7 @@ namespace LORVEBEX.AdminTool.User_Control
             try
             {
                 DBA ddb = new DBA();
-                DataSet ds = new DataSet();
-                ds = ddb.GetWeb_Server_Details();
+                DataSet ds = ddb.GetWeb_Server_Details();
                 this.lblFQDN.Content = Convert.ToString(ds.Tables[0].Rows[0]["WebServerAddress"]);
                 // The inner try lets the FQDN remain shown even when the agent rows are missing.
                 try
