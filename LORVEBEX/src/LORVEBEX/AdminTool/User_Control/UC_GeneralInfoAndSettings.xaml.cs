@@ -210,12 +210,12 @@ namespace LORVEBEX.AdminTool.User_Control
                 // The inner try lets the FQDN remain shown even when the agent rows are missing.
                 try
                 {
-                    DataRow[] dr = ds.Tables[1].Select("Text1='WX'");
-                    DataRow[] dr1 = ds.Tables[1].Select("Text1='LX'");
-                    // If no 'WX' row exists, dr[0] throws before the LX label is set, so both
+                    DataRow[] wxRows = ds.Tables[1].Select("Text1='WX'");
+                    DataRow[] lxRows = ds.Tables[1].Select("Text1='LX'");
+                    // If no 'WX' row exists, wxRows[0] throws before the LX label is set, so both
                     // versions keep "---".
-                    lblWXVersion.Content = Convert.ToString(dr[0]["Upgrade_Version"]);
-                    lblLXVersion.Content = Convert.ToString(dr1[0]["Upgrade_Version"]);
+                    lblWXVersion.Content = Convert.ToString(wxRows[0]["Upgrade_Version"]);
+                    lblLXVersion.Content = Convert.ToString(lxRows[0]["Upgrade_Version"]);
                 }
                 catch (Exception ex1) { Common.Log.WriteLog("Agent Auto Upgrade Detail not found:" + ex1.ToString(), "General Settingse"); }
             }
@@ -351,10 +351,10 @@ namespace LORVEBEX.AdminTool.User_Control
                 btnSetSessionTimeout_Update.Visibility = Visibility.Visible;
                 btnSetSessionTimeout.Visibility = Visibility.Hidden;
             }
-            catch (Exception k)
+            catch (Exception ex)
             {
-                Common.Log.WriteLog(k.ToString() ?? "", "General Settings-Web Site Seesion Timeout");
-                MessageBox.Show("Error:" + k.ToString(), "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Error);
+                Common.Log.WriteLog(ex.ToString() ?? "", "General Settings-Web Site Seesion Timeout");
+                MessageBox.Show("Error:" + ex.ToString(), "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
