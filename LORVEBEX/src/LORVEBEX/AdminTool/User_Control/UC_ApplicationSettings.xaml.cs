@@ -273,7 +273,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 if (result == MessageBoxResult.No)
                     { return; }
 
-                string key = "";
                 // The provider name carries its own quotes, ready to be joined into the
                 // aspnet_regiis argument string.
                 string DataProvider = "\"DataProtectionConfigurationProvider\"";
@@ -287,8 +286,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 WebPathDestination = WebPathDestination.Replace("SitePath", SoftwareRootPath);
                 WebPathDestination = WebPathDestination.Replace("\\Site\"", "\\" + SiteName.Replace("\\", "") + "\"");
                 string section = "\"system.web/sessionState\"";
-                key = SoftwareRootPath + "\\Site\\web.config";
-                key = key.Replace("Site\\", SiteName);
                 // The section must be decrypted first, otherwise the sessionState element and its
                 // attributes cannot be read.
                 DecryptWebConfig(WebPathDestination, section);
@@ -315,7 +312,6 @@ namespace LORVEBEX.AdminTool.User_Control
                         try
                             {
                             sessionTimeout.Attributes.GetNamedItem("timeout").Value = txtWebConfigSessionTimeout.Text;
-                            string outerxml = doc.OuterXml;
                             // The file is written before the table row. The label at the end shows
                             // the same text that went into both.
                             doc.Save(FilePath);
