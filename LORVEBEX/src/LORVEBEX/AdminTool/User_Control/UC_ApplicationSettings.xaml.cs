@@ -223,7 +223,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     // The candidate value is the current text with the new digit appended. For
                     // example, "24" plus "0" gives 240, which is accepted, while "24" plus "1"
                     // gives 241, which is rejected.
-                    Int32 strEnteredValue = Convert.ToInt32(txtWebConfigSessionTimeout.Text.ToString() + e.Text.Trim());
+                    Int32 strEnteredValue = Convert.ToInt32(txtWebConfigSessionTimeout.Text + e.Text.Trim());
                     // With a selection the typed digit replaces selected text, so it is accepted
                     // without the range check.
                     if (((TextBox)sender).SelectedText.Length > 0)
@@ -304,11 +304,11 @@ namespace LORVEBEX.AdminTool.User_Control
                     // Only a sessionState element whose markup contains the text Connect Timeout
                     // is updated. If none matches, nothing is saved and no message appears, but
                     // the section is still encrypted again below.
-                    if (sessionTimeout.OuterXml.ToString().Contains("Connect Timeout"))
+                    if (sessionTimeout.OuterXml.Contains("Connect Timeout"))
                         {
                         // The message is built before the attribute is overwritten, so it records
                         // both the old and the new timeout.
-                        string msg = "Web Site Session timeout has been updating from " + sessionTimeout.Attributes.GetNamedItem("timeout").Value.ToString() + " to " + txtWebConfigSessionTimeout.Text;
+                        string msg = "Web Site Session timeout has been updating from " + sessionTimeout.Attributes.GetNamedItem("timeout").Value + " to " + txtWebConfigSessionTimeout.Text;
                         try
                             {
                             sessionTimeout.Attributes.GetNamedItem("timeout").Value = txtWebConfigSessionTimeout.Text;
