@@ -145,12 +145,12 @@ namespace LORVEBEX.AdminTool.User_Control
             // attribute. If nothing matches, node is null and SetValue throws before Save, so the
             // file is left as it was. A child without a key attribute also throws while searching.
             XDocument xDoc = XDocument.Load(FilePath);
-            IEnumerable<XElement> enumerable = xDoc.Elements(parentElements);
+            IEnumerable<XElement> roots = xDoc.Elements(parentElements);
 
-            IEnumerable<XElement> enumerable1 = enumerable.Descendants(childElements)
+            IEnumerable<XElement> matches = roots.Descendants(childElements)
             .Elements().Where(appNode => appNode.Attribute("key").Value == key);
 
-            XElement node = enumerable1.FirstOrDefault();
+            XElement node = matches.FirstOrDefault();
             node.Attribute("value").SetValue(value);
             xDoc.Save(FilePath);
             }
@@ -223,7 +223,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     // The candidate value is the current text with the new digit appended. For
                     // example, "24" plus "0" gives 240, which is accepted, while "24" plus "1"
                     // gives 241, which is rejected.
-                    Int32 strEnteredValue = Convert.ToInt32(txtWebConfigSessionTimeout.Text + e.Text.Trim());
+                    Int32 enteredValue = Convert.ToInt32(txtWebConfigSessionTimeout.Text + e.Text.Trim());
                     // With a selection the typed digit replaces selected text, so it is accepted
                     // without the range check.
                     if (((TextBox)sender).SelectedText.Length > 0)
@@ -232,7 +232,7 @@ namespace LORVEBEX.AdminTool.User_Control
                         return;
                         }
 
-                    if (strEnteredValue > 240)
+                    if (enteredValue > 240)
                         {
                         e.Handled = true;
                         }
@@ -519,7 +519,7 @@ namespace LORVEBEX.AdminTool.User_Control
 
                 using (ServerManager serverManager = new ServerManager())
                     {
-                    var x = serverManager.Sites[lblWebSite.Content.ToString().Trim()].Applications["/"].VirtualDirectories["/"];
+                    var rootDirectory = serverManager.Sites[lblWebSite.Content.ToString().Trim()].Applications["/"].VirtualDirectories["/"];
                     // The site name is taken from the label filled by LoadWebConfigInfo, trimmed
                     // of surrounding spaces.
                     Configuration config = serverManager.GetWebConfiguration(lblWebSite.Content.ToString().Trim());
