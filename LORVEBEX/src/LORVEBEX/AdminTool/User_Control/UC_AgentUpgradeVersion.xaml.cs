@@ -42,7 +42,7 @@ namespace LORVEBEX.AdminTool.User_Control
 
 
                 // binPath is the assembly's own folder, where the agent exe is replaced on Save.
-                this.binPath = System.Convert.ToString(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
+                this.binPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
                 txtVersion_lx_1.Visibility = System.Windows.Visibility.Hidden;
                 txtVersion_lx_2.Visibility = System.Windows.Visibility.Hidden;
@@ -364,9 +364,9 @@ namespace LORVEBEX.AdminTool.User_Control
                     case "LX":
                         // The stored Linux version must have at least three dot-separated parts,
                         // or indexing throws. "1.4.9" fills the segments with 1, 4 and 9.
-                        txtVersion_lx_1.Text = System.Convert.ToString(System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[0]);
-                        txtVersion_lx_2.Text = System.Convert.ToString(System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[1]);
-                        txtVersion_lx_3.Text = System.Convert.ToString(System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[2]);
+                        txtVersion_lx_1.Text = System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[0];
+                        txtVersion_lx_2.Text = System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[1];
+                        txtVersion_lx_3.Text = System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[2];
                         txtVersion_lx_1.Visibility = System.Windows.Visibility.Visible;
                         txtVersion_lx_2.Visibility = System.Windows.Visibility.Visible;
                         txtVersion_lx_3.Visibility = System.Windows.Visibility.Visible;
@@ -378,9 +378,9 @@ namespace LORVEBEX.AdminTool.User_Control
                         // "2-7" and Split('-')[1] is "7", so removing "-7" leaves "2" for the
                         // middle segment and "7" goes to the last. The value must contain both a
                         // dot and a dash.
-                        txtVersion_lx_1.Text = System.Convert.ToString(System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[0]);
-                        txtVersion_lx_2.Text = System.Convert.ToString(System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[1]).Replace("-" + System.Convert.ToString(System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('-')[1]), "");
-                        txtVersion_lx_3.Text = System.Convert.ToString(System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('-')[1]);
+                        txtVersion_lx_1.Text = System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[0];
+                        txtVersion_lx_2.Text = System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('.')[1].Replace("-" + System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('-')[1], "");
+                        txtVersion_lx_3.Text = System.Convert.ToString(dset.Tables[0].Rows[0]["Upgrade_version"]).Split('-')[1];
                         txtVersion_lx_1.Visibility = System.Windows.Visibility.Visible;
                         txtVersion_lx_2.Visibility = System.Windows.Visibility.Visible;
                         txtVersion_lx_3.Visibility = System.Windows.Visibility.Visible;
