@@ -48,8 +48,8 @@ namespace LORVEBEX.AdminTool.User_Control
             // The connection only parses the connection string for its database and server names.
             // It is never opened here, so the labels fill without contacting the server.
             SqlConnection Con = new SqlConnection(Common.SQLConnection.GetConnectionString());
-            lblDBName.Content = Con.Database.ToString().ToUpper();
-            lblDBServerName.Content = Con.DataSource.ToString();
+            lblDBName.Content = Con.Database.ToUpper();
+            lblDBServerName.Content = Con.DataSource;
 
             // Report timestamp, with hh on the 12-hour clock. Exports that read lbldt strip '/',
             // ':' and spaces from it, so the pattern dd/MM/yyyy hh:mm ss becomes ddMMyyyyhhmmss in
@@ -169,7 +169,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     // A ComboBoxItem's ToString gives its type name, a colon and its content. So
                     // "System.Windows.Controls.ComboBoxItem: 25" gives "25", and "All" is passed
                     // on as 0.
-                    string strRows = ddlRows.SelectedItem.ToString().Split(':')[1].ToString().Trim();
+                    string strRows = ddlRows.SelectedItem.ToString().Split(':')[1].Trim();
                     string strVal = (!(strRows == "All") ? strRows : "0");
                     iRowNum = Convert.ToInt32(strVal);
                 }
@@ -359,7 +359,7 @@ namespace LORVEBEX.AdminTool.User_Control
         {
             if (ddlExport.Text == "")
                 return;
-            string exportval = ddlExport.SelectedItem.ToString().Split(':')[1].ToString().Trim();
+            string exportval = ddlExport.SelectedItem.ToString().Split(':')[1].Trim();
             switch (exportval)
             {
                 case "PDF":
@@ -429,7 +429,7 @@ namespace LORVEBEX.AdminTool.User_Control
             DataTable.AddCell(new iTextSharp.text.Phrase("Rows:", FontColour));
             // Uses the same ':' split as LoadControlDetail but without Trim, so the value keeps
             // its leading space.
-            DataTable.AddCell(new iTextSharp.text.Phrase(ddlRows.SelectedItem.ToString().Split(':')[1].ToString(), FontColour));
+            DataTable.AddCell(new iTextSharp.text.Phrase(ddlRows.SelectedItem.ToString().Split(':')[1], FontColour));
             DataTable.AddCell(new iTextSharp.text.Phrase(" "));
             doc.Add(DataTable); 
             doc.AddAuthor("LORVEBEX Software Pvt. Ltd");            
