@@ -152,7 +152,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 // The null check covers the handler running before InitializeComponent has
                 // connected btnRefresh. The three buttons are enabled on every attempt, even when
                 // the load then returns early.
-                if ((object)btnRefresh != null)
+                if (btnRefresh != null)
                 {
                     btnRefresh.IsEnabled = true;
                     btnExcel.IsEnabled = true;
