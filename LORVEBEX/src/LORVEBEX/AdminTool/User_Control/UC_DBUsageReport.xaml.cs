@@ -179,10 +179,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 }
 
                 DataAccessLayer.DBA objDBA = new DataAccessLayer.DBA();
-                DataSet dsDetail = new DataSet();
-                // The empty DataSet made above is replaced by the call's result, which may be
-                // null.
-                dsDetail = objDBA.GET_DISK_USAGE_BY_TOP_TABLES(iRowNum);
+                DataSet dsDetail = objDBA.GET_DISK_USAGE_BY_TOP_TABLES(iRowNum);
 
                 // A null result and an empty first table show the same message and leave the grid
                 // showing its previous rows.
@@ -197,7 +194,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     return;
                 }
                 TableLists lsttbl = new TableLists();
-                TableList itemx = new TableList();
+                TableList itemx;
                 // Each row is copied into a fresh TableList. The column names must match the query
                 // result exactly, including "Data (in KB)"; otherwise the indexer throws and the
                 // outer catch logs and shows the error.
