@@ -270,8 +270,6 @@ namespace LORVEBEX.AdminTool.User_Control
             foreach (PropertyInfo prop in Props)
             {
                 //Setting column names as Property names               
-                Type type = (prop.PropertyType.IsGenericType && prop.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>)) ? Nullable.GetUnderlyingType(prop.PropertyType) : prop.PropertyType;
-                type = prop.PropertyType;
                 dataTable.Columns.Add(prop.Name);
 
             }
