@@ -273,14 +273,14 @@ namespace LORVEBEX.AdminTool.User_Control
                 dataTable.Columns.Add(prop.Name);
 
             }
-            object[] values1 = new object[Props.Length];
+            object[] header = new object[Props.Length];
             int j = 0;
             foreach (PropertyInfo prop in Props)
             {
-                values1[j] = prop.Name.ToUpper();
+                header[j] = prop.Name.ToUpper();
                 j++;
             }
-            dataTable.Rows.Add(values1);
+            dataTable.Rows.Add(header);
             foreach (T item in items)
             {
                 var values = new object[Props.Length];
