@@ -405,56 +405,56 @@ namespace LORVEBEX.AdminTool.User_Control
             Document doc = new Document();
             PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(path, FileMode.Create));    
             doc.Open();            
-            iTextSharp.text.Font FontColour = FontFactory.GetFont("Helvetica", 9);
-            PdfPTable DataTable = new PdfPTable(2);                    
+            iTextSharp.text.Font font = FontFactory.GetFont("Helvetica", 9);
+            PdfPTable headerTable = new PdfPTable(2);                    
             // Widths are relative, so the label column takes 10/24 of the page width and the value
             // column 14/24.
             float[] widths = new float[] { 10f,14f};          
-            DataTable.SetWidths(widths);
-            DataTable.WidthPercentage = 100;            
+            headerTable.SetWidths(widths);
+            headerTable.WidthPercentage = 100;            
             // Cells fill left to right, so each label is followed by its value; this first label
             // pairs with the database name.
-            DataTable.AddCell(new iTextSharp.text.Phrase("Disk Usage By Top Tables:", FontColour));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Disk Usage By Top Tables:", font));
 
-            DataTable.AddCell(new iTextSharp.text.Phrase(lblDBName.Content.ToString(), FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase("Server:", FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase(lblDBServerName.Content.ToString(), FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase("Dated:", FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase(lbldt.Content.ToString(), FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase("Rows:", FontColour));
+            headerTable.AddCell(new iTextSharp.text.Phrase(lblDBName.Content.ToString(), font));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Server:", font));
+            headerTable.AddCell(new iTextSharp.text.Phrase(lblDBServerName.Content.ToString(), font));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Dated:", font));
+            headerTable.AddCell(new iTextSharp.text.Phrase(lbldt.Content.ToString(), font));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Rows:", font));
             // Uses the same ':' split as LoadControlDetail but without Trim, so the value keeps
             // its leading space.
-            DataTable.AddCell(new iTextSharp.text.Phrase(ddlRows.SelectedItem.ToString().Split(':')[1], FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase(" "));
-            doc.Add(DataTable); 
+            headerTable.AddCell(new iTextSharp.text.Phrase(ddlRows.SelectedItem.ToString().Split(':')[1], font));
+            headerTable.AddCell(new iTextSharp.text.Phrase(" "));
+            doc.Add(headerTable); 
             doc.AddAuthor("LORVEBEX Software Pvt. Ltd");            
             doc.Add(new Paragraph("\n"));           
-            PdfPTable DataTable1 = new PdfPTable(dt.Columns.Count);
+            PdfPTable dataTable = new PdfPTable(dt.Columns.Count);
             // SetWidths needs exactly one width per column, so dt must have six columns, which
             // TableList's six properties provide. The table name gets 9/24 of the width and each
             // other column 3/24.
-            float[] widths1 = new float[] { 9f, 3f, 3f, 3f, 3f,3f};
-            DataTable1.SetWidths(widths1);
-            DataTable1.WidthPercentage = 100;
+            float[] dataWidths = new float[] { 9f, 3f, 3f, 3f, 3f,3f};
+            dataTable.SetWidths(dataWidths);
+            dataTable.WidthPercentage = 100;
             foreach (DataColumn column in dt.Columns)
             {                
-                DataTable1.AddCell(new iTextSharp.text.Phrase(column.ColumnName, FontColour));      
+                dataTable.AddCell(new iTextSharp.text.Phrase(column.ColumnName, font));      
             }
             // Each row adds exactly six cells, so rows stay aligned under the six header cells.
             foreach (DataRow row in dt.Rows)
             {
                 if (dt.Rows.Count > 0)
                 {                    
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[0].ToString(), FontColour));              
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[1].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[2].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[3].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[4].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[5].ToString(), FontColour));                  
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[0].ToString(), font));              
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[1].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[2].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[3].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[4].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[5].ToString(), font));                  
                 }
 
             }
-            doc.Add(DataTable1);
+            doc.Add(dataTable);
             doc.Close();                  
         }
         /// <summary>
