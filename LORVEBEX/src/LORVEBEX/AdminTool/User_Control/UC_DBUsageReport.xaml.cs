@@ -470,12 +470,10 @@ namespace LORVEBEX.AdminTool.User_Control
                     // In the name pattern ddmmhhssff, mm is minutes, hh the 12-hour hour and ff
                     // hundredths of a second. The pattern has no separators, so the Replace calls
                     // leave it unchanged.
-                    ExportToExcel<TableList, TableLists> obj = new ExportToExcel<TableList, TableLists>();
-                    DataTable dt = new DataTable();
                     ICollectionView viw = System.Windows.Data.CollectionViewSource.GetDefaultView(grdInfo.ItemsSource);
                     // SourceCollection is the TableLists itself, so the file keeps load order
                     // regardless of any sort applied in the grid.
-                    dt = ToDataTableForExcel((TableLists)viw.SourceCollection);
+                    DataTable dt = ToDataTableForExcel((TableLists)viw.SourceCollection);
                     string fileName = fbd.SelectedPath + "\\TableUsageDetail_" + DateTime.Now.ToString("ddmmhhssff").Replace("/", "").Replace(":", "").Replace(" ", "") + ".xls";
                     ExcelCreator.Create(dt, fileName);
                     // An audit failure is ignored, so the save is still confirmed.
