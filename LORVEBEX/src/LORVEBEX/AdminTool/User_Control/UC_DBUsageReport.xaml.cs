@@ -85,9 +85,9 @@ namespace LORVEBEX.AdminTool.User_Control
         /// Msg is stored first so the label update posted afterwards shows it. OnWorkerMethodStart
         /// blocks until its modal window closes, so the BeginInvoke only happens after that.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
             lblsts.Dispatcher.BeginInvoke(DispatcherPriority.Normal, UpdateMyDelegate, progress);
