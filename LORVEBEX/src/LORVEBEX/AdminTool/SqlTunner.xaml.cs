@@ -155,7 +155,7 @@ namespace LORVEBEX.AdminTool
                         // Each UpdateProgress call shows a modal dialog and returns only once it
                         // is closed, so the handler moves forward one step at a time on the UI
                         // thread.
-                        UpdateProgress("Initiating...", int.Parse("1"));
+                        UpdateProgress("Initiating...", 1);
                         txtMsg.Text = "Connecting.";
                         // Both buttons are disabled and hidden so a second run or a cancel cannot
                         // start while the steps below are running.
@@ -179,7 +179,7 @@ namespace LORVEBEX.AdminTool
                             if (!Common.SiteConfig.StopSite(Site))
                             {
 
-                                UpdateProgress("", int.Parse("2"));
+                                UpdateProgress("", 2);
                                 lines.AppendLine("> IIS Stoped ");
 
 
@@ -188,7 +188,7 @@ namespace LORVEBEX.AdminTool
                                 // runs either way.
                                 if (Common.SiteConfig.Exe_StopProcess(App_Pool))
                                 {
-                                    UpdateProgress("", int.Parse("3"));
+                                    UpdateProgress("", 3);
                                     lines.AppendLine("> " + App_Pool + " Windows Service Stoped ");
 
                                     // A comma-separated list of service names without extension;
@@ -223,7 +223,7 @@ namespace LORVEBEX.AdminTool
                                                     // Progress is 4 plus the index, so with three child
                                                     // services the bar shows 4, 5 and 6 before the jump
                                                     // to 12; a skipped name leaves a gap.
-                                                    UpdateProgress("Changing connection " + strConfigPath, int.Parse((4 + i).ToString()));
+                                                    UpdateProgress("Changing connection " + strConfigPath, 4 + i);
 
 
                                                 }
@@ -240,7 +240,7 @@ namespace LORVEBEX.AdminTool
                                         lines.AppendLine("###App.exe Config connection change Error: Change Service web.config connection " + ex.Message + ":");
                                     }
 
-                                    UpdateProgress("", int.Parse("12"));
+                                    UpdateProgress("", 12);
                                     //Service
                                     string WebPath = "", Websource = "", wsProvider = "\"DataProtectionConfigurationProvider\""
                                             , SectionPath = "\"appSettings\"", xmlElements = "configuration", childElements = "appSettings", key = "SQLConnection", value = strConnection;
@@ -253,7 +253,7 @@ namespace LORVEBEX.AdminTool
                                     Websource = SoftwareRootPath + "\\Service\\web.config";
                                     try
                                     {
-                                        UpdateProgress(Site + " Web Service Config file alter in process...", int.Parse("15"));
+                                        UpdateProgress(Site + " Web Service Config file alter in process...", 15);
                                         System.Threading.Thread.Sleep(3000);
                                         // Example: root D:\App and ServicePath Svc turn the
                                         // template into the quoted folder "D:\App\Svc" for
@@ -263,24 +263,24 @@ namespace LORVEBEX.AdminTool
                                         WebPath = WebPath.Replace("Service", _path);
                                         Websource = Websource.Replace("Service", _path);
                                         lines.AppendLine(Websource);
-                                        UpdateProgress(Site + " Web Service Config file alter in process...", int.Parse("17"));
+                                        UpdateProgress(Site + " Web Service Config file alter in process...", 17);
                                         System.Threading.Thread.Sleep(3000);
                                         // Turns the encrypted appSettings section of that folder's
                                         // web.config back into plain XML so ChangeXMLNodeValue can
                                         // find the entry by its key attribute.
                                         DecryptWebConfig(WebPath, SectionPath);
-                                        UpdateProgress(Site + " Web Service Config file alter in process...", int.Parse("20"));
+                                        UpdateProgress(Site + " Web Service Config file alter in process...", 20);
                                         // The decrypt has finished here: DecryptWebConfig waits
                                         // for aspnet_regiis to exit before the file is edited.
                                         System.Threading.Thread.Sleep(3000);
                                         ChangeXMLNodeValue(Websource, xmlElements, childElements, key, value);
-                                        UpdateProgress(Site + " Web Service Config file alter in process...", int.Parse("22"));
+                                        UpdateProgress(Site + " Web Service Config file alter in process...", 22);
                                         System.Threading.Thread.Sleep(3000);
                                         // Re-protects appSettings with the DPAPI-based
                                         // DataProtectionConfigurationProvider once the new value
                                         // is saved.
                                         EncryptWebConfig(WebPath, SectionPath, wsProvider);
-                                        UpdateProgress(Site + " Web Service Config file alter in process...", int.Parse("24"));
+                                        UpdateProgress(Site + " Web Service Config file alter in process...", 24);
                                         lines.AppendLine("> : Change Service web.config connection: " + Websource + ":");
                                         lines.AppendLine("   changed Successfully");
                                     }
@@ -300,7 +300,7 @@ namespace LORVEBEX.AdminTool
                                     Websource = SoftwareRootPath + "\\Site\\web.config";
                                     try
                                     {
-                                        UpdateProgress(Site + " Web site Config file alter in process...", int.Parse("25"));
+                                        UpdateProgress(Site + " Web site Config file alter in process...", 25);
                                         // Example: root D:\App and SitePath "Web\" give the quoted
                                         // folder "D:\App\Web" and the file D:\App\Web\web.config;
                                         // "SitePath" is replaced before "Site" because it contains
@@ -310,7 +310,7 @@ namespace LORVEBEX.AdminTool
                                         WebPath = WebPath.Replace("\\Site\"", "\\" + Site_path.Replace("\\", "") + "\"");
                                         Websource = Websource.Replace("Site\\web.config", Site_path + "web.config");
                                         lines.AppendLine(Websource);
-                                        UpdateProgress(Site + " Web site Config file alter in process...", int.Parse("27"));
+                                        UpdateProgress(Site + " Web site Config file alter in process...", 27);
                                         // Both appSettings and system.web/sessionState are
                                         // decrypted, each call waiting for its command to finish
                                         // before the file is read.
@@ -322,7 +322,7 @@ namespace LORVEBEX.AdminTool
                                         // "ConnectionString", while the value written is still
                                         // strConnection.
                                         key = "ConnectionString";
-                                        UpdateProgress(Site + " Web site Config file alter in process...", int.Parse("35"));
+                                        UpdateProgress(Site + " Web site Config file alter in process...", 35);
                                         System.Threading.Thread.Sleep(3000);
                                         ChangeXMLNodeValue(Websource, xmlElements, childElements, key, value);
                                         // Rewrites sqlConnectionString on a SQLServer-mode
@@ -331,7 +331,7 @@ namespace LORVEBEX.AdminTool
                                         ChangeSessionStateConnection(Websource, ref lines);
                                         System.Threading.Thread.Sleep(3000);
 
-                                        UpdateProgress(Site + " Web site Config file alter in process...", int.Parse("40"));
+                                        UpdateProgress(Site + " Web site Config file alter in process...", 40);
                                         System.Threading.Thread.Sleep(3000);
                                         // Each section is encrypted by its own aspnet_regiis run,
                                         // started two seconds apart.
@@ -353,7 +353,7 @@ namespace LORVEBEX.AdminTool
                                     //Clear Cache Folder
                                     try
                                     {
-                                        UpdateProgress("Clear Cache Folder in process...", int.Parse("55"));
+                                        UpdateProgress("Clear Cache Folder in process...", 55);
                                         string rootFolder = SoftwareRootPath;
                                         string pattern = "*Cache*";//folder pattern
                                         // Only direct subfolders of the root whose names contain
@@ -381,7 +381,7 @@ namespace LORVEBEX.AdminTool
                                     //Change register key
                                     try
                                     {
-                                        UpdateProgress("Change parent register Key Values in process...", int.Parse("60"));
+                                        UpdateProgress("Change parent register Key Values in process...", 60);
                                         // The login and password are each stored twice, under the
                                         // SQL and WEBR value names, encrypted with Common.Crypto
                                         // using this pass phrase and a key size of 256.
@@ -395,7 +395,7 @@ namespace LORVEBEX.AdminTool
                                         {
                                             if (keyUDM != null)
                                             {
-                                                UpdateProgress("Change parent register Key Values in process...", int.Parse("62"));
+                                                UpdateProgress("Change parent register Key Values in process...", 62);
                                                 keyUDM.SetValue("SQLADMINUSERNAME_PRO", Common.Crypto.Encrypt(txtLoginName.Text.Trim(), passPhrase, keySize).ToString(), RegistryValueKind.String);
                                                 lines.AppendLine(">  Register Key SQLADMINUSERNAME_PRO changed");
                                                 keyUDM.SetValue("SQLADMINPASSWORD_PRO", Common.Crypto.Encrypt(txtPwd.Password, passPhrase, keySize).ToString(), RegistryValueKind.String);
@@ -422,7 +422,7 @@ namespace LORVEBEX.AdminTool
                                 // Restart runs whether or not the parent service was stopped or
                                 // the config steps succeeded, so the site is started again after
                                 // any partial run.
-                                UpdateProgress("Site restarting...", int.Parse("88"));
+                                UpdateProgress("Site restarting...", 88);
                                 string stSite = System.Configuration.ConfigurationManager.AppSettings["Site"].ToString();
                                 try
                                 {
@@ -462,12 +462,12 @@ namespace LORVEBEX.AdminTool
                                 }
 
                                 System.Threading.Thread.Sleep(1000);
-                                UpdateProgress("Servicess restarting...", int.Parse("91"));
+                                UpdateProgress("Servicess restarting...", 91);
                                 // A failure to start the parent service only adds an error line;
                                 // the run still continues to the database update.
                                 if (Common.SiteConfig.Exe_StartProcess(App_Pool))
                                 {
-                                    UpdateProgress("Servicess restarting...", int.Parse("93"));
+                                    UpdateProgress("Servicess restarting...", 93);
                                 }
                                 else
                                 {
@@ -475,14 +475,14 @@ namespace LORVEBEX.AdminTool
                                 }
 
 
-                                UpdateProgress("", int.Parse("94"));
-                                UpdateProgress("...", int.Parse("95"));
+                                UpdateProgress("", 94);
+                                UpdateProgress("...", 95);
                                 BrushConverter bc = new BrushConverter();
                                 txtMsg.Text = "Database connection established successfully.";
                                 txtMsg.Foreground = (Brush)bc.ConvertFromString("Green");
                                 try
                                 {
-                                    UpdateProgress("Completed.", int.Parse("100"));
+                                    UpdateProgress("Completed.", 100);
                                     // Buttons are restored here even though CloseApplication below
                                     // ends this process.
                                     btnServerLogin.IsEnabled = true;
@@ -721,22 +721,22 @@ namespace LORVEBEX.AdminTool
                 SectionPath = "\"system.web/sessionState\"";
                 Websource = SoftwareRootPath + "\\Site\\web.config";
                 Websource = Websource.Replace("Site\\web.config", temPath + "web.config");
-                UpdateProgress(" Web site Config Session State in process.Please wait for system respond.", int.Parse("73"));
+                UpdateProgress(" Web site Config Session State in process.Please wait for system respond.", 73);
                 str.AppendLine(">Decrypting Session State Web Config... ");
                 LORVEBEX.CommonLibrary.CMD.DecryptWebConfig(WebPath, SectionPath);
 
                 // Together with the later pauses this waits 60 + 90 + 50 + 3 + 1 = 204 seconds in
                 // total on the calling thread.
                 System.Threading.Thread.Sleep(60000);
-                UpdateProgress(" Web site Config Session State in process.Please wait for system respond", int.Parse("78"));
+                UpdateProgress(" Web site Config Session State in process.Please wait for system respond", 78);
                 System.Threading.Thread.Sleep(90000);
-                UpdateProgress(" Web site Config Session State in process...", int.Parse("80"));
+                UpdateProgress(" Web site Config Session State in process...", 80);
 
 
                 XDocument xDoc = XDocument.Load(Websource);
                 System.Threading.Thread.Sleep(50000);
 
-                UpdateProgress(" Web site Config Session State in process...", int.Parse("81"));
+                UpdateProgress(" Web site Config Session State in process...", 81);
                 IEnumerable<XElement> appElements = xDoc.Elements(xmlElements);
 
                 string root = System.IO.Path.GetDirectoryName(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location));
@@ -750,7 +750,7 @@ namespace LORVEBEX.AdminTool
                 // at the root element.
                 doc.LoadXml(xdocs.Root.ToString());
                 System.Threading.Thread.Sleep(3000);
-                UpdateProgress(" Web site Config Session State in process...", int.Parse("82"));
+                UpdateProgress(" Web site Config Session State in process...", 82);
                 XmlNodeList xList;
                 xList = doc.SelectNodes("//configuration/system.web/sessionState");
                 foreach (var node in xList)
@@ -801,7 +801,7 @@ namespace LORVEBEX.AdminTool
                 // from the saved file.
                 doc.LoadXml(xDoc.Root.ToString());
                 System.Threading.Thread.Sleep(2000);
-                UpdateProgress(" Web site Config Session State in process...", int.Parse("37"));
+                UpdateProgress(" Web site Config Session State in process...", 37);
                 XmlNodeList xList;
                 xList = doc.SelectNodes("//configuration/system.web/sessionState");
                 foreach (var node in xList)
