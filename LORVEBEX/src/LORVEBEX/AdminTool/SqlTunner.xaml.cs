@@ -78,7 +78,7 @@ namespace LORVEBEX.AdminTool
             {
                 // Shows the product version of the running assembly; LoadFile on its own location
                 // yields the same file, and any failure leaves the title set in the markup.
-                Title = "SQL Tunner " + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.LoadFile(System.Reflection.Assembly.GetExecutingAssembly().Location.ToString()).Location).ProductVersion.ToString();
+                Title = "SQL Tunner " + System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.LoadFile(System.Reflection.Assembly.GetExecutingAssembly().Location).Location).ProductVersion.ToString();
             }
             catch
             {
@@ -89,7 +89,7 @@ namespace LORVEBEX.AdminTool
             // This instance is only used to parse out the data source; the box is then disabled,
             // so only the login and password can be changed while the server stays the same.
             SqlConnection con = new SqlConnection(Common.SQLConnection.GetConnectionString());
-            txtServerName.Text = con.DataSource.ToString();
+            txtServerName.Text = con.DataSource;
             txtServerName.IsEnabled = false;
             BrushConverter bc = new BrushConverter();
             // Only a SqlException is caught, and it is taken to mean the stored credentials no
@@ -200,7 +200,7 @@ namespace LORVEBEX.AdminTool
                                     {
                                         for (int i = 0; i < ChildProcessNames.Length; i++)
                                         {
-                                            string strConfigPath = ChildProcessNames[i].ToString() + ".exe.config";
+                                            string strConfigPath = ChildProcessNames[i] + ".exe.config";
                                             try
                                             {
                                                 // App exe connection change
@@ -211,14 +211,14 @@ namespace LORVEBEX.AdminTool
                                                     // key makes the settings indexer return null, so the
                                                     // assignment throws and the inner catch records it
                                                     // before the next name is tried.
-                                                    Common.SiteConfig.Exe_StopProcess(ChildProcessNames[i].ToString());
+                                                    Common.SiteConfig.Exe_StopProcess(ChildProcessNames[i]);
                                                     strConfigPath = SoftwareRootPath + "\\bin\\" + strConfigPath;
                                                     ExeConfigurationFileMap configFile = new ExeConfigurationFileMap();
                                                     configFile.ExeConfigFilename = strConfigPath;
                                                     System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(configFile, ConfigurationUserLevel.None);
                                                     config.AppSettings.Settings["SQLConnection"].Value = strConnection;
                                                     config.Save();
-                                                    lines.AppendLine("> " + ChildProcessNames[i].ToString() + " Windows Service app.config file connection ");
+                                                    lines.AppendLine("> " + ChildProcessNames[i] + " Windows Service app.config file connection ");
                                                     lines.AppendLine("   changed Successfully");
                                                     // Progress is 4 plus the index, so with three child
                                                     // services the bar shows 4, 5 and 6 before the jump
@@ -364,7 +364,7 @@ namespace LORVEBEX.AdminTool
                                         string[] subfolders = System.IO.Directory.GetDirectories(rootFolder, pattern);
                                         foreach (string folder in subfolders)
                                         {
-                                            lines.AppendLine("> " + folder.ToString() + " folder Cache Cleared successfully");
+                                            lines.AppendLine("> " + folder + " folder Cache Cleared successfully");
                                             string[] files = System.IO.Directory.GetFiles(folder);
                                             foreach (string file in files)
                                             {
@@ -396,13 +396,13 @@ namespace LORVEBEX.AdminTool
                                             if (keyUDM != null)
                                             {
                                                 UpdateProgress("Change parent register Key Values in process...", 62);
-                                                keyUDM.SetValue("SQLADMINUSERNAME_PRO", Common.Crypto.Encrypt(txtLoginName.Text.Trim(), passPhrase, keySize).ToString(), RegistryValueKind.String);
+                                                keyUDM.SetValue("SQLADMINUSERNAME_PRO", Common.Crypto.Encrypt(txtLoginName.Text.Trim(), passPhrase, keySize), RegistryValueKind.String);
                                                 lines.AppendLine(">  Register Key SQLADMINUSERNAME_PRO changed");
-                                                keyUDM.SetValue("SQLADMINPASSWORD_PRO", Common.Crypto.Encrypt(txtPwd.Password, passPhrase, keySize).ToString(), RegistryValueKind.String);
+                                                keyUDM.SetValue("SQLADMINPASSWORD_PRO", Common.Crypto.Encrypt(txtPwd.Password, passPhrase, keySize), RegistryValueKind.String);
                                                 lines.AppendLine(">  Register Key SQLADMINPASSWORD_PRO changed");
-                                                keyUDM.SetValue("WEBRSQLADMINUSERNAME_PRO", Common.Crypto.Encrypt(txtLoginName.Text.Trim(), passPhrase, keySize).ToString(), RegistryValueKind.String);
+                                                keyUDM.SetValue("WEBRSQLADMINUSERNAME_PRO", Common.Crypto.Encrypt(txtLoginName.Text.Trim(), passPhrase, keySize), RegistryValueKind.String);
                                                 lines.AppendLine(">  Register Key WEBRSQLADMINUSERNAME_PRO changed");
-                                                keyUDM.SetValue("WEBRSQLADMINPASSWORD_PRO", Common.Crypto.Encrypt(txtPwd.Password, passPhrase, keySize).ToString(), RegistryValueKind.String);
+                                                keyUDM.SetValue("WEBRSQLADMINPASSWORD_PRO", Common.Crypto.Encrypt(txtPwd.Password, passPhrase, keySize), RegistryValueKind.String);
                                                 lines.AppendLine(">  Register Key WEBRSQLADMINPASSWORD_PRO changed");
                                             }
                                             else
@@ -675,7 +675,7 @@ namespace LORVEBEX.AdminTool
 
                             if ((site.State == Microsoft.Web.Administration.ObjectState.Stopped || site.State == Microsoft.Web.Administration.ObjectState.Unknown || site.State == Microsoft.Web.Administration.ObjectState.Stopping))
                             {
-                                if (site.Name.Trim().ToString().ToUpper() == VMS_SITE.Trim().ToString().ToUpper())
+                                if (site.Name.Trim().ToUpper() == VMS_SITE.Trim().ToUpper())
                                 {
                                     site.ServerAutoStart = true;
                                     site.Start();
@@ -757,7 +757,7 @@ namespace LORVEBEX.AdminTool
                 {
                     // GetNamedItem returns null when mode is absent, so such an element throws and
                     // ends in the outer catch without re-encrypting.
-                    if (((XmlElement)node).Attributes.GetNamedItem("mode").Value.ToString() == "SQLServer")
+                    if (((XmlElement)node).Attributes.GetNamedItem("mode").Value == "SQLServer")
                     {
                         ((XmlElement)node).Attributes.GetNamedItem("sqlConnectionString").Value = strConnection;
                         str.AppendLine(">Web Site Session State Connection string changing... ");
@@ -806,7 +806,7 @@ namespace LORVEBEX.AdminTool
                 xList = doc.SelectNodes("//configuration/system.web/sessionState");
                 foreach (var node in xList)
                 {
-                    if (((XmlElement)node).Attributes.GetNamedItem("mode").Value.ToString() == "SQLServer")
+                    if (((XmlElement)node).Attributes.GetNamedItem("mode").Value == "SQLServer")
                     {
                         ((XmlElement)node).Attributes.GetNamedItem("sqlConnectionString").Value = strConnection;
                         str.AppendLine(">Web Site Session State Connection string changing... ");
@@ -931,8 +931,8 @@ namespace LORVEBEX.AdminTool
             try
             {
                 string[] constrings = strConnection.Split(';');
-                constrings[Array.FindIndex(constrings, row => (row.ToString().ToUpper().Contains("PASSWORD")))] = "Password=" + txtPwd.Password;
-                constrings[Array.FindIndex(constrings, row => (row.ToString().ToUpper().Contains("USER ID")))] = "User ID=" + txtLoginName.Text;
+                constrings[Array.FindIndex(constrings, row => (row.ToUpper().Contains("PASSWORD")))] = "Password=" + txtPwd.Password;
+                constrings[Array.FindIndex(constrings, row => (row.ToUpper().Contains("USER ID")))] = "User ID=" + txtLoginName.Text;
                 strConnection = string.Join(";", constrings) + ";";
                 try
                 {
