@@ -763,7 +763,6 @@ namespace LORVEBEX.AdminTool
                         str.AppendLine(">Web Site Session State Connection string changing... ");
                         try
                         {
-                            string strXML = doc.OuterXml;
                             doc.Save(XMLFilePath);
                             str.AppendLine("     Changed successfully.");
                         }
@@ -812,7 +811,6 @@ namespace LORVEBEX.AdminTool
                         str.AppendLine(">Web Site Session State Connection string changing... ");
                         try
                         {
-                            string strXML = doc.OuterXml;
                             doc.Save(xmlInput);
                             str.AppendLine("     Changed successfully.");
                         }
