@@ -599,9 +599,9 @@ namespace LORVEBEX.AdminTool
         /// returns, by which time Msg may already hold the next step's text. An empty message
         /// becomes "Please Wait...".
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
-            Msg = (String.IsNullOrEmpty(Msg1) ? "Please Wait..." : Msg1);
+            Msg = (String.IsNullOrEmpty(message) ? "Please Wait..." : message);
             OnWorkerMethodStart(progress);
 
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
