@@ -712,15 +712,15 @@ namespace LORVEBEX.AdminTool
 
                 string Websource = "", wsProvider = "\"DataProtectionConfigurationProvider\""
                                             , xmlElements = "configuration";
-                string temPath = System.Configuration.ConfigurationManager.AppSettings["SitePath"].ToString();
+                string sitePath = System.Configuration.ConfigurationManager.AppSettings["SitePath"].ToString();
                 string WebPath, SectionPath;
 
                 WebPath = "\"SitePath\\Site\"";
                 WebPath = WebPath.Replace("SitePath", SoftwareRootPath);
-                WebPath = WebPath.Replace("\\Site\"", "\\" + temPath.Replace("\\", "") + "\"");
+                WebPath = WebPath.Replace("\\Site\"", "\\" + sitePath.Replace("\\", "") + "\"");
                 SectionPath = "\"system.web/sessionState\"";
                 Websource = SoftwareRootPath + "\\Site\\web.config";
-                Websource = Websource.Replace("Site\\web.config", temPath + "web.config");
+                Websource = Websource.Replace("Site\\web.config", sitePath + "web.config");
                 UpdateProgress(" Web site Config Session State in process.Please wait for system respond.", 73);
                 str.AppendLine(">Decrypting Session State Web Config... ");
                 LORVEBEX.CommonLibrary.CMD.DecryptWebConfig(WebPath, SectionPath);
