@@ -166,7 +166,7 @@ namespace LORVEBEX.AdminTool
                         MessageBoxResult Mr1 = MessageBox.Show("Do not close application or shut down the machine while the task being accomplished.", "Application Database", MessageBoxButton.OKCancel, MessageBoxImage.Warning);
                         if (Mr1 == MessageBoxResult.OK)
                         {
-                            string App_Pool = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString(); ;
+                            string parentService = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString(); ;
                             lines.AppendLine("> Connection Established");
                             // The window grows to make room for the progress bar and status labels
                             // that UpdateProgress makes visible.
@@ -186,10 +186,10 @@ namespace LORVEBEX.AdminTool
                                 // Config, cache and registry changes run only when the parent
                                 // service reports as stopped; the restart section further down
                                 // runs either way.
-                                if (Common.SiteConfig.Exe_StopProcess(App_Pool))
+                                if (Common.SiteConfig.Exe_StopProcess(parentService))
                                 {
                                     UpdateProgress("", 3);
-                                    lines.AppendLine("> " + App_Pool + " Windows Service Stoped ");
+                                    lines.AppendLine("> " + parentService + " Windows Service Stoped ");
 
                                     // A comma-separated list of service names without extension;
                                     // each maps to "<name>.exe.config" in the root's bin folder,
@@ -465,13 +465,13 @@ namespace LORVEBEX.AdminTool
                                 UpdateProgress("Servicess restarting...", 91);
                                 // A failure to start the parent service only adds an error line;
                                 // the run still continues to the database update.
-                                if (Common.SiteConfig.Exe_StartProcess(App_Pool))
+                                if (Common.SiteConfig.Exe_StartProcess(parentService))
                                 {
                                     UpdateProgress("Servicess restarting...", 93);
                                 }
                                 else
                                 {
-                                    lines.AppendLine("###Error: " + App_Pool + " Service Has been not Started after stop for setup,Please contact with administator");
+                                    lines.AppendLine("###Error: " + parentService + " Service Has been not Started after stop for setup,Please contact with administator");
                                 }
 
 
