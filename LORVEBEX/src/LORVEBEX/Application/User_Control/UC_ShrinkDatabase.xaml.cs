@@ -50,12 +50,12 @@ namespace LORVEBEX.Application.User_Control
             // The connection is never opened; it is built only so Database and DataSource can be
             // parsed out of the connection string.
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(Common.SQLConnection.GetConnectionString());
-            lblDBName.Content = conn.Database.ToString();
-            lblDBName1.Content = conn.Database.ToString();
-            lblDBServerName.Content = conn.DataSource.ToString();
+            lblDBName.Content = conn.Database;
+            lblDBName1.Content = conn.Database;
+            lblDBServerName.Content = conn.DataSource;
 
-            lblDBName_Copy.Content = conn.Database.ToString();
-            lblDBServerName_Copy.Content = conn.DataSource.ToString();
+            lblDBName_Copy.Content = conn.Database;
+            lblDBServerName_Copy.Content = conn.DataSource;
 
             // Runs before the colour check below because it sets chkAutoShrink from sys.databases.
             // Setting IsChecked in code raises the Checked or Unchecked event, so
@@ -414,15 +414,15 @@ namespace LORVEBEX.Application.User_Control
                                 UpdateProgress("Initiating...", 30);
                                 for (int i = 0; i < TempExes.Length; i++)
                                 {
-                                    string TempFileName = TempExes[i].ToString() + ".exe.config";
+                                    string TempFileName = TempExes[i] + ".exe.config";
                                     try
                                     {
-                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[i].ToString()))
-                                            throw new Exception("Child service not stopped:" + TempExes[i].ToString());
-                                        StrQuery.AppendLine("Child service Stopped:" + TempExes[i].ToString());
+                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[i]))
+                                            throw new Exception("Child service not stopped:" + TempExes[i]);
+                                        StrQuery.AppendLine("Child service Stopped:" + TempExes[i]);
                                         // The percentage rises 5 per service, giving 30, 35, 40
                                         // for indexes 0, 1 and 2.
-                                        UpdateProgress("Child service Stopped:" + TempExes[i].ToString(), 30 + (i * 5));
+                                        UpdateProgress("Child service Stopped:" + TempExes[i], 30 + (i * 5));
                                     }
                                     catch (Exception ex)
                                     {
@@ -773,15 +773,15 @@ namespace LORVEBEX.Application.User_Control
                                 UpdateProgress("Initiating...", 30);
                                 for (int k = 0; k < TempExes.Length; k++)
                                 {
-                                    string TempFileName = TempExes[k].ToString() + ".exe.config";
+                                    string TempFileName = TempExes[k] + ".exe.config";
                                     try
                                     {
-                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[k].ToString()))
-                                            throw new Exception("Child service not stopped:" + TempExes[k].ToString());
-                                        StrQuery.AppendLine("    Child service Stopped:" + TempExes[k].ToString());
+                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[k]))
+                                            throw new Exception("Child service not stopped:" + TempExes[k]);
+                                        StrQuery.AppendLine("    Child service Stopped:" + TempExes[k]);
                                         // Progress is 30 + 5 × index, so the third child reports
                                         // 40.
-                                        UpdateProgress("Child service Stopped:" + TempExes[k].ToString(), 30 + (k * 5));
+                                        UpdateProgress("Child service Stopped:" + TempExes[k], 30 + (k * 5));
                                     }
                                     catch (Exception ex)
                                     {
@@ -1076,7 +1076,7 @@ namespace LORVEBEX.Application.User_Control
                     {
                         // The number is formed by appending at the end, whatever the caret
                         // position; with MaxLength 4 it stays well within Int32.
-                        int TempOTLimit = Convert.ToInt32(txtTempDBLogFileSize.Text.ToString().Trim() + e.Text.Trim());
+                        int TempOTLimit = Convert.ToInt32(txtTempDBLogFileSize.Text.Trim() + e.Text.Trim());
                         // With a selection the typed text replaces it, so the limit is not checked
                         // and the input is allowed.
                         if (((TextBox)sender).SelectedText.Length > 0) { e.Handled = false; return; }
@@ -1152,19 +1152,19 @@ namespace LORVEBEX.Application.User_Control
                     }
                     // Compared with the free space shown in GB: 60 against 50.25 is refused.
                     // Substring(0, 3) names the drive, such as "D:\".
-                    if (Convert.ToDouble(txtTempDBLogFileSize.Text.ToString().Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
+                    if (Convert.ToDouble(txtTempDBLogFileSize.Text.Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
                     {
-                        MessageBox.Show(txtDBLogPhyPath.Text.ToString().Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(txtDBLogPhyPath.Text.Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
-                    if (string.IsNullOrEmpty(txtDBLogAutoShrink_ReqSize.Text.ToString().Trim()))
+                    if (string.IsNullOrEmpty(txtDBLogAutoShrink_ReqSize.Text.Trim()))
                     {
                         MessageBox.Show("Please enter Required File Size.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
-                    if (Convert.ToDouble(txtDBLogAutoShrink_ReqSize.Text.ToString().Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
+                    if (Convert.ToDouble(txtDBLogAutoShrink_ReqSize.Text.Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
                     {
-                        MessageBox.Show(txtDBLogPhyPath.Text.ToString().Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(txtDBLogPhyPath.Text.Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
                     // Only the exact status "Stopped" blocks saving; any other returned status
@@ -1367,7 +1367,7 @@ namespace LORVEBEX.Application.User_Control
                 {
                     // For example "50" plus "0" gives 500 and is allowed, while "100" plus "0"
                     // gives 1000, which is not above the limit and is also allowed.
-                    int TempOTLimit = Convert.ToInt32(txtDBLogAutoShrink_ReqSize.Text.ToString().Trim() + e.Text.Trim());
+                    int TempOTLimit = Convert.ToInt32(txtDBLogAutoShrink_ReqSize.Text.Trim() + e.Text.Trim());
                     if (((TextBox)sender).SelectedText.Length > 0) { e.Handled = false; return; }
                     e.Handled = (TempOTLimit > 1000) ? true : false;
                 }
