@@ -414,7 +414,6 @@ namespace LORVEBEX.Application.User_Control
                                 UpdateProgress("Initiating...", 30);
                                 for (int i = 0; i < TempExes.Length; i++)
                                 {
-                                    string TempFileName = TempExes[i] + ".exe.config";
                                     try
                                     {
                                         if (!Common.SiteConfig.Exe_StopProcess(TempExes[i]))
@@ -773,7 +772,6 @@ namespace LORVEBEX.Application.User_Control
                                 UpdateProgress("Initiating...", 30);
                                 for (int k = 0; k < TempExes.Length; k++)
                                 {
-                                    string TempFileName = TempExes[k] + ".exe.config";
                                     try
                                     {
                                         if (!Common.SiteConfig.Exe_StopProcess(TempExes[k]))
