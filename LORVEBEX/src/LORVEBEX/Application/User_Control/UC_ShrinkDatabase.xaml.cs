@@ -133,8 +133,7 @@ namespace LORVEBEX.Application.User_Control
             try
             {
                 DataAccessLayer.DBA daDba = new DataAccessLayer.DBA();
-                DataSet DSArcSpaceDetail = new DataSet();
-                DSArcSpaceDetail = daDba.GetDBSpaceDetail();
+                DataSet DSArcSpaceDetail = daDba.GetDBSpaceDetail();
                 // A null result or no tables leaves every label at its previous value and skips
                 // the auto-shrink lookup as well.
                 if (DSArcSpaceDetail == null) return;
@@ -181,7 +180,7 @@ namespace LORVEBEX.Application.User_Control
                     // SQL literal.
                     StrQuery.Append("SELECT is_auto_shrink_on  FROM  sys.databases  WHERE name='" + lblDBName.Content.ToString().Trim().Replace("'", "''") + "'");
                     {
-                        DataSet DSQCheck = new DataSet();
+                        DataSet DSQCheck;
                         {
                             DataAccessLayer.DBA daAuth = new DataAccessLayer.DBA();
                             
