@@ -263,10 +263,10 @@ namespace LORVEBEX.Application.User_Control
         /// Each call blocks until a modal progress window closes, then queues the inline label
         /// update. Callers pass rising percentages such as 1, 10, 20, 30, 65, 75 and 100.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
             // Stored in the field because the queued delegate only carries the integer.
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
             // BeginInvoke only queues the update; it runs the next time the dispatcher works
