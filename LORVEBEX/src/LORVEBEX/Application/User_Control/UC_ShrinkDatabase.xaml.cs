@@ -283,9 +283,9 @@ namespace LORVEBEX.Application.User_Control
         private void OnWorkerMethodStart(Int32 val)
         {
             // A fresh worker object and thread are made on every progress step.
-            MyClass test = new MyClass();
-            test.OnWorkerComplete += new MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
-            ThreadStart ts = new ThreadStart(test.WorkerMethod);
+            MyClass worker = new MyClass();
+            worker.OnWorkerComplete += new MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
+            ThreadStart ts = new ThreadStart(worker.WorkerMethod);
             Thread t = new Thread(ts);
             t.Start();
 
