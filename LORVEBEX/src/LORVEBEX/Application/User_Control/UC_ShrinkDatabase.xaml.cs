@@ -462,11 +462,11 @@ namespace LORVEBEX.Application.User_Control
 
                         DataAccessLayer.DBA daDBShrink = new DataAccessLayer.DBA();
 
-                        int j = daDBShrink.ExecuteScript(sb);
+                        int rowsAffected = daDBShrink.ExecuteScript(sb);
                         Common.Log.WriteLog("2-1", "Shrink Database");
                         // A positive return from ExecuteScript is taken as success; anything else
                         // marks the run as failed without throwing.
-                        if (j > 0)
+                        if (rowsAffected > 0)
                         {
                             Common.Log.WriteLog("2-2", "Shrink Database");
                             StrQuery.AppendLine(">Shrinking Database done...");
