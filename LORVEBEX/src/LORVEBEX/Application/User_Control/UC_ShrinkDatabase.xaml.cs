@@ -346,7 +346,7 @@ namespace LORVEBEX.Application.User_Control
             {
                 // If the app setting is missing, ToString on null throws and the outer catch
                 // reports it before anything has been stopped.
-                string Site = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
+                string parentService = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
 
                 StrQuery.AppendLine("# Shrink Database");
                 StrQuery.AppendLine("-----------------------------------------------");
@@ -399,10 +399,10 @@ namespace LORVEBEX.Application.User_Control
                         // Child services are stopped only when the parent service stop returns
                         // true. If it returns false, the child loop is skipped and tchkStopped is
                         // set, so the shrink does not run.
-                        if (Common.SiteConfig.Exe_StopProcess(Site))
+                        if (Common.SiteConfig.Exe_StopProcess(parentService))
                         {
                             UpdateProgress("Initiating...", 20);
-                            StrQuery.AppendLine("> " + Site + " Windows Service Stoped ");
+                            StrQuery.AppendLine("> " + parentService + " Windows Service Stoped ");
 
 
                             // The list is comma-separated and not trimmed, so "SvcA, SvcB" passes
@@ -517,16 +517,16 @@ namespace LORVEBEX.Application.User_Control
                     Common.Log.WriteLog("7", "Shrink Database");
                     // The parent service is started whether or not the shrink succeeded, and
                     // whether or not it was stopped.
-                    if (Common.SiteConfig.Exe_StartProcess(Site))
+                    if (Common.SiteConfig.Exe_StartProcess(parentService))
                     {
                         Common.Log.WriteLog("6", "Shrink Database");
-                        StrQuery.AppendLine("> " + Site + " Service Has been restarted successfully");
+                        StrQuery.AppendLine("> " + parentService + " Service Has been restarted successfully");
                     }
                     else
                     {
                         Common.Log.WriteLog("8", "Shrink Database");
                         tchkStopped = true;
-                        StrQuery.AppendLine(">  " + Site + " Service Has been not Started after stop for setup,Please contact with administator");
+                        StrQuery.AppendLine(">  " + parentService + " Service Has been not Started after stop for setup,Please contact with administator");
                     }
                     #endregion
                     // Success requires that no step at all set tchkStopped, including the
@@ -712,7 +712,7 @@ namespace LORVEBEX.Application.User_Control
                     return;
                 }
 
-                string Site = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
+                string parentService = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
                 System.Text.StringBuilder StrQuery = new System.Text.StringBuilder();
                 StrQuery.AppendLine("# Shrink Database-Log file clear");
                 StrQuery.AppendLine("-----------------------------------------------");
@@ -759,10 +759,10 @@ namespace LORVEBEX.Application.User_Control
                     {
                         UpdateProgress("Initiating...", 10);
                         StrQuery.AppendLine("> IIS Stoped ");
-                        if (Common.SiteConfig.Exe_StopProcess(Site))
+                        if (Common.SiteConfig.Exe_StopProcess(parentService))
                         {
                             UpdateProgress("Initiating...", 20);
-                            StrQuery.AppendLine("> " + Site + " Windows Service Stoped ");
+                            StrQuery.AppendLine("> " + parentService + " Windows Service Stoped ");
 
 
                             string[] TempExes = System.Configuration.ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString().Split(',');
@@ -966,14 +966,14 @@ namespace LORVEBEX.Application.User_Control
 
                         // The parent service is started even when the rebuild was skipped or
                         // failed.
-                        if (Common.SiteConfig.Exe_StartProcess(Site))
+                        if (Common.SiteConfig.Exe_StartProcess(parentService))
                         {
-                            StrQuery.AppendLine("> " + Site + " Service Has been restarted successfully");
+                            StrQuery.AppendLine("> " + parentService + " Service Has been restarted successfully");
                         }
                         else
                         {
                             tchkStopped = true;
-                            StrQuery.AppendLine(">  " + Site + " Service Has been not Started after stop for setup,Please contact with administator");
+                            StrQuery.AppendLine(">  " + parentService + " Service Has been not Started after stop for setup,Please contact with administator");
                         }
                         #endregion
 
