@@ -138,12 +138,12 @@ namespace LORVEBEX.Application.User_Control
             txtChkActive.Content = ((bool)txtChkActive.IsChecked == true ? "On" : "Off");
             try
             {
-                int Salt = 256;
+                int keySize = 256;
                 string Key = "<ENCRYPTION_KEY>";
-                // Uses the same key and salt as every Encrypt and Decrypt call in this class, so
+                // Uses the same key and keySize as every Encrypt and Decrypt call in this class, so
                 // stored values are only readable with this pair. If decryption throws, the nested
                 // block never runs and both sleep values stay 0.
-                CertificatePwd = Crypto.Decrypt(ConfigurationManager.AppSettings["Cert_Password"].ToString().Trim(), Key, Salt).ToString();
+                CertificatePwd = Crypto.Decrypt(ConfigurationManager.AppSettings["Cert_Password"].ToString().Trim(), Key, keySize);
 
                 try
                 {
@@ -278,17 +278,17 @@ namespace LORVEBEX.Application.User_Control
                 if (ds.Tables[0].Rows.Count == 0)
                     return;
 
-                int Salt = 256;
+                int keySize = 256;
                 string Key = "<ENCRYPTION_KEY>";
-                // Each text field is decrypted with the same key and salt used when saving.
+                // Each text field is decrypted with the same key and keySize used when saving.
                 // IS_SCEP is stored in plain form and parsed by Convert.ToBoolean, for example
                 // "True".
-                txtCertificateFingerPrint.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateFingerprint"].ToString(), Key, Salt).ToString();
-                txtCertificateName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateName"].ToString(), Key, Salt).ToString();
-                txtDomainName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["DomainName"].ToString(), Key, Salt).ToString();
+                txtCertificateFingerPrint.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateFingerprint"].ToString(), Key, keySize);
+                txtCertificateName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateName"].ToString(), Key, keySize);
+                txtDomainName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["DomainName"].ToString(), Key, keySize);
                 txtChkActive.IsChecked = Convert.ToBoolean(ds.Tables[0].Rows[0]["IS_SCEP"].ToString());
-                txtChallURL.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_Challenge_URL"].ToString(), Key, Salt).ToString();
-                txtDllUrl.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_DLL_URL"].ToString(), Key, Salt).ToString();
+                txtChallURL.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_Challenge_URL"].ToString(), Key, keySize);
+                txtDllUrl.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_DLL_URL"].ToString(), Key, keySize);
 
                 ScapeExists = Convert.ToBoolean(ds.Tables[0].Rows[0]["IS_SCEP"].ToString());
                 // The button was enabled above only if the .cer file exists. That means settings
@@ -636,22 +636,22 @@ namespace LORVEBEX.Application.User_Control
 
                         MessageBox.Show(MsgAlert, "SCEP", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
-                        int Salt = 256;
+                        int keySize = 256;
                         string Key = "<ENCRYPTION_KEY>";
-                        // Every text value is encrypted with the key and salt that LoadScapeDetail
+                        // Every text value is encrypted with the key and keySize LoadScapeDetail
                         // uses to decrypt, so the two must stay in step.
-                        string pwdenc = Crypto.Encrypt(txtPwd.Password.Trim(), Key, Salt).ToString();
+                        string pwdenc = Crypto.Encrypt(txtPwd.Password.Trim(), Key, keySize);
                         ScapeBO objbo = new ScapeBO();
                         Scape obj = new Scape();
-                        objbo.F_CertificateFingerprint = Crypto.Encrypt(txtCertificateFingerPrint.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_CertificateName = Crypto.Encrypt(txtCertificateName.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_DomainName = Crypto.Encrypt(txtDomainName.Text.Trim(), Key, Salt).ToString();
+                        objbo.F_CertificateFingerprint = Crypto.Encrypt(txtCertificateFingerPrint.Text.Trim(), Key, keySize);
+                        objbo.F_CertificateName = Crypto.Encrypt(txtCertificateName.Text.Trim(), Key, keySize);
+                        objbo.F_DomainName = Crypto.Encrypt(txtDomainName.Text.Trim(), Key, keySize);
                         objbo.F_IS_SCEP = Convert.ToBoolean(txtChkActive.IsChecked);
-                        objbo.F_SCEP_Challenge_URL = Crypto.Encrypt(txtChallURL.Text.Trim(), Key, Salt).ToString();
+                        objbo.F_SCEP_Challenge_URL = Crypto.Encrypt(txtChallURL.Text.Trim(), Key, keySize);
                         objbo.F_Password = pwdenc;
-                        objbo.F_SCEP_DLL_URL = Crypto.Encrypt(txtDllUrl.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_UserName = Crypto.Encrypt(txtUserName.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_TrustedHostName = Crypto.Encrypt(txtTrustHostName.Text.Trim(), Key, Salt).ToString();
+                        objbo.F_SCEP_DLL_URL = Crypto.Encrypt(txtDllUrl.Text.Trim(), Key, keySize);
+                        objbo.F_UserName = Crypto.Encrypt(txtUserName.Text.Trim(), Key, keySize);
+                        objbo.F_TrustedHostName = Crypto.Encrypt(txtTrustHostName.Text.Trim(), Key, keySize);
                         objbo.F_CreatedBy = SiteConfig.GetHOSTName();
                         objbo.F_Uid = 0;
                         objbo.F_CreatedIP = SiteConfig.GetLocalIPAddress();
