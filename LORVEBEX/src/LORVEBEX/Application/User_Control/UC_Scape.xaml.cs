@@ -253,10 +253,9 @@ namespace LORVEBEX.Application.User_Control
                 SetControlIsEnabled(Visibility.Hidden);
 
                 Scape obj = new Scape();
-                DataSet ds = new DataSet();
                 // Table 0 holds the saved SCEP row and table 1 the web server details. Both are
                 // indexed directly, so the result needs both tables.
-                ds = obj.GetSCAPEDetail();
+                DataSet ds = obj.GetSCAPEDetail();
 
                 if (ds == null)
                 {
