@@ -405,8 +405,8 @@ namespace LORVEBEX.Application.User_Control
                 using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(ControlPanelRegKey, true))
                 {
                     string LORVEBEXUrl = sk1.GetValue("VMSLINK_PRO").ToString();
-                    string LORVEBEXUrl1 = LORVEBEXUrl.Split('/')[2].ToString();
-                    LORVEBEXPort = LORVEBEXUrl1.Split(':')[1].ToString();
+                    string LORVEBEXUrl1 = LORVEBEXUrl.Split('/')[2];
+                    LORVEBEXPort = LORVEBEXUrl1.Split(':')[1];
                 }
                 // ServerManager changes the IIS configuration in memory only; nothing takes effect
                 // until CommitChanges.
