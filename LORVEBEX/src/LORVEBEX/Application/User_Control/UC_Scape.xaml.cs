@@ -402,11 +402,11 @@ namespace LORVEBEX.Application.User_Control
                 // A missing key or value throws and reaches the outer catch.
                 string ControlPanelRegKey = ControlPanel.FusionParentRegKey();
 
-                using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(ControlPanelRegKey, true))
+                using (RegistryKey parentKey = Registry.LocalMachine.OpenSubKey(ControlPanelRegKey, true))
                 {
-                    string LORVEBEXUrl = sk1.GetValue("VMSLINK_PRO").ToString();
-                    string LORVEBEXUrl1 = LORVEBEXUrl.Split('/')[2];
-                    LORVEBEXPort = LORVEBEXUrl1.Split(':')[1];
+                    string LORVEBEXUrl = parentKey.GetValue("VMSLINK_PRO").ToString();
+                    string LORVEBEXHostPort = LORVEBEXUrl.Split('/')[2];
+                    LORVEBEXPort = LORVEBEXHostPort.Split(':')[1];
                 }
                 // ServerManager changes the IIS configuration in memory only; nothing takes effect
                 // until CommitChanges.
