@@ -394,7 +394,7 @@ namespace LORVEBEX.Application.User_Control
             try
             {
                 UpdateProgress("SSL Certificate Binding...", 94);
-                string Port = ConfigurationManager.AppSettings["Site"].ToString();
+                string configuredSite = ConfigurationManager.AppSettings["Site"].ToString();
 
                 string LORVEBEXPort = "";
 
@@ -1597,11 +1597,11 @@ namespace LORVEBEX.Application.User_Control
             }
 
             //Restore Site Installatin component
-            var port = ConfigurationManager.AppSettings["Site"].ToString();
+            var configuredSite = ConfigurationManager.AppSettings["Site"].ToString();
 
             // Binding and restarting happen only when StopSite returns false for the configured
             // Site value.
-            if (!Common.SiteConfig.StopSite(port))
+            if (!Common.SiteConfig.StopSite(configuredSite))
             {
                 string binding = "";
                 string siteName = "";
@@ -2220,9 +2220,9 @@ namespace LORVEBEX.Application.User_Control
                 }
                 catch { }
                 #region Stop Site And Reinstall Certificate
-                var port = ConfigurationManager.AppSettings["Site"].ToString();
+                var configuredSite = ConfigurationManager.AppSettings["Site"].ToString();
 
-                if (!Common.SiteConfig.StopSite(port))
+                if (!Common.SiteConfig.StopSite(configuredSite))
                 {
                     UpdateProgress("Certificate binding to Site.", 30);
                     string binding = "";
