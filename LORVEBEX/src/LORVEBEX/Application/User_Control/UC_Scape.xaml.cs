@@ -566,7 +566,7 @@ namespace LORVEBEX.Application.User_Control
             pbw = new ShowProgress();
             pbw.StatusShow(val.ToString());
             
-            pbw.Owner = (Window)window;
+            pbw.Owner = window;
             // Opacity 0 with AllowsTransparency keeps the dialog invisible. ShowDialog still makes
             // it modal, so the owner window takes no input while it is open.
             pbw.Opacity = 0;
