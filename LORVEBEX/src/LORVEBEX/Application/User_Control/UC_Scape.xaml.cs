@@ -940,9 +940,9 @@ namespace LORVEBEX.Application.User_Control
         /// then queues the label update. That update runs once the dispatcher gets control: inside
         /// the next UpdateProgress dialog loop or when the handler returns.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
 
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
