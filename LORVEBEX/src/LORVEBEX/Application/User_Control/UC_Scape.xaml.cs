@@ -885,14 +885,14 @@ namespace LORVEBEX.Application.User_Control
                         {
                             // The target is deleted first because File.Copy without overwrite
                             // throws when the target exists.
-                            File.Delete(sitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
+                            File.Delete(sitePath + @"HTMLVNC\websockify\" + Files[i]);
                         }
                         catch
                         {
                             //Something Error
                         }
-                        File.Copy(sitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i].ToString(), sitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
-                        strMsgLog.AppendLine("File has been rollbacked with previous Certificate file" + Files[i].ToString());
+                        File.Copy(sitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i], sitePath + @"HTMLVNC\websockify\" + Files[i]);
+                        strMsgLog.AppendLine("File has been rollbacked with previous Certificate file" + Files[i]);
                         // Progress runs from 67 upward, one step per file. Example: five files
                         // report 67 to 71.
                         UpdateProgress(Msg, 67 + i);
@@ -900,7 +900,7 @@ namespace LORVEBEX.Application.User_Control
 
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Moving file " + Files[i].ToString() + ex.ToString(), "SCEP");
+                        Log.WriteLog("Error: Moving file " + Files[i] + ex.ToString(), "SCEP");
                     }
 
                 }
@@ -1302,14 +1302,14 @@ namespace LORVEBEX.Application.User_Control
                     {
                         // Move removes each live file. Until RegisterCertificate copies the
                         // generated files in, the live folder lacks the listed certificates.
-                        File.Move(SitePath + @"HTMLVNC\websockify\" + Files[i].ToString(), SitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i].ToString());
+                        File.Move(SitePath + @"HTMLVNC\websockify\" + Files[i], SitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i]);
                         UpdateProgress(Msg, 67 + i);
-                        strMsgLog.AppendLine("Moved file " + Files[i].ToString());
+                        strMsgLog.AppendLine("Moved file " + Files[i]);
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Moving file " + Files[i].ToString() + ex.ToString(), "SCEP");
-                        strMsgLog.AppendLine("Error: Moving file " + Files[i].ToString() + ex.ToString());
+                        Log.WriteLog("Error: Moving file " + Files[i] + ex.ToString(), "SCEP");
+                        strMsgLog.AppendLine("Error: Moving file " + Files[i] + ex.ToString());
                     }
 
                 }
@@ -1579,19 +1579,19 @@ namespace LORVEBEX.Application.User_Control
                 {
                     try
                     {
-                        File.Delete(sitePath + @"HTMLVNC\websockify\" + Filesr[i].ToString());
-                        strMsgLog.AppendLine("Delete file " + Filesr[i].ToString());
+                        File.Delete(sitePath + @"HTMLVNC\websockify\" + Filesr[i]);
+                        strMsgLog.AppendLine("Delete file " + Filesr[i]);
                     }
                     catch
                     {
                         //Something Error
                     }
-                    File.Copy(backupPath + @"\" + Filesr[i].ToString(), sitePath + @"HTMLVNC\websockify\" + Filesr[i].ToString());
-                    strMsgLog.AppendLine("Copied file " + Filesr[i].ToString());
+                    File.Copy(backupPath + @"\" + Filesr[i], sitePath + @"HTMLVNC\websockify\" + Filesr[i]);
+                    strMsgLog.AppendLine("Copied file " + Filesr[i]);
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog("Error: Copying file " + Filesr[i].ToString() + "." + ex.ToString(), "SCEP");
+                    Log.WriteLog("Error: Copying file " + Filesr[i] + "." + ex.ToString(), "SCEP");
                 }
                 UpdateProgress(Msg, 67 + i);
             }
@@ -2155,8 +2155,8 @@ namespace LORVEBEX.Application.User_Control
                     {
                         try
                         {
-                            File.Delete(SitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
-                            strMsgLog.AppendLine("Delete file " + Files[i].ToString());
+                            File.Delete(SitePath + @"HTMLVNC\websockify\" + Files[i]);
+                            strMsgLog.AppendLine("Delete file " + Files[i]);
                         }
                         catch
                         {
@@ -2164,28 +2164,28 @@ namespace LORVEBEX.Application.User_Control
                         }
                         // Each listed file goes to the live folder and separately to SCAPE_FILES.
                         // A failure in one copy does not stop the other.
-                        File.Copy(strStrDompPath + @"\" + Files[i].ToString(), SitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
-                        strMsgLog.AppendLine("Copied file " + Files[i].ToString());
+                        File.Copy(strStrDompPath + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\" + Files[i]);
+                        strMsgLog.AppendLine("Copied file " + Files[i]);
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Copying file " + Files[i].ToString() + "." + ex.ToString(), "SCEP");
+                        Log.WriteLog("Error: Copying file " + Files[i] + "." + ex.ToString(), "SCEP");
                     }
 
                     try
                     {
                         try
                         {
-                            File.Delete(SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i].ToString());
+                            File.Delete(SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i]);
                         }
                         catch { }
-                        File.Copy(strStrDompPath + @"\" + Files[i].ToString(), SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i].ToString());
-                        strMsgLog.AppendLine("Copied file " + Files[i].ToString());
+                        File.Copy(strStrDompPath + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i]);
+                        strMsgLog.AppendLine("Copied file " + Files[i]);
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Copying file " + Files[i].ToString() + "." + ex.ToString(), "SCEP");
-                        strMsgLog.AppendLine("Error: Copying file " + Files[i].ToString() + "." + ex.ToString());
+                        Log.WriteLog("Error: Copying file " + Files[i] + "." + ex.ToString(), "SCEP");
+                        strMsgLog.AppendLine("Error: Copying file " + Files[i] + "." + ex.ToString());
                     }
                     UpdateProgress(Msg, 3 + i);
                 }
