@@ -1569,29 +1569,29 @@ namespace LORVEBEX.Application.User_Control
 
 
             Thread.Sleep(CommandExecuteSleep);
-            string[] Filesr = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
+            string[] Files = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
             Msg = "Copying generated Files...";
             // Each generated file replaces its live copy. A file that failed to generate throws on
             // copy, and that is logged while the loop moves on.
-            for (int i = 0; i < Filesr.Length; i++)
+            for (int i = 0; i < Files.Length; i++)
             {
                 try
                 {
                     try
                     {
-                        File.Delete(sitePath + @"HTMLVNC\websockify\" + Filesr[i]);
-                        strMsgLog.AppendLine("Delete file " + Filesr[i]);
+                        File.Delete(sitePath + @"HTMLVNC\websockify\" + Files[i]);
+                        strMsgLog.AppendLine("Delete file " + Files[i]);
                     }
                     catch
                     {
                         //Something Error
                     }
-                    File.Copy(backupPath + @"\" + Filesr[i], sitePath + @"HTMLVNC\websockify\" + Filesr[i]);
-                    strMsgLog.AppendLine("Copied file " + Filesr[i]);
+                    File.Copy(backupPath + @"\" + Files[i], sitePath + @"HTMLVNC\websockify\" + Files[i]);
+                    strMsgLog.AppendLine("Copied file " + Files[i]);
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog("Error: Copying file " + Filesr[i] + "." + ex.ToString(), "SCEP");
+                    Log.WriteLog("Error: Copying file " + Files[i] + "." + ex.ToString(), "SCEP");
                 }
                 UpdateProgress(Msg, 67 + i);
             }
