@@ -857,7 +857,7 @@ namespace LORVEBEX.Application.User_Control
             // Certificates is a comma-separated list without trimming. Example: "server.pfx,
             // server.key" gives " server.key" with a leading space as the second name.
             string[] Files = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
-            string rootPath = string.Empty;
+            string opensslPath = string.Empty;
             string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string backupPath = string.Empty;
 
@@ -1009,7 +1009,7 @@ namespace LORVEBEX.Application.User_Control
         /// </summary>
         private bool GenerateSCAPE_Files()
         {
-            string rootPath = string.Empty;
+            string opensslPath = string.Empty;
             string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string backupPath = string.Empty;
             string iP = string.Empty;
@@ -1051,7 +1051,7 @@ namespace LORVEBEX.Application.User_Control
             Msg = "Copying files..";
             UpdateProgress(Msg, 30);
             strMsgLog.AppendLine(Msg);
-            rootPath = backupPath + @"\openssl.exe";
+            opensslPath = backupPath + @"\openssl.exe";
 
             try
             {
@@ -1193,7 +1193,7 @@ namespace LORVEBEX.Application.User_Control
             // Creates the server signing request from server.key. The CN is the web server address
             // with command characters stripped and wrapped in quotes.
             string cmdline = "req -subj /emailAddress=support@company.example/CN=\"" + SafeCmdValue(lblWebServerAddress.Content.ToString().Trim()) + "\"/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -key server.key -out server.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server.crt file";
             strMsgLog.AppendLine("Generating server.crt file");
@@ -1204,7 +1204,7 @@ namespace LORVEBEX.Application.User_Control
             // serial file if it is missing, and the ssl_server section of server.cnf supplies the
             // extensions.
             cmdline = "x509 -req -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out server.crt -extfile .\\server.cnf -extensions ssl_server";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
             strMsgLog.AppendLine(Msg);
 
 
@@ -1216,7 +1216,7 @@ namespace LORVEBEX.Application.User_Control
             Thread.Sleep(CommandExecuteSleep);
             // Identity request with the fixed CN Identity, made from identity.key.
             cmdline = "req -subj /emailAddress=support@company.example/CN=Identity/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -passin pass:" + CertificatePwd + " -key identity.key -out identity.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating identity.crt file";
             UpdateProgress(Msg, 55);
@@ -1226,7 +1226,7 @@ namespace LORVEBEX.Application.User_Control
             // Signs the identity request with the same CA and validity. No extension file is
             // passed, so only the defaults from openssl.cnf apply.
             cmdline = "x509 -req -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out identity.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating identity.p12 file";
             UpdateProgress(Msg, 57);
@@ -1236,7 +1236,7 @@ namespace LORVEBEX.Application.User_Control
             // Bundles the identity key, certificate and CA certificate into identity.p12,
             // protected with CertificatePwd.
             cmdline = "pkcs12 -export -passout pass:" + CertificatePwd + " -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server.pfx file";
             UpdateProgress(Msg, 59);
@@ -1246,7 +1246,7 @@ namespace LORVEBEX.Application.User_Control
             // Bundles server.crt and server.key into server.pfx, which InstallCertificate later
             // binds to the sites.
             cmdline = "pkcs12 -passout pass:" + CertificatePwd + " -export -cacerts -in server.crt -out server.pfx -inkey server.key";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server_der.der file";
             UpdateProgress(Msg, 62);
@@ -1256,7 +1256,7 @@ namespace LORVEBEX.Application.User_Control
             // Writes the server certificate as DER, then converts that DER back to PEM, so the PEM
             // depends on this step finishing within the sleep.
             cmdline = "x509 -outform der -in server.crt -out server_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server_pem.pem file";
             UpdateProgress(Msg, 64);
@@ -1264,7 +1264,7 @@ namespace LORVEBEX.Application.User_Control
 
             Thread.Sleep(CommandExecuteSleep);
             cmdline = "x509 -in server_der.der -inform der -out server_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating cacert_der.der file";
             UpdateProgress(Msg, 65);
@@ -1274,7 +1274,7 @@ namespace LORVEBEX.Application.User_Control
             // The CA certificate gets the same DER then PEM pair, with the longer sleep between
             // steps.
             cmdline = "x509 -outform der -in cacert.crt -out cacert_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating cacert_pem.pem file";
             UpdateProgress(Msg, 66);
@@ -1282,7 +1282,7 @@ namespace LORVEBEX.Application.User_Control
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
             cmdline = "x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
 
@@ -1327,7 +1327,7 @@ namespace LORVEBEX.Application.User_Control
         /// </summary>
         private void Restore_Generate_Files()
         {
-            string rootPath = string.Empty;
+            string opensslPath = string.Empty;
             string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string backupPath = string.Empty;
             string iP = string.Empty;
@@ -1360,7 +1360,7 @@ namespace LORVEBEX.Application.User_Control
             Msg = "copying files..";
             UpdateProgress(Msg, 30);
             strMsgLog.AppendLine(Msg);
-            rootPath = backupPath + @"\openssl.exe";
+            opensslPath = backupPath + @"\openssl.exe";
 
             try
             {
@@ -1477,7 +1477,7 @@ namespace LORVEBEX.Application.User_Control
             Thread.Sleep(CommandExecute_SPC_Sleep);
 
             string cmdline = "req -subj /emailAddress=support@company.example/CN=\"" + SafeCmdValue(lblWebServerAddress.Content.ToString().Trim()) + "\"/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -key server.key -out server.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1486,7 +1486,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine("Generating server.crt file");
             UpdateProgress(Msg, 45);
             cmdline = "x509 -req -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out server.crt -extfile .\\server.cnf -extensions ssl_server";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
             strMsgLog.AppendLine(Msg);
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1496,7 +1496,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "req -subj /emailAddress=support@company.example/CN=Identity/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -passin pass:" + CertificatePwd + " -key identity.key -out identity.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1506,7 +1506,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -req -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out identity.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1516,7 +1516,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "pkcs12 -export -passout pass:" + CertificatePwd + " -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1526,7 +1526,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "pkcs12 -passout pass:" + CertificatePwd + " -export -cacerts -in server.crt -out server.pfx -inkey server.key";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1536,7 +1536,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -outform der -in server.crt -out server_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Thread.Sleep(CommandExecuteSleep);
 
@@ -1545,7 +1545,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -in server_der.der -inform der -out server_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
@@ -1555,7 +1555,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -outform der -in cacert.crt -out cacert_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
@@ -1565,7 +1565,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
