@@ -1603,10 +1603,10 @@ namespace LORVEBEX.Application.User_Control
             // Site value.
             if (!Common.SiteConfig.StopSite(configuredSite))
             {
-                string binding = "";
+                string pfxPath = "";
                 string siteName = "";
-                binding = sitePath + @"HTMLVNC\websockify\server.pfx";
-                if (File.Exists(binding))
+                pfxPath = sitePath + @"HTMLVNC\websockify\server.pfx";
+                if (File.Exists(pfxPath))
                 {
                     var serverManager = new ServerManager();
                     // Goes through every IIS site and rebinds only those with one of the two names
@@ -1620,7 +1620,7 @@ namespace LORVEBEX.Application.User_Control
                         {
                             // Binds using the password literal given here rather than
                             // CertificatePwd.
-                            InstallCertificate(siteName, binding, "<PFX_PASSWORD>");
+                            InstallCertificate(siteName, pfxPath, "<PFX_PASSWORD>");
                             strMsgLog.AppendLine("Restore:Of pfx Certificate Installatiion Part done...");
                         }
                     }
@@ -2225,11 +2225,11 @@ namespace LORVEBEX.Application.User_Control
                 if (!Common.SiteConfig.StopSite(configuredSite))
                 {
                     UpdateProgress("Certificate binding to Site.", 30);
-                    string binding = "";
+                    string pfxPath = "";
                     string siteName = "";
                     sitePath = SitePath;
-                    binding = sitePath + @"HTMLVNC\websockify\server.pfx";
-                    if (File.Exists(binding))
+                    pfxPath = sitePath + @"HTMLVNC\websockify\server.pfx";
+                    if (File.Exists(pfxPath))
                     {
                         var serverManager = new ServerManager();
                         foreach (var site in serverManager.Sites)
@@ -2241,7 +2241,7 @@ namespace LORVEBEX.Application.User_Control
                             {
                                 // Binds server.pfx with the CertificatePwd used when the pfx was
                                 // exported.
-                                InstallCertificate(siteName, binding, CertificatePwd);
+                                InstallCertificate(siteName, pfxPath, CertificatePwd);
                                 strMsgLog.AppendLine("Certificate Installatiion Part done...");
                             }
                         }
