@@ -798,7 +798,7 @@ namespace LORVEBEX.Application.User_Control
                 // Runs in the request folder, so the relative .req name lands next to the .inf.
                 // The domain, user name and password go to CMD.ExecuteCommand, whose boolean
                 // decides whether to continue.
-                bool result = CMD.ExecuteCommand(cmdreq, strDompPath ?? "", txtDomainName.Text.ToString().Trim(), txtUserName.Text.ToString().Trim(), txtPwd.Password);
+                bool result = CMD.ExecuteCommand(cmdreq, strDompPath ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
 
 
 
@@ -815,7 +815,7 @@ namespace LORVEBEX.Application.User_Control
                     // file.
                     string cmdreqcert = "certreq -v -submit " + ClientAuthClientCer_Name + ".req " + ClientAuthClientCer_Name + ".cer" + " "  + ClientAuthClientCer_Name + ".pfx";
 
-                    result = CMD.ExecuteCommand(cmdreqcert, strDompPath ?? "", txtDomainName.Text.ToString().Trim(), txtUserName.Text.ToString().Trim(), txtPwd.Password);
+                    result = CMD.ExecuteCommand(cmdreqcert, strDompPath ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
                     // The submit result is only logged. The method returns true either way, and
                     // the .cer may appear later.
                     if (result)
@@ -1687,7 +1687,7 @@ namespace LORVEBEX.Application.User_Control
             {
                 cstore.Open(OpenFlags.ReadWrite | OpenFlags.OpenExistingOnly);
 
-                X509Certificate2 cert = new X509Certificate2(file, txtCertPWD.Password.ToString().Trim(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                X509Certificate2 cert = new X509Certificate2(file, txtCertPWD.Password.Trim(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
                 cstore.Add(cert);
 
 
@@ -1800,7 +1800,7 @@ namespace LORVEBEX.Application.User_Control
                     string strStrDompPath = SitePath + "HTMLVNC\\websockify\\CLIENT_AUTH_CERTIFICATE";
                     // Runs ipconfig with the domain and enterprise credentials; a false result
                     // from CMD.ExecuteCommand is reported as invalid credentials.
-                    bool Validate = CMD.ExecuteCommand("ipconfig", @"c:\\", txtDomainName.Text.ToString().Trim(), txtUserName.Text.ToString().Trim(), txtPwd.Password);
+                    bool Validate = CMD.ExecuteCommand("ipconfig", @"c:\\", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
                     if (!Validate)
                     {
                         MessageBox.Show("Invalid Domain Name or Enterprise Credentials.", "SCEP", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -1942,7 +1942,7 @@ namespace LORVEBEX.Application.User_Control
 
                                 txtCertificateName.Text = spilt[spilt.Length - 1];
 
-                                txtSelCertificate.Text = pp.ToString();
+                                txtSelCertificate.Text = pp;
                                 try
                                 {
                                     // The old copy is deleted first because File.Copy does not
@@ -1965,7 +1965,7 @@ namespace LORVEBEX.Application.User_Control
                                 // Loads the copy in the live folder, not the original; a .crt has
                                 // no private key, so an empty password is passed.
                                 X509Certificate2 crt = new X509Certificate2(SitePath + @"HTMLVNC\websockify\" + txtCertificateName.Text, "", X509KeyStorageFlags.Exportable);
-                                txtCertificateFingerPrint.Text = crt.Thumbprint.ToString();
+                                txtCertificateFingerPrint.Text = crt.Thumbprint;
 
                                 if (string.IsNullOrEmpty(txtCertificateFingerPrint.Text))
                                 {
@@ -2014,7 +2014,7 @@ namespace LORVEBEX.Application.User_Control
 
 
 
-                                txtKeyFile.Text = pp.ToString();
+                                txtKeyFile.Text = pp;
 
                                 try
                                 {
@@ -2275,7 +2275,7 @@ namespace LORVEBEX.Application.User_Control
                     // The .cer has no private key, so only its serial number is read; that serial
                     // identifies the certificate for certutil.
                     X509Certificate2 crt = new X509Certificate2(MMCClientCer, "", X509KeyStorageFlags.Exportable);
-                    string cerserAnnuber = crt.SerialNumber.ToString();
+                    string cerserAnnuber = crt.SerialNumber;
 
 
                     // Registers the .cer in the store named my with the enterprise password.
