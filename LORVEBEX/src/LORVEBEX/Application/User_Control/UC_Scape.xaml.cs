@@ -1797,7 +1797,6 @@ namespace LORVEBEX.Application.User_Control
                     }
 
                     //VALIDATION PWD,USERNAME
-                    string strStrDompPath = SitePath + "HTMLVNC\\websockify\\CLIENT_AUTH_CERTIFICATE";
                     // Runs ipconfig with the domain and enterprise credentials; a false result
                     // from CMD.ExecuteCommand is reported as invalid credentials.
                     bool Validate = CMD.ExecuteCommand("ipconfig", @"c:\\", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
