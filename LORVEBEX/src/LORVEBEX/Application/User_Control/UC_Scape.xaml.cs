@@ -759,22 +759,22 @@ namespace LORVEBEX.Application.User_Control
             try
             {
 
-                string strDompPath = SitePath + "HTMLVNC\\websockify\\CLIENT_AUTH_CERTIFICATE";
+                string requestFolder = SitePath + "HTMLVNC\\websockify\\CLIENT_AUTH_CERTIFICATE";
 
                 MessageBox.Show("Generating Client Auth Client Certificate.It will take few second's and It will promt to select Domain while processing.So please don't move from PC.", "SCEP", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
                 // Deleting the folder first removes any earlier .cer, so the timer enables
                 // Register Certificate only for a certificate from this run.
-                if (Directory.Exists(strDompPath))
-                    Directory.Delete(strDompPath, true);
+                if (Directory.Exists(requestFolder))
+                    Directory.Delete(requestFolder, true);
 
                 Thread.Sleep(1000);
 
                 
-                if (!Directory.Exists(strDompPath))
-                    Directory.CreateDirectory(strDompPath);
+                if (!Directory.Exists(requestFolder))
+                    Directory.CreateDirectory(requestFolder);
 
-                string newinffile = strDompPath + "\\" + ClientAuthClientCer_Name + ".inf";
+                string newinffile = requestFolder + "\\" + ClientAuthClientCer_Name + ".inf";
 
                 Thread.Sleep(2000);
 
@@ -798,7 +798,7 @@ namespace LORVEBEX.Application.User_Control
                 // Runs in the request folder, so the relative .req name lands next to the .inf.
                 // The domain, user name and password go to CMD.ExecuteCommand, whose boolean
                 // decides whether to continue.
-                bool result = CMD.ExecuteCommand(cmdreq, strDompPath ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
+                bool result = CMD.ExecuteCommand(cmdreq, requestFolder ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
 
 
 
@@ -815,7 +815,7 @@ namespace LORVEBEX.Application.User_Control
                     // file.
                     string cmdreqcert = "certreq -v -submit " + ClientAuthClientCer_Name + ".req " + ClientAuthClientCer_Name + ".cer" + " "  + ClientAuthClientCer_Name + ".pfx";
 
-                    result = CMD.ExecuteCommand(cmdreqcert, strDompPath ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
+                    result = CMD.ExecuteCommand(cmdreqcert, requestFolder ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
                     // The submit result is only logged. The method returns true either way, and
                     // the .cer may appear later.
                     if (result)
