@@ -2104,7 +2104,7 @@ namespace LORVEBEX.Application.User_Control
                 string[] Files = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
                 string drive = string.Empty;
 
-                string strStrDompPath = string.Empty;
+                string tempFolder = string.Empty;
 
                 sitePath = SitePath;
                 backupPath = sitePath;
@@ -2119,7 +2119,7 @@ namespace LORVEBEX.Application.User_Control
 
                 // The temporary folder GenerateSCAPE_Files left on the site's drive; it must still
                 // exist, because it is the only source of the generated files.
-                strStrDompPath = drive + @"LORVEBEX\Templenovo";
+                tempFolder = drive + @"LORVEBEX\Templenovo";
 
                 UpdateProgress("Initiating...", 1);
 
@@ -2163,7 +2163,7 @@ namespace LORVEBEX.Application.User_Control
                         }
                         // Each listed file goes to the live folder and separately to SCAPE_FILES.
                         // A failure in one copy does not stop the other.
-                        File.Copy(strStrDompPath + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\" + Files[i]);
+                        File.Copy(tempFolder + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\" + Files[i]);
                         strMsgLog.AppendLine("Copied file " + Files[i]);
                     }
                     catch (Exception ex)
@@ -2178,7 +2178,7 @@ namespace LORVEBEX.Application.User_Control
                             File.Delete(SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i]);
                         }
                         catch { }
-                        File.Copy(strStrDompPath + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i]);
+                        File.Copy(tempFolder + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i]);
                         strMsgLog.AppendLine("Copied file " + Files[i]);
                     }
                     catch (Exception ex)
@@ -2215,7 +2215,7 @@ namespace LORVEBEX.Application.User_Control
                 {
                     // The temporary folder is deleted here, so running registration again finds no
                     // source files and the copy loop only logs errors.
-                    Directory.Delete(strStrDompPath, true);
+                    Directory.Delete(tempFolder, true);
                 }
                 catch { }
                 #region Stop Site And Reinstall Certificate
