@@ -2274,7 +2274,7 @@ namespace LORVEBEX.Application.User_Control
                     // The .cer has no private key, so only its serial number is read; that serial
                     // identifies the certificate for certutil.
                     X509Certificate2 crt = new X509Certificate2(MMCClientCer, "", X509KeyStorageFlags.Exportable);
-                    string cerserAnnuber = crt.SerialNumber;
+                    string serialNumber = crt.SerialNumber;
 
 
                     // Registers the .cer in the store named my with the enterprise password.
@@ -2289,20 +2289,20 @@ namespace LORVEBEX.Application.User_Control
                     // certutil -repairstore with the serial number re-links the certificate in the
                     // user's personal store to its private key, so the certificate can be exported
                     // with that key.
-                    process.StartInfo.Arguments = "/c certutil -repairstore -user my " + cerserAnnuber;
+                    process.StartInfo.Arguments = "/c certutil -repairstore -user my " + serialNumber;
                     process.Start();
                     // Waits for certutil to finish, then pauses another 10 s before exporting.
                     process.WaitForExit();
-                    Log.WriteLog("certutil -repairstore -user my " + cerserAnnuber, "SCEP-Register Certificate");
+                    Log.WriteLog("certutil -repairstore -user my " + serialNumber, "SCEP-Register Certificate");
                     UpdateProgress("Export certificate in process.", 60);
                     Thread.Sleep(10000);
                     // Exports the user-store certificate with its key to a pfx in the live folder,
                     // protected by CertificatePwd. The log entry below masks that password.
-                    string command = "certutil -p " + CertificatePwd + " -exportPFX -user My " + cerserAnnuber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx";
+                    string command = "certutil -p " + CertificatePwd + " -exportPFX -user My " + serialNumber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx";
 
 
                     bool result = CMD.ExecuteCommand(command, MMCClientCerdir ?? "");
-                    Log.WriteLog("certutil -p ***** -exportPFX -user My " + cerserAnnuber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx", "SCEP-Register Certificate");
+                    Log.WriteLog("certutil -p ***** -exportPFX -user My " + serialNumber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx", "SCEP-Register Certificate");
                     if (result)
                     {
                         UpdateProgress("Updating information in database.", 70);
