@@ -1901,14 +1901,14 @@ namespace LORVEBEX.Application.User_Control
         {
             // Assumes the hosting window is an AppSettings window; a different host makes the cast
             // throw.
-            AppSettings sDTT = (AppSettings)Window.GetWindow(this);
-            sDTT.SwitchNextMenu();
+            AppSettings window = (AppSettings)Window.GetWindow(this);
+            window.SwitchNextMenu();
         }
 
         private void btnBack_Click_1(object sender, RoutedEventArgs e)
         {
-            AppSettings sDTT = (AppSettings)Window.GetWindow(this);
-            sDTT.SwitchPreviousMenu();
+            AppSettings window = (AppSettings)Window.GetWindow(this);
+            window.SwitchPreviousMenu();
         }
 
         /// <summary>
