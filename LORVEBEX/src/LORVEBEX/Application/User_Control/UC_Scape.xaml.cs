@@ -1935,13 +1935,13 @@ namespace LORVEBEX.Application.User_Control
                         using (stream)
                         {
                             // Multiselect is not set, so FileNames holds the single chosen file.
-                            foreach (string pp in ofd.FileNames)
+                            foreach (string fileName in ofd.FileNames)
                             {
-                                string[] spilt = pp.Split('\\');
+                                string[] spilt = fileName.Split('\\');
 
                                 txtCertificateName.Text = spilt[spilt.Length - 1];
 
-                                txtSelCertificate.Text = pp;
+                                txtSelCertificate.Text = fileName;
                                 try
                                 {
                                     // The old copy is deleted first because File.Copy does not
@@ -2007,13 +2007,13 @@ namespace LORVEBEX.Application.User_Control
                     {
                         using (stream)
                         {
-                            foreach (string pp in ofd.FileNames)
+                            foreach (string fileName in ofd.FileNames)
                             {
-                                string[] spilt = pp.Split('\\');
+                                string[] spilt = fileName.Split('\\');
 
 
 
-                                txtKeyFile.Text = pp;
+                                txtKeyFile.Text = fileName;
 
                                 try
                                 {
