@@ -1886,10 +1886,10 @@ namespace LORVEBEX.Application.User_Control
         /// <summary>
         /// Returns false so callers can return its result directly after the field gets focus.
         /// </summary>
-        private bool ShowInformation(string Message, TextBox txtDllUrl)
+        private bool ShowInformation(string Message, TextBox field)
         {
             MessageBox.Show(Message, "SCEP", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            txtDllUrl.Focus();
+            field.Focus();
             return false;
         }
         private void ShowInformation(string Message)
