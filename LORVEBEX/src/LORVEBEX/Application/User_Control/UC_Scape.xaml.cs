@@ -857,8 +857,6 @@ namespace LORVEBEX.Application.User_Control
             // Certificates is a comma-separated list without trimming. Example: "server.pfx,
             // server.key" gives " server.key" with a leading space as the second name.
             string[] Files = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
-            string opensslPath = string.Empty;
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string backupPath = string.Empty;
 
             string sitePath = SitePath;
@@ -1010,7 +1008,6 @@ namespace LORVEBEX.Application.User_Control
         private bool GenerateSCAPE_Files()
         {
             string opensslPath = string.Empty;
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string backupPath = string.Empty;
             string iP = string.Empty;
             string sitePath = SitePath;
@@ -1328,7 +1325,6 @@ namespace LORVEBEX.Application.User_Control
         private void Restore_Generate_Files()
         {
             string opensslPath = string.Empty;
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string backupPath = string.Empty;
             string iP = string.Empty;
             string sitePath = SitePath;
