@@ -145,12 +145,12 @@ namespace LORVEBEX.AdminTool.User_Control
             // attribute. If nothing matches, node is null and SetValue throws before Save, so the
             // file is left as it was. A child without a key attribute also throws while searching.
             XDocument xDoc = XDocument.Load(FilePath);
-            IEnumerable<XElement> enumerable = xDoc.Elements(parentElements);
+            IEnumerable<XElement> roots = xDoc.Elements(parentElements);
 
-            IEnumerable<XElement> enumerable1 = enumerable.Descendants(childElements)
+            IEnumerable<XElement> matches = roots.Descendants(childElements)
             .Elements().Where(appNode => appNode.Attribute("key").Value == key);
 
-            XElement node = enumerable1.FirstOrDefault();
+            XElement node = matches.FirstOrDefault();
             node.Attribute("value").SetValue(value);
             xDoc.Save(FilePath);
             }
@@ -223,7 +223,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     // The candidate value is the current text with the new digit appended. For
                     // example, "24" plus "0" gives 240, which is accepted, while "24" plus "1"
                     // gives 241, which is rejected.
-                    Int32 strEnteredValue = Convert.ToInt32(txtWebConfigSessionTimeout.Text.ToString() + e.Text.Trim());
+                    Int32 enteredValue = Convert.ToInt32(txtWebConfigSessionTimeout.Text + e.Text.Trim());
                     // With a selection the typed digit replaces selected text, so it is accepted
                     // without the range check.
                     if (((TextBox)sender).SelectedText.Length > 0)
@@ -232,7 +232,7 @@ namespace LORVEBEX.AdminTool.User_Control
                         return;
                         }
 
-                    if (strEnteredValue > 240)
+                    if (enteredValue > 240)
                         {
                         e.Handled = true;
                         }
@@ -273,7 +273,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 if (result == MessageBoxResult.No)
                     { return; }
 
-                string key = "";
                 // The provider name carries its own quotes, ready to be joined into the
                 // aspnet_regiis argument string.
                 string DataProvider = "\"DataProtectionConfigurationProvider\"";
@@ -287,8 +286,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 WebPathDestination = WebPathDestination.Replace("SitePath", SoftwareRootPath);
                 WebPathDestination = WebPathDestination.Replace("\\Site\"", "\\" + SiteName.Replace("\\", "") + "\"");
                 string section = "\"system.web/sessionState\"";
-                key = SoftwareRootPath + "\\Site\\web.config";
-                key = key.Replace("Site\\", SiteName);
                 // The section must be decrypted first, otherwise the sessionState element and its
                 // attributes cannot be read.
                 DecryptWebConfig(WebPathDestination, section);
@@ -307,15 +304,14 @@ namespace LORVEBEX.AdminTool.User_Control
                     // Only a sessionState element whose markup contains the text Connect Timeout
                     // is updated. If none matches, nothing is saved and no message appears, but
                     // the section is still encrypted again below.
-                    if (sessionTimeout.OuterXml.ToString().Contains("Connect Timeout"))
+                    if (sessionTimeout.OuterXml.Contains("Connect Timeout"))
                         {
                         // The message is built before the attribute is overwritten, so it records
                         // both the old and the new timeout.
-                        string msg = "Web Site Session timeout has been updating from " + sessionTimeout.Attributes.GetNamedItem("timeout").Value.ToString() + " to " + txtWebConfigSessionTimeout.Text;
+                        string msg = "Web Site Session timeout has been updating from " + sessionTimeout.Attributes.GetNamedItem("timeout").Value + " to " + txtWebConfigSessionTimeout.Text;
                         try
                             {
                             sessionTimeout.Attributes.GetNamedItem("timeout").Value = txtWebConfigSessionTimeout.Text;
-                            string outerxml = doc.OuterXml;
                             // The file is written before the table row. The label at the end shows
                             // the same text that went into both.
                             doc.Save(FilePath);
@@ -523,7 +519,7 @@ namespace LORVEBEX.AdminTool.User_Control
 
                 using (ServerManager serverManager = new ServerManager())
                     {
-                    var x = serverManager.Sites[lblWebSite.Content.ToString().Trim()].Applications["/"].VirtualDirectories["/"];
+                    var rootDirectory = serverManager.Sites[lblWebSite.Content.ToString().Trim()].Applications["/"].VirtualDirectories["/"];
                     // The site name is taken from the label filled by LoadWebConfigInfo, trimmed
                     // of surrounding spaces.
                     Configuration config = serverManager.GetWebConfiguration(lblWebSite.Content.ToString().Trim());

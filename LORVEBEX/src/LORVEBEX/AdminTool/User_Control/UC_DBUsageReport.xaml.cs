@@ -48,8 +48,8 @@ namespace LORVEBEX.AdminTool.User_Control
             // The connection only parses the connection string for its database and server names.
             // It is never opened here, so the labels fill without contacting the server.
             SqlConnection Con = new SqlConnection(Common.SQLConnection.GetConnectionString());
-            lblDBName.Content = Con.Database.ToString().ToUpper();
-            lblDBServerName.Content = Con.DataSource.ToString();
+            lblDBName.Content = Con.Database.ToUpper();
+            lblDBServerName.Content = Con.DataSource;
 
             // Report timestamp, with hh on the 12-hour clock. Exports that read lbldt strip '/',
             // ':' and spaces from it, so the pattern dd/MM/yyyy hh:mm ss becomes ddMMyyyyhhmmss in
@@ -85,9 +85,9 @@ namespace LORVEBEX.AdminTool.User_Control
         /// Msg is stored first so the label update posted afterwards shows it. OnWorkerMethodStart
         /// blocks until its modal window closes, so the BeginInvoke only happens after that.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
             lblsts.Dispatcher.BeginInvoke(DispatcherPriority.Normal, UpdateMyDelegate, progress);
@@ -152,7 +152,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 // The null check covers the handler running before InitializeComponent has
                 // connected btnRefresh. The three buttons are enabled on every attempt, even when
                 // the load then returns early.
-                if ((object)btnRefresh != null)
+                if (btnRefresh != null)
                 {
                     btnRefresh.IsEnabled = true;
                     btnExcel.IsEnabled = true;
@@ -169,7 +169,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     // A ComboBoxItem's ToString gives its type name, a colon and its content. So
                     // "System.Windows.Controls.ComboBoxItem: 25" gives "25", and "All" is passed
                     // on as 0.
-                    string strRows = ddlRows.SelectedItem.ToString().Split(':')[1].ToString().Trim();
+                    string strRows = ddlRows.SelectedItem.ToString().Split(':')[1].Trim();
                     string strVal = (!(strRows == "All") ? strRows : "0");
                     iRowNum = Convert.ToInt32(strVal);
                 }
@@ -179,10 +179,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 }
 
                 DataAccessLayer.DBA objDBA = new DataAccessLayer.DBA();
-                DataSet dsDetail = new DataSet();
-                // The empty DataSet made above is replaced by the call's result, which may be
-                // null.
-                dsDetail = objDBA.GET_DISK_USAGE_BY_TOP_TABLES(iRowNum);
+                DataSet dsDetail = objDBA.GET_DISK_USAGE_BY_TOP_TABLES(iRowNum);
 
                 // A null result and an empty first table show the same message and leave the grid
                 // showing its previous rows.
@@ -197,7 +194,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     return;
                 }
                 TableLists lsttbl = new TableLists();
-                TableList itemx = new TableList();
+                TableList itemx;
                 // Each row is copied into a fresh TableList. The column names must match the query
                 // result exactly, including "Data (in KB)"; otherwise the indexer throws and the
                 // outer catch logs and shows the error.
@@ -273,19 +270,17 @@ namespace LORVEBEX.AdminTool.User_Control
             foreach (PropertyInfo prop in Props)
             {
                 //Setting column names as Property names               
-                Type type = (prop.PropertyType.IsGenericType && prop.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>)) ? Nullable.GetUnderlyingType(prop.PropertyType) : prop.PropertyType;
-                type = prop.PropertyType;
                 dataTable.Columns.Add(prop.Name);
 
             }
-            object[] values1 = new object[Props.Length];
+            object[] header = new object[Props.Length];
             int j = 0;
             foreach (PropertyInfo prop in Props)
             {
-                values1[j] = prop.Name.ToUpper();
+                header[j] = prop.Name.ToUpper();
                 j++;
             }
-            dataTable.Rows.Add(values1);
+            dataTable.Rows.Add(header);
             foreach (T item in items)
             {
                 var values = new object[Props.Length];
@@ -359,7 +354,7 @@ namespace LORVEBEX.AdminTool.User_Control
         {
             if (ddlExport.Text == "")
                 return;
-            string exportval = ddlExport.SelectedItem.ToString().Split(':')[1].ToString().Trim();
+            string exportval = ddlExport.SelectedItem.ToString().Split(':')[1].Trim();
             switch (exportval)
             {
                 case "PDF":
@@ -410,56 +405,56 @@ namespace LORVEBEX.AdminTool.User_Control
             Document doc = new Document();
             PdfWriter writer = PdfWriter.GetInstance(doc, new FileStream(path, FileMode.Create));    
             doc.Open();            
-            iTextSharp.text.Font FontColour = FontFactory.GetFont("Helvetica", 9);
-            PdfPTable DataTable = new PdfPTable(2);                    
+            iTextSharp.text.Font font = FontFactory.GetFont("Helvetica", 9);
+            PdfPTable headerTable = new PdfPTable(2);                    
             // Widths are relative, so the label column takes 10/24 of the page width and the value
             // column 14/24.
             float[] widths = new float[] { 10f,14f};          
-            DataTable.SetWidths(widths);
-            DataTable.WidthPercentage = 100;            
+            headerTable.SetWidths(widths);
+            headerTable.WidthPercentage = 100;            
             // Cells fill left to right, so each label is followed by its value; this first label
             // pairs with the database name.
-            DataTable.AddCell(new iTextSharp.text.Phrase("Disk Usage By Top Tables:", FontColour));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Disk Usage By Top Tables:", font));
 
-            DataTable.AddCell(new iTextSharp.text.Phrase(lblDBName.Content.ToString(), FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase("Server:", FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase(lblDBServerName.Content.ToString(), FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase("Dated:", FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase(lbldt.Content.ToString(), FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase("Rows:", FontColour));
+            headerTable.AddCell(new iTextSharp.text.Phrase(lblDBName.Content.ToString(), font));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Server:", font));
+            headerTable.AddCell(new iTextSharp.text.Phrase(lblDBServerName.Content.ToString(), font));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Dated:", font));
+            headerTable.AddCell(new iTextSharp.text.Phrase(lbldt.Content.ToString(), font));
+            headerTable.AddCell(new iTextSharp.text.Phrase("Rows:", font));
             // Uses the same ':' split as LoadControlDetail but without Trim, so the value keeps
             // its leading space.
-            DataTable.AddCell(new iTextSharp.text.Phrase(ddlRows.SelectedItem.ToString().Split(':')[1].ToString(), FontColour));
-            DataTable.AddCell(new iTextSharp.text.Phrase(" "));
-            doc.Add(DataTable); 
+            headerTable.AddCell(new iTextSharp.text.Phrase(ddlRows.SelectedItem.ToString().Split(':')[1], font));
+            headerTable.AddCell(new iTextSharp.text.Phrase(" "));
+            doc.Add(headerTable); 
             doc.AddAuthor("LORVEBEX Software Pvt. Ltd");            
             doc.Add(new Paragraph("\n"));           
-            PdfPTable DataTable1 = new PdfPTable(dt.Columns.Count);
+            PdfPTable dataTable = new PdfPTable(dt.Columns.Count);
             // SetWidths needs exactly one width per column, so dt must have six columns, which
             // TableList's six properties provide. The table name gets 9/24 of the width and each
             // other column 3/24.
-            float[] widths1 = new float[] { 9f, 3f, 3f, 3f, 3f,3f};
-            DataTable1.SetWidths(widths1);
-            DataTable1.WidthPercentage = 100;
+            float[] dataWidths = new float[] { 9f, 3f, 3f, 3f, 3f,3f};
+            dataTable.SetWidths(dataWidths);
+            dataTable.WidthPercentage = 100;
             foreach (DataColumn column in dt.Columns)
             {                
-                DataTable1.AddCell(new iTextSharp.text.Phrase(column.ColumnName, FontColour));      
+                dataTable.AddCell(new iTextSharp.text.Phrase(column.ColumnName, font));      
             }
             // Each row adds exactly six cells, so rows stay aligned under the six header cells.
             foreach (DataRow row in dt.Rows)
             {
                 if (dt.Rows.Count > 0)
                 {                    
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[0].ToString(), FontColour));              
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[1].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[2].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[3].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[4].ToString(), FontColour));
-                    DataTable1.AddCell(new iTextSharp.text.Phrase(row[5].ToString(), FontColour));                  
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[0].ToString(), font));              
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[1].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[2].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[3].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[4].ToString(), font));
+                    dataTable.AddCell(new iTextSharp.text.Phrase(row[5].ToString(), font));                  
                 }
 
             }
-            doc.Add(DataTable1);
+            doc.Add(dataTable);
             doc.Close();                  
         }
         /// <summary>
@@ -475,12 +470,10 @@ namespace LORVEBEX.AdminTool.User_Control
                     // In the name pattern ddmmhhssff, mm is minutes, hh the 12-hour hour and ff
                     // hundredths of a second. The pattern has no separators, so the Replace calls
                     // leave it unchanged.
-                    ExportToExcel<TableList, TableLists> obj = new ExportToExcel<TableList, TableLists>();
-                    DataTable dt = new DataTable();
                     ICollectionView viw = System.Windows.Data.CollectionViewSource.GetDefaultView(grdInfo.ItemsSource);
                     // SourceCollection is the TableLists itself, so the file keeps load order
                     // regardless of any sort applied in the grid.
-                    dt = ToDataTableForExcel((TableLists)viw.SourceCollection);
+                    DataTable dt = ToDataTableForExcel((TableLists)viw.SourceCollection);
                     string fileName = fbd.SelectedPath + "\\TableUsageDetail_" + DateTime.Now.ToString("ddmmhhssff").Replace("/", "").Replace(":", "").Replace(" ", "") + ".xls";
                     ExcelCreator.Create(dt, fileName);
                     // An audit failure is ignored, so the save is still confirmed.

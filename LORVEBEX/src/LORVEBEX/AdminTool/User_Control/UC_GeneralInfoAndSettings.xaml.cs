@@ -144,7 +144,7 @@ namespace LORVEBEX.AdminTool.User_Control
                 lblIssureName.Text = certificate.IssuerName.Name;
                 lblValidTo.Content = certificate.NotAfter.ToString();
                 lblValidFrom.Content = certificate.NotBefore.ToString();
-                lblSrNo.Content = certificate.SerialNumber.ToString();
+                lblSrNo.Content = certificate.SerialNumber;
                 lblSgnAlg.Content = certificate.SignatureAlgorithm.FriendlyName;
                 break;
             }
@@ -169,8 +169,8 @@ namespace LORVEBEX.AdminTool.User_Control
             SqlConnection _mySQLConnection = new SqlConnection();
             string m_strProviderString = Common.SQLConnection.GetConnectionString();
             _mySQLConnection.ConnectionString = m_strProviderString;
-            lblDBServer.Content = _mySQLConnection.DataSource.ToString();
-            lblDBName.Content = _mySQLConnection.Database.ToString();
+            lblDBServer.Content = _mySQLConnection.DataSource;
+            lblDBName.Content = _mySQLConnection.Database;
 
             // As a side effect, this also hides both session-timeout buttons.
             btnSetSessionTimeout_Update.Visibility = Visibility.Hidden;
@@ -205,18 +205,17 @@ namespace LORVEBEX.AdminTool.User_Control
             try
             {
                 DBA ddb = new DBA();
-                DataSet ds = new DataSet();
-                ds = ddb.GetWeb_Server_Details();
+                DataSet ds = ddb.GetWeb_Server_Details();
                 this.lblFQDN.Content = Convert.ToString(ds.Tables[0].Rows[0]["WebServerAddress"]);
                 // The inner try lets the FQDN remain shown even when the agent rows are missing.
                 try
                 {
-                    DataRow[] dr = ds.Tables[1].Select("Text1='WX'");
-                    DataRow[] dr1 = ds.Tables[1].Select("Text1='LX'");
-                    // If no 'WX' row exists, dr[0] throws before the LX label is set, so both
+                    DataRow[] wxRows = ds.Tables[1].Select("Text1='WX'");
+                    DataRow[] lxRows = ds.Tables[1].Select("Text1='LX'");
+                    // If no 'WX' row exists, wxRows[0] throws before the LX label is set, so both
                     // versions keep "---".
-                    lblWXVersion.Content = Convert.ToString(dr[0]["Upgrade_Version"]);
-                    lblLXVersion.Content = Convert.ToString(dr1[0]["Upgrade_Version"]);
+                    lblWXVersion.Content = Convert.ToString(wxRows[0]["Upgrade_Version"]);
+                    lblLXVersion.Content = Convert.ToString(lxRows[0]["Upgrade_Version"]);
                 }
                 catch (Exception ex1) { Common.Log.WriteLog("Agent Auto Upgrade Detail not found:" + ex1.ToString(), "General Settingse"); }
             }
@@ -304,7 +303,7 @@ namespace LORVEBEX.AdminTool.User_Control
                     // Builds the candidate by appending the new digits to the current text. For
                     // example, "24" plus "5" gives 245, which is rejected, while "24" plus "0"
                     // gives 240, which is allowed. MaxLength 3 keeps the value well within Int32.
-                    int _CurrentVal = Convert.ToInt32(txtWebConfigSessionTimeout.Text.ToString() + e.Text.Trim());
+                    int _CurrentVal = Convert.ToInt32(txtWebConfigSessionTimeout.Text + e.Text.Trim());
                     if (_CurrentVal > 240)
                     {
                         e.Handled = true;
@@ -352,10 +351,10 @@ namespace LORVEBEX.AdminTool.User_Control
                 btnSetSessionTimeout_Update.Visibility = Visibility.Visible;
                 btnSetSessionTimeout.Visibility = Visibility.Hidden;
             }
-            catch (Exception k)
+            catch (Exception ex)
             {
-                Common.Log.WriteLog(k.ToString() ?? "", "General Settings-Web Site Seesion Timeout");
-                MessageBox.Show("Error:" + k.ToString(), "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Error);
+                Common.Log.WriteLog(ex.ToString() ?? "", "General Settings-Web Site Seesion Timeout");
+                MessageBox.Show("Error:" + ex.ToString(), "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -454,7 +453,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 {
                     return;
                 }
-                string WriteXml = "";
                 string DataProvider = "\"DataProtectionConfigurationProvider\"";
                 var servicePath = ConfigurationManager.AppSettings["ServicePath"].ToString();
                 var siteName = ConfigurationManager.AppSettings["SitePath"].ToString();
@@ -466,9 +464,6 @@ namespace LORVEBEX.AdminTool.User_Control
                 WebPathDestination = WebPathDestination.Replace("SitePath", SoftwareRootPath);
                 WebPathDestination = WebPathDestination.Replace("\\Site\"", "\\" + siteName.Replace("\\", "") + "\"");
                 var section = "\"system.web/sessionState\"";
-
-                WriteXml = SoftwareRootPath + "\\Site\\web.config";
-                WriteXml = WriteXml.Replace("Site\\", siteName);
 
                 // The section has to be decrypted first, or the timeout attribute would not be
                 // readable.
@@ -489,15 +484,14 @@ namespace LORVEBEX.AdminTool.User_Control
                     XmlNode chkNode = (XmlNode)node;
                     // Only sessionState nodes whose markup contains "Connect Timeout" are changed.
                     // If none match, no message appears, but the section is still re-encrypted.
-                    if (chkNode.OuterXml.ToString().Contains("Connect Timeout"))
+                    if (chkNode.OuterXml.Contains("Connect Timeout"))
                     {
                         // A node without a timeout attribute throws here. The outer catch then
                         // handles it and encrypts the section again.
-                        var msgStr = "Web Site Session timeout has been updating from " + chkNode.Attributes.GetNamedItem("timeout").Value.ToString() + " to " + this.txtWebConfigSessionTimeout.Text;
+                        var msgStr = "Web Site Session timeout has been updating from " + chkNode.Attributes.GetNamedItem("timeout").Value + " to " + this.txtWebConfigSessionTimeout.Text;
                         try
                         {
                             chkNode.Attributes.GetNamedItem("timeout").Value = this.txtWebConfigSessionTimeout.Text;
-                            var t = xmlDocument.OuterXml;
                             xmlDocument.Save(FilePath);
                             Common.Log.WriteLog(msgStr + ".Updated Successfully.", "General Settings-Web Site Seesion Timeout");
                             MessageBox.Show("Session timeout has been updated successfully.", "General Settings-Web Site Seesion Timeout", MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -138,12 +138,12 @@ namespace LORVEBEX.Application.User_Control
             txtChkActive.Content = ((bool)txtChkActive.IsChecked == true ? "On" : "Off");
             try
             {
-                int Salt = 256;
+                int keySize = 256;
                 string Key = "<ENCRYPTION_KEY>";
-                // Uses the same key and salt as every Encrypt and Decrypt call in this class, so
+                // Uses the same key and keySize as every Encrypt and Decrypt call in this class, so
                 // stored values are only readable with this pair. If decryption throws, the nested
                 // block never runs and both sleep values stay 0.
-                CertificatePwd = Crypto.Decrypt(ConfigurationManager.AppSettings["Cert_Password"].ToString().Trim(), Key, Salt).ToString();
+                CertificatePwd = Crypto.Decrypt(ConfigurationManager.AppSettings["Cert_Password"].ToString().Trim(), Key, keySize);
 
                 try
                 {
@@ -253,10 +253,9 @@ namespace LORVEBEX.Application.User_Control
                 SetControlIsEnabled(Visibility.Hidden);
 
                 Scape obj = new Scape();
-                DataSet ds = new DataSet();
                 // Table 0 holds the saved SCEP row and table 1 the web server details. Both are
                 // indexed directly, so the result needs both tables.
-                ds = obj.GetSCAPEDetail();
+                DataSet ds = obj.GetSCAPEDetail();
 
                 if (ds == null)
                 {
@@ -278,17 +277,17 @@ namespace LORVEBEX.Application.User_Control
                 if (ds.Tables[0].Rows.Count == 0)
                     return;
 
-                int Salt = 256;
+                int keySize = 256;
                 string Key = "<ENCRYPTION_KEY>";
-                // Each text field is decrypted with the same key and salt used when saving.
+                // Each text field is decrypted with the same key and keySize used when saving.
                 // IS_SCEP is stored in plain form and parsed by Convert.ToBoolean, for example
                 // "True".
-                txtCertificateFingerPrint.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateFingerprint"].ToString(), Key, Salt).ToString();
-                txtCertificateName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateName"].ToString(), Key, Salt).ToString();
-                txtDomainName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["DomainName"].ToString(), Key, Salt).ToString();
+                txtCertificateFingerPrint.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateFingerprint"].ToString(), Key, keySize);
+                txtCertificateName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["CertificateName"].ToString(), Key, keySize);
+                txtDomainName.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["DomainName"].ToString(), Key, keySize);
                 txtChkActive.IsChecked = Convert.ToBoolean(ds.Tables[0].Rows[0]["IS_SCEP"].ToString());
-                txtChallURL.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_Challenge_URL"].ToString(), Key, Salt).ToString();
-                txtDllUrl.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_DLL_URL"].ToString(), Key, Salt).ToString();
+                txtChallURL.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_Challenge_URL"].ToString(), Key, keySize);
+                txtDllUrl.Text = Crypto.Decrypt(ds.Tables[0].Rows[0]["SCEP_DLL_URL"].ToString(), Key, keySize);
 
                 ScapeExists = Convert.ToBoolean(ds.Tables[0].Rows[0]["IS_SCEP"].ToString());
                 // The button was enabled above only if the .cer file exists. That means settings
@@ -395,7 +394,7 @@ namespace LORVEBEX.Application.User_Control
             try
             {
                 UpdateProgress("SSL Certificate Binding...", 94);
-                string Port = ConfigurationManager.AppSettings["Site"].ToString();
+                string configuredSite = ConfigurationManager.AppSettings["Site"].ToString();
 
                 string LORVEBEXPort = "";
 
@@ -403,11 +402,11 @@ namespace LORVEBEX.Application.User_Control
                 // A missing key or value throws and reaches the outer catch.
                 string ControlPanelRegKey = ControlPanel.FusionParentRegKey();
 
-                using (RegistryKey sk1 = Registry.LocalMachine.OpenSubKey(ControlPanelRegKey, true))
+                using (RegistryKey parentKey = Registry.LocalMachine.OpenSubKey(ControlPanelRegKey, true))
                 {
-                    string LORVEBEXUrl = sk1.GetValue("VMSLINK_PRO").ToString();
-                    string LORVEBEXUrl1 = LORVEBEXUrl.Split('/')[2].ToString();
-                    LORVEBEXPort = LORVEBEXUrl1.Split(':')[1].ToString();
+                    string LORVEBEXUrl = parentKey.GetValue("VMSLINK_PRO").ToString();
+                    string LORVEBEXHostPort = LORVEBEXUrl.Split('/')[2];
+                    LORVEBEXPort = LORVEBEXHostPort.Split(':')[1];
                 }
                 // ServerManager changes the IIS configuration in memory only; nothing takes effect
                 // until CommitChanges.
@@ -567,7 +566,7 @@ namespace LORVEBEX.Application.User_Control
             pbw = new ShowProgress();
             pbw.StatusShow(val.ToString());
             
-            pbw.Owner = (Window)window;
+            pbw.Owner = window;
             // Opacity 0 with AllowsTransparency keeps the dialog invisible. ShowDialog still makes
             // it modal, so the owner window takes no input while it is open.
             pbw.Opacity = 0;
@@ -636,22 +635,22 @@ namespace LORVEBEX.Application.User_Control
 
                         MessageBox.Show(MsgAlert, "SCEP", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
-                        int Salt = 256;
+                        int keySize = 256;
                         string Key = "<ENCRYPTION_KEY>";
-                        // Every text value is encrypted with the key and salt that LoadScapeDetail
+                        // Every text value is encrypted with the key and keySize LoadScapeDetail
                         // uses to decrypt, so the two must stay in step.
-                        string pwdenc = Crypto.Encrypt(txtPwd.Password.Trim(), Key, Salt).ToString();
+                        string pwdenc = Crypto.Encrypt(txtPwd.Password.Trim(), Key, keySize);
                         ScapeBO objbo = new ScapeBO();
                         Scape obj = new Scape();
-                        objbo.F_CertificateFingerprint = Crypto.Encrypt(txtCertificateFingerPrint.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_CertificateName = Crypto.Encrypt(txtCertificateName.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_DomainName = Crypto.Encrypt(txtDomainName.Text.Trim(), Key, Salt).ToString();
+                        objbo.F_CertificateFingerprint = Crypto.Encrypt(txtCertificateFingerPrint.Text.Trim(), Key, keySize);
+                        objbo.F_CertificateName = Crypto.Encrypt(txtCertificateName.Text.Trim(), Key, keySize);
+                        objbo.F_DomainName = Crypto.Encrypt(txtDomainName.Text.Trim(), Key, keySize);
                         objbo.F_IS_SCEP = Convert.ToBoolean(txtChkActive.IsChecked);
-                        objbo.F_SCEP_Challenge_URL = Crypto.Encrypt(txtChallURL.Text.Trim(), Key, Salt).ToString();
+                        objbo.F_SCEP_Challenge_URL = Crypto.Encrypt(txtChallURL.Text.Trim(), Key, keySize);
                         objbo.F_Password = pwdenc;
-                        objbo.F_SCEP_DLL_URL = Crypto.Encrypt(txtDllUrl.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_UserName = Crypto.Encrypt(txtUserName.Text.Trim(), Key, Salt).ToString();
-                        objbo.F_TrustedHostName = Crypto.Encrypt(txtTrustHostName.Text.Trim(), Key, Salt).ToString();
+                        objbo.F_SCEP_DLL_URL = Crypto.Encrypt(txtDllUrl.Text.Trim(), Key, keySize);
+                        objbo.F_UserName = Crypto.Encrypt(txtUserName.Text.Trim(), Key, keySize);
+                        objbo.F_TrustedHostName = Crypto.Encrypt(txtTrustHostName.Text.Trim(), Key, keySize);
                         objbo.F_CreatedBy = SiteConfig.GetHOSTName();
                         objbo.F_Uid = 0;
                         objbo.F_CreatedIP = SiteConfig.GetLocalIPAddress();
@@ -760,22 +759,22 @@ namespace LORVEBEX.Application.User_Control
             try
             {
 
-                string strDompPath = SitePath + "HTMLVNC\\websockify\\CLIENT_AUTH_CERTIFICATE";
+                string requestFolder = SitePath + "HTMLVNC\\websockify\\CLIENT_AUTH_CERTIFICATE";
 
                 MessageBox.Show("Generating Client Auth Client Certificate.It will take few second's and It will promt to select Domain while processing.So please don't move from PC.", "SCEP", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
                 // Deleting the folder first removes any earlier .cer, so the timer enables
                 // Register Certificate only for a certificate from this run.
-                if (Directory.Exists(strDompPath))
-                    Directory.Delete(strDompPath, true);
+                if (Directory.Exists(requestFolder))
+                    Directory.Delete(requestFolder, true);
 
                 Thread.Sleep(1000);
 
                 
-                if (!Directory.Exists(strDompPath))
-                    Directory.CreateDirectory(strDompPath);
+                if (!Directory.Exists(requestFolder))
+                    Directory.CreateDirectory(requestFolder);
 
-                string newinffile = strDompPath + "\\" + ClientAuthClientCer_Name + ".inf";
+                string newinffile = requestFolder + "\\" + ClientAuthClientCer_Name + ".inf";
 
                 Thread.Sleep(2000);
 
@@ -799,7 +798,7 @@ namespace LORVEBEX.Application.User_Control
                 // Runs in the request folder, so the relative .req name lands next to the .inf.
                 // The domain, user name and password go to CMD.ExecuteCommand, whose boolean
                 // decides whether to continue.
-                bool result = CMD.ExecuteCommand(cmdreq, strDompPath ?? "", txtDomainName.Text.ToString().Trim(), txtUserName.Text.ToString().Trim(), txtPwd.Password);
+                bool result = CMD.ExecuteCommand(cmdreq, requestFolder ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
 
 
 
@@ -816,7 +815,7 @@ namespace LORVEBEX.Application.User_Control
                     // file.
                     string cmdreqcert = "certreq -v -submit " + ClientAuthClientCer_Name + ".req " + ClientAuthClientCer_Name + ".cer" + " "  + ClientAuthClientCer_Name + ".pfx";
 
-                    result = CMD.ExecuteCommand(cmdreqcert, strDompPath ?? "", txtDomainName.Text.ToString().Trim(), txtUserName.Text.ToString().Trim(), txtPwd.Password);
+                    result = CMD.ExecuteCommand(cmdreqcert, requestFolder ?? "", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
                     // The submit result is only logged. The method returns true either way, and
                     // the .cer may appear later.
                     if (result)
@@ -858,8 +857,6 @@ namespace LORVEBEX.Application.User_Control
             // Certificates is a comma-separated list without trimming. Example: "server.pfx,
             // server.key" gives " server.key" with a leading space as the second name.
             string[] Files = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
-            string rootPath = string.Empty;
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string backupPath = string.Empty;
 
             string sitePath = SitePath;
@@ -886,14 +883,14 @@ namespace LORVEBEX.Application.User_Control
                         {
                             // The target is deleted first because File.Copy without overwrite
                             // throws when the target exists.
-                            File.Delete(sitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
+                            File.Delete(sitePath + @"HTMLVNC\websockify\" + Files[i]);
                         }
                         catch
                         {
                             //Something Error
                         }
-                        File.Copy(sitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i].ToString(), sitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
-                        strMsgLog.AppendLine("File has been rollbacked with previous Certificate file" + Files[i].ToString());
+                        File.Copy(sitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i], sitePath + @"HTMLVNC\websockify\" + Files[i]);
+                        strMsgLog.AppendLine("File has been rollbacked with previous Certificate file" + Files[i]);
                         // Progress runs from 67 upward, one step per file. Example: five files
                         // report 67 to 71.
                         UpdateProgress(Msg, 67 + i);
@@ -901,7 +898,7 @@ namespace LORVEBEX.Application.User_Control
 
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Moving file " + Files[i].ToString() + ex.ToString(), "SCEP");
+                        Log.WriteLog("Error: Moving file " + Files[i] + ex.ToString(), "SCEP");
                     }
 
                 }
@@ -941,9 +938,9 @@ namespace LORVEBEX.Application.User_Control
         /// then queues the label update. That update runs once the dispatcher gets control: inside
         /// the next UpdateProgress dialog loop or when the handler returns.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
 
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
@@ -1010,8 +1007,7 @@ namespace LORVEBEX.Application.User_Control
         /// </summary>
         private bool GenerateSCAPE_Files()
         {
-            string rootPath = string.Empty;
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string opensslPath = string.Empty;
             string backupPath = string.Empty;
             string iP = string.Empty;
             string sitePath = SitePath;
@@ -1052,7 +1048,7 @@ namespace LORVEBEX.Application.User_Control
             Msg = "Copying files..";
             UpdateProgress(Msg, 30);
             strMsgLog.AppendLine(Msg);
-            rootPath = backupPath + @"\openssl.exe";
+            opensslPath = backupPath + @"\openssl.exe";
 
             try
             {
@@ -1194,7 +1190,7 @@ namespace LORVEBEX.Application.User_Control
             // Creates the server signing request from server.key. The CN is the web server address
             // with command characters stripped and wrapped in quotes.
             string cmdline = "req -subj /emailAddress=support@company.example/CN=\"" + SafeCmdValue(lblWebServerAddress.Content.ToString().Trim()) + "\"/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -key server.key -out server.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server.crt file";
             strMsgLog.AppendLine("Generating server.crt file");
@@ -1205,7 +1201,7 @@ namespace LORVEBEX.Application.User_Control
             // serial file if it is missing, and the ssl_server section of server.cnf supplies the
             // extensions.
             cmdline = "x509 -req -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out server.crt -extfile .\\server.cnf -extensions ssl_server";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
             strMsgLog.AppendLine(Msg);
 
 
@@ -1217,7 +1213,7 @@ namespace LORVEBEX.Application.User_Control
             Thread.Sleep(CommandExecuteSleep);
             // Identity request with the fixed CN Identity, made from identity.key.
             cmdline = "req -subj /emailAddress=support@company.example/CN=Identity/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -passin pass:" + CertificatePwd + " -key identity.key -out identity.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating identity.crt file";
             UpdateProgress(Msg, 55);
@@ -1227,7 +1223,7 @@ namespace LORVEBEX.Application.User_Control
             // Signs the identity request with the same CA and validity. No extension file is
             // passed, so only the defaults from openssl.cnf apply.
             cmdline = "x509 -req -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out identity.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating identity.p12 file";
             UpdateProgress(Msg, 57);
@@ -1237,7 +1233,7 @@ namespace LORVEBEX.Application.User_Control
             // Bundles the identity key, certificate and CA certificate into identity.p12,
             // protected with CertificatePwd.
             cmdline = "pkcs12 -export -passout pass:" + CertificatePwd + " -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server.pfx file";
             UpdateProgress(Msg, 59);
@@ -1247,7 +1243,7 @@ namespace LORVEBEX.Application.User_Control
             // Bundles server.crt and server.key into server.pfx, which InstallCertificate later
             // binds to the sites.
             cmdline = "pkcs12 -passout pass:" + CertificatePwd + " -export -cacerts -in server.crt -out server.pfx -inkey server.key";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server_der.der file";
             UpdateProgress(Msg, 62);
@@ -1257,7 +1253,7 @@ namespace LORVEBEX.Application.User_Control
             // Writes the server certificate as DER, then converts that DER back to PEM, so the PEM
             // depends on this step finishing within the sleep.
             cmdline = "x509 -outform der -in server.crt -out server_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating server_pem.pem file";
             UpdateProgress(Msg, 64);
@@ -1265,7 +1261,7 @@ namespace LORVEBEX.Application.User_Control
 
             Thread.Sleep(CommandExecuteSleep);
             cmdline = "x509 -in server_der.der -inform der -out server_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating cacert_der.der file";
             UpdateProgress(Msg, 65);
@@ -1275,7 +1271,7 @@ namespace LORVEBEX.Application.User_Control
             // The CA certificate gets the same DER then PEM pair, with the longer sleep between
             // steps.
             cmdline = "x509 -outform der -in cacert.crt -out cacert_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Msg = "Generating cacert_pem.pem file";
             UpdateProgress(Msg, 66);
@@ -1283,7 +1279,7 @@ namespace LORVEBEX.Application.User_Control
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
             cmdline = "x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
 
@@ -1303,14 +1299,14 @@ namespace LORVEBEX.Application.User_Control
                     {
                         // Move removes each live file. Until RegisterCertificate copies the
                         // generated files in, the live folder lacks the listed certificates.
-                        File.Move(SitePath + @"HTMLVNC\websockify\" + Files[i].ToString(), SitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i].ToString());
+                        File.Move(SitePath + @"HTMLVNC\websockify\" + Files[i], SitePath + @"HTMLVNC\websockify\OLD_CERTIFICATES" + "\\" + Files[i]);
                         UpdateProgress(Msg, 67 + i);
-                        strMsgLog.AppendLine("Moved file " + Files[i].ToString());
+                        strMsgLog.AppendLine("Moved file " + Files[i]);
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Moving file " + Files[i].ToString() + ex.ToString(), "SCEP");
-                        strMsgLog.AppendLine("Error: Moving file " + Files[i].ToString() + ex.ToString());
+                        Log.WriteLog("Error: Moving file " + Files[i] + ex.ToString(), "SCEP");
+                        strMsgLog.AppendLine("Error: Moving file " + Files[i] + ex.ToString());
                     }
 
                 }
@@ -1328,8 +1324,7 @@ namespace LORVEBEX.Application.User_Control
         /// </summary>
         private void Restore_Generate_Files()
         {
-            string rootPath = string.Empty;
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string opensslPath = string.Empty;
             string backupPath = string.Empty;
             string iP = string.Empty;
             string sitePath = SitePath;
@@ -1361,7 +1356,7 @@ namespace LORVEBEX.Application.User_Control
             Msg = "copying files..";
             UpdateProgress(Msg, 30);
             strMsgLog.AppendLine(Msg);
-            rootPath = backupPath + @"\openssl.exe";
+            opensslPath = backupPath + @"\openssl.exe";
 
             try
             {
@@ -1478,7 +1473,7 @@ namespace LORVEBEX.Application.User_Control
             Thread.Sleep(CommandExecute_SPC_Sleep);
 
             string cmdline = "req -subj /emailAddress=support@company.example/CN=\"" + SafeCmdValue(lblWebServerAddress.Content.ToString().Trim()) + "\"/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -key server.key -out server.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1487,7 +1482,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine("Generating server.crt file");
             UpdateProgress(Msg, 45);
             cmdline = "x509 -req -days 1024 -in server.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out server.crt -extfile .\\server.cnf -extensions ssl_server";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
             strMsgLog.AppendLine(Msg);
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1497,7 +1492,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "req -subj /emailAddress=support@company.example/CN=Identity/OU=IT/O=\"LORVEBEX Software\"/L=Springfield/ST=State/C=IN -new -passin pass:" + CertificatePwd + " -key identity.key -out identity.csr";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1507,7 +1502,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -req -days 1024 -in identity.csr -CA cacert.crt -CAkey cakey.key -passin pass:" + CertificatePwd + " -CAcreateserial -out identity.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1517,7 +1512,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "pkcs12 -export -passout pass:" + CertificatePwd + " -out identity.p12 -inkey identity.key -in identity.crt -certfile cacert.crt";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1527,7 +1522,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "pkcs12 -passout pass:" + CertificatePwd + " -export -cacerts -in server.crt -out server.pfx -inkey server.key";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
@@ -1537,7 +1532,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -outform der -in server.crt -out server_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
             Thread.Sleep(CommandExecuteSleep);
 
@@ -1546,7 +1541,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -in server_der.der -inform der -out server_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
@@ -1556,7 +1551,7 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -outform der -in cacert.crt -out cacert_der.der";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecute_SPC_Sleep);
@@ -1566,48 +1561,48 @@ namespace LORVEBEX.Application.User_Control
             strMsgLog.AppendLine(Msg);
 
             cmdline = "x509 -in cacert_der.der -inform der -out cacert_pem.pem -outform PEM";
-            ExecuteCommand(rootPath + " " + cmdline, backupPath);
+            ExecuteCommand(opensslPath + " " + cmdline, backupPath);
 
 
             Thread.Sleep(CommandExecuteSleep);
-            string[] Filesr = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
+            string[] Files = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
             Msg = "Copying generated Files...";
             // Each generated file replaces its live copy. A file that failed to generate throws on
             // copy, and that is logged while the loop moves on.
-            for (int i = 0; i < Filesr.Length; i++)
+            for (int i = 0; i < Files.Length; i++)
             {
                 try
                 {
                     try
                     {
-                        File.Delete(sitePath + @"HTMLVNC\websockify\" + Filesr[i].ToString());
-                        strMsgLog.AppendLine("Delete file " + Filesr[i].ToString());
+                        File.Delete(sitePath + @"HTMLVNC\websockify\" + Files[i]);
+                        strMsgLog.AppendLine("Delete file " + Files[i]);
                     }
                     catch
                     {
                         //Something Error
                     }
-                    File.Copy(backupPath + @"\" + Filesr[i].ToString(), sitePath + @"HTMLVNC\websockify\" + Filesr[i].ToString());
-                    strMsgLog.AppendLine("Copied file " + Filesr[i].ToString());
+                    File.Copy(backupPath + @"\" + Files[i], sitePath + @"HTMLVNC\websockify\" + Files[i]);
+                    strMsgLog.AppendLine("Copied file " + Files[i]);
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLog("Error: Copying file " + Filesr[i].ToString() + "." + ex.ToString(), "SCEP");
+                    Log.WriteLog("Error: Copying file " + Files[i] + "." + ex.ToString(), "SCEP");
                 }
                 UpdateProgress(Msg, 67 + i);
             }
 
             //Restore Site Installatin component
-            var port = ConfigurationManager.AppSettings["Site"].ToString();
+            var configuredSite = ConfigurationManager.AppSettings["Site"].ToString();
 
             // Binding and restarting happen only when StopSite returns false for the configured
             // Site value.
-            if (!Common.SiteConfig.StopSite(port))
+            if (!Common.SiteConfig.StopSite(configuredSite))
             {
-                string binding = "";
+                string pfxPath = "";
                 string siteName = "";
-                binding = sitePath + @"HTMLVNC\websockify\server.pfx";
-                if (File.Exists(binding))
+                pfxPath = sitePath + @"HTMLVNC\websockify\server.pfx";
+                if (File.Exists(pfxPath))
                 {
                     var serverManager = new ServerManager();
                     // Goes through every IIS site and rebinds only those with one of the two names
@@ -1621,7 +1616,7 @@ namespace LORVEBEX.Application.User_Control
                         {
                             // Binds using the password literal given here rather than
                             // CertificatePwd.
-                            InstallCertificate(siteName, binding, "<PFX_PASSWORD>");
+                            InstallCertificate(siteName, pfxPath, "<PFX_PASSWORD>");
                             strMsgLog.AppendLine("Restore:Of pfx Certificate Installatiion Part done...");
                         }
                     }
@@ -1688,7 +1683,7 @@ namespace LORVEBEX.Application.User_Control
             {
                 cstore.Open(OpenFlags.ReadWrite | OpenFlags.OpenExistingOnly);
 
-                X509Certificate2 cert = new X509Certificate2(file, txtCertPWD.Password.ToString().Trim(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                X509Certificate2 cert = new X509Certificate2(file, txtCertPWD.Password.Trim(), X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
                 cstore.Add(cert);
 
 
@@ -1798,10 +1793,9 @@ namespace LORVEBEX.Application.User_Control
                     }
 
                     //VALIDATION PWD,USERNAME
-                    string strStrDompPath = SitePath + "HTMLVNC\\websockify\\CLIENT_AUTH_CERTIFICATE";
                     // Runs ipconfig with the domain and enterprise credentials; a false result
                     // from CMD.ExecuteCommand is reported as invalid credentials.
-                    bool Validate = CMD.ExecuteCommand("ipconfig", @"c:\\", txtDomainName.Text.ToString().Trim(), txtUserName.Text.ToString().Trim(), txtPwd.Password);
+                    bool Validate = CMD.ExecuteCommand("ipconfig", @"c:\\", txtDomainName.Text.Trim(), txtUserName.Text.Trim(), txtPwd.Password);
                     if (!Validate)
                     {
                         MessageBox.Show("Invalid Domain Name or Enterprise Credentials.", "SCEP", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -1888,10 +1882,10 @@ namespace LORVEBEX.Application.User_Control
         /// <summary>
         /// Returns false so callers can return its result directly after the field gets focus.
         /// </summary>
-        private bool ShowInformation(string Message, TextBox txtDllUrl)
+        private bool ShowInformation(string Message, TextBox field)
         {
             MessageBox.Show(Message, "SCEP", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            txtDllUrl.Focus();
+            field.Focus();
             return false;
         }
         private void ShowInformation(string Message)
@@ -1903,14 +1897,14 @@ namespace LORVEBEX.Application.User_Control
         {
             // Assumes the hosting window is an AppSettings window; a different host makes the cast
             // throw.
-            AppSettings sDTT = (AppSettings)Window.GetWindow(this);
-            sDTT.SwitchNextMenu();
+            AppSettings window = (AppSettings)Window.GetWindow(this);
+            window.SwitchNextMenu();
         }
 
         private void btnBack_Click_1(object sender, RoutedEventArgs e)
         {
-            AppSettings sDTT = (AppSettings)Window.GetWindow(this);
-            sDTT.SwitchPreviousMenu();
+            AppSettings window = (AppSettings)Window.GetWindow(this);
+            window.SwitchPreviousMenu();
         }
 
         /// <summary>
@@ -1937,13 +1931,13 @@ namespace LORVEBEX.Application.User_Control
                         using (stream)
                         {
                             // Multiselect is not set, so FileNames holds the single chosen file.
-                            foreach (string pp in ofd.FileNames)
+                            foreach (string fileName in ofd.FileNames)
                             {
-                                string[] spilt = pp.Split('\\');
+                                string[] spilt = fileName.Split('\\');
 
                                 txtCertificateName.Text = spilt[spilt.Length - 1];
 
-                                txtSelCertificate.Text = pp.ToString();
+                                txtSelCertificate.Text = fileName;
                                 try
                                 {
                                     // The old copy is deleted first because File.Copy does not
@@ -1966,7 +1960,7 @@ namespace LORVEBEX.Application.User_Control
                                 // Loads the copy in the live folder, not the original; a .crt has
                                 // no private key, so an empty password is passed.
                                 X509Certificate2 crt = new X509Certificate2(SitePath + @"HTMLVNC\websockify\" + txtCertificateName.Text, "", X509KeyStorageFlags.Exportable);
-                                txtCertificateFingerPrint.Text = crt.Thumbprint.ToString();
+                                txtCertificateFingerPrint.Text = crt.Thumbprint;
 
                                 if (string.IsNullOrEmpty(txtCertificateFingerPrint.Text))
                                 {
@@ -2009,13 +2003,13 @@ namespace LORVEBEX.Application.User_Control
                     {
                         using (stream)
                         {
-                            foreach (string pp in ofd.FileNames)
+                            foreach (string fileName in ofd.FileNames)
                             {
-                                string[] spilt = pp.Split('\\');
+                                string[] spilt = fileName.Split('\\');
 
 
 
-                                txtKeyFile.Text = pp.ToString();
+                                txtKeyFile.Text = fileName;
 
                                 try
                                 {
@@ -2106,7 +2100,7 @@ namespace LORVEBEX.Application.User_Control
                 string[] Files = ConfigurationManager.AppSettings["Certificates"].ToString().Split(',');
                 string drive = string.Empty;
 
-                string strStrDompPath = string.Empty;
+                string tempFolder = string.Empty;
 
                 sitePath = SitePath;
                 backupPath = sitePath;
@@ -2121,7 +2115,7 @@ namespace LORVEBEX.Application.User_Control
 
                 // The temporary folder GenerateSCAPE_Files left on the site's drive; it must still
                 // exist, because it is the only source of the generated files.
-                strStrDompPath = drive + @"LORVEBEX\Templenovo";
+                tempFolder = drive + @"LORVEBEX\Templenovo";
 
                 UpdateProgress("Initiating...", 1);
 
@@ -2156,8 +2150,8 @@ namespace LORVEBEX.Application.User_Control
                     {
                         try
                         {
-                            File.Delete(SitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
-                            strMsgLog.AppendLine("Delete file " + Files[i].ToString());
+                            File.Delete(SitePath + @"HTMLVNC\websockify\" + Files[i]);
+                            strMsgLog.AppendLine("Delete file " + Files[i]);
                         }
                         catch
                         {
@@ -2165,28 +2159,28 @@ namespace LORVEBEX.Application.User_Control
                         }
                         // Each listed file goes to the live folder and separately to SCAPE_FILES.
                         // A failure in one copy does not stop the other.
-                        File.Copy(strStrDompPath + @"\" + Files[i].ToString(), SitePath + @"HTMLVNC\websockify\" + Files[i].ToString());
-                        strMsgLog.AppendLine("Copied file " + Files[i].ToString());
+                        File.Copy(tempFolder + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\" + Files[i]);
+                        strMsgLog.AppendLine("Copied file " + Files[i]);
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Copying file " + Files[i].ToString() + "." + ex.ToString(), "SCEP");
+                        Log.WriteLog("Error: Copying file " + Files[i] + "." + ex.ToString(), "SCEP");
                     }
 
                     try
                     {
                         try
                         {
-                            File.Delete(SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i].ToString());
+                            File.Delete(SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i]);
                         }
                         catch { }
-                        File.Copy(strStrDompPath + @"\" + Files[i].ToString(), SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i].ToString());
-                        strMsgLog.AppendLine("Copied file " + Files[i].ToString());
+                        File.Copy(tempFolder + @"\" + Files[i], SitePath + @"HTMLVNC\websockify\SCAPE_FILES\" + Files[i]);
+                        strMsgLog.AppendLine("Copied file " + Files[i]);
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("Error: Copying file " + Files[i].ToString() + "." + ex.ToString(), "SCEP");
-                        strMsgLog.AppendLine("Error: Copying file " + Files[i].ToString() + "." + ex.ToString());
+                        Log.WriteLog("Error: Copying file " + Files[i] + "." + ex.ToString(), "SCEP");
+                        strMsgLog.AppendLine("Error: Copying file " + Files[i] + "." + ex.ToString());
                     }
                     UpdateProgress(Msg, 3 + i);
                 }
@@ -2217,20 +2211,20 @@ namespace LORVEBEX.Application.User_Control
                 {
                     // The temporary folder is deleted here, so running registration again finds no
                     // source files and the copy loop only logs errors.
-                    Directory.Delete(strStrDompPath, true);
+                    Directory.Delete(tempFolder, true);
                 }
                 catch { }
                 #region Stop Site And Reinstall Certificate
-                var port = ConfigurationManager.AppSettings["Site"].ToString();
+                var configuredSite = ConfigurationManager.AppSettings["Site"].ToString();
 
-                if (!Common.SiteConfig.StopSite(port))
+                if (!Common.SiteConfig.StopSite(configuredSite))
                 {
                     UpdateProgress("Certificate binding to Site.", 30);
-                    string binding = "";
+                    string pfxPath = "";
                     string siteName = "";
                     sitePath = SitePath;
-                    binding = sitePath + @"HTMLVNC\websockify\server.pfx";
-                    if (File.Exists(binding))
+                    pfxPath = sitePath + @"HTMLVNC\websockify\server.pfx";
+                    if (File.Exists(pfxPath))
                     {
                         var serverManager = new ServerManager();
                         foreach (var site in serverManager.Sites)
@@ -2242,7 +2236,7 @@ namespace LORVEBEX.Application.User_Control
                             {
                                 // Binds server.pfx with the CertificatePwd used when the pfx was
                                 // exported.
-                                InstallCertificate(siteName, binding, CertificatePwd);
+                                InstallCertificate(siteName, pfxPath, CertificatePwd);
                                 strMsgLog.AppendLine("Certificate Installatiion Part done...");
                             }
                         }
@@ -2276,7 +2270,7 @@ namespace LORVEBEX.Application.User_Control
                     // The .cer has no private key, so only its serial number is read; that serial
                     // identifies the certificate for certutil.
                     X509Certificate2 crt = new X509Certificate2(MMCClientCer, "", X509KeyStorageFlags.Exportable);
-                    string cerserAnnuber = crt.SerialNumber.ToString();
+                    string serialNumber = crt.SerialNumber;
 
 
                     // Registers the .cer in the store named my with the enterprise password.
@@ -2291,20 +2285,20 @@ namespace LORVEBEX.Application.User_Control
                     // certutil -repairstore with the serial number re-links the certificate in the
                     // user's personal store to its private key, so the certificate can be exported
                     // with that key.
-                    process.StartInfo.Arguments = "/c certutil -repairstore -user my " + cerserAnnuber;
+                    process.StartInfo.Arguments = "/c certutil -repairstore -user my " + serialNumber;
                     process.Start();
                     // Waits for certutil to finish, then pauses another 10 s before exporting.
                     process.WaitForExit();
-                    Log.WriteLog("certutil -repairstore -user my " + cerserAnnuber, "SCEP-Register Certificate");
+                    Log.WriteLog("certutil -repairstore -user my " + serialNumber, "SCEP-Register Certificate");
                     UpdateProgress("Export certificate in process.", 60);
                     Thread.Sleep(10000);
                     // Exports the user-store certificate with its key to a pfx in the live folder,
                     // protected by CertificatePwd. The log entry below masks that password.
-                    string command = "certutil -p " + CertificatePwd + " -exportPFX -user My " + cerserAnnuber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx";
+                    string command = "certutil -p " + CertificatePwd + " -exportPFX -user My " + serialNumber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx";
 
 
                     bool result = CMD.ExecuteCommand(command, MMCClientCerdir ?? "");
-                    Log.WriteLog("certutil -p ***** -exportPFX -user My " + cerserAnnuber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx", "SCEP-Register Certificate");
+                    Log.WriteLog("certutil -p ***** -exportPFX -user My " + serialNumber + " " + SitePath + "HTMLVNC\\websockify\\" + ClientAuthClientCer_Name + ".pfx", "SCEP-Register Certificate");
                     if (result)
                     {
                         UpdateProgress("Updating information in database.", 70);

@@ -50,12 +50,12 @@ namespace LORVEBEX.Application.User_Control
             // The connection is never opened; it is built only so Database and DataSource can be
             // parsed out of the connection string.
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(Common.SQLConnection.GetConnectionString());
-            lblDBName.Content = conn.Database.ToString();
-            lblDBName1.Content = conn.Database.ToString();
-            lblDBServerName.Content = conn.DataSource.ToString();
+            lblDBName.Content = conn.Database;
+            lblDBName1.Content = conn.Database;
+            lblDBServerName.Content = conn.DataSource;
 
-            lblDBName_Copy.Content = conn.Database.ToString();
-            lblDBServerName_Copy.Content = conn.DataSource.ToString();
+            lblDBName_Copy.Content = conn.Database;
+            lblDBServerName_Copy.Content = conn.DataSource;
 
             // Runs before the colour check below because it sets chkAutoShrink from sys.databases.
             // Setting IsChecked in code raises the Checked or Unchecked event, so
@@ -133,8 +133,7 @@ namespace LORVEBEX.Application.User_Control
             try
             {
                 DataAccessLayer.DBA daDba = new DataAccessLayer.DBA();
-                DataSet DSArcSpaceDetail = new DataSet();
-                DSArcSpaceDetail = daDba.GetDBSpaceDetail();
+                DataSet DSArcSpaceDetail = daDba.GetDBSpaceDetail();
                 // A null result or no tables leaves every label at its previous value and skips
                 // the auto-shrink lookup as well.
                 if (DSArcSpaceDetail == null) return;
@@ -181,7 +180,7 @@ namespace LORVEBEX.Application.User_Control
                     // SQL literal.
                     StrQuery.Append("SELECT is_auto_shrink_on  FROM  sys.databases  WHERE name='" + lblDBName.Content.ToString().Trim().Replace("'", "''") + "'");
                     {
-                        DataSet DSQCheck = new DataSet();
+                        DataSet DSQCheck;
                         {
                             DataAccessLayer.DBA daAuth = new DataAccessLayer.DBA();
                             
@@ -264,10 +263,10 @@ namespace LORVEBEX.Application.User_Control
         /// Each call blocks until a modal progress window closes, then queues the inline label
         /// update. Callers pass rising percentages such as 1, 10, 20, 30, 65, 75 and 100.
         /// </summary>
-        private void UpdateProgress(string Msg1, int progress)
+        private void UpdateProgress(string message, int progress)
         {
             // Stored in the field because the queued delegate only carries the integer.
-            Msg = Msg1;
+            Msg = message;
             OnWorkerMethodStart(progress);
             UpdateMyDelegate = new UpdateMyDelegatedelegate(UpdateMyDelegateLabel);
             // BeginInvoke only queues the update; it runs the next time the dispatcher works
@@ -284,9 +283,9 @@ namespace LORVEBEX.Application.User_Control
         private void OnWorkerMethodStart(Int32 val)
         {
             // A fresh worker object and thread are made on every progress step.
-            MyClass test = new MyClass();
-            test.OnWorkerComplete += new MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
-            ThreadStart ts = new ThreadStart(test.WorkerMethod);
+            MyClass worker = new MyClass();
+            worker.OnWorkerComplete += new MyClass.OnWorkerMethodCompleteDelegate(OnWorkerMethodComplete);
+            ThreadStart ts = new ThreadStart(worker.WorkerMethod);
             Thread t = new Thread(ts);
             t.Start();
 
@@ -347,7 +346,7 @@ namespace LORVEBEX.Application.User_Control
             {
                 // If the app setting is missing, ToString on null throws and the outer catch
                 // reports it before anything has been stopped.
-                string Site = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
+                string parentService = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
 
                 StrQuery.AppendLine("# Shrink Database");
                 StrQuery.AppendLine("-----------------------------------------------");
@@ -400,10 +399,10 @@ namespace LORVEBEX.Application.User_Control
                         // Child services are stopped only when the parent service stop returns
                         // true. If it returns false, the child loop is skipped and tchkStopped is
                         // set, so the shrink does not run.
-                        if (Common.SiteConfig.Exe_StopProcess(Site))
+                        if (Common.SiteConfig.Exe_StopProcess(parentService))
                         {
                             UpdateProgress("Initiating...", 20);
-                            StrQuery.AppendLine("> " + Site + " Windows Service Stoped ");
+                            StrQuery.AppendLine("> " + parentService + " Windows Service Stoped ");
 
 
                             // The list is comma-separated and not trimmed, so "SvcA, SvcB" passes
@@ -414,15 +413,14 @@ namespace LORVEBEX.Application.User_Control
                                 UpdateProgress("Initiating...", 30);
                                 for (int i = 0; i < TempExes.Length; i++)
                                 {
-                                    string TempFileName = TempExes[i].ToString() + ".exe.config";
                                     try
                                     {
-                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[i].ToString()))
-                                            throw new Exception("Child service not stopped:" + TempExes[i].ToString());
-                                        StrQuery.AppendLine("Child service Stopped:" + TempExes[i].ToString());
+                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[i]))
+                                            throw new Exception("Child service not stopped:" + TempExes[i]);
+                                        StrQuery.AppendLine("Child service Stopped:" + TempExes[i]);
                                         // The percentage rises 5 per service, giving 30, 35, 40
                                         // for indexes 0, 1 and 2.
-                                        UpdateProgress("Child service Stopped:" + TempExes[i].ToString(), 30 + (i * 5));
+                                        UpdateProgress("Child service Stopped:" + TempExes[i], 30 + (i * 5));
                                     }
                                     catch (Exception ex)
                                     {
@@ -464,11 +462,11 @@ namespace LORVEBEX.Application.User_Control
 
                         DataAccessLayer.DBA daDBShrink = new DataAccessLayer.DBA();
 
-                        int j = daDBShrink.ExecuteScript(sb);
+                        int rowsAffected = daDBShrink.ExecuteScript(sb);
                         Common.Log.WriteLog("2-1", "Shrink Database");
                         // A positive return from ExecuteScript is taken as success; anything else
                         // marks the run as failed without throwing.
-                        if (j > 0)
+                        if (rowsAffected > 0)
                         {
                             Common.Log.WriteLog("2-2", "Shrink Database");
                             StrQuery.AppendLine(">Shrinking Database done...");
@@ -519,16 +517,16 @@ namespace LORVEBEX.Application.User_Control
                     Common.Log.WriteLog("7", "Shrink Database");
                     // The parent service is started whether or not the shrink succeeded, and
                     // whether or not it was stopped.
-                    if (Common.SiteConfig.Exe_StartProcess(Site))
+                    if (Common.SiteConfig.Exe_StartProcess(parentService))
                     {
                         Common.Log.WriteLog("6", "Shrink Database");
-                        StrQuery.AppendLine("> " + Site + " Service Has been restarted successfully");
+                        StrQuery.AppendLine("> " + parentService + " Service Has been restarted successfully");
                     }
                     else
                     {
                         Common.Log.WriteLog("8", "Shrink Database");
                         tchkStopped = true;
-                        StrQuery.AppendLine(">  " + Site + " Service Has been not Started after stop for setup,Please contact with administator");
+                        StrQuery.AppendLine(">  " + parentService + " Service Has been not Started after stop for setup,Please contact with administator");
                     }
                     #endregion
                     // Success requires that no step at all set tchkStopped, including the
@@ -714,7 +712,7 @@ namespace LORVEBEX.Application.User_Control
                     return;
                 }
 
-                string Site = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
+                string parentService = System.Configuration.ConfigurationManager.AppSettings["ParentWindowsServiceName"].ToString();
                 System.Text.StringBuilder StrQuery = new System.Text.StringBuilder();
                 StrQuery.AppendLine("# Shrink Database-Log file clear");
                 StrQuery.AppendLine("-----------------------------------------------");
@@ -761,10 +759,10 @@ namespace LORVEBEX.Application.User_Control
                     {
                         UpdateProgress("Initiating...", 10);
                         StrQuery.AppendLine("> IIS Stoped ");
-                        if (Common.SiteConfig.Exe_StopProcess(Site))
+                        if (Common.SiteConfig.Exe_StopProcess(parentService))
                         {
                             UpdateProgress("Initiating...", 20);
-                            StrQuery.AppendLine("> " + Site + " Windows Service Stoped ");
+                            StrQuery.AppendLine("> " + parentService + " Windows Service Stoped ");
 
 
                             string[] TempExes = System.Configuration.ConfigurationManager.AppSettings["ChildWindowsServiceName"].ToString().Split(',');
@@ -773,15 +771,14 @@ namespace LORVEBEX.Application.User_Control
                                 UpdateProgress("Initiating...", 30);
                                 for (int k = 0; k < TempExes.Length; k++)
                                 {
-                                    string TempFileName = TempExes[k].ToString() + ".exe.config";
                                     try
                                     {
-                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[k].ToString()))
-                                            throw new Exception("Child service not stopped:" + TempExes[k].ToString());
-                                        StrQuery.AppendLine("    Child service Stopped:" + TempExes[k].ToString());
+                                        if (!Common.SiteConfig.Exe_StopProcess(TempExes[k]))
+                                            throw new Exception("Child service not stopped:" + TempExes[k]);
+                                        StrQuery.AppendLine("    Child service Stopped:" + TempExes[k]);
                                         // Progress is 30 + 5 × index, so the third child reports
                                         // 40.
-                                        UpdateProgress("Child service Stopped:" + TempExes[k].ToString(), 30 + (k * 5));
+                                        UpdateProgress("Child service Stopped:" + TempExes[k], 30 + (k * 5));
                                     }
                                     catch (Exception ex)
                                     {
@@ -969,14 +966,14 @@ namespace LORVEBEX.Application.User_Control
 
                         // The parent service is started even when the rebuild was skipped or
                         // failed.
-                        if (Common.SiteConfig.Exe_StartProcess(Site))
+                        if (Common.SiteConfig.Exe_StartProcess(parentService))
                         {
-                            StrQuery.AppendLine("> " + Site + " Service Has been restarted successfully");
+                            StrQuery.AppendLine("> " + parentService + " Service Has been restarted successfully");
                         }
                         else
                         {
                             tchkStopped = true;
-                            StrQuery.AppendLine(">  " + Site + " Service Has been not Started after stop for setup,Please contact with administator");
+                            StrQuery.AppendLine(">  " + parentService + " Service Has been not Started after stop for setup,Please contact with administator");
                         }
                         #endregion
 
@@ -1076,7 +1073,7 @@ namespace LORVEBEX.Application.User_Control
                     {
                         // The number is formed by appending at the end, whatever the caret
                         // position; with MaxLength 4 it stays well within Int32.
-                        int TempOTLimit = Convert.ToInt32(txtTempDBLogFileSize.Text.ToString().Trim() + e.Text.Trim());
+                        int TempOTLimit = Convert.ToInt32(txtTempDBLogFileSize.Text.Trim() + e.Text.Trim());
                         // With a selection the typed text replaces it, so the limit is not checked
                         // and the input is allowed.
                         if (((TextBox)sender).SelectedText.Length > 0) { e.Handled = false; return; }
@@ -1152,19 +1149,19 @@ namespace LORVEBEX.Application.User_Control
                     }
                     // Compared with the free space shown in GB: 60 against 50.25 is refused.
                     // Substring(0, 3) names the drive, such as "D:\".
-                    if (Convert.ToDouble(txtTempDBLogFileSize.Text.ToString().Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
+                    if (Convert.ToDouble(txtTempDBLogFileSize.Text.Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
                     {
-                        MessageBox.Show(txtDBLogPhyPath.Text.ToString().Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(txtDBLogPhyPath.Text.Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
-                    if (string.IsNullOrEmpty(txtDBLogAutoShrink_ReqSize.Text.ToString().Trim()))
+                    if (string.IsNullOrEmpty(txtDBLogAutoShrink_ReqSize.Text.Trim()))
                     {
                         MessageBox.Show("Please enter Required File Size.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
-                    if (Convert.ToDouble(txtDBLogAutoShrink_ReqSize.Text.ToString().Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
+                    if (Convert.ToDouble(txtDBLogAutoShrink_ReqSize.Text.Trim()) > Convert.ToDouble(lblAvailPhysicalStor.Content.ToString().Trim()))
                     {
-                        MessageBox.Show(txtDBLogPhyPath.Text.ToString().Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(txtDBLogPhyPath.Text.Trim().Substring(0, 3) + " Drive having less size than File size you entered.", "Database Log File Shrink Auto Mode", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
                     // Only the exact status "Stopped" blocks saving; any other returned status
@@ -1367,7 +1364,7 @@ namespace LORVEBEX.Application.User_Control
                 {
                     // For example "50" plus "0" gives 500 and is allowed, while "100" plus "0"
                     // gives 1000, which is not above the limit and is also allowed.
-                    int TempOTLimit = Convert.ToInt32(txtDBLogAutoShrink_ReqSize.Text.ToString().Trim() + e.Text.Trim());
+                    int TempOTLimit = Convert.ToInt32(txtDBLogAutoShrink_ReqSize.Text.Trim() + e.Text.Trim());
                     if (((TextBox)sender).SelectedText.Length > 0) { e.Handled = false; return; }
                     e.Handled = (TempOTLimit > 1000) ? true : false;
                 }
