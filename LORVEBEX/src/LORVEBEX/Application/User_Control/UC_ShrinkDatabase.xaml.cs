@@ -1263,9 +1263,9 @@ namespace LORVEBEX.Application.User_Control
         /// Start, Stop or Pause method on each matching IIsWebServer object. Exceptions inside the
         /// WMI part are logged and end in the final return false.
         /// </summary>
-        private static bool siteInvoke(eStates state, string StoppedSiteName)
+        private static bool siteInvoke(eStates state, string SiteName)
         {
-            var siteId = getSiteIdByName(StoppedSiteName.Trim());
+            var siteId = getSiteIdByName(SiteName.Trim());
 
             // A site that is not found is only logged; the query then looks for 'W3SVC/' and
             // matches no object, so no method is invoked.
