@@ -10,7 +10,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using Common;
-using System.Data;
 using System.Windows.Controls.Primitives;
 
 // UC for show result

@@ -9,7 +9,6 @@
 using Common;
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

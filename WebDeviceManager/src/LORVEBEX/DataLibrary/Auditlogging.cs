@@ -4,7 +4,6 @@
  * without creating an instance first. All failures, including name-resolution errors, are logged
  * and swallowed.
  */
-using System.Data.SqlClient;
 using System.Net;
 using WebDeviceManager.Common;
 
